@@ -1,0 +1,121 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace RenneBex
+{
+    /// <summary>
+    /// A BrowseForFolder dialog that uses the Vista-style dialog by default instead
+    /// of a simple directory tree.
+    /// </summary>
+    [ToolboxItem(false),
+    Description("A BrowseForFolder dialog that uses the Vista-style dialog by default instead of a simple directory tree.")]
+    public partial class BrowseForFolder : CommonDialog
+    {
+        public string Title
+        {
+            get { return fb.Title; }
+            set { fb.Title = value; }
+        }
+
+        public string Description
+        {
+            get { return fb.Description; }
+            set { fb.Description = value; }
+        }
+
+        public Environment.SpecialFolder RootFolder
+        {
+            get { return m_rootFolder; }
+            set { m_rootFolder = value; }
+        }
+        private Environment.SpecialFolder m_rootFolder;
+
+        public string SelectedPath
+        {
+            get { return m_selectedPath; }
+            set { m_selectedPath = value; }
+        }
+        private string m_selectedPath;
+
+        public ItemIdList SelectedFolderIdList
+        {
+            get { return fb.SelectedFolderIdList; }
+        }
+
+        public bool FileSystemOnly
+        {
+            get { return fb.FileSystemOnly; }
+            set { fb.FileSystemOnly = value; }
+        }
+
+        public bool ShowNewFolderButton
+        {
+            get { return fb.ShowNewFolderButton; }
+            set { fb.ShowNewFolderButton = value; }
+        }
+
+        public bool ForceOldDialog
+        {
+            get { return fb.ForceOldDialog; }
+            set { fb.ForceOldDialog = value; }
+        }
+
+        /// <summary>
+        /// Title, Description, FileSystemOnly, ShowNewFolderButton, ForceOldDialog and the selected
+        /// id list are stored here; RootFolder and SelectedPath are kept on this class instead.
+        /// </summary>
+        NewBrowseForFolder fb = new NewBrowseForFolder();
+
+        /// <summary>
+        /// Shows the standard (shell32 helper) browse dialog.
+        /// </summary>
+        private DialogResult ShowOldDialog(IntPtr hwndOwner)
+        {
+            DialogResult result;
+            FolderBrowserDialog dlg;
+
+            // use the regular dialog since we don't support Vista dialog
+            dlg = new FolderBrowserDialog();
+            // The classic dialog takes only Description, so Title has no effect on this path.
+            dlg.Description = Description;
+            dlg.RootFolder = RootFolder;
+            dlg.SelectedPath = SelectedPath;
+            dlg.ShowNewFolderButton = this.ShowNewFolderButton;
+            result = dlg.ShowDialog();
+            if (result == DialogResult.OK)
+            {
+                m_selectedPath = dlg.SelectedPath;
+                // SelectedFolderIdList reads from fb, so it is refreshed here to match the chosen
+                // path; on Cancel both keep their earlier values.
+                fb.SelectedFolderIdList = new ItemIdList(SelectedPath);
+            }
+
+            return result;
+
+        }
+
+        /// <summary>
+        /// Returns true only for OK. The modern dialog is used unless ForceOldDialog is set or the
+        /// system is older than Vista.
+        /// </summary>
+        protected override bool RunDialog(IntPtr pOwner)
+        {
+
+            // use the vista style folder browser?
+            if (!ForceOldDialog && ShellBrowser.IsVistaOrLater)
+            {
+                return (this.ShowNewDialog(pOwner) == DialogResult.OK);
+            }
+            else
+            {
+                return (this.ShowOldDialog(pOwner) == DialogResult.OK);
+            }
+        }
+
+        public override void Reset()
+        {
+        }
+    }
+
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Diagnostics;
+
+namespace RenneBex
+{
+    /// <summary>
+    /// Placeholder for all logging-Methods
+    /// </summary>
+    internal static class Log
+    {
+        /// <summary>
+        /// Intentionally empty: calls have no effect.
+        /// </summary>
+        internal static void LogException(string msg, Exception e)
+        {
+        }
+
+        internal static void LogDebugMessage(string msg)
+        {
+        }
+
+        internal static void LogMessage(string msg)
+        {
+            // The only helper that produces output, through Trace listeners.
+            Trace.WriteLine(msg);
+        }
+
+        internal static string GetNameForGuid(Guid g)
+        {
+            // Looks up the registered preview handler name for the GUID. The value name is the
+            // GUID in braces, for example "{0000…}".
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\PreviewHandlers");
+            // Convert.ToString turns a missing value (null) into an empty string.
+            string name = Convert.ToString(key.GetValue("{" + g.ToString() +"}"));
+            return name;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RenneBex
+{
+    /// <summary>
+    /// Empty class that carries documentation for its namespace.
+    /// </summary>
+    public class NamespaceDoc
+    {
+    }
+}

@@ -1,0 +1,3 @@
+/// <summary> Resource Finder </summary>
+[RenneBex.DoNotObfuscate]
+internal class Resfinder {	}

@@ -1,0 +1,394 @@
+using System;
+using System.Collections;
+using System.Security.Permissions;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using RenneBex.IO;
+
+
+namespace RenneBex
+{
+    /// <summary>
+    /// This class is used as a wrapper around the Win32 shell API.
+    /// </summary>
+    public partial class ShellBrowser : Component
+    {
+        public bool BrowseObject()
+        {
+            if (!IsFolder)
+            {
+                return false;
+            }
+            try
+            {
+                // Assigning the item's absolute id list navigates into it. A missing directory
+                // throws, which counts as failure.
+                FolderIdList = AbsoluteItemIdList;
+            }
+            catch (System.IO.DirectoryNotFoundException)
+            {
+                return false;
+            }
+            // Success depends on whether a shell folder could be bound after navigation.
+            return (shellFolder != null);
+        }
+
+      
+
+        private bool SafeNext()
+        {
+            try
+            {
+                return Next();
+            }
+            catch (SystemException)
+            {
+                // Next is retried once after a system exception. A second failure ends enumeration
+                // by returning false.
+                try
+                {
+                    return Next();
+                }
+                catch (System.SystemException)
+                {
+                    return false;
+                }
+            }
+        }
+
+        
+
+
+        
+
+        public IEnumerator GetEnumerator()
+        {
+            return new BrowserEnumerator(0) { browser = this };
+        }
+
+        
+
+
+        public DateTime GetLastChangeDate()
+        {
+            CheckIfValid(true);
+            if (string.IsNullOrEmpty(Folder))
+            {
+                // Items without a folder path have no file date, so MinValue stands for "unknown".
+                return DateTime.MinValue;
+
+            }
+            return File.GetLastAccessTime(Path.Combine(Folder, ObjectName));
+        }
+
+      
+
+        protected internal static Regex Filter2Regex(string value)
+        {
+            // File filters are matched case-insensitively by default, so "*.TXT" also matches
+            // "a.txt".
+            return Filter2Regex(value, RegexOptions.IgnoreCase);
+        }
+
+        protected internal static Regex Filter2Regex(string value, RegexOptions regexOptions)
+        {
+            // An empty value, "*" or "*.*" gives null, which callers treat as "no filter,
+            // everything matches".
+            if (string.IsNullOrEmpty(value))
+            {
+                return null;
+            }
+            if ("*".Equals(value))
+            {
+                return null;
+            }
+            object obj2 = null;
+            if ("*.*".Equals(value))
+            {
+                return null;
+            }
+            // Dots must be escaped before "*" becomes ".*", or the dot added by that step would be
+            // escaped too.
+            string expression = value.Replace(".", @"\.");
+
+            expression = expression.Replace("*", ".*");
+
+            expression = expression.Replace('?', '.');
+            if (expression.Contains(";"))
+            {
+                // Each ";"-separated pattern becomes one alternative, and the whole group is
+                // anchored. For example, "*.txt;*.doc" becomes ^(?:.*\.txt|.*\.doc)$.
+                obj2 = new Regex("^(?:" + expression.Replace(';', '|') + ")$", regexOptions);
+            }
+            else
+            {
+                obj2 = new Regex('^' + expression + '$', regexOptions);
+            }
+            return (obj2 as Regex);
+        }
+
+      
+
+        public bool FilterMatch()
+        {
+            // A null filter means every item passes.
+            if (ej == null)
+            {
+                return true;
+            }
+            // Folders and items under the Links and Recent special folders always pass, so
+            // navigation and shortcuts are never filtered out.
+            if (IsFolder)
+            {
+                return true;
+            }
+            if (FolderIdList.IsSpecialFolder(new ShellFolder[] { ShellFolder.Links, ShellFolder.Recent }))
+            {
+                return true;
+            }
+            // An empty ObjectName falls back to the shell display name for matching.
+            if (string.IsNullOrEmpty(ObjectName))
+            {
+                return ej.Match(GetShellObjectName()).Success;
+            }
+            return ej.Match(ObjectName).Success;
+        }
+
+      
+
+        public DragDropEffects GetDragEffects()
+        {
+            SFGAOF ulAttribsResult = SFGAOF.SFGAO_CANCOPY | SFGAOF.SFGAO_CANMOVE | SFGAOF.SFGAO_CANLINK;
+            ulAttribsResult = QueryAttributes(ulAttribsResult);
+            DragDropEffects none = DragDropEffects.None;
+            // The masks 1, 2 and 4 are SFGAO_CANCOPY, SFGAO_CANMOVE and SFGAO_CANLINK, which were
+            // requested above.
+            if ((((int)ulAttribsResult) & 1) > 0)
+            {
+                none |= DragDropEffects.Copy;
+            }
+            if ((((int)ulAttribsResult) & 2) > 0)
+            {
+                none |= DragDropEffects.Move;
+            }
+            if ((((int)ulAttribsResult) & 4) > 0)
+            {
+                none |= DragDropEffects.Link;
+            }
+            return none;
+        }
+
+        [
+            Description("Checks if the given attributes apply to the current objects.")
+        ]
+        public bool HasAttributes(SFGAOF Attributes)
+        {
+            // This is true only when every requested flag is set, not just any one of them.
+            return ((QueryAttributes(Attributes) & Attributes) == Attributes);
+        }
+
+      
+        
+
+
+        public static bool HasFileExtension(string p_Path, string p_Extension)
+        {
+            // A missing leading dot is added, so "txt" and ".txt" behave the same. An empty
+            // extension matches only paths that have no extension.
+            if (p_Extension.Length > 0)
+            {
+                if (!p_Extension.StartsWith(".", StringComparison.Ordinal))
+                {
+                    p_Extension = "." + p_Extension;
+                }
+            }
+            // A trailing delimiter is removed first, so a path like "dir.ext\" is still checked by
+            // its last segment.
+            return Path.GetExtension(PathCollection.ExcludeTrailingPathDelimiter(p_Path)).Equals(p_Extension, StringComparison.CurrentCultureIgnoreCase);
+        }
+
+      
+
+        public static string EnsureExtension(string pName, string pExtension)
+        {
+            // An existing extension is compared ignoring case, so "a.TXT" is returned unchanged
+            // for "txt".
+            if (HasFileExtension(pName, pExtension))
+            {
+                return pName;
+            }
+            if (!pExtension.StartsWith(".", StringComparison.Ordinal))
+            {
+                pExtension = "." + pExtension;
+            }
+            return (pName + pExtension);
+        }
+
+        
+
+        internal static int CompareLogical(string a, string b)
+        {
+            // The shell comparison gives natural order, so "file2" sorts before "file10". The
+            // fallback is a plain case-insensitive culture compare, which puts "file10" first.
+            if (IsXpOrLater)
+            {
+                return ShellApi.NativeMethods.StrCmpLogicalW(a, b);
+            }
+            return string.Compare(a, b, true, System.Globalization.CultureInfo.CurrentCulture);
+             
+
+        }
+
+        [Obsolete("Use property DefaultSortColumn")]
+        public int GetDefaultSortColumn()
+        {
+            return DefaultSortColumn;
+        }
+
+        public int GetIndexOfShColumnID(SHCOLUMNID columnID)
+        {
+            int i = 0;
+            // Before Vista, the parent-folder column uses the fixed index 289. This must stay in
+            // step with GetShColumnIdFromColumnNumber.
+            if (!IsVistaOrLater)
+            {
+                if (columnID.Equals(SHCOLUMNID.ShellColumnParentFolder))
+                {
+                    return 289;
+                }
+            }
+            // Linear scan over all column slots. It returns -1 when no slot maps to the id.
+            for (i = 0; i < MAX_COLUMNS; i++)
+            {
+                if (GetShColumnIdFromColumnNumber(i).Equals(columnID))
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+       
+
+        public SHCOLUMNID GetShColumnIdFromColumnNumber(int pShellIndex)
+        {
+            SHCOLUMNID shColumnInvalid = SHCOLUMNID.ShellColumnInvalid;
+            if (!EnsureShellDetails())
+            {
+                return SHCOLUMNID.ShellColumnInvalid;
+            }
+            if (!IsVistaOrLater)
+            {
+                if (pShellIndex == 289)
+                {
+                    return SHCOLUMNID.ShellColumnParentFolder;
+                }
+            }
+            if (shellFolder2 == null)
+            {
+                return SHCOLUMNID.ShellColumnInvalid;
+            }
+            if (ShellApi.Succeeded(shellFolder2.MapColumnToSCID(pShellIndex, out shColumnInvalid)))
+            {
+                return shColumnInvalid;
+            }
+            return SHCOLUMNID.ShellColumnInvalid;
+        }
+
+        public string GetColumnText(SHCOLUMNID p_ColumnId, bool p_Header)
+        {
+            object obj2 = null;
+            return GetColumnText(p_ColumnId, p_Header, out obj2);
+        }
+
+        private bool EnsureShellDetails()
+        {
+            if (this.shellFolder == null)
+            {
+                return false;
+            }
+            Guid riid = ShellApi.IID_IShellDetails;
+            if (shellFolder2 != null)
+            {
+                return true;
+            }
+            // The flag records an earlier CreateViewObject failure, so the call is not retried on
+            // every column query.
+            if (eu)
+            {
+                return false;
+            }
+            
+            object viewObject;
+            if (!ShellApi.Succeeded(this.shellFolder.CreateViewObject(GetWindowHandle(false), ref riid, out viewObject)))
+            {
+                // Clearing shellFolder makes later calls fail at the first null check.
+                this.shellFolder = null;
+                
+                eu = true;
+                return false;
+            }
+            return (this.shellFolder != null);
+        }
+
+        [
+            Description("Returns information about alignment and width of a column.")
+        ]
+        public HorizontalAlignment GetColumnInfo(int pShellIndex, out int pWidth)
+        {
+            HorizontalAlignment[] array = new HorizontalAlignment[] { HorizontalAlignment.Left, HorizontalAlignment.Right, HorizontalAlignment.Center };
+            pWidth = 120;
+            ShellDetails lpDetails = new ShellDetails();
+            if (shellFolder2 != null && ShellApi.Succeeded(shellFolder2.GetDetailsOf(IntPtr.Zero, pShellIndex, out lpDetails)))
+            {
+                // The width is the character count times 8 pixels. For example, cxChar 20 gives
+                // 160. Column 0 (the name) gets 100 more, giving 260.
+                pWidth = lpDetails.cxChar * 8;
+                if (pShellIndex == 0)
+                {
+                    pWidth += 100;
+                }
+                // The STRRET returned by GetDetailsOf must be freed once it has been read, or its
+                // string leaks.
+                ItemIdList.FreeStrRet(lpDetails.str);
+                SHCOLSTATE pdwState = SHCOLSTATE.SHCOLSTATE_DEFAULT;
+                if (ShellApi.Succeeded(shellFolder2.GetDefaultColumnState(pShellIndex, out pdwState)))
+                {
+                    // Columns that are not shown by default, or that are hidden, report width 0.
+                    if ((pdwState & SHCOLSTATE.SHCOLSTATE_ONBYDEFAULT) == 0)
+                    {
+                        pWidth = 0;
+                    }
+                    else if ((pdwState & SHCOLSTATE.SHCOLSTATE_HIDDEN) != 0)
+                    {
+                        pWidth = 0;
+                    }
+                    return array[lpDetails.fmt];
+                }
+            }
+            // When details cannot be read, the column reports width 0 and left alignment.
+            pWidth = 0;
+            return HorizontalAlignment.Left;
+        }
+
+        public bool IsColumnAvailable(int index)
+        {
+            if (index < 0)
+            {
+                return false;
+            }
+            SHCOLSTATE pdwState = SHCOLSTATE.SHCOLSTATE_DEFAULT;
+            return ShellApi.Succeeded(shellFolder2.GetDefaultColumnState(index, out pdwState));
+        }
+
+       
+
+        public bool IsColumnAvailable(SHCOLUMNID columnID)
+        {
+            return (GetIndexOfShColumnID(columnID) >= 0);
+        }
+    }
+}
