@@ -324,10 +324,8 @@ namespace ValteNor
             // this has to be set at the same time in the getRandge function
             if(onlyXML)
             {
-                // With onlyXML, GetRange is passed the type filter "PDF", yet below only files
-                // with an XML extension are downloaded. The filter and the check must be changed
-                // together.
-                lcTypeOfDocument = "PDF";
+                // With onlyXML, GetRange is asked for the XML documents only.
+                lcTypeOfDocument = "XML";
             }
             // Creating a directory that already exists is allowed and does nothing.
             Directory.CreateDirectory(outputPath);

@@ -16,7 +16,6 @@ using PdfSharp;
 
 using PDFXCoreAPI;
 
-using Monisoft.SDK.NET.Document;
 
 namespace ValteNor
 {

@@ -94,7 +94,7 @@ namespace ValteNor
         /// OCR_NewPagelist.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("ocrtools.dll")]
-        unsafe public static extern int OCR_MakeSearchable(IntPtr pdf, ref PXO_Options Options, IntPtr pagelist);
+        unsafe public static extern int OCR_MakeSearchable(IntPtr pdf, [System.Runtime.InteropServices.In] ref PXO_Options Options, IntPtr pagelist);
 
         /// <summary>
         /// For an out BStr the interop marshaler copies the native string into a managed string and
@@ -107,7 +107,7 @@ namespace ValteNor
 
         // field functions and callback
         [System.Runtime.InteropServices.DllImport("ocrtools.dll")]
-        unsafe public static extern int OCR_GetField(IntPtr pdf, ref PXO_Options Options,
+        unsafe public static extern int OCR_GetField(IntPtr pdf, [System.Runtime.InteropServices.In] ref PXO_Options Options,
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] out string TextOut,
                                  PXO_InputField InField, uint Flags);
 
