@@ -815,12 +815,11 @@ namespace ValteNor
             for (int i = 0; i < listCount; i = i + 10) 
             {
                 // create the list of documents
-                Document[] list = documentDAO.GetRange(lsBatchResult, false, "", i, 10, "Name ASC");//false is considering you want to have the documents with errors downloaded, in case of a bacth batch, this should always be false 
+                Document[] list = documentDAO.GetRange(lsBatchResult, false, "", 0, 10, "Name ASC");//false is considering you want to have the documents with errors downloaded, in case of a bacth batch, this should always be false 
                 //loop through all the documents and delete them from the server
                 for (int x = 0; x < list.Length; x++)
                 {
-                    // Deleting while paging by offset can shift later documents into pages already
-                    // read, so some may be skipped.
+                    // The deleted documents leave the batch, so each page is read from the start.
                     documentDAO.Delete(list[x].id);
 
                 }

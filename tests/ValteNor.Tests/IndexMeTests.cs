@@ -32,13 +32,14 @@ namespace ValteNor.Tests
         }
 
         /// <summary>
-        /// A batch holding two PDFs named with a document id at character 18, closed for processing.
+        /// A batch holding six PDFs named with a document id at character 18, closed for processing:
+        /// its result holds twelve files, more than one page of 10.
         /// </summary>
         private string ClosedBatch()
         {
             Assert.True(indexMe.Connect("user", "secret"));
             string batch = indexMe.CreateBatch("batch", false, "BE0123456789", "Acme");
-            indexMe.addMultipuleDocumentsToExistingBatch(batch, new[] { MakeFile("201801010000000000DOC01.pdf", "1"), MakeFile("201801010000000000DOC02.pdf", "2") });
+            indexMe.addMultipuleDocumentsToExistingBatch(batch, Enumerable.Range(1, 6).Select(i => MakeFile("201801010000000000DOC0" + i + ".pdf", "" + i)).ToArray());
             Assert.True(indexMe.CloseBatchAndProcessInvoice(batch, true, false));
             return batch;
         }
@@ -92,7 +93,7 @@ namespace ValteNor.Tests
             string xml = Path.Combine(folder, "xml"), byId = Path.Combine(folder, "byId");
 
             indexMe.DownloadWithResultBatch(result, xml, true);
-            Assert.Equal(new[] { "201801010000000000DOC01.xml", "201801010000000000DOC02.xml" }, Names(xml));
+            Assert.Equal(Enumerable.Range(1, 6).Select(i => "201801010000000000DOC0" + i + ".xml"), Names(xml));
             Assert.True(indexMe.DownloadWithDOCID(result, byId, "DOC02"));
             Assert.Equal(new[] { "201801010000000000DOC02.pdf", "201801010000000000DOC02.xml" }, Names(byId));
             Assert.False(indexMe.DownloadWithDOCID(result, byId, "DOC09"));
