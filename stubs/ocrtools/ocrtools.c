@@ -210,7 +210,8 @@ EXPORT int OCR_GetField(void *pdf, PXO_Options *Options, BSTR *TextOut, PXO_Inpu
 {
 	Engine *e = pdf;
 	TessBaseAPI *api;
-	PIX *pix;
+	PIX *pix, *zone;
+	BOX *box;
 	gchar *wl, *bl;
 	char *text;
 	gunichar2 *w;
@@ -259,10 +260,13 @@ EXPORT int OCR_GetField(void *pdf, PXO_Options *Options, BSTR *TextOut, PXO_Inpu
 		TessBaseAPIDelete(api);
 		return OCR_ERR_FIELDBOUNDS;
 	}
-	TessBaseAPISetImage2(api, pix);
+	box = boxCreate(x, y, cx - x, cy - y);
+	zone = pixClipRectangle(pix, box, NULL);
+	boxDestroy(&box);
+	TessBaseAPISetImage2(api, zone);
 	TessBaseAPISetSourceResolution(api, dpi_of(Options));
-	TessBaseAPISetRectangle(api, x, y, cx - x, cy - y);
 	text = TessBaseAPIGetUTF8Text(api);
+	pixDestroy(&zone);
 	if (text) {
 		g_strstrip(text);
 		w = g_utf8_to_utf16(text, -1, NULL, &len, NULL);
