@@ -1,6 +1,4 @@
 using Microsoft.Win32;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;

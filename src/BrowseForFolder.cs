@@ -96,6 +96,17 @@ namespace RenneBex
         }
 
         /// <summary>
+        /// Shows the Vista-style dialog through fb; on OK the chosen folder's path is kept here too.
+        /// </summary>
+        private DialogResult ShowNewDialog(IntPtr hwndOwner)
+        {
+            DialogResult result = fb.ShowDialog(hwndOwner);
+            if (result == DialogResult.OK)
+                m_selectedPath = fb.SelectedFolderIdList.Path;
+            return result;
+        }
+
+        /// <summary>
         /// Returns true only for OK. The modern dialog is used unless ForceOldDialog is set or the
         /// system is older than Vista.
         /// </summary>

@@ -1,6 +1,5 @@
 namespace RenneBex
 {
-	using RenneBex.Interop;
     using System;
     using System.ComponentModel;    
 	

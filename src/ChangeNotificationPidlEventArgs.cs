@@ -2,7 +2,6 @@ namespace RenneBex
 {
 	#region namespace using
 
-	using RenneBex.Interop;
 	using System;
 	using System.ComponentModel;
 

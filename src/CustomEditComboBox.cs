@@ -239,7 +239,7 @@ namespace RenneBex
         if (this.overlayTextBox != null)
         {
           // evaluates the textbox text and typein into the combo
-          this.ApplyOverlayText(this.overlayTextBox.Text.Replace("\r\n", String.Empty));
+          this.TryExecuteOverlayTextBoxCommand(this.overlayTextBox.Text.Replace("\r\n", String.Empty));
         }
       }
       else if (key == Keys.Down && e.Modifiers == Keys.Alt)
@@ -260,7 +260,7 @@ namespace RenneBex
 
     /// <summary> Overlay text was changed - update the included list. </summary>
     /// <param name="p_ShellText"> The shell text. </param>
-    internal abstract void ApplyOverlayText(string p_ShellText);
+    internal abstract void TryExecuteOverlayTextBoxCommand(string p_ShellText);
 
     #region ISupportInitialize Members
 

@@ -4,8 +4,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Diagnostics;
-using Cysaren.Interop;
-using Cysaren.Interop.Shell;
 using System.Runtime.CompilerServices;
 using RenneBex.Design;
 
@@ -21,7 +19,7 @@ namespace RenneBex {
     [Serializable()]
     public abstract class CustomFileListItem : ShellListBaseItem {
         private String m_Path;
-        private long m_FileSize = -1;
+        protected long m_FileSize = -1;
         private Boolean m_IsSlow;
         private Boolean? m_IsFolder;
 
@@ -44,7 +42,7 @@ namespace RenneBex {
 
         #region Protected Methods
 
-        internal override void CalculateIdLists() {
+        internal override void ReloadItemIdList() {
             Debug.Assert(m_AbsoluteItemIdList != null || !String.IsNullOrEmpty(Path));
 
             m_AbsoluteItemIdList = m_AbsoluteItemIdList == null ? m_AbsoluteItemIdList = new ItemIdList(Path) : m_AbsoluteItemIdList;
@@ -110,6 +108,8 @@ namespace RenneBex {
             }
             set { m_IsFolder = value; }
         }
+
+        internal Boolean ExistenceCheckPending { get; set; }
 
         internal String ParentPath {
             get { return m_AbsoluteItemIdList == null ? PathCollection.GetParentPathFromPath(Path) : m_AbsoluteItemIdList.ParentPath; }

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.ComponentModel;
-using ShellApi;
+using static RenneBex.ShellApi;
 using RenneBex.IO;
 using Microsoft.Win32.SafeHandles;
 
@@ -21,23 +21,23 @@ namespace RenneBex
     {
       get
       {
-        return ak.ib;
+        return m_InitializationData.ib;
       }
       set
       {
         // The previous item's highlight is cleared before the new item is stored, so at most one
         // item shows as a drop target.
-        if (ak.ib != null)
+        if (m_InitializationData.ib != null)
         {
-          if (ak.ib is IDropTarget)
-            (ak.ib as IDropTarget).IsDropTarget = false;
+          if (m_InitializationData.ib is IDropTarget)
+            (m_InitializationData.ib as IDropTarget).IsDropTarget = false;
         }
 
         // A value that is not a ShellListBaseItem is stored as null, which clears the drop target.
-        ak.ib = value as ShellListBaseItem;
+        m_InitializationData.ib = value as ShellListBaseItem;
 
-        if (ak.ib is IDropTarget)
-          (ak.ib as IDropTarget).IsDropTarget = true;
+        if (m_InitializationData.ib is IDropTarget)
+          (m_InitializationData.ib as IDropTarget).IsDropTarget = true;
       }
     }
 
@@ -285,24 +285,24 @@ namespace RenneBex
 
       // The sort column is kept per folder, looked up by the current folder's id list, so each
       // folder keeps its own choice.
-      ak.Ⴍ = ႠႷ[m_ShellBrowser.FolderIdList].SortColumnShellId;
+      m_InitializationData.Ⴍ = m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].SortColumnShellId;
 
-      if (ak.Ⴍ != SHCOLUMNID.ShellColumnInvalid)
+      if (m_InitializationData.Ⴍ != SHCOLUMNID.ShellColumnInvalid)
       {
         // A visible column gives both indexes. The name column still maps to 0 when it is not
         // listed. Any other hidden column gets -1 as its visible index but keeps its shell index,
         // so sorting can still use it.
-        if (Columns != null && Columns[ak.Ⴍ] != null)
+        if (Columns != null && Columns[m_InitializationData.Ⴍ] != null)
         {
-          m_SortColumnIndex = Columns[ak.Ⴍ].Index;
-          m_SortColumnShellIndex = Columns[ak.Ⴍ].ShellIndex;
+          m_SortColumnIndex = Columns[m_InitializationData.Ⴍ].Index;
+          m_SortColumnShellIndex = Columns[m_InitializationData.Ⴍ].ShellIndex;
         }
-        else if (ak.Ⴍ == SHCOLUMNID.ShellColumnName)
+        else if (m_InitializationData.Ⴍ == SHCOLUMNID.ShellColumnName)
           m_SortColumnShellIndex = m_SortColumnIndex = 0;
         else
         {
           m_SortColumnIndex = -1;
-          m_SortColumnShellIndex = this.ShellBrowser.GetIndexOfShColumnID(ak.Ⴍ);
+          m_SortColumnShellIndex = this.ShellBrowser.GetIndexOfShColumnID(m_InitializationData.Ⴍ);
         }
       }
       else
@@ -323,7 +323,7 @@ namespace RenneBex
       {
         // Syncs first so the id belongs to the current folder.
         SyncSortColumn();
-        return ak.Ⴍ;
+        return m_InitializationData.Ⴍ;
       }
       set
       {
@@ -333,7 +333,7 @@ namespace RenneBex
         // ascending, and the invalid id turns sorting off.
         if (value == SHCOLUMNID.ShellColumnInvalid)
           NewSortOrder = SortOrder.None;
-        else if (value == ak.Ⴍ)
+        else if (value == m_InitializationData.Ⴍ)
           NewSortOrder = Sorting == SortOrder.Ascending ? SortOrder.Descending : SortOrder.Ascending;
         else
           NewSortOrder = SortOrder.Ascending;
@@ -362,17 +362,17 @@ namespace RenneBex
     protected void SetSortOrder(SHCOLUMNID p_SortColumnShellId, SortOrder p_SortOrder)
     {
       // Even when nothing changes, the column bitmaps are refreshed.
-      if (p_SortColumnShellId == ak.Ⴍ && p_SortOrder == m_SortOrder)
+      if (p_SortColumnShellId == m_InitializationData.Ⴍ && p_SortOrder == m_SortOrder)
       {
         UpdateColumnBitmaps();
         return;
       }
 
-      if (p_SortColumnShellId != ak.Ⴍ)
+      if (p_SortColumnShellId != m_InitializationData.Ⴍ)
       {
         // The new column is written to the folder's entry and the cached indexes are marked stale
         // so the next read recomputes them.
-        ႠႷ[m_ShellBrowser.FolderIdList].SortColumnShellId = p_SortColumnShellId;
+        m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].SortColumnShellId = p_SortColumnShellId;
         ႣႠ = true;
       }
 
@@ -409,13 +409,13 @@ namespace RenneBex
     [Browsable(true)]
     public int AutoSizeColumn
     {
-      get { return ak.Ⴅ; }
+      get { return m_InitializationData.Ⴅ; }
       set
       {
-        if (value == ak.Ⴅ)
+        if (value == m_InitializationData.Ⴅ)
           return;
 
-        ak.Ⴅ = value;
+        m_InitializationData.Ⴅ = value;
         // Before the handle exists or initialization ends, the index is only stored.
         if (this.IsHandleCreated && IsInitialized)
         {
@@ -431,7 +431,7 @@ namespace RenneBex
       {
         // Returns 0 when the internal column list has not been created.
         if (InternalColumns != null)
-          return InternalColumns.Ⴅ;
+          return InternalColumns.VisibleCount;
         else
           return 0;
       }
@@ -526,13 +526,13 @@ namespace RenneBex
       get
       {
 
-        return ႣႥ;
+        return m_ContextMenuStrip;
       }
 
       set
       {
 
-        ႣႥ = value;
+        m_ContextMenuStrip = value;
 
       }
     }

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using RenneBex.IO;
-using ShellApi;
 using Control = System.Windows.Forms.Control;
 
 #endregion
@@ -38,7 +37,7 @@ namespace RenneBex {
       get {
         if (m_SelectedFiles == null) {
           m_SelectedFiles = new RenneBex.PathCollection();
-          m_SelectedFiles.Change += _SelectedFiles_Change;
+          m_SelectedFiles.Change += HandleSelectedFilesChange;
         }
 
         // With no selection the cache is always cleared, so the next non-empty selection rebuilds
@@ -110,10 +109,10 @@ namespace RenneBex {
     internal bool IsInitializedFolder {
       get {
         // This state is kept per folder, keyed by the current FolderIdList.
-        return ႠႷ[m_ShellBrowser.FolderIdList].IsInitialized;
+        return m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].IsInitialized;
       }
       set {
-        ႠႷ[m_ShellBrowser.FolderIdList].IsInitialized = value;
+        m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].IsInitialized = value;
       }
     }
 
@@ -134,11 +133,11 @@ namespace RenneBex {
         // A negative value means the tag is not set yet. It is set once to the hash code and stays
         // stable afterwards, so work queued earlier and the termination in Dispose use the same
         // tag.
-        if (ak.Object < 0) {
-          ak.Object = GetHashCode();
+        if (m_InitializationData.Object < 0) {
+          m_InitializationData.Object = GetHashCode();
         }
 
-        return ak.Object;
+        return m_InitializationData.Object;
       }
     }
 
@@ -268,7 +267,7 @@ namespace RenneBex {
       try {
         return visible ? ShowColumn(p_ColID) : HideColumn(p_ColID);
       } finally {
-        _sortColumnsInvalid = true;
+        ႣႠ = true;
       }
     }
 
@@ -278,9 +277,9 @@ namespace RenneBex {
     protected internal void FinalizeColumnVisibilityChange() {
       // A sort column that is no longer visible is reset to invalid, so the folder's state never
       // names a removed column as its sort key.
-      SHCOLUMNID shcolumnid = ႠႷ[m_ShellBrowser.FolderIdList].SortColumnShellId;
+      SHCOLUMNID shcolumnid = m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].SortColumnShellId;
       if ((shcolumnid != SHCOLUMNID.ShellColumnInvalid) && (Columns[shcolumnid] == null)) {
-        ႠႷ[m_ShellBrowser.FolderIdList].SortColumnShellId = SHCOLUMNID.ShellColumnInvalid;
+        m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].SortColumnShellId = SHCOLUMNID.ShellColumnInvalid;
       }
 
       // Column widths are recalculated after the set of visible columns has settled.
@@ -298,7 +297,7 @@ namespace RenneBex {
       }
 
       object columnHeader = Columns.Show(pShellColumnId);
-      OnColumnsChanged();
+      SaveHeaderInfo();
       // The result is -1 when Show returns null.
       return columnHeader != null ? ((RenneBexColumnHeader) columnHeader).Index : -1;
     }
@@ -336,7 +335,7 @@ namespace RenneBex {
 
           // The text is stored at the local subitem index. asyncInfo travels with it and may be
           // non-null when the text is delivered later.
-          listBaseItem.AddColumnText(p_LocalIndex, text, asyncInfo);
+          listBaseItem.InternalInsertVariantColumnText(p_LocalIndex, text, asyncInfo);
         }
       }
     }
@@ -357,7 +356,7 @@ namespace RenneBex {
       }
 
       Columns.Remove(pShellColumnId);
-      OnColumnsChanged();
+      SaveHeaderInfo();
       return -1;
     }
 
@@ -368,7 +367,7 @@ namespace RenneBex {
     protected virtual void DisplayHeaderContextMenu(object sender) {
       // Child windows are enumerated before HeaderRectangle is read. The menu then opens only when
       // the mouse is inside the header and a HeaderMenuStrip is set.
-      ShellApi.NativeMethods.EnumChildWindows(Handle, new EnumWinCallBackDelegate(EnumChildWindowsCallback), IntPtr.Zero);
+      ShellApi.NativeMethods.EnumChildWindows(Handle, new EnumWinCallBackDelegate(FindHeaderControl), IntPtr.Zero);
       Rectangle headerRectangle = HeaderRectangle;
       if (!headerRectangle.Contains(Control.MousePosition)) {
         return;
@@ -480,8 +479,8 @@ namespace RenneBex {
       base.Dispose(disposing);
     }
 
-    protected void InvalidateSortColumns() {
-      _sortColumnsInvalid = true;
+    protected internal void InvalidateSortColumns() {
+      ႣႠ = true;
     }
 
     protected void CleanUpThumbnails() {
@@ -508,7 +507,7 @@ namespace RenneBex {
       // Every item is cast to ShellListBaseItem. An item of any other type throws
       // InvalidCastException.
       foreach (IShellItem listBaseItem in Items) {
-        ((ShellListBaseItem) listBaseItem).ResetState();
+        ((ShellListBaseItem) listBaseItem).InvalidateDetails();
       }
     }
   }

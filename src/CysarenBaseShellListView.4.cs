@@ -94,7 +94,7 @@ namespace RenneBex
 			this.ClearColumns();
 			// The flag must be cleared between clearing and rebuilding so InitColumns creates the
 			// columns again instead of treating the control as already set up.
-			m_IsInitialized = false;
+			Ⴗ = false;
 			this.InitColumns();
 			this.ResetItems();
 		}
@@ -206,9 +206,9 @@ namespace RenneBex
 			if (this.IsInitializing)
 				return;
 
-			if (ak.Ⴐ != null)
+			if (m_InitializationData.HeaderMenuStrip != null)
 			{
-				foreach (HeaderMenuItem item in ak.Ⴐ.Items)
+				foreach (HeaderMenuItem item in m_InitializationData.HeaderMenuStrip.Items)
 				{
 					// Only the first menu item with a matching id is updated.
 					if (p_ColID.Equals(item.ShColumnID))
@@ -224,7 +224,7 @@ namespace RenneBex
 		#region Private Methods
 		private void CreateHeaderContextMenu()
 		{
-			ak.Ⴐ = new ContextMenuStrip();
+			m_InitializationData.HeaderMenuStrip = new ContextMenuStrip();
 			ArrayList existingColumnNames = new ArrayList();
 
 			try
@@ -271,7 +271,7 @@ namespace RenneBex
 
 						columnMenuItem.CheckOnClick = true;
 						columnMenuItem.Click += new EventHandler(OnHeaderContextMenuClick);
-						ak.Ⴐ.Items.Add(columnMenuItem);
+						m_InitializationData.HeaderMenuStrip.Items.Add(columnMenuItem);
 						// Ownership passes to the menu here; clearing the local keeps the finally
 						// block from disposing an item that was added.
 						columnMenuItem = null;

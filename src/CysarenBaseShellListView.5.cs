@@ -42,7 +42,7 @@ namespace RenneBex
 							if (ViewState == ViewState.Thumbnails)
 								backIndent = (rtIcon.Width / 2) - (ThumbnailSize.Width / 2) + 5;
 							else
-								backIndent = (rtIcon.Width / 2) - (ႷႼ.ImageWidth / 2) + 5;
+								backIndent = (rtIcon.Width / 2) - (m_LargeImageListHelper.ImageWidth / 2) + 5;
 						}
 
 						rtIcon.Offset(backIndent, 0);
@@ -107,7 +107,7 @@ namespace RenneBex
 			// Layout is stored only for Details and Tile views, keyed by the current folder's id
 			// list.
 			if (ViewState != ViewState.Details && ViewState != ViewState.Tile) return;
-            var h = ႠႷ[this.ShellBrowser.FolderIdList];
+            var h = m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList];
             // VisibleColumns is rebuilt at the current column count and filled by display index.
             h.VisibleColumns = new SHCOLUMNID[Columns.Count];
             foreach (RenneBexColumnHeader cl in Columns) {
@@ -119,7 +119,7 @@ namespace RenneBex
                 if (header.IsCustomColumn()) continue;
                 h.ColumnWidths[header.ShellIndex] = header.Width;
             }
-            h.MaxLocalColumnIndex = InternalColumns.MaxLocalColumnIndex;
+            h.MaxLocalColumnIndex = InternalColumns.MaxShellIndex;
 		}
 
         public void EndInit() {
@@ -138,8 +138,8 @@ namespace RenneBex
 				FullRefresh();
 			}
             UpdateColumnBitmaps();
-			if (Initialized != null) {
-				Initialized.Invoke(this, new EventArgs());
+			if (ႠႨ != null) {
+				ႠႨ.Invoke(this, new EventArgs());
 			}
         }
 

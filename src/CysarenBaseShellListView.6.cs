@@ -72,7 +72,7 @@ namespace RenneBex
 				{
 					// The rename handler is attached only for the lifetime of this menu call and
 					// detached in the finally block, so repeated menu calls do not stack handlers.
-					m_ShellBrowser.RenameItemSelected += ႳႭ;
+					m_ShellBrowser.RenameItemSelected += RenameListViewItem;
 				}
 				try
 				{
@@ -104,7 +104,7 @@ namespace RenneBex
 				}
 				finally
 				{
-					m_ShellBrowser.RenameItemSelected -= ႳႭ;
+					m_ShellBrowser.RenameItemSelected -= RenameListViewItem;
 				}
 
 				PathCollection paths = null;
@@ -176,11 +176,11 @@ namespace RenneBex
 		{
 			add
 			{
-				ak.Ⴀ += value;
+				m_InitializationData.Ⴀ += value;
 			}
 			remove
 			{
-				ak.Ⴀ -= value;
+				m_InitializationData.Ⴀ -= value;
 			}
 		}
 
@@ -210,11 +210,11 @@ namespace RenneBex
 		{
 			add
 			{
-				ႠႳ += value;
+				m_BeforeSetShellColumnsEvent += value;
 			}
 			remove
 			{
-				ႠႳ -= value;
+				m_BeforeSetShellColumnsEvent -= value;
 			}
 		}
 
@@ -227,11 +227,11 @@ namespace RenneBex
 		{
 			add
 			{
-				ႠႥ += value;
+				m_BeforeShellDrop += value;
 			}
 			remove
 			{
-				ႠႥ -= value;
+				m_BeforeShellDrop -= value;
 			}
 		}
 		#endregion Initialization
@@ -244,12 +244,12 @@ namespace RenneBex
 		{
 			add
 			{
-				ႠႼ += value;
+				m_ShowOptionChanged += value;
 			}
 
 			remove
 			{
-				ႠႼ -= value;
+				m_ShowOptionChanged -= value;
 			}
 		}
 		/// <summary>
@@ -261,12 +261,12 @@ namespace RenneBex
 		{
 			add
 			{
-				ႨႭ += value;
+				m_CheckStateChanged += value;
 			}
 
 			remove
 			{
-				ႨႭ -= value;
+				m_CheckStateChanged -= value;
 			}
 		}
 
@@ -333,16 +333,16 @@ namespace RenneBex
 			LargeImageList = null;
 			if (this.ViewState == ViewState.Thumbnails)
 			{
-				LargeImageList = Ⴐ;
+				LargeImageList = thumbNailImageList;
 			}
-			else if (Ⴍ == ViewState.LargeIcons || this.ViewState == ViewState.ExtraLargeIcons || this.ViewState == ViewState.Tile || this.ViewState == ViewState.LargerIcons)
+			else if (m_viewState == ViewState.LargeIcons || this.ViewState == ViewState.ExtraLargeIcons || this.ViewState == ViewState.Tile || this.ViewState == ViewState.LargerIcons)
 			{
-				ႷႼ.Size = SystemImageListHelper.SizeForViewState(Ⴍ);
-				ႷႼ.SetSystemImageList(this);
+				m_LargeImageListHelper.Size = SystemImageListHelper.SizeForViewState(m_viewState);
+				m_LargeImageListHelper.SetSystemImageList(this);
 			}
 			else
 			{
-				ႷႥ.SetSystemImageList(this);
+				m_SmallImageListHelper.SetSystemImageList(this);
 			}
 			// Registration with the connector happens only once initialization is complete;
 			// m_Initialized is set afterwards on every handle creation.

@@ -1,5 +1,4 @@
 using RenneBex;
-using RenneBex.Com.Interfaces;
 using System;
 using System.Collections;
 using System.Collections.Specialized;
@@ -11,8 +10,6 @@ using System.Linq;
 using System.Windows.Forms;
 using RenneBex.Com;
 using RenneBex.IO;
-using RenneBex.Shell32;
-using RenneBex.Com.Constants;
 
 namespace RenneBex
 {
@@ -98,7 +95,7 @@ namespace RenneBex
 
         internal virtual void HandleItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
         {
-            SetSelectedFiles();
+            ResetSelectedFiles();
         }
 
         #endregion
@@ -139,24 +136,24 @@ namespace RenneBex
             m_DroppedDataObject = drgevent.Data as System.Runtime.InteropServices.ComTypes.IDataObject;
             // The drop target helper is created once and reused; it is set back to null when
             // DragEnter fails or throws, so later drag events skip it.
-            if (ႷႠ == null)
+            if (m_DropTargetHelper == null)
             {
                 object v_IDropTargetHelper = null;
                 v_IDropTargetHelper = Activator.CreateInstance(Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true));
                 if (v_IDropTargetHelper != null)
-                    ႷႠ = v_IDropTargetHelper as RenneBex.Com.IDropTargetHelper;
+                    m_DropTargetHelper = v_IDropTargetHelper as RenneBex.Com.IDropTargetHelper;
             }
             Point v_Point = new Point(drgevent.X, drgevent.Y);
-            if (ႷႠ != null)
+            if (m_DropTargetHelper != null)
             {
                 try
                 {
-                    if (ShellApi.Failed(ႷႠ.DragEnter(this.Handle, m_DroppedDataObject, ref v_Point, drgevent.AllowedEffect)))
-                        ႷႠ = null;
+                    if (ShellApi.Failed(m_DropTargetHelper.DragEnter(this.Handle, m_DroppedDataObject, ref v_Point, drgevent.AllowedEffect)))
+                        m_DropTargetHelper = null;
                 }
                 catch (ArgumentException)
                 {
-                    ႷႠ = null;
+                    m_DropTargetHelper = null;
                 }
             }
         }
@@ -175,12 +172,12 @@ namespace RenneBex
                 base.OnDragOver(e);
                 return;
             }
-            if (ႷႠ != null)
+            if (m_DropTargetHelper != null)
             {
                 // DragEventArgs carries screen coordinates, so they are turned into client
                 // coordinates before they reach the helper.
                 Point v_Point = PointToClient(new Point(e.X, e.Y));
-                this.ႷႠ.DragOver(ref v_Point, e.Effect);
+                this.m_DropTargetHelper.DragOver(ref v_Point, e.Effect);
             }
             base.OnDragOver(e);
         }
@@ -199,11 +196,11 @@ namespace RenneBex
                 base.OnDragLeave(e);
                 return;
             }
-            if (ႷႠ != null)
+            if (m_DropTargetHelper != null)
             {
-                this.ႷႠ.DragLeave();
+                this.m_DropTargetHelper.DragLeave();
                 // The helper is released on leave, so the next DragEnter creates a fresh one.
-                ႷႠ = null;
+                m_DropTargetHelper = null;
             }
             DropItem = null;
             m_DroppedDataObject = null;
@@ -242,9 +239,9 @@ namespace RenneBex
 
         protected void OnCreateColumns()
         {
-            if (ak.Ⴀ == null)
+            if (m_InitializationData.Ⴀ == null)
                 return;
-            ak.Ⴀ(this, new EventArgs());
+            m_InitializationData.Ⴀ(this, new EventArgs());
             // The shell name column is always kept at index 0, added after the handler has had its
             // chance to build the columns.
             if (Columns[SHCOLUMNID.ShellColumnName] == null)
@@ -253,14 +250,14 @@ namespace RenneBex
 
         protected void OnBeforeShellDrop(BeforeShellDropEventArgs p_EventArgs)
         {
-            if (this.ႠႥ != null)
-                this.ႠႥ(this, p_EventArgs);
+            if (this.m_BeforeShellDrop != null)
+                this.m_BeforeShellDrop(this, p_EventArgs);
         }
 
         protected void OnShowOptionChanged()
         {
-            if (ႠႼ != null)
-                ႠႼ(this, new EventArgs());
+            if (m_ShowOptionChanged != null)
+                m_ShowOptionChanged(this, new EventArgs());
         }
 
         protected void OnOperation(ShellOperation p_Operation, StringCollection p_Paths, string p_Destination)
@@ -277,8 +274,8 @@ namespace RenneBex
             // Operations with no paths raise no event and refresh nothing.
             if ((p_Paths == null) || (p_Paths.Count == 0))
                 return;
-            if (this.Operation != null)
-                this.Operation(this, new OperationEventArgs(this, p_Operation, p_Paths, p_Destination));
+            if (this.ႠႤ != null)
+                this.ႠႤ(this, new OperationEventArgs(this, p_Operation, p_Paths, p_Destination));
             // Only operations that change folder contents make linked controls refresh; a plain
             // copy does not, for example.
             if ((((int)((ShellOperation.Delete | ShellOperation.Cut | ShellOperation.Paste | ShellOperation.Rename) & p_Operation))) > 0)
@@ -316,17 +313,17 @@ namespace RenneBex
 
         protected internal void OnCheckStateChanged(ShellListBaseItem item, CheckState oldCheckState)
         {
-            if (this.ႨႭ != null)
+            if (this.m_CheckStateChanged != null)
             {
                 ItemCheckStateChangedEventArgs<ShellListBaseItem> v_ItemCheckStateChangedEventArgs = new CheckStateChangedEventArgs(item, oldCheckState);
-                this.ႨႭ(this, v_ItemCheckStateChangedEventArgs as CheckStateChangedEventArgs);
+                this.m_CheckStateChanged(this, v_ItemCheckStateChangedEventArgs as CheckStateChangedEventArgs);
             }
         }
 
         protected internal void OnBeforeShellColumnChanged(BeforeShellColumnChangedCancelArgs eventArgs)
         {
-            if(BeforeShellColumnChanged != null)
-                BeforeShellColumnChanged(this, eventArgs);            
+            if(m_BeforeSetShellColumnsEvent != null)
+                m_BeforeSetShellColumnsEvent(this, eventArgs);            
         }
 
         protected override void OnColumnWidthChanged(ColumnWidthChangedEventArgs e)
@@ -345,7 +342,7 @@ namespace RenneBex
             // The width is remembered per folder, keyed by the folder's ID list and by the
             // column's shell index rather than its position in the view; custom columns are not
             // stored.
-            ႠႷ[ShellBrowser.FolderIdList].ColumnWidths[((RenneBexColumnHeader)(object)v_ColumnHeader).ShellIndex] = ((RenneBexColumnHeader)(object)v_ColumnHeader).Width;
+            m_SpecialFolderViewCache[ShellBrowser.FolderIdList].ColumnWidths[((RenneBexColumnHeader)(object)v_ColumnHeader).ShellIndex] = ((RenneBexColumnHeader)(object)v_ColumnHeader).Width;
         }
 
         public static readonly int CysarenHiddenColumnWidth = -3;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Security.Permissions;
-using RenneBex.Interop;
 
 namespace RenneBex
 {

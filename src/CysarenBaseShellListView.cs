@@ -52,6 +52,24 @@ namespace RenneBex
         internal EventHandler _dragDataObjectChanged = null;
         internal bool _dragScrolling = false;
         internal bool _forceReload = false;
+        private ShellControlConnector m_ShellControlConnector;
+        private bool m_ShowFolders;
+        private bool m_ShowInfoTips;
+        private bool m_UseSlowInfoTip;
+        private bool m_ShowThumbnailBorder;
+        private Color m_ThumbnailBackColor;
+        private ImageList _thumbNailImageList;
+        private EventHandler ႠႨ;
+        private EventHandler<OperationEventArgs> ႠႤ;
+        // ႣႠ: the cached sort column indexes are stale; Ⴈ: a refresh is running; Ⴗ: columns were built.
+        private bool ႣႠ;
+        private bool ႣႤ = true;
+        private bool ႣႰ;
+        private bool ႣႳ = true;
+        private bool ႷႭ = true;
+        private bool ႷႷ;
+        internal bool Ⴈ;
+        internal bool Ⴗ;
 
 
         #region m_InitializationData
@@ -136,7 +154,7 @@ namespace RenneBex
             m_SortColumnShellIndex   = -1;
             m_SortColumnIndex        = -1;
 
-            this.m_ShowItemToolTips = true;
+            this.ShowItemToolTips = true;
             this.m_ShellBrowser = new ShellBrowser();
             m_ShellChangeNotifier = new ShellChangeNotifier();
             this.m_ShowFolders = true;
@@ -271,7 +289,7 @@ namespace RenneBex
                     // Set large and small image lists:
                     if (m_viewState == ViewState.Thumbnails)
                     {
-                        this.LargeImageList = m_ThumbnailImageList;
+                        this.LargeImageList = thumbNailImageList;
                     }
                     else if (m_viewState == ViewState.LargeIcons || m_viewState == ViewState.ExtraLargeIcons
                         || m_viewState == ViewState.LargerIcons || m_viewState == ViewState.Tile)
@@ -716,7 +734,7 @@ namespace RenneBex
                 // The default header menu is built lazily on the first read. After a null is
                 // assigned, the next read builds a new default menu.
                 if (m_InitializationData.HeaderMenuStrip == null)
-                    InitializeHeaderMenu();
+                    CreateHeaderContextMenu();
                 return m_InitializationData.HeaderMenuStrip;
             }
             set

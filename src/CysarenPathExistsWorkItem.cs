@@ -4,6 +4,19 @@ namespace RenneBex
 {
 	internal class CysarenPathExistsWorkItem : BasicWorkItem
 	{
+		/// <summary>
+		/// Values an ItemIdList caches about its item; null means not yet known.
+		/// </summary>
+		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+		internal struct ItemInfo
+		{
+			internal bool? IsFolder;
+
+			internal ShellFolder? pSpecialFolder;
+
+			internal IShellItem2Native WP_OBJECTNAME;
+		}
+
 		ShellListBaseItem m_Item;
 		CysarenBaseShellListView m_ListView;
 
@@ -33,7 +46,7 @@ namespace RenneBex
 				// Runs even when the existence check throws.
 				if (m_Item is FileListItem)
 				{
-					(m_Item as FileListItem).CysarenIsFolder = false;
+					(m_Item as FileListItem).ExistenceCheckPending = false;
 				}
 			}
 		}

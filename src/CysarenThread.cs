@@ -148,15 +148,15 @@ namespace RenneBex
 						WorkItem = null;
 						this._busyStart = -1;
 						this._idleStart = Environment.TickCount;
-						_threadPool.ReleaseThreadResource(this);
+						_threadPool.ReleaseThread(this);
 					}
 					finally
 					{
 						// The active count drops even when HandleWorkItem throws, and the last
 						// thread to finish raises the all-released notice.
-						if (Interlocked.Decrement(ref _threadPool.m_ActiveThreadCount) == 0)
+						if (Interlocked.Decrement(ref _threadPool.m_WorkItemsCount) == 0)
 						{
-							_threadPool.OnAllThreadsReleased();
+							_threadPool.RedoStartProcessing();
 						}
 					}
 				}

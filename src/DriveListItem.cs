@@ -143,7 +143,7 @@ public class DriveListItem : CustomFileListItem
 		{
 			return;
 		}
-		FixItemColums(driveList);
+		EnsureSubItems(driveList);
 		if (listView.CheckBoxes)
 		{
 			// Posted to the list view's thread with BeginInvoke because this can run from a
@@ -157,7 +157,7 @@ public class DriveListItem : CustomFileListItem
 		ColumnInfoAvailable = true;
 	}
 
-	internal override void FixItemColums(CysarenBaseShellListView listView)
+	internal override void EnsureSubItems(CysarenBaseShellListView listView)
 	{
 		// Pads with empty sub-items so the indexed writes below stay in range.
 		while (SubItems.Count < listView.NumShellColumns)
@@ -166,14 +166,14 @@ public class DriveListItem : CustomFileListItem
 		}
 	}
 
-	internal override void FinalizeIconThreadProcedure()
+	internal override void RefreshDetails()
 	{
 		CompleteDetails(base.ListView as CysarenBaseShellListView);
 	}
 
-	internal override void DoBackgroundProcess(int options)
+	internal override void RefreshDetails(int options)
 	{
-		FinalizeIconThreadProcedure();
+		RefreshDetails();
 	}
 
 	private void RefreshCheckStateCallback()

@@ -1038,7 +1038,7 @@ namespace RenneBex
     internal Com.IShellView RetrieveIShellViewComObject()
     {
       if( mShellListData.mShellList != null )
-        return mShellListData.mShellList.IShellView;
+        return mShellListData.mShellList.ShellView;
 
       if( mIShellView != null )
       {
@@ -1098,6 +1098,27 @@ namespace RenneBex
       return true;
     }
 
+    /// <summary>
+    /// Shows the folder of mShellBrowser in the native browser, or before Vista in the system list.
+    /// </summary>
+    private void NavigateToFolder()
+    {
+      if( mShellListData.mShellList != null )
+        mShellListData.mShellList.FolderIdList = mShellBrowser.FolderIdList;
+      else if( mShellListData.mIExplorerBrowser != null )
+        mShellListData.mIExplorerBrowser.BrowseToIDList( mShellBrowser.FolderIdList.IdList , 0 /* SBSP_ABSOLUTE */ );
+    }
+
+    /// <summary>
+    /// Applies the selection flags to the item at the given index of the current view.
+    /// </summary>
+    private void UpdateSelection( int index , Com.SVSI flags )
+    {
+      Com.IFolderView folderView = RetrieveIFolderViewComObject();
+      if( folderView != null )
+        folderView.SelectItem( index , (uint)flags );
+    }
+
     internal void UpdateContentFilter()
     {
       if( mShellListData.mContentFilter != null )
@@ -1134,7 +1155,7 @@ namespace RenneBex
       if( mShellListData.mIExplorerBrowser != null
       && ShellApi.Succeeded( pView.Items(
           (UInt32)nFlags ,
-          ShellApi.IID_ShellItemArray ,
+          ShellApi.IID_IShellItemArray ,
           out shellItemArrayObj ) ) )
       {
         IShellItemArray IShellArray = shellItemArrayObj as IShellItemArray;
@@ -1168,7 +1189,7 @@ namespace RenneBex
       if( success == false && mShellListData.mShellList != null )
       {
         System.Runtime.InteropServices.ComTypes.IDataObject dataObject =
-          mShellListData.mShellList.GetDataObject( nFlags );
+          mShellListData.mShellList.GetSelectedDataObject( nFlags );
 
         if( dataObject != null )
         {

@@ -64,7 +64,7 @@ namespace RenneBex
                     {
                         // The delimiter is appended so the folder is searched as a directory; all
                         // subfolders are included.
-                        files = PathCollection.GetFiles(PathCollection.IncludeTrailingPathDelimiter(path), "*", SearchOption.AllDirectories);
+                        files = PathCollection.SafeGetFileSystemEntries(PathCollection.IncludeTrailingPathDelimiter(path), "*", SearchOption.AllDirectories);
                     }
                     catch (UnauthorizedAccessException)
                     {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Windows.Forms;
-using ShellApi;
 
 namespace RenneBex
 {
@@ -21,15 +20,15 @@ namespace RenneBex
 			if( ColumnInfoAvailable ) {
 				return;
 			}
-			RefreshDetailsInternal( -1 );
+			RefreshDetails( -1 );
 		}
 
-		internal override void RefreshDetailsInternal()
+		internal override void RefreshDetails()
 		{
-			RefreshDetailsInternal( -1 );
+			RefreshDetails( -1 );
 		}
 
-	    internal override void RefreshDetailsInternal(int customIndex)
+	    internal override void RefreshDetails(int customIndex)
 	    {
 		    FileList _FileList = ListView as FileList;
 		    if( _FileList == null ) {
@@ -139,9 +138,19 @@ namespace RenneBex
 			}
 			if( _FileList.Columns[ SHCOLUMNID.ShellColumnElementType ] != null ) {
 				SubItems[ _FileList.Columns[ SHCOLUMNID.ShellColumnElementType ].Index ].Text =
-					SystemImageListHelper.GetFileType( RenneBex.IO.Path.GetExtension( Path ), base.m_Recursive );
+					SystemImageListHelper.GetFileType( RenneBex.IO.Path.GetExtension( Path ), IsFolder );
 			}
 			ColumnInfoAvailable = true;
+		}
+
+		/// <summary>
+		/// Re-applies the ghosted and overlay state to the list item after its details were read.
+		/// Both only change the native item state, so no repaint is forced.
+		/// </summary>
+		internal void RefreshItem()
+		{
+			RefreshGhostedState();
+			RefreshOverlayImageIndex();
 		}
 		#endregion Main methods
 
@@ -202,11 +211,11 @@ namespace RenneBex
 				Path = AbsoluteItemIdList.Path;
 				using( ShellBrowser shellBrowser = new ShellBrowser( AbsoluteItemIdList ) ) {
 					FileList _FileList = listView as FileList;
-					SystemImageListHelper helper = _FileList.SystemImageListHelper;
+					SystemImageListHelper helper = _FileList.m_LargeImageListHelper;
 					//
 					int iconNumber = shellBrowser.IconNumber;
 					if( _FileList.ViewState == ViewState.Thumbnails ) {
-						ImageList thumbnailImageList = _FileList.ThumbnailImageList;
+						ImageList thumbnailImageList = _FileList.thumbNailImageList;
 						using( Bitmap image = helper.GetIconAsBitmap( iconNumber, thumbnailImageList.ImageSize,
 							_FileList.ThumbnailBorderColor, _FileList.ViewState == ViewState.ExtraLargeIcons ) ) {
 							InvokeSetThumbnailImage( thumbnailImageList, image, shellBrowser );
@@ -255,7 +264,7 @@ namespace RenneBex
 			}
 			//
 			var view = ListView as CysarenBaseShellListView;
-			WorkerThreadPool.Instance.QueueUserWorkItem(ItemsWorker, null, view.DetailsIndice);
+			WorkerThreadPool.Instance.QueueUserWorkItem(ItemsWorker, null, view.WorkerTag);
 		}
 
 		private void ItemsWorker( object obj )
@@ -282,6 +291,13 @@ namespace RenneBex
 		}
 
 		#endregion FileListItem(string p_Caption)
+
+		/// <summary>
+		/// Creates an item with an empty caption, as the FileList does for each path it adds.
+		/// </summary>
+		public FileListItem() : this( String.Empty )
+		{
+		}
 
 		#region Properties
 		
@@ -316,7 +332,7 @@ namespace RenneBex
             {
                 if( m_FileSize < 0 ) {
 					// Recursive items report a size of 0 rather than reading the file.
-					m_FileSize = m_Recursive ? 0 : RenneBex.IO.File.GetSize(Path);
+					m_FileSize = IsFolder ? 0 : RenneBex.IO.File.GetSize(Path);
 				}
 				return m_FileSize;
 			}

@@ -7,8 +7,9 @@ using RenneBex.IO;
 using Directory = RenneBex.IO.Directory;
 using File = RenneBex.IO.File;
 using Path = RenneBex.IO.Path;
+using FileAttributes = System.IO.FileAttributes;
 
-using ShellApi;
+using static RenneBex.ShellApi;
 
 namespace RenneBex
 {
@@ -51,7 +52,7 @@ namespace RenneBex
             // nothing when no new matches exist.
             if (foundPathsList.Count == 0)	return;											//do nothing if no paths were found
 
-            fileList.AddMatches(foundPathsList.ToArray());
+            fileList.UpdateFromDequeue(foundPathsList.ToArray());
         }
 
         ///<summary>Clears the queue of all Items that are awaiting to be searched.</summary>
@@ -288,7 +289,7 @@ namespace RenneBex
                                     // The matcher reads the raw find data through the options
                                     // object, so it must be set before FilterMatches is called for
                                     // this entry.
-                                    m_SearchOptions.CurrentFindData = FFile;
+                                    m_SearchOptions.CurrentItem = FFile;
 
                                     if (m_SearchOptions.FilterMatches(CurrentFile))
                                         Succeeds = m_FileMatcher.FileMatches(m_SearchOptions, CurrentFullPath);
@@ -408,6 +409,16 @@ namespace RenneBex
         public bool ShowErrors {
             get { return m_ShowErrors; }
             set { m_ShowErrors = value; }
+        }
+
+        /// <summary>
+        /// The directory estimation depths passed by FileList.Search: none, or the deepest level
+        /// that is still estimated.
+        /// </summary>
+        internal static class EstimationOption
+        {
+            internal const byte ReturnImmediately = 0;
+            internal const byte PerformExactEstimation = 3;
         }
 
         internal struct FoundItem

@@ -134,6 +134,17 @@ namespace RenneBex
             }
         }
 
+        /// <summary>
+        /// Tile view shows item details only when there are columns besides the name.
+        /// </summary>
+        internal bool ShowTileDetails
+        {
+            get
+            {
+                return Columns.Count > 1;
+            }
+        }
+
         #endregion
 
         #region Member variables
@@ -148,6 +159,9 @@ namespace RenneBex
         private EventHandler<SearchCompletedEventArgs> m_SearchCompleted;
         private EventHandler<SearchProgressChangedEventArgs> m_SearchProgressChanged;
         private EventHandler<FileMatchEventArgs> m_FileMatches;
+        private bool m_InColumnsInitializing;
+        private bool m_InEditingMode;
+        private int m_MaxFolderSearchNotificationSize = 10000;
 
         #endregion
 
@@ -210,7 +224,7 @@ namespace RenneBex
                NotificationEvents.FolderCreate | NotificationEvents.FolderDelete | NotificationEvents.FolderRename | NotificationEvents.FolderUpdate;
 
             this.AutomaticRefresh = true;
-            this.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(OnItemSelectionChanged);
+            this.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(HandleItemSelectionChanged);
             // m_Initialized is set last, after all handlers and the notifier are configured.
             this.m_Initialized = true;
         }
@@ -219,9 +233,9 @@ namespace RenneBex
         /// </summary>
         /// <param name="sender">The source object</param>
         /// <param name="args">The event data.</param>
-        internal override void OnItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs args)
+        internal override void HandleItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs args)
         {
-            base.OnItemSelectionChanged(sender, args);
+            base.HandleItemSelectionChanged(sender, args);
             // Without a connector there is no one to notify about the selection.
             if( ShellControlConnector == null ) return;
             if (this.SelectedItems.Count == 0 )
@@ -300,7 +314,7 @@ namespace RenneBex
             // on top in both ascending and descending order.
             if( SortColumnShellID.Equals( SHCOLUMNID.ShellColumnParentFolder ) )
             {
-                l_RetVal = l_Modifier * String.Compare( l_ItemX.ParentFolder, l_ItemY.ParentFolder, System.StringComparison.OrdinalIgnoreCase );
+                l_RetVal = l_Modifier * String.Compare( l_ItemX.ParentPath, l_ItemY.ParentPath, System.StringComparison.OrdinalIgnoreCase );
                 if( l_RetVal != 0 )
                     return l_RetVal;
 
@@ -380,8 +394,8 @@ namespace RenneBex
                 // CustomCompare is still called with the items as they are.
                 if( !l_ItemX.AbsoluteItemIdList.IsInvalid && !l_ItemY.AbsoluteItemIdList.IsInvalid )
                 {
-                    l_ItemX.PrepareSort();
-                    l_ItemY.PrepareSort();
+                    l_ItemX.RefreshDetailsIfRequired();
+                    l_ItemY.RefreshDetailsIfRequired();
                 }
                 return CustomCompare(l_ItemX, l_ItemY, l_Modifier);
                 #endregion
@@ -597,12 +611,12 @@ namespace RenneBex
                     {
                         // PathCheckPending keeps an item from being queued a second time while an
                         // earlier existence check for it is still outstanding.
-                        if( l_Item.PathCheckPending ) continue;
+                        if( l_Item.ExistenceCheckPending ) continue;
                         // Only items at or below the updated folder are rechecked; the check
                         // itself runs on the shared worker pool rather than on the UI thread.
                         if(!PathCollection.IsSubPathOf( args.Path1, l_Item.FullPath ) ) continue;
-                        l_Item.PathCheckPending = true;
-                        WorkerThreadPool.Instance.AddWorkItem( new CysarenPathExistsWorkItem( l_Item, this, m_AboutToRefillItemList) );
+                        l_Item.ExistenceCheckPending = true;
+                        WorkerThreadPool.Instance.AddWorkItem( new CysarenPathExistsWorkItem( l_Item, this, WorkerTag) );
                     }
                     break;
                 default:
@@ -706,9 +720,9 @@ namespace RenneBex
                 // When find data is available, attributes and times are read from it without
                 // touching the file system; otherwise the three times are read from the file on
                 // disk.
-                if (p_SearchOptions.m_FindData.HasValue)
+                if (p_SearchOptions.CurrentItem.HasValue)
                 {
-                    WIN32_FIND_DATA l_Data = p_SearchOptions.m_FindData.Value;
+                    WIN32_FIND_DATA l_Data = p_SearchOptions.CurrentItem.Value;
                     bool l_IsFolder = (l_Data.dwFileAttributes & FileAttributes.Directory) > 0;
                     bool l_IsHidden = (l_Data.dwFileAttributes & FileAttributes.Hidden) > 0;
 
@@ -870,7 +884,7 @@ namespace RenneBex
                 // The first fill creates the default columns; later fills rebuild the columns from
                 // those stored for the current folder, so user changes to the visible columns and
                 // their widths are kept.
-                if (!m_FillListComplete)
+                if (!Ⴗ)
                 {
                     // Create the default columns.
                     int l_Width;
@@ -895,7 +909,7 @@ namespace RenneBex
                 {
                     // Create the columns in order
                     ClearColumns(); // Make the columns collection an empty list
-                    SHCOLUMNID[] l_Columns = m_ColumnInfoStore[this.ShellBrowser.FolderIdList].VisibleColumns;
+                    SHCOLUMNID[] l_Columns = m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].VisibleColumns;
 
                     for (int l_Index = 0; l_Index < l_Columns.Length; l_Index++)
                     {
@@ -906,7 +920,7 @@ namespace RenneBex
                         if (!l_ShellColumnID.IsCustomId())
                         {
                             ColumnHeader l_ColumnHeader = InternalColumns.AddHeader(l_ShellColumnID);
-                            (l_ColumnHeader as RenneBexColumnHeader).Width = m_ColumnInfoStore[this.ShellBrowser.FolderIdList].ColumnWidths[(l_ColumnHeader as RenneBexColumnHeader).ShellIndex];
+                            (l_ColumnHeader as RenneBexColumnHeader).Width = m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].ColumnWidths[(l_ColumnHeader as RenneBexColumnHeader).ShellIndex];
                             if ((l_ColumnHeader as RenneBexColumnHeader).ShellColumnId == SHCOLUMNID.ShellColumnParentFolder)
                                 (l_ColumnHeader as RenneBexColumnHeader).FixedPosition = true;
                         }
@@ -918,12 +932,22 @@ namespace RenneBex
                 // These steps run in finally, so even after a failure the control leaves update
                 // mode and the initializing flag is cleared; m_FillListComplete is only set when
                 // at least one column exists.
-                m_FillListComplete = Columns.Count > 0;
+                Ⴗ = Columns.Count > 0;
                 DoAutoSizeColumn();
                 EndUpdate();
                 m_InColumnsInitializing = false;
             }
             OnCreateColumns();
+        }
+
+        /// <summary>
+        /// Captions the parent folder column when the shell does not supply it for the current folder.
+        /// </summary>
+        private void CreateCustomColumns()
+        {
+            RenneBexColumnHeader l_Column = InternalColumns[SHCOLUMNID.ShellColumnParentFolder];
+            if (l_Column != null && l_Column.IsCustomColumn())
+                l_Column.Text = m_ShellBrowser.GetColumnText(SHCOLUMNID.ShellColumnParentFolder, true);
         }
 
         /// <summary>
@@ -973,7 +997,7 @@ namespace RenneBex
                         l_ShellBrowser.AbsoluteItemIdList = (Items[i] as ShellListBaseItem).AbsoluteItemIdList;
                         string l_Valu = string.Empty;
                         l_Valu = (l_ShellBrowser as ShellBrowser).GetColumnText(p_ColID, false);
-                        (Items[i] as ShellListBaseItem).SetSubItemText(p_LocalIndex, l_Valu);
+                        (Items[i] as ShellListBaseItem).InternalInsertTextColumn(p_LocalIndex, l_Valu);
                     }
                 }
             }

@@ -92,5 +92,24 @@ namespace RenneBex
 		{
 			OnCompleted(new GUIWorkItemCompletedEventArgs(state));
 		}
+
+		/// <summary>
+		/// Per-control state of a CysarenBaseShellListView. Object is the worker tag (-1 until set),
+		/// ib the current drop item, Ⴀ the CreatedColumns handlers, Ⴅ the auto-size column and Ⴍ
+		/// the sort column id.
+		/// </summary>
+		internal class ListViewSettings
+		{
+			internal int FocusedItemIndex;
+			internal int HotItemIndex;
+			internal bool ForceWindowsXpStyle;
+			internal System.Windows.Forms.ContextMenuStrip HeaderMenuStrip;
+			internal System.Drawing.Size ThumbnailSize;
+			internal int Object = -1;
+			internal ShellListBaseItem ib;
+			internal EventHandler Ⴀ;
+			internal int Ⴅ;
+			internal SHCOLUMNID Ⴍ;
+		}
 	}
 }

@@ -147,7 +147,7 @@ namespace RenneBex
 
         internal WorkerThreadPool ThreadPool
         {
-            get { return HostControl.m_ThreadPool; }
+            get { return HostControl.ProgressWorkerThreadPool; }
         }
 
         #endregion
@@ -182,7 +182,7 @@ namespace RenneBex
 
             // These handlers are created in a separate local server process (CLSCTX_LOCAL_SERVER =
             // 4) instead of through Activator.CreateInstance.
-            if (PreviewHandlerGuid.Equals(ShellFilePreview.PreviewPdfId) || IsOutlookHandler(PreviewHandlerGuid))
+            if (PreviewHandlerGuid.Equals(ShellFilePreview.PdfPreviewHandler) || IsOutlookHandler(PreviewHandlerGuid))
             {
                 object comObjPh;
                 int result = ShellApi.NativeMethods.CoCreateInstance(PreviewHandlerGuid, IntPtr.Zero, 4 /* CLSCTX.CLSCTX_LOCAL_SERVER*/,
@@ -392,7 +392,7 @@ namespace RenneBex
 
             // Initialization runs on the pool thread; the Completed event reports the result
             // through OnLoadedPreview.
-            GUIWaitCallbackWorkItem workItem = new GUIWaitCallbackWorkItem(HandleStateInLoadCommon, loadArgs, p_Parent.WorkItemsGroup);
+            GUIWaitCallbackWorkItem workItem = new GUIWaitCallbackWorkItem(HandleStateInLoadCommon, loadArgs, p_Parent.ThreadSynchronizationContext);
             
             workItem.Completed += new EventHandler<GUIWorkItemCompletedEventArgs>(HandleLoadWorkItem_Completed);
             ThreadPool.AddWorkItem(workItem);
@@ -466,7 +466,7 @@ namespace RenneBex
                 // follow in queued work.
                 if (m_Panel != null)
                     HostControl.Controls.Remove(m_Panel);
-                ThreadPool.QueueGUIWorkItem(OnUnload, null, HandleLoadWorkItem_OnUnloadCompleted, HostControl.WorkItemsGroup);
+                ThreadPool.QueueGUIWorkItem(OnUnload, null, HandleLoadWorkItem_OnUnloadCompleted, HostControl.ThreadSynchronizationContext);
             }
         }
 

@@ -97,7 +97,7 @@ namespace RenneBex
 
    void ThumbnailImage_Click(object sender, EventArgs e)
   {
-   HostControl.OnPreviewClick(e);
+   HostControl.RaiseClick(e);
   }
 
 
@@ -112,7 +112,7 @@ namespace RenneBex
       // An empty verb asks the shell for the item's default command.
       iZFolder.InvokeContextMenuCommand(string.Empty);
      }
-     HostControl.OnPreviewDoubleClick(e);
+     HostControl.RaiseDoubleClick(e);
     }
    }
   }

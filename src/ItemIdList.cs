@@ -38,7 +38,7 @@ namespace RenneBex
         internal ItemIdList(IntPtr idList, IShellItemNative aShellItem)
             : this(idList)
         {
-            this.pShellItem = aShellItem;
+            this.NativeShellItem = aShellItem;
         }
 
         public ItemIdList(Environment.SpecialFolder aSpecialFolder)
@@ -53,6 +53,31 @@ namespace RenneBex
         {
             // NOTE: This constructor creates an ItemIdList for a path
             this.Path = aPath;
+        }
+
+        /// <summary>
+        /// Throws ArgumentException when the special folder is not available on this system.
+        /// </summary>
+        public ItemIdList(ShellFolder aSpecialFolder)
+            : base(IntPtr.Zero)
+        {
+            var aSource = GetForSpecialFolder(aSpecialFolder);
+            if (aSource == null || aSource.IsInvalid)
+                throw new ArgumentException("The special folder " + aSpecialFolder + " is not available.", "aSpecialFolder");
+            this.IdList = CopyItemIdList(aSource.IdList);
+            this.pPathExistsWorkItem.pSpecialFolder = aSource.pPathExistsWorkItem.pSpecialFolder;
+        }
+
+        /// <summary>
+        /// Copies the list; a null or empty source gives an empty ItemIdList.
+        /// </summary>
+        public ItemIdList(ItemIdList aItemIdList)
+            : base(IntPtr.Zero)
+        {
+            if (aItemIdList == null || aItemIdList.IsInvalid)
+                return;
+            this.IdList = CopyItemIdList(aItemIdList.IdList);
+            this.pPathExistsWorkItem.pSpecialFolder = aItemIdList.pPathExistsWorkItem.pSpecialFolder;
         }
 
         internal ItemIdList(IShellItemNative aShellItem)
@@ -149,8 +174,8 @@ namespace RenneBex
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (pShellItem != null)
-                Marshal.ReleaseComObject(pShellItem);
+            if (NativeShellItem != null)
+                Marshal.ReleaseComObject(NativeShellItem);
             if (this.pPathExistsWorkItem.WP_OBJECTNAME != null)
             {
                 Marshal.ReleaseComObject(this.pPathExistsWorkItem.WP_OBJECTNAME);
@@ -168,8 +193,8 @@ namespace RenneBex
                 return true;
             lock (__Object)
             {
-                Marshal.FreeCoTaskMem(handle);
-                handle = IntPtr.Zero;
+                Marshal.FreeCoTaskMem(Handle);
+                Handle = IntPtr.Zero;
             }
             return true;
         }
@@ -179,7 +204,7 @@ namespace RenneBex
         {
             get
             {
-                return this.handle == IntPtr.Zero;
+                return this.Handle == IntPtr.Zero;
             }
         }
 
@@ -187,7 +212,7 @@ namespace RenneBex
         {
             get
             {
-                return this.handle;
+                return this.Handle;
             }
             private set
             {
@@ -195,7 +220,7 @@ namespace RenneBex
                 // value that was derived from it (special folder, names, parent path, folder flag)
                 // is cleared so none of them outlive the list they came from.
                 this.ReleaseHandle();
-                this.handle = value;
+                this.Handle = value;
                 this.pPathExistsWorkItem.pSpecialFolder = null;
                 this.pDisplayName = null;
                 this.parentPath = null;
@@ -706,6 +731,374 @@ namespace RenneBex
                 {
                 }
             }
+        }
+
+        /// <summary>
+        /// Parses the display path relative to the special folder, leaving out its first
+        /// aSkipParts parts, and returns the absolute list (IntPtr.Zero on failure).
+        /// </summary>
+        private static IntPtr GetParseNameNative(ShellFolder aRoot, string p_DisplayPath, int aSkipParts)
+        {
+            var aRootIdList = GetForSpecialFolder(aRoot);
+            if ((aRootIdList == null) || aRootIdList.IsInvalid)
+                return IntPtr.Zero;
+            var aParts = p_DisplayPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            if (aParts.Length <= aSkipParts)
+                return CopyItemIdList(aRootIdList.IdList);
+            var aFolder = aRootIdList.BindToFolder();
+            if (aFolder == null)
+                return IntPtr.Zero;
+            int pchEaten;
+            var sfgao = 0;
+            var aIdList = IntPtr.Zero;
+            if (!ShellApi.Succeeded(aFolder.ParseDisplayName(IntPtr.Zero, IntPtr.Zero, string.Join("\\", aParts, aSkipParts, aParts.Length - aSkipParts), out pchEaten, out aIdList, ref sfgao)) || (aIdList == IntPtr.Zero))
+                return IntPtr.Zero;
+            var aResult = ShellApi.NativeMethods.ILCombine(aRootIdList.IdList, aIdList);
+            Marshal.FreeCoTaskMem(aIdList);
+            return aResult;
+        }
+
+        /// <summary>
+        /// Finds the Desktop or the Desktop item whose display name is the given root name, and
+        /// returns a copy of its list (IntPtr.Zero if there is none).
+        /// </summary>
+        private static IntPtr GetPidlForRoot(string aRootName)
+        {
+            if (aRootName.Equals(DesktopItemIdList.Caption, StringComparison.CurrentCultureIgnoreCase))
+                return CopyItemIdList(DesktopItemIdList.IdList);
+            IEnumIDList aEnum;
+            if (!ShellApi.Succeeded(ShellApi.Desktop.EnumObjects(IntPtr.Zero, SHCONTF.SHCONTF_FOLDERS | SHCONTF.SHCONTF_NONFOLDERS, out aEnum)) || (aEnum == null))
+                return IntPtr.Zero;
+            try
+            {
+                IntPtr aChild;
+                ulong aFetched;
+                while (aEnum.Next(1, out aChild, out aFetched) == 0)
+                {
+                    using (var aItem = new ItemIdList(aChild))
+                    {
+                        if (aRootName.Equals(aItem.Caption, StringComparison.CurrentCultureIgnoreCase))
+                            return CopyItemIdList(aItem.IdList);
+                    }
+                }
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(aEnum);
+            }
+            return IntPtr.Zero;
+        }
+        #endregion
+
+        #region '' IdList Parts and Names ''
+        private const uint STRRET_WSTR = 0;
+        private const uint STRRET_OFFSET = 1;
+        private const uint STRRET_CSTR = 2;
+
+        /// <summary>
+        /// The number of items; the Desktop (an empty list) has 0.
+        /// </summary>
+        public int Count
+        {
+            get
+            {
+                return GetPidlCount(this.Handle);
+            }
+        }
+
+        /// <summary>
+        /// A new list without the last item, or null for the Desktop.
+        /// </summary>
+        public ItemIdList Parent
+        {
+            get
+            {
+                var aCount = this.Count;
+                if (aCount == 0)
+                    return null;
+                return this.GetPart(0, aCount - 1);
+            }
+        }
+
+        public bool IsInNetwork
+        {
+            get
+            {
+                return this.HasFolderId(ShellFolder.Network) || PathCollection.IsUNCPath(this.Path);
+            }
+        }
+
+        internal System.Runtime.InteropServices.ComTypes.IStream PIDLStream
+        {
+            get
+            {
+                return this.ShellStream;
+            }
+        }
+
+        public int CompareTo(ItemIdList other)
+        {
+            if (other == null)
+                return 1;
+            // Invalid lists sort before valid ones and are equal among themselves.
+            if (this.IsInvalid || other.IsInvalid)
+                return (this.IsInvalid ? 0 : 1) - (other.IsInvalid ? 0 : 1);
+            return ShellApi.Desktop.CompareIDs(0, this.Handle, other.Handle);
+        }
+
+        /// <summary>
+        /// Returns a new list of aCount items starting at item aStart; it stops early at the end of
+        /// this list.
+        /// </summary>
+        public ItemIdList GetPart(int aStart, int aCount)
+        {
+            if (IsInvalid)
+                return new ItemIdList();
+            var aFirst = this.Handle;
+            for (var i = 0; (i < aStart) && (Marshal.ReadInt16(aFirst) != 0); i++)
+                aFirst = ShellApi.NativeMethods.ILGetNext(aFirst);
+            var aEnd = aFirst;
+            for (var i = 0; (i < aCount) && (Marshal.ReadInt16(aEnd) != 0); i++)
+                aEnd = ShellApi.NativeMethods.ILGetNext(aEnd);
+            var aSize = (int)(aEnd - aFirst);
+            var aBytes = new byte[aSize];
+            Marshal.Copy(aFirst, aBytes, 0, aSize);
+            var aIdList = AllocItemIdList(aSize + 2);
+            Marshal.Copy(aBytes, 0, aIdList, aSize);
+            Marshal.WriteInt16(aIdList, aSize, 0);
+            return new ItemIdList(aIdList);
+        }
+
+        public ItemIdList Concat(ItemIdList aItemIdList)
+        {
+            return new ItemIdList(ShellApi.NativeMethods.ILCombine(this.Handle, aItemIdList == null ? IntPtr.Zero : aItemIdList.Handle));
+        }
+
+        /// <summary>
+        /// The absolute list of the object with the given name in the given folder, or an empty
+        /// list when there is none.
+        /// </summary>
+        internal static ItemIdList Combine(ItemIdList aParent, string aName)
+        {
+            var aFolder = aParent == null ? null : aParent.BindToFolder();
+            if (aFolder == null)
+                return new ItemIdList();
+            using (var aChild = new ItemIdList(aFolder, aName))
+            {
+                if (aChild.IsInvalid)
+                    return new ItemIdList();
+                return aParent.Concat(aChild);
+            }
+        }
+
+        /// <summary>
+        /// The list of the object with the given name relative to the given folder.
+        /// </summary>
+        internal static ItemIdList FromParentAndName(IShellFolder aParentFolder, string aName)
+        {
+            return new ItemIdList(aParentFolder, aName);
+        }
+
+        public bool IsParentOf(ItemIdList aChild)
+        {
+            if ((aChild == null) || this.IsInvalid || aChild.IsInvalid)
+                return false;
+            var aCount = this.Count;
+            if (aChild.Count <= aCount)
+                return false;
+            using (var aPart = aChild.GetPart(0, aCount))
+                return this.CompareTo(aPart) == 0;
+        }
+
+        /// <summary>
+        /// True if the special folder exists and this list lies below it.
+        /// </summary>
+        internal bool HasFolderId(ShellFolder aFolder)
+        {
+            var aFolderIdList = GetForSpecialFolder(aFolder);
+            return (aFolderIdList != null) && aFolderIdList.IsParentOf(this);
+        }
+
+        internal bool Ⴈ(ShellFolder aFolder)
+        {
+            return this.Is(aFolder);
+        }
+
+        public bool HasAttributes(SFGAOF aAttributes)
+        {
+            IntPtr aChild;
+            var aParent = this.BindToParent(out aChild);
+            if (aParent == null)
+                return false;
+            var aResult = aAttributes;
+            if (!ShellApi.Succeeded(aParent.GetAttributesOf(1, ref aChild, ref aResult)))
+                return false;
+            return (aResult & aAttributes) == aAttributes;
+        }
+
+        /// <summary>
+        /// Parses the object again from its parsing name, so a list that came from a change
+        /// notification is replaced by a complete one. Returns false if that fails.
+        /// </summary>
+        public bool Reload()
+        {
+            if (this.IsInvalid)
+                return false;
+            if (this.Count == 0)
+                return true;
+            var aParseName = this.GetName(SHGNO.SHGDN_FORPARSING, false);
+            if (aParseName.Length == 0)
+                return false;
+            var aIdList = GetPidlForPath(null, aParseName);
+            if (aIdList == IntPtr.Zero)
+                return false;
+            this.IdList = aIdList;
+            return true;
+        }
+
+        internal string GetDisplayName(SIGDN aNameType)
+        {
+            // SIGDN values carry the SHGDN flags in their low word; only file system objects have
+            // a file system path.
+            return this.GetName((SHGNO)((uint)aNameType & 0xFFFF), aNameType == SIGDN.SIGDN_FILESYSPATH);
+        }
+
+        private string GetName(SHGNO aFlags, bool aFileSystemOnly)
+        {
+            IntPtr aChild;
+            var aParent = this.BindToParent(out aChild);
+            if (aParent == null)
+                return string.Empty;
+            if (aFileSystemOnly)
+            {
+                var aAttributes = SFGAOF.SFGAO_FILESYSTEM;
+                if (!ShellApi.Succeeded(aParent.GetAttributesOf(1, ref aChild, ref aAttributes)) || ((aAttributes & SFGAOF.SFGAO_FILESYSTEM) == 0))
+                    return string.Empty;
+            }
+            STRRET aName;
+            if (!ShellApi.Succeeded(aParent.GetDisplayNameOf(aChild, aFlags, out aName)))
+                return string.Empty;
+            return StrRetPtrToString(this, aName);
+        }
+
+        /// <summary>
+        /// Reads the name and frees it. An offset name counts from the last item of the given list,
+        /// the one the name was asked for.
+        /// </summary>
+        internal static unsafe string StrRetPtrToString(ItemIdList aItemIdList, STRRET aStrRet)
+        {
+            switch (aStrRet.uType)
+            {
+                case STRRET_WSTR:
+                    var aText = Marshal.PtrToStringUni(aStrRet.pOleStr);
+                    Marshal.FreeCoTaskMem(aStrRet.pOleStr);
+                    return aText ?? string.Empty;
+                case STRRET_OFFSET:
+                    if ((aItemIdList == null) || aItemIdList.IsInvalid)
+                        return string.Empty;
+                    return Marshal.PtrToStringAnsi(aItemIdList.LastItem() + (int)(aStrRet.pOleStr.ToInt64() & 0xFFFFFFFF)) ?? string.Empty;
+                case STRRET_CSTR:
+                    return Marshal.PtrToStringAnsi((IntPtr)(&aStrRet.pOleStr)) ?? string.Empty;
+            }
+            return string.Empty;
+        }
+
+        internal static void FreeStrRet(STRRET aStrRet)
+        {
+            if ((aStrRet.uType == STRRET_WSTR) && (aStrRet.pOleStr != IntPtr.Zero))
+                Marshal.FreeCoTaskMem(aStrRet.pOleStr);
+        }
+
+        internal PropVariant GetPropVariant(SHCOLUMNID aKey)
+        {
+            var aPropVariant = new PropVariant();
+            var aShellItem = this.GetShellItem2();
+            if (aShellItem == null)
+                return aPropVariant;
+            try
+            {
+                aShellItem.GetProperty(ref aKey, out aPropVariant);
+            }
+            catch (COMException)
+            {
+            }
+            return aPropVariant;
+        }
+
+        /// <summary>
+        /// The shell item this list came from, or one made from its parsing name, kept until
+        /// Dispose.
+        /// </summary>
+        private IShellItem2Native GetShellItem2()
+        {
+            var aShellItem = this.NativeShellItem as IShellItem2Native;
+            if (aShellItem != null)
+                return aShellItem;
+            if ((this.pPathExistsWorkItem.WP_OBJECTNAME == null) && !this.IsInvalid)
+            {
+                IShellItemNative aItem;
+                if (ShellApi.Succeeded(VistaControl.SHCreateItemFromParsingName(this.GetName(SHGNO.SHGDN_FORPARSING, false), IntPtr.Zero, typeof(IShellItem2Native).GUID, out aItem)))
+                    this.pPathExistsWorkItem.WP_OBJECTNAME = aItem as IShellItem2Native;
+            }
+            return this.pPathExistsWorkItem.WP_OBJECTNAME;
+        }
+
+        private ShellFolder GetSpecialFolder()
+        {
+            if (this.IsInvalid)
+                return ShellFolder.Invalid;
+            var aCount = this.Count;
+            foreach (var aEntry in IdLists)
+            {
+                if ((aEntry.Key == ShellFolder.FileSystemFolder) || (aEntry.Key == ShellFolder.Unknown) || (aEntry.Key == ShellFolder.Invalid))
+                    continue;
+                if ((aEntry.Value == null) || aEntry.Value.IsInvalid || (aEntry.Value.Count != aCount))
+                    continue;
+                if (this.CompareTo(aEntry.Value) == 0)
+                    return aEntry.Key;
+            }
+            return this.Path.Length > 0 ? ShellFolder.FileSystemFolder : ShellFolder.Unknown;
+        }
+
+        /// <summary>
+        /// The shell folder of this list, or null if it cannot be bound.
+        /// </summary>
+        internal IShellFolder BindToFolder()
+        {
+            if (this.IsInvalid)
+                return null;
+            if (this.Count == 0)
+                return ShellApi.Desktop;
+            IShellFolder aFolder;
+            if (ShellApi.Succeeded(ShellApi.Desktop.BindToObject(this.Handle, IntPtr.Zero, typeof(IShellFolder).GUID, out aFolder)))
+                return aFolder;
+            return null;
+        }
+
+        /// <summary>
+        /// The folder that holds the last item, with that item's relative list; the Desktop holds
+        /// itself.
+        /// </summary>
+        private IShellFolder BindToParent(out IntPtr aChildIdList)
+        {
+            aChildIdList = IntPtr.Zero;
+            if (this.IsInvalid)
+                return null;
+            aChildIdList = this.LastItem();
+            var aCount = this.Count;
+            if (aCount <= 1)
+                return ShellApi.Desktop;
+            using (var aParentIdList = this.GetPart(0, aCount - 1))
+                return aParentIdList.BindToFolder();
+        }
+
+        private IntPtr LastItem()
+        {
+            var aItem = this.Handle;
+            var aCount = this.Count;
+            for (var i = 0; i < aCount - 1; i++)
+                aItem = ShellApi.NativeMethods.ILGetNext(aItem);
+            return aItem;
         }
         #endregion
     }

@@ -402,6 +402,9 @@ namespace RenneBex
         NetUnshare = 0x00000400,
         ServerDisconnect = 0x00004000,
         ImageListChange = 0x00008000,
+        DriveRemoved = DriveRemove,
+        MediaRemoved = MediaRemove,
+        FileUpdate = FileChange,
         /// <summary>
         /// 0x7fffffff sets every bit below the sign bit, so it overlaps every other member; test it
         /// with equality, not HasFlag.

@@ -12,13 +12,13 @@ namespace RenneBex
     /// loaded; a subscriber may set a handler class, supply its own handler or ask for a thumbnail
     /// instead.
     /// </summary>
-    public class LoadPreviewEventArgs : EventArgs
+    public partial class LoadPreviewEventArgs
     {
         private string m_Path;
         private Guid? m_PreviewHandlerGuid;
         private IShellPreviewHandler m_CustomPreviewHandler;
         
-        private ShellTreeNode.ShellTreeNodeSettings m_ShellTreeNodeSettings;
+        private ShellTreeNodeSettings m_ShellTreeNodeSettings;
 
         public string Path
         {
@@ -50,9 +50,9 @@ namespace RenneBex
             set { m_CustomPreviewHandler = value; }
         }
         
-        internal LoadPreviewEventArgs(string path)
+        public LoadPreviewEventArgs(string path) : base(path)
         {
-            m_ShellTreeNodeSettings = new ShellTreeNode.ShellTreeNodeSettings();
+            m_ShellTreeNodeSettings = new ShellTreeNodeSettings();
             // Thumbnail loading starts on, so a subscriber has to turn it off to get a
             // handler-based preview.
             m_ShellTreeNodeSettings.LoadThumbnail = true;
@@ -63,13 +63,23 @@ namespace RenneBex
             string extension = RenneBex.IO.Path.GetExtension(path).ToLowerInvariant();
 
             // try to use this data to get a PreviewHandler
-            PreviewHandlerGuid = ShellFilePreview.GetPreviewHandlerGuidForExtension(extension);
+            PreviewHandlerGuid = ShellFilePreview.GetPreviewHandlerGuid(extension);
 
             Log.LogDebugMessage(string.Format("GUID for extension {0}: {1}", extension, PreviewHandlerGuid));
 
             // if empty, just turn it into null, so that we'll just use the default preview
             if (PreviewHandlerGuid == Guid.Empty)
                 PreviewHandlerGuid = null;
+        }
+
+        private class ShellTreeNodeSettings
+        {
+            internal bool LoadThumbnail;
+        }
+
+        internal class OwnerData
+        {
+            internal CysarenBaseShellListView Owner;
         }
         
     }

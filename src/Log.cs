@@ -34,5 +34,32 @@ namespace RenneBex
             string name = Convert.ToString(key.GetValue("{" + g.ToString() +"}"));
             return name;
         }
+
+        /// <summary>
+        /// Settings of a list control: the obfuscated members are those of ShellListView, the named
+        /// ones those of DriveList.
+        /// </summary>
+        internal class Ⴅ
+        {
+            internal System.Drawing.Color gt;
+            internal System.Drawing.Color Ⴈ;
+            internal EventHandler Ⴀ;
+            internal System.Collections.Generic.List<string> Ⴃ;
+            internal System.Timers.Timer Ⴄ;
+            internal int Ⴍ;
+            internal bool Ⴐ;
+            internal bool Ⴓ;
+            internal bool Ⴗ;
+            internal bool ႷႤ;
+            internal bool Ⴜ;
+            internal string ColumnNameText;
+            internal string ColumnFreeText;
+            internal int ErrorLevelPercent;
+            internal int WarnLevelPercent;
+            internal System.Drawing.Color PercentBarColor;
+            internal System.Drawing.Color PercentBarErrorColor;
+            internal System.Drawing.Color PercentBorderColor;
+            internal System.Drawing.Color PercentFillColor;
+        }
     }
 }

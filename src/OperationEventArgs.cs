@@ -29,6 +29,13 @@ namespace RenneBex
 			// outside paste.
 			this.destination = destination;
 		}
+		/// <summary>
+		/// Initializes a new instance for a single path, with no control, operation or destination.
+		/// </summary>
+		internal OperationEventArgs(string path)
+			: this(null, default(ShellOperation), new PathCollection(path), null)
+		{
+		}
 		#endregion // Construction and destruction
 
 
@@ -84,6 +91,8 @@ namespace RenneBex
 		private PathCollection affectedObjects;
 		private ShellOperation operation;
 		private string destination;
+		// Obfuscator table: indexed up to 376 by other code, no content.
+		internal static byte[] ႨႠ = new byte[377];
 		#endregion // Private methods and data members
 	}
 }

@@ -8,8 +8,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
-using Cysaren.Xml;
-using Cysaren.Boot;
 using Path = RenneBex.IO.Path;
 
 
@@ -868,13 +866,13 @@ namespace RenneBex
 
                     // Reparse points such as junctions and symbolic links are skipped. Following
                     // them could count the same data twice or recurse without end.
-                    if ((findFileData.dwFileAttributes & (uint)FileAttributes.ReparsePoint) > 0)
+                    if (((uint)findFileData.dwFileAttributes & (uint)FileAttributes.ReparsePoint) > 0)
                         continue;
 
                     string filePath = directory + findFileData.cFileName;
 
                     // searchOption = SearchOption.AllDirectories
-                    if ((findFileData.dwFileAttributes & (uint)FileAttributes.Directory) > 0)
+                    if (((uint)findFileData.dwFileAttributes & (uint)FileAttributes.Directory) > 0)
                     {
                         if (searchOption == SearchOption.AllDirectories)
                             SafeGetFileSystemEntries(filesEntries, filePath + Path.DirectorySeparatorChar, searchPattern, searchOption);
@@ -927,11 +925,11 @@ namespace RenneBex
 
                     // Reparse points are skipped, so linked folders are neither counted nor
                     // descended into.
-                    if ((findData.dwFileAttributes & (uint)FileAttributes.ReparsePoint) > 0)
+                    if (((uint)findData.dwFileAttributes & (uint)FileAttributes.ReparsePoint) > 0)
                         continue;
 
                     folderSize = 0;
-                    if ((findData.dwFileAttributes & (uint)FileAttributes.Directory) > 0)
+                    if (((uint)findData.dwFileAttributes & (uint)FileAttributes.Directory) > 0)
                     {
                         folderSize = GetFolderSize(
                                         p_Path + findData.cFileName + Path.DirectorySeparatorChar,

@@ -21,7 +21,15 @@ namespace RenneBex
         /// Holds the browse-dialog settings behind DialogTitle, FileFilter, FolderMode and
         /// DefaultExt. Both dialogs read from it when they are opened.
         /// </summary>
-        RenneBex.IO.SystemIOPath.PathEditSettings info = new RenneBex.IO.SystemIOPath.PathEditSettings();
+        PathEditSettings info = new PathEditSettings();
+
+        private sealed class PathEditSettings
+        {
+            public string DefaultExt;
+            public string DialogTitle;
+            public string Filter;
+            public bool FolderMode;
+        }
 
         private TextBox m_PathEditor;
         private Button m_Button;

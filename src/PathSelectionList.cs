@@ -457,6 +457,11 @@ namespace RenneBex
             return PathSelected(aPath, out isSubItemOf);
         }
 
+        internal CheckState Ⴓ(ItemIdList listItemIdList)
+        {
+            return IsItemIdSelected(listItemIdList);
+        }
+
         internal CheckState IsItemIdSelected(
             ItemIdList listItemIdList)
         {

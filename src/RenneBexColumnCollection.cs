@@ -69,7 +69,7 @@ namespace RenneBex
 
         public override void RemoveAt(int pIndex)
         {
-            _visibilityChangeData.Owner.PrepareColumnVisibilityChange();
+            _visibilityChangeData.Owner.InvalidateSortColumns();
             // Out-of-range indexes return after PrepareColumnVisibilityChange has already run,
             // with no matching finalize call.
             if (pIndex < 0 || pIndex > Count - 1) {
@@ -80,7 +80,7 @@ namespace RenneBex
                 if (((RenneBexColumnHeader) hr).ShellIndex >= 0) {
                     // The width is saved into the folder settings before removal, so a later Show
                     // of the same shell column starts at the width the user left it.
-                    _visibilityChangeData.Owner.FolderViewSettings[_visibilityChangeData.Owner.ShellBrowser.FolderIdList].ColumnWidths[((RenneBexColumnHeader) hr).ShellIndex] = ((RenneBexColumnHeader) hr).Width;
+                    _visibilityChangeData.Owner.m_SpecialFolderViewCache[_visibilityChangeData.Owner.ShellBrowser.FolderIdList].ColumnWidths[((RenneBexColumnHeader) hr).ShellIndex] = ((RenneBexColumnHeader) hr).Width;
                 }
                 _visibleColumnCnt -= 1;
                 base.RemoveAt(pIndex);
@@ -93,7 +93,7 @@ namespace RenneBex
                 // Runs even when saving the width throws, so the owner is never left in its
                 // prepare state.
                 _visibilityChangeData.Owner.FinalizeColumnVisibilityChange();
-                _visibilityChangeData.Owner.OnColumnVisibilityChanged(((RenneBexColumnHeader) hr).ShellColumnId);
+                _visibilityChangeData.Owner.UpdateColumnMenuItems(((RenneBexColumnHeader) hr).ShellColumnId);
             }
         }
 
@@ -101,10 +101,10 @@ namespace RenneBex
         {
             if (pShellColumnId == SHCOLUMNID.ShellColumnInvalid)return null;
             object column = null;
-            _visibilityChangeData.Owner.PrepareColumnVisibilityChange();
+            _visibilityChangeData.Owner.InvalidateSortColumns();
             // The flag stays set across the insert and subitem update and is cleared in the
             // finally block even if they throw.
-            _visibilityChangeData.Owner.ChangingColumnVisibility = true;
+            _visibilityChangeData.Owner.IsUpdating = true;
             try {
                 int i = -1;
                 bool added = true;
@@ -155,7 +155,7 @@ namespace RenneBex
                         pPos++;
                     }
                     column = new RenneBexColumnHeader();
-                    ((RenneBexColumnHeader) column).InitializeShellColumn(_visibilityChangeData.Owner.ShellBrowser, i, _visibilityChangeData.Owner.FolderViewSettings[_visibilityChangeData.Owner.ShellBrowser.FolderIdList].ColumnWidths[i]);
+                    ((RenneBexColumnHeader) column).SetShellColumn(_visibilityChangeData.Owner.ShellBrowser, i, _visibilityChangeData.Owner.m_SpecialFolderViewCache[_visibilityChangeData.Owner.ShellBrowser.FolderIdList].ColumnWidths[i]);
                     if (pPos < Count) {
                         Insert(pPos, (RenneBexColumnHeader) column);
                     } else {
@@ -172,9 +172,9 @@ namespace RenneBex
                     _visibilityChangeData.Owner.EndUpdate();
                 }
             } finally {
-                _visibilityChangeData.Owner.ChangingColumnVisibility = false;
+                _visibilityChangeData.Owner.IsUpdating = false;
                 _visibilityChangeData.Owner.DoAutoSizeColumn();
-                _visibilityChangeData.Owner.OnColumnVisibilityChanged(pShellColumnId);
+                _visibilityChangeData.Owner.UpdateColumnMenuItems(pShellColumnId);
             }
             if (column is RenneBexColumnHeader)return (RenneBexColumnHeader) column;
             return null;
@@ -209,7 +209,7 @@ namespace RenneBex
             // column while Add or Insert runs.
             column.ShellIndex = pShellIndex;
             _visibleColumnCnt += 1;
-            column.FixedPositionInternal = false;
+            column.FixedPosition = false;
             return (RenneBexColumnHeader) column;
         }
 
@@ -231,7 +231,7 @@ namespace RenneBex
             }
             ((RenneBexColumnHeader) column).ShellColumnId = pShellColumnId;
             _visibleColumnCnt += 1;
-            ((RenneBexColumnHeader) column).FixedPositionInternal = false;
+            ((RenneBexColumnHeader) column).FixedPosition = false;
             return (RenneBexColumnHeader) column;
         }
 

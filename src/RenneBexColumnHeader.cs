@@ -73,7 +73,7 @@ namespace RenneBex
                         // Setting a non-negative index while a browser is attached re-reads the
                         // column id, caption, alignment and width from the browser and returns
                         // early, so the id is not reset below.
-                        SetShellColumn(OwnerListView.ShellBrowser, value, OwnerListView.ႠႷ[OwnerListView.ShellBrowser.FolderIdList].ColumnWidths[value]);
+                        SetShellColumn(OwnerListView.ShellBrowser, value, OwnerListView.m_SpecialFolderViewCache[OwnerListView.ShellBrowser.FolderIdList].ColumnWidths[value]);
                         return;
                      }
                      else
@@ -124,7 +124,7 @@ namespace RenneBex
                         // Only indices from 0 to MaxShellColumnIndex are applied through
                         // SetShellColumn; any other result just stores the id.
                         if (i >= 0 && i <= MaxShellColumnIndex)
-                           SetShellColumn(OwnerListView.ShellBrowser, i, OwnerListView.ႠႷ[OwnerListView.ShellBrowser.FolderIdList].ColumnWidths[i]);
+                           SetShellColumn(OwnerListView.ShellBrowser, i, OwnerListView.m_SpecialFolderViewCache[OwnerListView.ShellBrowser.FolderIdList].ColumnWidths[i]);
                         else
                            shellColumnId = value;
                      }
@@ -172,6 +172,11 @@ namespace RenneBex
          get { return columnInfo.hi; }
          set { columnInfo.hi = value; }
       }
+
+      /// <summary>
+      /// True while the column is hidden, so its zero width is not stored as the column width.
+      /// </summary>
+      internal bool Ⴄ { get { return !columnInfo.Ⴓ; } }
       #endregion
 
       #region Attributes
@@ -183,7 +188,7 @@ namespace RenneBex
 
       private bool isActive = true;
 
-      private ShellItem.Ⴍ columnInfo = new ShellItem.Ⴍ();
+      private Ⴍ columnInfo = new Ⴍ();
       #endregion
 
       #region Constructors
@@ -243,5 +248,17 @@ namespace RenneBex
       #endregion
 
       public static readonly int DefaultColumnWidth = 100;
+
+      /// <summary>
+      /// Column state: Ⴈ the shell index (-1 if none), Ⴓ visible, Ⴅ the width kept while hidden,
+      /// hi fixed position.
+      /// </summary>
+      private class Ⴍ
+      {
+         internal int Ⴈ;
+         internal bool Ⴓ;
+         internal int Ⴅ;
+         internal bool hi;
+      }
    }
 }

@@ -1,3 +1,6 @@
+namespace RenneBex
+{
 /// <summary> Resource Finder </summary>
 [RenneBex.DoNotObfuscate]
 internal class Resfinder {	}
+}

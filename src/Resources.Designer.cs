@@ -131,6 +131,14 @@ namespace RenneBex
             }
         }
 
+        internal static string FenroBex_Checkbox_Warning
+        {
+            get
+            {
+                return ResourceManager.GetString("CysarenComponent_Checkbox_Warning", resourceCulture);
+            }
+        }
+
         internal static System.Drawing.Bitmap CysarenPathEdit16
         {
             get

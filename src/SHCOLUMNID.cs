@@ -92,6 +92,10 @@ namespace RenneBex {
 			return new SHCOLUMNID(CustomFormatId, pid);
 		}
 
+		internal static SHCOLUMNID CreateCustomColumnId(int pid) {
+			return FromCustomPropertyId(pid);
+		}
+
 		/// <summary>
 		/// Returns the default struct hash instead of one built from fmtid and pid; anything
 		/// hashing these ids depends on that default behaving consistently with Equals.

@@ -18,6 +18,12 @@ namespace RenneBex
 		[Description("Name of the currently active object in the file system"), Category("ShellBrowser")]
 		public string ObjectName
 		{
+			get
+			{
+				// The parsing name relative to the folder, which for file system objects is the
+				// file name with its extension.
+				return GetItemDisplayName(SHGNO.SHGDN_INFOLDER | SHGNO.SHGDN_FORPARSING);
+			}
 			set
 			{
 				if (value == null)
@@ -54,7 +60,7 @@ namespace RenneBex
 						// The folder ID list is rebuilt only when the parent differs from the
 						// current folder, so repeated selections in one folder reuse it.
 						if ((!string.IsNullOrEmpty(directoryPath)) && (!PathCollection.SamePath(directoryPath, Folder)))
-							this.folderIdList = new ItemIdList(Path.GetDirectoryName(value));
+							this.FolderIdList = new ItemIdList(Path.GetDirectoryName(value));
 						if (this.FolderIdList.IsInvalid)
 							throw new System.IO.FileNotFoundException("Cannot find object " + value);
 						// Recursive call with a name that has no separator, so it takes the lookup
@@ -69,14 +75,14 @@ namespace RenneBex
 					return;
 				}
 
-				if (activeShellFolder == null)
+				if (Interface == null)
 					throw new InvalidOperationException("ShellBrowser.ObjectName: There is no active shell folder for which the command could be executed");
 
 				// Critical-error dialogs (for example for an empty removable drive) are suppressed
 				// only for the duration of the lookup.
 				using (ChangeErrorMode changeErrorMode = new ChangeErrorMode(ErrorModes.FailCriticalErrors))
 				{
-					ItemIdList = ItemIdList.Create(activeShellFolder, value);
+					ItemIdList = ItemIdList.Create(Interface, value);
 				}
 
 				// A direct parse by name succeeded, so no enumeration is needed.
@@ -218,6 +224,11 @@ namespace RenneBex
 			return IntPtr.Zero;
 		}
 		#endregion
+
+		internal static void Ⴄ(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
+		internal static void ThrowError(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
+		internal static void Error(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
+		internal static void MsgBox(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
 
 		internal static void ShowError(string message, bool alwaysShow, Exception e)
 		{
@@ -383,6 +394,31 @@ namespace RenneBex
 		}
 
 		/// <summary>
+		/// Returns 'true' if the process hosts WPF (PresentationFramework is loaded)
+		/// </summary>
+		internal static bool IsWpf()
+		{
+			return InDesignMode();
+		}
+
+		/// <summary>
+		/// Returns 'true' if the common controls version 6 (visual styles) is in use; the designer
+		/// is not checked.
+		/// </summary>
+		internal static bool CheckCommonControlLibraryVersion(bool designMode)
+		{
+			return designMode || Application.RenderWithVisualStyles;
+		}
+
+		/// <summary>
+		/// Returns the display name of the Desktop
+		/// </summary>
+		public static string GetDesktopName()
+		{
+			return ItemIdList.DesktopItemIdList.Caption;
+		}
+
+		/// <summary>
 		/// Checks if the current user is the administrator of the system
 		/// </summary>
 		public static bool IsAdmin()
@@ -429,6 +465,11 @@ namespace RenneBex
 			ShellApi.FixFPU();
 		}
 
+		internal bool Ⴈ(bool checkLicense) => CheckDevelopmentLicense(checkLicense);
+		internal bool m_IsInDesignMode(bool checkLicense) => CheckDevelopmentLicense(checkLicense);
+		internal bool Invoce_IfRequired(bool checkLicense) => CheckDevelopmentLicense(checkLicense);
+		internal bool Walk(bool checkLicense) => CheckDevelopmentLicense(checkLicense);
+
 		internal bool CheckDevelopmentLicense(bool checkLicense)
 		{
 			// Without a check the cached result from an earlier check is returned, false if none
@@ -459,7 +500,7 @@ namespace RenneBex
 		/// </summary>
 		public static void SetThumbnailProvider(ThumbnailUnavailableHandler pMethod)
 		{
-			ShellBrowser.thumbnail_provider_callback = pMethod;
+			ShellBrowser.ThumbnailUnavailableHandler = pMethod;
 		}
 		#endregion
 

@@ -33,7 +33,7 @@ namespace RenneBex
                 return false;
             }
             // Success depends on whether a shell folder could be bound after navigation.
-            return (shellFolder != null);
+            return (Interface != null);
         }
 
       
@@ -66,7 +66,7 @@ namespace RenneBex
 
         public IEnumerator GetEnumerator()
         {
-            return new BrowserEnumerator(0) { browser = this };
+            return new aa(0) { browser = this };
         }
 
         
@@ -287,11 +287,11 @@ namespace RenneBex
                     return SHCOLUMNID.ShellColumnParentFolder;
                 }
             }
-            if (shellFolder2 == null)
+            if (IShellFolder2 == null)
             {
                 return SHCOLUMNID.ShellColumnInvalid;
             }
-            if (ShellApi.Succeeded(shellFolder2.MapColumnToSCID(pShellIndex, out shColumnInvalid)))
+            if (ShellApi.Succeeded(IShellFolder2.MapColumnToSCID(pShellIndex, out shColumnInvalid)))
             {
                 return shColumnInvalid;
             }
@@ -306,12 +306,12 @@ namespace RenneBex
 
         private bool EnsureShellDetails()
         {
-            if (this.shellFolder == null)
+            if (this.Interface == null)
             {
                 return false;
             }
             Guid riid = ShellApi.IID_IShellDetails;
-            if (shellFolder2 != null)
+            if (IShellFolder2 != null)
             {
                 return true;
             }
@@ -323,15 +323,15 @@ namespace RenneBex
             }
             
             object viewObject;
-            if (!ShellApi.Succeeded(this.shellFolder.CreateViewObject(GetWindowHandle(false), ref riid, out viewObject)))
+            if (!ShellApi.Succeeded(this.Interface.CreateViewObject(GetWindowHandle(false), ref riid, out viewObject)))
             {
-                // Clearing shellFolder makes later calls fail at the first null check.
-                this.shellFolder = null;
+                // Clearing Interface makes later calls fail at the first null check.
+                this.Interface = null;
                 
                 eu = true;
                 return false;
             }
-            return (this.shellFolder != null);
+            return (this.Interface != null);
         }
 
         [
@@ -342,7 +342,7 @@ namespace RenneBex
             HorizontalAlignment[] array = new HorizontalAlignment[] { HorizontalAlignment.Left, HorizontalAlignment.Right, HorizontalAlignment.Center };
             pWidth = 120;
             ShellDetails lpDetails = new ShellDetails();
-            if (shellFolder2 != null && ShellApi.Succeeded(shellFolder2.GetDetailsOf(IntPtr.Zero, pShellIndex, out lpDetails)))
+            if (IShellFolder2 != null && ShellApi.Succeeded(IShellFolder2.GetDetailsOf(IntPtr.Zero, pShellIndex, out lpDetails)))
             {
                 // The width is the character count times 8 pixels. For example, cxChar 20 gives
                 // 160. Column 0 (the name) gets 100 more, giving 260.
@@ -355,7 +355,7 @@ namespace RenneBex
                 // string leaks.
                 ItemIdList.FreeStrRet(lpDetails.str);
                 SHCOLSTATE pdwState = SHCOLSTATE.SHCOLSTATE_DEFAULT;
-                if (ShellApi.Succeeded(shellFolder2.GetDefaultColumnState(pShellIndex, out pdwState)))
+                if (ShellApi.Succeeded(IShellFolder2.GetDefaultColumnState(pShellIndex, out pdwState)))
                 {
                     // Columns that are not shown by default, or that are hidden, report width 0.
                     if ((pdwState & SHCOLSTATE.SHCOLSTATE_ONBYDEFAULT) == 0)
@@ -381,7 +381,7 @@ namespace RenneBex
                 return false;
             }
             SHCOLSTATE pdwState = SHCOLSTATE.SHCOLSTATE_DEFAULT;
-            return ShellApi.Succeeded(shellFolder2.GetDefaultColumnState(index, out pdwState));
+            return ShellApi.Succeeded(IShellFolder2.GetDefaultColumnState(index, out pdwState));
         }
 
        
@@ -389,6 +389,208 @@ namespace RenneBex
         public bool IsColumnAvailable(SHCOLUMNID columnID)
         {
             return (GetIndexOfShColumnID(columnID) >= 0);
+        }
+
+        public string GetColumnText(SHCOLUMNID p_ColumnId, bool p_Header, out object p_Value)
+        {
+            p_Value = null;
+            int index = GetIndexOfShColumnID(p_ColumnId);
+            if (p_Header)
+            {
+                return index < 0 ? string.Empty : GetColumnText(index, true);
+            }
+            if (IShellFolder2 == null || ItemIdList == null || ItemIdList.IsInvalid)
+            {
+                return string.Empty;
+            }
+            // The raw value goes out for sorting; the text is the one the folder formats.
+            if (!ShellApi.Succeeded(IShellFolder2.GetDetailsEx(ItemIdList.IdList, ref p_ColumnId, out p_Value)))
+            {
+                p_Value = null;
+            }
+            if (index < 0)
+            {
+                return p_Value == null ? string.Empty : p_Value.ToString();
+            }
+            return GetColumnText(index, false);
+        }
+
+        public string GetColumnText(int p_ColumnIndex, bool p_Header)
+        {
+            if (!EnsureShellDetails() || IShellFolder2 == null)
+            {
+                return string.Empty;
+            }
+            IntPtr pidl = IntPtr.Zero;
+            if (!p_Header)
+            {
+                if (ItemIdList == null || ItemIdList.IsInvalid)
+                {
+                    return string.Empty;
+                }
+                pidl = ItemIdList.IdList;
+            }
+            ShellDetails details;
+            if (!ShellApi.Succeeded(IShellFolder2.GetDetailsOf(pidl, p_ColumnIndex, out details)))
+            {
+                return string.Empty;
+            }
+            return ItemIdList.StrRetPtrToString(p_Header ? null : ItemIdList, details.str);
+        }
+
+        private string GetItemDisplayName(SHGNO flags)
+        {
+            if (Interface == null || ItemIdList == null || ItemIdList.IsInvalid)
+            {
+                return string.Empty;
+            }
+            STRRET name;
+            if (!ShellApi.Succeeded(Interface.GetDisplayNameOf(ItemIdList.IdList, flags, out name)))
+            {
+                return string.Empty;
+            }
+            return ItemIdList.StrRetPtrToString(ItemIdList, name);
+        }
+
+        /// <summary>
+        /// Returns the name of the current object as the shell displays it in its folder.
+        /// </summary>
+        public string GetShellObjectName()
+        {
+            return GetItemDisplayName(SHGNO.SHGDN_INFOLDER);
+        }
+
+        public SFGAOF QueryAttributes(SFGAOF attributes)
+        {
+            if (Interface == null || ItemIdList == null || ItemIdList.IsInvalid)
+            {
+                return 0;
+            }
+            IntPtr pidl = ItemIdList.IdList;
+            SFGAOF result = attributes;
+            if (!ShellApi.Succeeded(Interface.GetAttributesOf(1, ref pidl, ref result)))
+            {
+                return 0;
+            }
+            return result;
+        }
+
+        public SFGAOF GetAttributes(SFGAOF attributes)
+        {
+            return QueryAttributes(attributes);
+        }
+
+        /// <summary>
+        /// Returns 0 for the same path, otherwise the case-insensitive order of the two strings.
+        /// </summary>
+        public static int ComparePaths(string path1, string path2)
+        {
+            if (PathCollection.SamePath(path1, path2))
+            {
+                return 0;
+            }
+            return string.Compare(path1, path2, StringComparison.CurrentCultureIgnoreCase);
+        }
+
+        /// <summary>
+        /// Compares two id lists relative to the current folder by the given column, as the folder
+        /// orders them.
+        /// </summary>
+        public int ComparePidls(ItemIdList pidl1, ItemIdList pidl2, int column)
+        {
+            IShellFolder folder = Interface ?? ShellApi.Desktop;
+            return folder.CompareIDs(column, pidl1.IdList, pidl2.IdList);
+        }
+
+        internal int Ⴀ(ItemIdList pidl1, ItemIdList pidl2, int column)
+        {
+            return ComparePidls(pidl1, pidl2, column);
+        }
+
+        /// <summary>
+        /// Checks if the current object is a folder whose content can be enumerated.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public bool IsEnumerable
+        {
+            get
+            {
+                if (Interface == null || ItemIdList == null || ItemIdList.IsInvalid)
+                {
+                    return false;
+                }
+                IShellFolder folder;
+                if (!ShellApi.Succeeded(Interface.BindToObject(ItemIdList.IdList, IntPtr.Zero, typeof(IShellFolder).GUID, out folder)) || folder == null)
+                {
+                    return false;
+                }
+                try
+                {
+                    IEnumIDList list;
+                    using (new ChangeErrorMode(ErrorModes.FailCriticalErrors))
+                    {
+                        if (!ShellApi.Succeeded(folder.EnumObjects(IntPtr.Zero, SHCONTF.SHCONTF_FOLDERS | SHCONTF.SHCONTF_NONFOLDERS, out list)) || list == null)
+                        {
+                            return false;
+                        }
+                    }
+                    Marshal.ReleaseComObject(list);
+                    return true;
+                }
+                finally
+                {
+                    Marshal.ReleaseComObject(folder);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the server of the current object's UNC path, or an empty string.
+        /// </summary>
+        public string GetDomain()
+        {
+            return PathCollection.GetDomainFromUNCPath(FullPath) ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Returns the overlay index of the current object, or -1 if it has none.
+        /// </summary>
+        public int GetOverlayIndex()
+        {
+            IShellIconOverlay overlay = Interface as IShellIconOverlay;
+            int index;
+            if (overlay == null || ItemIdList == null || ItemIdList.IsInvalid)
+            {
+                return -1;
+            }
+            if (ShellApi.Succeeded(overlay.GetOverlayIndex(ItemIdList.IdList, out index)))
+            {
+                return index;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// Renames the current object and makes the renamed object the current one. Returns the new
+        /// display name, or the old one if the shell refused.
+        /// </summary>
+        public string Rename(string newName, out bool success)
+        {
+            CheckIfValid(true);
+            IntPtr newPidl;
+            int hr = Interface.SetNameOf(GetWindowHandle(true), ItemIdList.IdList, newName, SHGNO.SHGDN_INFOLDER | SHGNO.SHGDN_FOREDITING, out newPidl);
+            success = ShellApi.Succeeded(hr);
+            if (success && newPidl != IntPtr.Zero)
+            {
+                ItemIdList = new ItemIdList(newPidl);
+            }
+            return GetShellObjectName();
+        }
+
+        internal string Ⴍ(string newName, out bool success)
+        {
+            return Rename(newName, out success);
         }
     }
 }

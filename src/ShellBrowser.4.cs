@@ -16,9 +16,6 @@ namespace RenneBex
     /// <summary>
     /// This class is used as a wrapper around the Win32 shell API.
     /// </summary>
-    [ToolboxBitmap(typeof(Resfinder), "RenneBex.Resources.ShellBrowserIcon16.gif")]
-    [Description("This class is used as a wrapper around the Win32 shell API.")]
-    [DefaultEvent("ContextMenuItemSelected")]
     public partial class ShellBrowser : Component
     {
         protected void Reset()
@@ -112,11 +109,11 @@ namespace RenneBex
                         if (Path.IsPathRooted(MultiObjects[i]) && !PathCollection.IsDrive(MultiObjects[i]))
                         {
                             Folder = PathCollection.IncludeTrailingPathDelimiter(Path.GetPathRoot(MultiObjects[i]));
-                            itemIdListArray[i] = ItemIdList.Create(_desktopFolder, MultiObjects[i].Substring(Folder.Length));
+                            itemIdListArray[i] = ItemIdList.Create(ShellApi.Desktop, MultiObjects[i].Substring(Folder.Length));
                         }
                         else
                         {
-                            itemIdListArray[i] = ItemIdList.Create(_desktopFolder, MultiObjects[i]);
+                            itemIdListArray[i] = ItemIdList.Create(ShellApi.Desktop, MultiObjects[i]);
                         }
 
                         // When the path cannot be parsed, the browser resolves it through
@@ -169,9 +166,44 @@ namespace RenneBex
             return GetUIObject(riid, itemIdListArray);
         }
 
+        /// <summary>
+        /// Gets the shell object for the given id lists, which are relative to the current folder
+        /// (to the Desktop when no folder is active). Empty slots are skipped.
+        /// </summary>
+        internal object GetUIObject(Guid riid, ItemIdList[] itemIdLists)
+        {
+            var pidls = new List<IntPtr>();
+            foreach (ItemIdList item in itemIdLists)
+            {
+                if (item != null && !item.IsInvalid)
+                {
+                    pidls.Add(item.IdList);
+                }
+            }
+
+            if (pidls.Count == 0)
+            {
+                return null;
+            }
+
+            IShellFolder folder = Interface ?? ShellApi.Desktop;
+            object uiObject;
+            if (!ShellApi.Succeeded(folder.GetUIObjectOf(GetWindowHandle(false), pidls.Count, pidls.ToArray(), ref riid, 0, out uiObject)))
+            {
+                return null;
+            }
+
+            return uiObject;
+        }
+
         internal IOleDropTarget GetOleDropTarget()
         {
             return GetUIObject(ShellApi.IID_IDropTarget) as IOleDropTarget;
+        }
+
+        internal IOleDropTarget Ⴈ()
+        {
+            return GetOleDropTarget();
         }
 
         /// <summary>
@@ -290,7 +322,7 @@ namespace RenneBex
                 itemIdList = new List<ItemIdList>(shellItemList.Count);
                 foreach (IShellItemNative curShellItem in shellItemList)
                 {
-                    ItemIdList pidl = ItemIdList.Create(curShellItem);
+                    ItemIdList pidl = ItemIdList.CreateFromShellItem(curShellItem);
                     // Shell items that give no list are skipped, so the result can be shorter than
                     // the number of items.
                     if (null != pidl)

@@ -27,14 +27,14 @@ namespace RenneBex {
 			if (ew.Enumerator == null) {
 				ChangeErrorMode errorMode = new ChangeErrorMode(ew.ErrorMode);
 				try {
-					if (m_shellFolder == null)
+					if (Interface == null)
 						return false;
 					SHCONTF flags = SHCONTF.SHCONTF_FOLDERS | SHCONTF.SHCONTF_NONFOLDERS | SHCONTF.SHCONTF_INCLUDEHIDDEN;
 					// Network folders are enumerated with the async flag because listing them can
 					// be slow.
 					if (FolderIdList.IsSpecialFolder(ShellFolder.Network))
 						flags |= SHCONTF.ENABLE_ASYNC;
-					int hr = m_shellFolder.EnumObjects(GetWindowHandle(false), flags, out ew.Enumerator);
+					int hr = Interface.EnumObjects(GetWindowHandle(false), flags, out ew.Enumerator);
 					// Access denied is raised as an exception so the caller can tell it apart from
 					// an empty or unreadable folder, which simply returns false.
 					if (hr == E_ACCESSDENIED)
@@ -123,12 +123,12 @@ namespace RenneBex {
 		/// </summary>
 		internal void QueryBackgroundContextMenu(System.Drawing.Point p) {
 
-			if (m_shellFolder == null) {
+			if (Interface == null) {
 				throw new InvalidOperationException("ShellBrowser.QueryBackgroundContextMenu: There is no active shell folder for which the command could be executed");
 			}
 			Guid g = ShellApi.IID_IShellView;
 			object o;
-			int hr = m_shellFolder.CreateViewObject(GetWindowHandle(false), ref g, out o);
+			int hr = Interface.CreateViewObject(GetWindowHandle(false), ref g, out o);
 			if (!ShellApi.Succeeded(hr))
 				return;
 			Guid iidContextMenu = ShellApi.IID_IContextMenu;
@@ -159,7 +159,7 @@ namespace RenneBex {
 			if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift) {
 				qcmdsflags |= CMF.CMF_EXTENDEDVERBS;
 			}
-			return DoShowContextMenu(p, b, c, qcmdsflags);
+			return ShowShellContextMenu(p, b, c, qcmdsflags);
 		}
 		#endregion
 
@@ -192,6 +192,25 @@ namespace RenneBex {
 			using (var pMenu = ContextMenuStripToContextMenu(pContextMenuStrip)) {
 				return ShowContextMenu(pPosition, pMenu);
 			}
+		}
+
+		/// <summary>
+		/// Shows the given context menu of the selected items.
+		/// </summary>
+		internal string ShowContextMenu(System.Drawing.Point p, ContextMenuStrip pContextMenuStrip, IContextMenu c) {
+			return ShowItemOrSelectionContextMenu(p, pContextMenuStrip, c);
+		}
+
+		internal string ShowContextMenu(System.Drawing.Point p, Menu pMenu, IContextMenu c) {
+			return ShowItemOrSelectionContextMenu(p, pMenu, c);
+		}
+
+		internal string Ⴃ(System.Drawing.Point p, ContextMenuStrip pContextMenuStrip, IContextMenu c) {
+			return ShowItemOrSelectionContextMenu(p, pContextMenuStrip, c);
+		}
+
+		internal string Ⴅ(System.Drawing.Point p, Menu pMenu, IContextMenu c) {
+			return ShowItemOrSelectionContextMenu(p, pMenu, c);
 		}
 		#endregion
 	}

@@ -11,7 +11,6 @@ namespace RenneBex
 	using System.Globalization;	
 	using System.Reflection;	
 		
-	using ShellApi;	
 
 	public partial class ShellBrowser : Component
 	{				
@@ -96,6 +95,25 @@ namespace RenneBex
 		public void GetThumbnailBitmap(Size p_Size, GetThumbnailCallback p_CallBack, object p_State, int handle)
 		{
 			this.GetThumbnailBitmap(p_Size, p_CallBack, p_State, handle, true);
+		}
+
+		/// <summary>
+		/// Creates the thumbnail of the selected item on a worker thread and hands it to the
+		/// callback there; handle is the work item tag, so pending requests can be cancelled.
+		/// </summary>
+		public void GetThumbnailBitmap(Size p_Size, GetThumbnailCallback p_CallBack, object p_State, int handle, bool p_IconsAsThumbnails)
+		{
+			// The id list is copied, since this browser may move on before the work item runs.
+			ItemIdList idList = new ItemIdList(this.AbsoluteItemIdList);
+			WorkerThreadPool.Instance.QueueUserWorkItem(delegate(object state)
+			{
+				using (idList)
+				{
+					Bitmap pBitmapSource;
+					Image image = new ShellThumbnail(p_Size, p_IconsAsThumbnails, idList).GetThumbnailBitmap(out pBitmapSource);
+					p_CallBack(image, pBitmapSource, state);
+				}
+			}, p_State, handle);
 		}
 
 		/// <summary>
@@ -242,7 +260,7 @@ namespace RenneBex
 								// Shell command IDs were requested starting at 1, so the verb
 								// offset is the returned ID minus 1. For example, a returned ID of
 								// 5 asks for verb offset 4.
-								icm.GetCommandString(iRetID - 1, ShellApi.GCS.GCS_VERBW, 0, mname, 260);
+								icm.GetCommandString(iRetID - 1, GCS.GCS_VERBW, 0, mname, 260);
 
 								Test02 = mname.ToString();
 

@@ -1,5 +1,3 @@
-using RenneBex.Controls;
-using RenneBex.Interop;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,11 +26,54 @@ public partial class ShellBrowser : Component
 			}
 		}
 
+		/// <summary>
+		/// hy is the state: 0 before the first item, 1 on an item, -1 when finished.
+		/// </summary>
+		private int hy;
+
+		private object hx;
+
+		internal ShellBrowser browser;
+
+		object IEnumerator<object>.Current
+		{
+			[DebuggerHidden]
+			get { return hx; }
+		}
+
 		[DebuggerHidden]
 		public aa(int state)
 		{
 			// The constructor stores the starting state in hy.
 			hy = state;
+		}
+
+		/// <summary>
+		/// Moves the browser to its next object and yields that object's id list.
+		/// </summary>
+		public bool MoveNext()
+		{
+			if (hy < 0)
+				return false;
+			hy = -1;
+			if (!browser.SafeNext())
+				return false;
+			hx = browser.ItemIdList;
+			hy = 1;
+			return true;
+		}
+
+		[DebuggerHidden]
+		public void Reset()
+		{
+			browser.Reset();
+			hy = 0;
+		}
+
+		[DebuggerHidden]
+		public void Dispose()
+		{
+			hy = -1;
 		}
 	}
 }

@@ -66,6 +66,17 @@ namespace RenneBex
 		StringCollection m_multiObjects;
 		IEnumIDList _enumIDList;
 
+		// ek: shell menu items go above the caller's items; es/et: licence refused / checked;
+		// eu: the shell details could not be created; er: PresentationFramework is loaded.
+		bool ek;
+		bool es;
+		bool et;
+		bool eu;
+		static bool? er;
+		Control _parentControl;
+		EventHandler<ContextMenuItemSelectedEventArgs> _contextMenuItemSelected;
+		EventHandler<BeforeShellCommandEventArgs> _beforeShellCommand;
+
 		/// <summary>
 		/// Initializes the <see cref="ShellBrowser"/> class.
 		/// </summary>
@@ -254,6 +265,19 @@ namespace RenneBex
 		public ItemIdList FolderIdList
 		{
 			get { return _FolderIdList; }
+			set
+			{
+				// The active object is kept, so callers can put back a saved object and folder in
+				// either order. A list that cannot be bound leaves no shell folder, which
+				// BrowseObject reports as failure. Enumeration starts again even for the same
+				// folder.
+				IShellFolder folder = value == null ? null : value.BindToFolder();
+				_absoluteItemIdList = null;
+				_beginChangeIndex = -1;
+				_FolderIdList = value;
+				Interface = folder;
+				Reset();
+			}
 		}
 
 		// OtherObjectIdList
@@ -364,6 +388,26 @@ namespace RenneBex
 
 				return _absoluteItemIdList;
 			}
+			set
+			{
+				if (value == null || value.IsInvalid)
+				{
+					ItemIdList = null;
+					return;
+				}
+
+				// The Desktop is the root and has no parent, so it becomes the folder with no
+				// object; any other list is split into its parent folder and its last item.
+				if (value.Count == 0)
+				{
+					FolderIdList = value;
+					ItemIdList = null;
+					return;
+				}
+
+				FolderIdList = value.Parent;
+				ItemIdList = value.LastPart();
+			}
 		}
 
 		// IShellFolder
@@ -439,7 +483,7 @@ namespace RenneBex
 				// Null is stored as an empty string so the getter never returns null; the regex is
 				// still built from the raw value.
 				_filter = value == null ? String.Empty : value;
-				_FilterRegEx = this.Filter2Regex(value);
+				_FilterRegEx = Filter2Regex(value);
 			}
 		}
 
@@ -539,7 +583,7 @@ namespace RenneBex
 					return;
 
 				// The Desktop uses the shared Desktop list instead of resolving a new one.
-				FolderIdList = value == ShellFolder.Desktop ? ItemIdList.Desktop : new ItemIdList(value);
+				FolderIdList = value == ShellFolder.Desktop ? ItemIdList.DesktopItemIdList : new ItemIdList(value);
 			}
 		}
 
@@ -577,6 +621,41 @@ namespace RenneBex
 		public StringCollection MultiObjects
 		{
 			get { return m_multiObjects; }
+		}
+
+		// The same fields under the names the other parts use.
+		private IShellFolder ed => Interface;
+		private IShellFolder k_ => Interface;
+		internal IShellFolder ShellFolderInterface => Interface;
+		internal IShellFolder2 m_ShellFolder2 => IShellFolder2;
+		internal ItemIdList m_AbsoluteItemIdList => FolderIdList;
+		private Regex ej => _FilterRegEx;
+		private bool el { get { return _ReadOnly; } set { _ReadOnly = value; } }
+		private static System.Version eq { get { return _oWindowsVersion; } set { _oWindowsVersion = value; } }
+		private EventHandler ev { get { return operationHandler; } set { operationHandler = value; } }
+		private BrowserState ew => new BrowserState(this);
+
+		/// <summary>
+		/// The browser's own fields, reached by reference under the names used by the other parts.
+		/// </summary>
+		private readonly struct BrowserState
+		{
+			private readonly ShellBrowser b;
+
+			internal BrowserState(ShellBrowser browser) { b = browser; }
+
+			internal ref ErrorModes errorModes => ref b._errorMode;
+			internal ref ErrorModes ErrorMode => ref b._errorMode;
+			internal ref IEnumIDList EnumIdList => ref b._enumIDList;
+			internal ref IEnumIDList Enumerator => ref b._enumIDList;
+			internal ref StringCollection multiObjects => ref b.m_multiObjects;
+			internal ref StringCollection Ⴅ => ref b.m_multiObjects;
+			internal ref int hasSubFolders => ref b._beginChangeIndex;
+			internal ref Control parentControl => ref b._parentControl;
+			internal ref EventHandler<ContextMenuItemSelectedEventArgs> contextMenuItemSelected => ref b._contextMenuItemSelected;
+			internal ref EventHandler<ContextMenuItemSelectedEventArgs> Ⴓ => ref b._contextMenuItemSelected;
+			internal ref EventHandler<BeforeShellCommandEventArgs> beforeShellCommand => ref b._beforeShellCommand;
+			internal ref EventHandler<BeforeShellCommandEventArgs> Ⴗ => ref b._beforeShellCommand;
 		}
 	}
 }

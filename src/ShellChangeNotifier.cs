@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Runtime.InteropServices; 
 using System.Windows.Forms;
 
-using RenneBex.Interop; 
 
 namespace RenneBex
 {
@@ -22,6 +21,17 @@ namespace RenneBex
 		{
 			public IntPtr pidl1;
 			public IntPtr pidl2;
+		}
+
+		/// <summary>
+		/// SHChangeNotifyEntry: the item to watch and whether its subfolders are watched too.
+		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
+		private struct SHChangeNotifyEntry
+		{
+			public IntPtr pidl;
+			[MarshalAs(UnmanagedType.Bool)]
+			public bool fRecursive;
 		}
 		
 		#endregion
@@ -47,7 +57,7 @@ namespace RenneBex
 			// The hidden callback form is created only at run time; without it no shell
 			// notifications can reach WindowProc.
 			if(!DesignMode)
-				notifierWin = new ChangeNotifierCallBackForm(this); 
+				notifierWin = new RenneBex.IO.ChangeNotifierCallBackForm(this); 
 
 			// Handlers are attached after the form exists so that editing Directories re-registers
 			// the watch while the component is enabled.
@@ -64,7 +74,7 @@ namespace RenneBex
 
 		internal const int ReleaseYear = 2011;
 
-		private ChangeNotifierCallBackForm notifierWin;
+		private RenneBex.IO.ChangeNotifierCallBackForm notifierWin;
 		private bool recursive;
 		private bool enabled;
 		private bool active;
@@ -187,6 +197,30 @@ namespace RenneBex
 				this.changing = false;
 			}
 			
+		}
+
+		// SHCNRF_InterruptLevel | SHCNRF_ShellLevel; without SHCNRF_NewDelivery the message carries
+		// the two PIDLs in WParam and the event in LParam, as WindowProc reads them.
+		private const int SHCNRF_InterruptLevel = 0x0001;
+		private const int SHCNRF_ShellLevel = 0x0002;
+
+		[DllImport("shell32.dll")]
+		private static extern uint SHChangeNotifyRegister(IntPtr hwnd, int fSources, int fEvents, int wMsg, int cEntries, ref SHChangeNotifyEntry pshcne);
+
+		/// <summary>
+		/// Registers the item with the shell, which then posts its changes to the callback window.
+		/// Returns the handle for ShellNotifyUnregister, or 0 if nothing was registered.
+		/// </summary>
+		protected int ShellNotifyRegister(ItemIdList pItemIdList, bool pRecursive)
+		{
+			if(notifierWin == null || pItemIdList == null || pItemIdList.IsInvalid)
+				return 0;
+
+			SHChangeNotifyEntry entry = new SHChangeNotifyEntry();
+			entry.pidl = pItemIdList.IdList;
+			entry.fRecursive = pRecursive;
+			return (int)SHChangeNotifyRegister(notifierWin.Handle, SHCNRF_InterruptLevel | SHCNRF_ShellLevel, (int)m_EventFilter,
+				RenneBex.IO.ChangeNotifierCallBackForm.ShellChangeNotificationMessage, 1, ref entry);
 		}
 
 		protected static void ShellNotifyUnregister(int pNotifyHandle)
@@ -465,6 +499,16 @@ namespace RenneBex
 			get { return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
 		}
 		
+		internal ItemIdList ItemIdList
+		{
+			set { RootParent = value; }
+		}
+
+		internal ItemIdList Ⴍ
+		{
+			set { RootParent = value; }
+		}
+
 		internal ItemIdList RootParent
 		{
 			set

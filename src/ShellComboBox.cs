@@ -21,7 +21,19 @@ namespace RenneBex
 	[ToolboxBitmap(typeof(Resfinder), "RenneBex.Resources.RenneBexCustomCombo16.gif")]
 	public class ShellComboBox : RenneBex.CustomFolderComboBox, IShellControl
 	{
-		private SearchExceptionEventArgs.ChangingFolderEventHandler m_ChangingFolder = new SearchExceptionEventArgs.ChangingFolderEventHandler();
+		private ChangingFolderEventHandler m_ChangingFolder = new ChangingFolderEventHandler();
+
+		/// <summary>
+		/// Holds the folder currently shown and the flags used while it changes.
+		/// </summary>
+		private sealed class ChangingFolderEventHandler
+		{
+			public bool AllowOverlayTextBoxSelection;
+			public ItemIdList FolderIdList;
+			public bool IsChanging;
+		}
+
+		private bool m_NoFillOnStartup;
 
 		/// <summary>
 		/// Flags to specify the filter items to show in the ShellCombo.
@@ -226,7 +238,7 @@ namespace RenneBex
 				{
 					// The filter goes to the browser before the full refresh, so the rebuilt list
 					// uses the new setting.
-					m_ShellBrowser.FileSystemOnly = m_FileSystemOnly = value;
+					ownerBrowser.FileSystemOnly = m_FileSystemOnly = value;
 					FullRefresh();
 				} // if
 			} // set
@@ -268,7 +280,7 @@ namespace RenneBex
 		/// </summary>
 		protected internal ShellBrowser ShellBrowser
 		{
-			get { return m_ShellBrowser; }
+			get { return ownerBrowser; }
 		} // protected internal ShellBrowser ShellBrowser
 
 		/// <summary>
@@ -294,26 +306,26 @@ namespace RenneBex
 		{
 			get
 			{
-				return m_DropDownStyle;
+				return savedDropDownStyle;
 			}
 			set
 			{
-				if (m_DropDownStyle != value)
+				if (savedDropDownStyle != value)
 				{
 					switch (value)
 					{
 					// Simple is treated as DropDown. The base combo stays DropDownList, and the
 					// editable field is the overlay text box.
 					case ComboBoxStyle.Simple:
-						m_DropDownStyle = ComboBoxStyle.DropDown;
+						savedDropDownStyle = ComboBoxStyle.DropDown;
 						ShellAutoCompletionMode = ShellAutoComplete.FileSystem | ShellAutoComplete.Url;
 						break;
 					case ComboBoxStyle.DropDown:
-						m_DropDownStyle = ComboBoxStyle.DropDown;
+						savedDropDownStyle = ComboBoxStyle.DropDown;
 						ShellAutoCompletionMode = ShellAutoComplete.FileSystem | ShellAutoComplete.Url;
 						break;
 					case ComboBoxStyle.DropDownList:
-						m_DropDownStyle = ComboBoxStyle.DropDownList;
+						savedDropDownStyle = ComboBoxStyle.DropDownList;
 						ShellAutoCompletionMode = ShellAutoComplete.Disabled;
 						break;
 					} // switch
@@ -327,7 +339,7 @@ namespace RenneBex
 		public ShellComboBox()
 		{
 			// Create the ShellBrowser
-			m_ShellBrowser = new ShellBrowser();
+			ownerBrowser = new ShellBrowser();
 
 			// Set default values
 			m_ShowDrives = true;
@@ -335,18 +347,18 @@ namespace RenneBex
 			m_ShowMyDocuments = true;
 			m_ShowNetwork = true;
 			m_ShowRecycleBin = true;
-			m_ShellBrowser.FileSystemOnly = m_FileSystemOnly;
+			ownerBrowser.FileSystemOnly = m_FileSystemOnly;
 
 			// Set draw mode
 			base.DrawMode = DrawMode.OwnerDrawFixed;
 
 			// Set default style
-			m_DropDownStyle = ComboBoxStyle.DropDown;
+			savedDropDownStyle = ComboBoxStyle.DropDown;
 			// The native combo is never editable; the typed path goes through the overlay text
 			// box.
 			base.DropDownStyle = ComboBoxStyle.DropDownList;
 
-			this.m_ShellBrowser.SpecialFolder = ShellFolder.Desktop;
+			this.ownerBrowser.SpecialFolder = ShellFolder.Desktop;
 
 			this.SelectedIndexChanged += new EventHandler(this.CustomFolderComboSelectedIndexChanged);
 			this.ShowOptionChangedEvent += new EventHandler<ShowOptionEventArgs>(CustomFolderComboShowOptionChanged);
@@ -1129,7 +1141,7 @@ namespace RenneBex
 			set
 			{
 				// In design mode the connector is never stored or registered.
-				if (m_ShellBrowser.DesignMode(this.DesignMode))
+				if (ownerBrowser.m_IsInDesignMode(this.DesignMode))
 				{
 					return;
 				} // if

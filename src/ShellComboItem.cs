@@ -5,9 +5,6 @@ namespace RenneBex
     using System.Drawing.Imaging;
     using System.IO;
     using System.Windows.Forms;
-    using RenneBex.Interop;
-    using Cysaren.Win32;
-    using IoRoutines.SafeNative;
 
 
     /// <summary>
@@ -78,7 +75,13 @@ namespace RenneBex
         /// <summary>
         /// The member struct for combo item.
         /// </summary>
-        private RenneBex.IO.AlphaFSDirectory.ShellComboItemParams m_ComboItemParams = new RenneBex.IO.AlphaFSDirectory.ShellComboItemParams();
+        private ShellComboItemParams m_ComboItemParams = new ShellComboItemParams();
+
+        private struct ShellComboItemParams
+        {
+            public int Indent;
+            public bool IsPersistent;
+        }
         #endregion property Indent
 
         #region methods

@@ -17,7 +17,19 @@ namespace RenneBex {
 
         private bool m_ConsiderRootedAtProperty;
 
-        private SpecialFolderViewCache.ConnectorState CacheLocked;
+        private ConnectorState CacheLocked;
+
+        /// <summary>
+        /// The connector's state: enabled flag, selection list, history and the recursion counter.
+        /// </summary>
+        private sealed class ConnectorState
+        {
+            public bool Enabled;
+            public EventHandler FolderChanged;
+            public PathSelectionList PathSelector;
+            public int RecursiveCall;
+            public System.Collections.Generic.List<ShellItem> _History;
+        }
 
         private int m_HistoryCursor;
         private int m_HistoryMaximumEntries;
@@ -25,7 +37,7 @@ namespace RenneBex {
         private EventHandler m_FileChanged;
 
         public ShellControlConnector() {
-            CacheLocked = new SpecialFolderViewCache.ConnectorState();
+            CacheLocked = new ConnectorState();
             m_ShellControls = new System.Collections.Generic.List<IShellControl>();
             CacheLocked.Enabled = true; 
             m_ShowParentfolderItem = true;
@@ -50,6 +62,10 @@ namespace RenneBex {
         internal void RemoveRecursiveCall() {
             this.CacheLocked.RecursiveCall--;
         }
+
+        internal void Ⴈ() { AddRecursiveCall(); }
+
+        internal void Ⴍ() { RemoveRecursiveCall(); }
 
         private bool RecursiveCallHappended() {
             return (this.CacheLocked.RecursiveCall > 0);

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using RenneBex.Win32;
 using Microsoft.Win32;
 using System.IO;
 using System.Runtime.InteropServices;

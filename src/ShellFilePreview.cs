@@ -10,7 +10,6 @@ using RenneBex.IO;
 using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Runtime.InteropServices.ComTypes;
-using RenneBex.Win32;
 using System.Drawing;
 using System.Diagnostics;
 using Microsoft.Win32;
@@ -19,7 +18,7 @@ namespace RenneBex
 {
 	[Description("Use this component to display a preview of a file. Depending on the installed PreviewHandlers not all files types support a preview. If no preview is registered, a thumbnail of the file is shown. You may either set the Path property to set a path to a file to load the preview or you may synchronize it to a ShellListView or ShellTreeView component using the ShellControlConnector property")]
 	[ToolboxItem(true)]
-	[ToolboxBitmap(typeof(RenneBex.Resfinder), "RenneBex.Resources.RenneBexFilePreview16.bmp")]
+	[ToolboxBitmap(typeof(Resfinder), "RenneBex.Resources.RenneBexFilePreview16.bmp")]
 	public partial class ShellFilePreview : Control, IShellControl, ISupportInitializeNotification, ISupportInitialize
 	{
 		#region members
@@ -34,6 +33,12 @@ namespace RenneBex
 		internal static readonly Guid ExcelViewHandler = new Guid("{53bedf0b-4e5b-4183-8dc9-b844344fa104}");
 		internal static readonly Guid PowerPointViewHandler = new Guid("{435fdba0-964c-43a7-8aff-cc94e21b2249}");
 		public static readonly Guid WebPreviewHandler = new Guid("{d99d682b-76e3-471e-8f43-afc1ec720414}");
+		
+		/// <summary>
+		/// The preview handlers registered for Outlook messages (.msg) and mail files (.eml).
+		/// </summary>
+		internal static Guid PreviewMsgId { get { return GetPreviewHandlerGuid(".msg"); } }
+		internal static Guid PreviewEmlId { get { return GetPreviewHandlerGuid(".eml"); } }
 		
 		private WorkerThreadPool workerThreadPool = new WorkerThreadPool(true);		
 		internal WorkerThreadPool ProgressWorkerThreadPool  { get { return workerThreadPool; } }

@@ -4,10 +4,8 @@ namespace RenneBex
     using System.Collections.Generic;
     using System.Windows.Forms;
     using System.Drawing;
-    using Cysaren.Win32;
     using RenneBex;
     using RenneBex.IO;
-    using IoRoutines.SafeNative;
 
 
     /// <summary>

@@ -191,20 +191,29 @@ namespace RenneBex
 					// tell this change comes from the item itself; it is reset right after the
 					// call.
 					case CheckState.Checked:
-						listView.SetCheckState=true;
+						listView.IsUpdating=true;
 						listView.ShellControlConnector.SelectionList.AddPathToSelection(FullPath);
-						listView.SetCheckState=false;
+						listView.IsUpdating=false;
 						break;
 
 					// Grayed, None and Disabled only change the image and never touch the
 					// selection list.
 					case CheckState.UnChecked:
-						listView.SetCheckState=true;
+						listView.IsUpdating=true;
 						listView.ShellControlConnector.SelectionList.RemovePathFromSelection(FullPath);
-						listView.SetCheckState=false;
+						listView.IsUpdating=false;
 						break;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Whether the folder contents behind the item are out of date; only the parent folder
+		/// item says so.
+		/// </summary>
+		internal virtual bool FolderContentsStale
+		{
+			get { return false; }
 		}
 
 		public virtual bool ColumnInfoAvailable
@@ -436,7 +445,7 @@ namespace RenneBex
 			// The view can handle the rename first; if it sets InvocationProcessed, the shell
 			// rename is skipped.
 			InvokeCommandEventArgs e=new InvokeCommandEventArgs("rename");
-			(ListView as CysarenBaseShellListView).OnInvokeCommand(e);
+			(ListView as CysarenBaseShellListView).OnBeforeInvokeCommand(e);
 
 			if(e.InvocationProcessed)
 				return true;
@@ -478,7 +487,7 @@ namespace RenneBex
 
 			// The Change handler is detached while both lists are updated and raised once
 			// manually, then reattached in finally even if updating fails.
-			listView.SelectedFiles.Change -= listView.SelectedFiles_Change;
+			listView.SelectedFiles.Change -= listView.HandleSelectedFilesChange;
 
 			try
 			{
@@ -489,11 +498,11 @@ namespace RenneBex
 				if(listView.ShellControlConnector != null)
 					listView.ShellControlConnector.SelectionList.PathWasRenamed(oldPath, FullPath);
 
-				listView.OnSelectedFilesChanged(this, null);
+				listView.HandleSelectedFilesChange(this, null);
 			}
 			finally
 			{
-				listView.SelectedFiles.Change += listView.SelectedFiles_Change;
+				listView.SelectedFiles.Change += listView.HandleSelectedFilesChange;
 			}
 		}
 
@@ -557,7 +566,7 @@ namespace RenneBex
 
 			// InternalChange marks the state change as done by this method, and is cleared in
 			// finally.
-			listView.InternalChange=true;
+			listView.IsUpdating=true;
 
 			try
 			{
@@ -576,7 +585,7 @@ namespace RenneBex
 			}
 			finally
 			{
-				listView.InternalChange=false;
+				listView.IsUpdating=false;
 			}
 
 			// The event is raised only if the state actually changed.
@@ -617,7 +626,7 @@ namespace RenneBex
 
 			// The lookup runs on the worker pool under the view's thread id; LoadCheckState and
 			// SetCheckState marshal the result back.
-			WorkerThreadPool.Instance.QueueUserWorkItem(new WaitCallback(LoadCheckState), null, listView.ThreadId);
+			WorkerThreadPool.Instance.QueueUserWorkItem(new WaitCallback(LoadCheckState), null, listView.WorkerTag);
 		}
 
 		private void LoadCheckState(object pState)
@@ -639,7 +648,7 @@ namespace RenneBex
 			if(listView.ShellControlConnector.SelectionList == null)
 				return;
 
-			CheckState state=listView.ShellControlConnector.SelectionList.GetCheckState(AbsoluteItemIdList);
+			CheckState state=listView.ShellControlConnector.SelectionList.IsItemIdSelected(AbsoluteItemIdList);
 			SetCheckState(state);
 		}
 
@@ -775,7 +784,7 @@ namespace RenneBex
 			if((ListView is CysarenBaseShellListView) == false)
 				return;
 
-			int threadId=((CysarenBaseShellListView)ListView).ThreadId;
+			int threadId=((CysarenBaseShellListView)ListView).WorkerTag;
 
 			// Once the placeholder is set, the real thumbnail is requested at the image list size,
 			// and the result goes to GetThumbnailCallback.
@@ -806,7 +815,7 @@ namespace RenneBex
 				RefreshThumbnailBitmap();
 			};
 
-			WorkerThreadPool.InvokeReturn returnCode=WorkerThreadPool.Instance.Invoke(ListView, d, new object[0]);
+			WorkerThreadPool.InvokeReturn returnCode=WorkerThreadPool.Instance.InvokeSynchronous(ListView, d, new object[0]);
 
 			// On InvalidState the delegate did not run, so this method still owns both images and
 			// must dispose them.
@@ -869,14 +878,14 @@ namespace RenneBex
 
 		protected void InvokeSetOverlayIndex(int imageIndex)
 		{
-			WorkerThreadPool.Instance.BeginInvoke(ListView, new SetImageIndexDelegate(SetOverlayIndex), new object[]{imageIndex});
+			WorkerThreadPool.Instance.InvokeAsynchronous(ListView, new SetImageIndexDelegate(SetOverlayIndex), new object[]{imageIndex});
 		}
 
 		protected void InvokeSetCut(bool cut)
 		{
 			// When BeginInvoke reports that no marshalling is needed, the value is set right here
 			// on the current thread.
-			if(WorkerThreadPool.Instance.BeginInvoke(ListView, new SetCutDelegate(SetCutValue), new object[]{cut}) == WorkerThreadPool.InvokeReturn.NoInvokeRequired)
+			if(WorkerThreadPool.Instance.InvokeAsynchronous(ListView, new SetCutDelegate(SetCutValue), new object[]{cut}) == WorkerThreadPool.InvokeReturn.NoInvokeRequired)
 				SetCutValue(cut);
 		}
 

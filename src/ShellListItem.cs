@@ -13,6 +13,9 @@ namespace RenneBex {
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("FullPath={FullPath} IsFolder={IsFolder} Checked={CheckState}")]
     public partial class ShellListItem : ShellListBaseItem, IShellItem {
+        private bool m_IsFolder;
+        private bool m_AddedCompleted;
+        private WaitCallback m_SetItemCallback;
 
 #region Constructors and Destructors
 
@@ -51,8 +54,8 @@ namespace RenneBex {
         }
 
         internal void RefreshColumnInfo(bool p_Reset) {
-            if (p_Reset) ResetColumnInfo();
-            InitialReadColumnInfo();
+            if (p_Reset) InvalidateDetails();
+            RefreshDetails();
         }
 
         public override void CompleteDetails(CysarenBaseShellListView listView) {
@@ -104,8 +107,8 @@ namespace RenneBex {
                         InvokeCompleteDetails(p_ListView, p_AbsoluteItemIdList);
                         return;
                     }
-                    var imgList = listView.ImageFactory;
-                    var imagehelper = listView.ImageListHelper;
+                    var imgList = listView.thumbNailImageList;
+                    var imagehelper = listView.m_LargeImageListHelper;
                     bool showThumbnails = (listView.ViewState == ViewState.Thumbnails);
                     if ((!pIsParentFolderItem) && showThumbnails) {
                         Bitmap pIconAsBitmap = imagehelper.GetIconAsBitmap(pImageIndex, imgList.ImageSize, listView.ThumbnailBorderColor, listView.ViewState == ViewState.ExtraLargeIcons);
@@ -173,8 +176,8 @@ namespace RenneBex {
                         }
                     }
                 }
-                InitialReadColumnInfo();
-                this.SetItemDetails((System.Windows.Forms.ListView)p_ListView, lvi_Details);
+                RefreshDetails();
+                this.InvokeSetDetails((System.Windows.Forms.ListView)p_ListView, lvi_Details);
                 DetailsCompleted = true;
             }
         }
@@ -201,20 +204,20 @@ namespace RenneBex {
         /// Builds the absolute list only once, from the view's folder list plus the relative list;
         /// nothing happens without a view.
         /// </summary>
-        internal override void CompleteAbsoluteItemIdList() {
+        internal override void ReloadItemIdList() {
             if (m_AbsoluteItemIdList != null) return;
             if (ListView == null) return;
             m_AbsoluteItemIdList = ListView.FolderIdList.Concat(m_RelativeItemIdList);
         }
 
 #region InitialReadColumnInfo
-        internal override void InitialReadColumnInfo() {
-            InitialReadColumnInfo(-1);
+        internal override void RefreshDetails() {
+            RefreshDetails(-1);
         }
         /// <summary>
         /// Reads the column informations, the icon and the overlay icon.
         /// </summary>
-        internal override void InitialReadColumnInfo(int pColumnIndex) {
+        internal override void RefreshDetails(int pColumnIndex) {
             // Runs only until ColumnInfoAvailable is set; a pColumnIndex of -1 reads every column,
             // any other value reads only that one. RefreshColumnInfo(true) resets first to force a
             // new read.

@@ -12,15 +12,7 @@ using System.Windows.Forms;
 
 namespace RenneBex
 {
-    ///<summary> The ShellListView Component allows browsing of the file system via Net.
-    ///</summary>
-    [Description("The ShellListView Component is an Explorer compatible filelist supporting the win32 shell extensions and much more")]
-    [ToolboxBitmap(typeof(Resfinder), "RenneBex.Resources.RenneBexList16.gif")]
-    [ToolboxItem(true)]
-    public class ShellListView : CysarenBaseShellListView, ISupportInitializeNotification, ISupportInitialize
-    {
-        #region struct UserWorkItemState
-        class SetCursor : IDisposable
+        internal partial class SetCursor : IDisposable
         {
             bool m_OldUseWaitCursor;
             bool m_Active;
@@ -39,6 +31,14 @@ namespace RenneBex
                 }
             }
         }
+    ///<summary> The ShellListView Component allows browsing of the file system via Net.
+    ///</summary>
+    [Description("The ShellListView Component is an Explorer compatible filelist supporting the win32 shell extensions and much more")]
+    [ToolboxBitmap(typeof(Resfinder), "RenneBex.Resources.RenneBexList16.gif")]
+    [ToolboxItem(true)]
+    public class ShellListView : CysarenBaseShellListView, ISupportInitializeNotification, ISupportInitialize
+    {
+        #region struct UserWorkItemState
         private struct UserWorkItemState
         {
             public ItemIdList absoluteItemList;
@@ -54,6 +54,13 @@ namespace RenneBex
         bool m_ShowHidden;
         bool m_ShowFiles;
         Log.Ⴅ m_Settings;
+        EventHandler ႭႷ;
+        EventHandler ႭႥ;
+        EventHandler<AddItemEventArgs> ႭႣ;
+        bool ႭႤ;
+        bool ႭႳ;
+        // Set while the list is reloading, a label is edited or the control is disposed.
+        bool Ⴅ;
         #endregion
 
         /// <summary>
@@ -550,7 +557,7 @@ namespace RenneBex
         {
             get
             {
-                ႳႣ();
+                CreateControl();
                 return base.Items as CysarenBaseShellListView.ShellListViewItemCollection<ShellListItem>;
             }
         }
@@ -577,8 +584,8 @@ namespace RenneBex
         [Description("Copy mode allows you to control the behaviour when files or folders get dropped.")]
         public DragDropEffects CopyMode
         {
-            get { return ai; }
-            set { ai = value; }
+            get { return _DragDropEffects; }
+            set { _DragDropEffects = value; }
         }
 
         [DefaultValue(150)]
@@ -607,11 +614,11 @@ namespace RenneBex
             // item access in OnRefreshTimerElapsed needs.
             m_Settings.Ⴄ = new System.Timers.Timer();
             m_Settings.Ⴗ = true;
-            ai = DragDropEffects.All;
+            _DragDropEffects = DragDropEffects.All;
             m_Settings.Ⴍ = 150;
             m_UseThreadPool = true;
             m_PendingItems = new List<ListViewItem>();
-            ႭႭ = new System.Collections.ArrayList();
+            _dragItems = new System.Collections.ArrayList();
             m_ShowHidden = true;
             ႭႤ = true;
             m_Settings.Ⴓ = true;
@@ -624,12 +631,12 @@ namespace RenneBex
             m_ShellBrowser.SpecialFolder = ShellFolder.Drives;
             // Name is the default sort column, and the initial sort index is 0. InitColumns
             // applies this index once and then sets it to -2 so it is not applied again.
-            ႠႷ.DefaultSortColumn = SortColumnShellID = SHCOLUMNID.ShellColumnName;
+            m_SpecialFolderViewCache.DefaultSortColumn = SortColumnShellID = SHCOLUMNID.ShellColumnName;
             m_InitialSortColumnIndex = 0;
             ShellContextMenu = true;
             LabelEdit = true;
             AllowDrop = true;
-            this.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(ႥႤ);
+            this.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(HandleItemSelectionChanged);
 
             m_Settings.Ⴄ.Enabled = false;
             m_Settings.Ⴄ.Interval = 600;
@@ -699,7 +706,7 @@ namespace RenneBex
         }
         #endregion
         #region Refreshing
-        internal override void ႥႤ(object sender, ListViewItemSelectionChangedEventArgs e)
+        internal override void HandleItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
         {
             m_SelectedFiles.Clear();
 
@@ -805,7 +812,7 @@ namespace RenneBex
                     bool wasSelected = deleted.Selected;
                     deleted.Remove();
                     if (wasSelected)
-                        ႥႤ(this, null);
+                        HandleItemSelectionChanged(this, null);
                     return;
                 }
             }
@@ -864,7 +871,7 @@ namespace RenneBex
                 // control is cancelled before clearing. Otherwise callbacks could touch items that
                 // are about to be removed. The finally block switches notifications back on.
                 ShellChangeNotifier.Enabled = false;
-                WorkerThreadPool.Instance.TerminateWorkItemsForTag(base.Ⴓ);
+                WorkerThreadPool.Instance.TerminateWorkItemsForTag(WorkerTag);
                 OnBeforeFullRefresh();
                 // This flag is set for the whole reload; SmartRefresh and
                 // ChangeNotificationHandler return early while it is set. It is reset in the outer
@@ -912,12 +919,12 @@ namespace RenneBex
                             // then reassigned, so the ListView picks up the image list again even
                             // when it is the same instance.
                             LargeImageList = null;
-                            LargeImageList = Ⴐ;
+                            LargeImageList = thumbNailImageList;
                         }
                         if (ShowParentFolder)
                             AddParentFolderItem();
                         if (ViewState == ViewState.Tile)
-                            ႷႼ.SetSystemImageList(this);
+                            m_LargeImageListHelper.SetSystemImageList(this);
                         Items.AddRange(items);
                     }
                     finally
@@ -985,7 +992,7 @@ namespace RenneBex
             // item is never flagged unseen, so it survives.
             foreach (ShellListItem item in Items)
                 if (!(item is ShellListParentFolderItem))
-                    item.Ⴅ = false;
+                    item.m_AddedInvoked = false;
 
             // Enumeration errors are swallowed, so a partly enumerated folder still gets its new
             // items added. Note that items not reached by the enumeration stay unflagged and are
@@ -1003,7 +1010,7 @@ namespace RenneBex
                         AddShellItem();
                         continue;
                     }
-                    item.Ⴅ = true;
+                    item.m_AddedInvoked = true;
 
                     // In the Drives folder the display text is reloaded each time, because a
                     // drive's label can change while its identifier stays the same.
@@ -1037,7 +1044,7 @@ namespace RenneBex
                 if (item == null)
                     continue;
                 item.RefreshCheckState();
-                if (item.Ⴅ)
+                if (item.m_AddedInvoked)
                     continue;
                 // Removed items that were marked Cut are collected so that one Cut|Remove
                 // operation is reported for all of them after the sweep.
@@ -1440,7 +1447,7 @@ namespace RenneBex
                 throw new ArgumentNullException("command");
 
             InvokeCommandEventArgs args = new InvokeCommandEventArgs(command);
-            Ⴅ(args);
+            OnBeforeInvokeCommand(args);
             if (args.InvocationProcessed)
                 return true;
 
@@ -1459,7 +1466,7 @@ namespace RenneBex
             // The rename handler is attached only for the duration of this call and detached below
             // on every path that reaches the end.
             if (LabelEdit)
-                m_ShellBrowser.RenameItemSelected += new EventHandler(ႳႭ);
+                m_ShellBrowser.RenameItemSelected += new EventHandler(RenameListViewItem);
 
             bool result = false;
             PathCollection paths = null;
@@ -1518,7 +1525,7 @@ namespace RenneBex
                 result = m_ShellBrowser.InvokeContextMenuCommand(command);
             }
 
-            m_ShellBrowser.RenameItemSelected -= new EventHandler(ႳႭ);
+            m_ShellBrowser.RenameItemSelected -= new EventHandler(RenameListViewItem);
             if (!result)
                 return result;
 
@@ -1585,7 +1592,7 @@ namespace RenneBex
             ItemIdList previousFolder = m_ShellBrowser.ItemIdList;
             InformPathChanged();
             FullRefresh();
-            ႳႨ();
+            ResetSelectedFiles();
             SelectPidl(previousFolder);
             return true;
         }
@@ -1633,7 +1640,7 @@ namespace RenneBex
         #region Details
         protected void CompleteDetails(ShellListItem aItem)
         {
-            aItem.Ⴅ();
+            aItem.RefreshDetails();
             if (UseThreadPool)
                 AcquireImageIndecesViaThreadPool(aItem);
             else
@@ -1647,7 +1654,7 @@ namespace RenneBex
         {
             if (aItem.DetailsCompleted)
                 return;
-            if (aItem.m_ != null)
+            if (aItem.m_SetListItem != null)
                 return;
 
             WaitCallback wcb = new WaitCallback(ProcessWorkItem);
@@ -1657,8 +1664,8 @@ namespace RenneBex
             // for the item as it was when queued. The work is tagged with this control so that
             // FullRefresh can cancel it.
             workItem.absoluteItemList = aItem.AbsoluteItemIdList;
-            aItem.m_ = wcb;
-            WorkerThreadPool.Instance.QueueUserWorkItem(wcb, workItem, base.Ⴓ);
+            aItem.m_SetListItem = wcb;
+            WorkerThreadPool.Instance.QueueUserWorkItem(wcb, workItem, WorkerTag);
         }
         /// <summary>
         /// Runs on a pool thread. Clearing the marker at the end allows the item to be queued again
@@ -1668,8 +1675,8 @@ namespace RenneBex
         {
             UserWorkItemState workItem = (UserWorkItemState)objWorkItem;
             var item = workItem.item;
-            (item as ShellListItem).Ⴐ(this, workItem.absoluteItemList, false);
-            (item as ShellListItem).m_ = null;
+            (item as ShellListItem).CompleteDetailsOnly(this, workItem.absoluteItemList, false);
+            (item as ShellListItem).m_SetListItem = null;
         }
         /// <summary>
         /// Enumerates the current folder and creates the ShellListItems.
@@ -1716,7 +1723,7 @@ namespace RenneBex
 
             ShellListItem UserData = new ShellListItem(m_ShellBrowser.AbsoluteItemIdList, m_ShellBrowser.ItemIdList, itemName as string, m_ShellBrowser.IsFolder);
             if (ႭႣ != null)
-                UserData.Ⴄ(this);
+                UserData.EnsureSubItems(this);
             // A subscriber to AddItem can veto an item. Vetoed items are never added to the
             // pending list.
             if (!OnAddItem(UserData))
@@ -1758,7 +1765,7 @@ namespace RenneBex
 
         bool AddVisibleColumns()
         {
-            SHCOLUMNID[] visible = ႠႷ[this.ShellBrowser.FolderIdList].VisibleColumns;
+            SHCOLUMNID[] visible = m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].VisibleColumns;
             for (int index = 0; index < visible.Length; index++)
             {
                 SHCOLUMNID shColumn = visible[index];
@@ -1769,7 +1776,7 @@ namespace RenneBex
                 if ((header as RenneBexColumnHeader).ShellIndex < 0)
                     return false;
                 ((RenneBexColumnHeader)header).Width =
-                    ႠႷ[this.ShellBrowser.FolderIdList].ColumnWidths[(header as RenneBexColumnHeader).ShellIndex];
+                    m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].ColumnWidths[(header as RenneBexColumnHeader).ShellIndex];
             }
             return true;
         }
@@ -1786,7 +1793,7 @@ namespace RenneBex
             {
                 bool find = !base.Ⴗ;
                 ClearColumns();
-                if (find || ႠႷ[this.ShellBrowser.FolderIdList].VisibleColumns == null)
+                if (find || m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].VisibleColumns == null)
                 {
                     AddDefaultColumns();
                     if (m_InitialSortColumnIndex >= -1)
@@ -1794,7 +1801,7 @@ namespace RenneBex
                         SortColumn = m_InitialSortColumnIndex;
                         m_InitialSortColumnIndex = -2;
                     }
-                    ႳႰ();
+                    SaveHeaderInfo();
                 }
                 else if (!AddVisibleColumns())
                 {
@@ -1900,20 +1907,20 @@ namespace RenneBex
                 // A new drop target is looked up only when the item under the cursor changes. The
                 // old target receives DragLeave first, so shell targets see balanced Enter and
                 // Leave calls.
-                if ((object)DropItem != item || aj == null)
+                if ((object)DropItem != item || _DropTarget == null)
                 {
-                    if (aj != null)
+                    if (_DropTarget != null)
                     {
-                        aj.DragLeave();
-                        aj = null;
+                        _DropTarget.DragLeave();
+                        _DropTarget = null;
                     }
-                    aj = ႥႨ(item);
-                    if (aj != null)
+                    _DropTarget = ႥႨ(item);
+                    if (_DropTarget != null)
                     {
-                        if (ShellApi.Succeeded(aj.DragEnter(m_DroppedDataObject, drgevent.KeyState, default(POINTL), ref effect)))
+                        if (ShellApi.Succeeded(_DropTarget.DragEnter(m_DroppedDataObject, drgevent.KeyState, default(POINTL), ref effect)))
                             DropItem = item;
                         else
-                            aj = null;
+                            _DropTarget = null;
                     }
                     else if (RenneBex.ShellBrowser.IsVistaOrLater && m_DraggedDataObject == null && drgevent.X >= 0)
                     {
@@ -1925,15 +1932,15 @@ namespace RenneBex
                     }
                     else
                     {
-                        aj = null;
+                        _DropTarget = null;
                         IDropTarget dropTarget = DropItem as IDropTarget;
                         if (dropTarget != null)
                             dropTarget.IsDropTarget = false;
                     }
                 }
 
-                if (aj != null)
-                    aj.DragOver(drgevent.KeyState, default(POINTL), ref effect);
+                if (_DropTarget != null)
+                    _DropTarget.DragOver(drgevent.KeyState, default(POINTL), ref effect);
                 else
                     effect = DragDropEffects.None;
                 drgevent.Effect = effect;
@@ -1970,15 +1977,15 @@ namespace RenneBex
             bool dropped = false;
             BeforeShellDropEventArgs beforeDrop = new BeforeShellDropEventArgs(DropItem, droppedFiles, drgevent.Data);
             DragDropEffects performed = DragDropEffects.None;
-            if (aj != null)
+            if (_DropTarget != null)
             {
                 OnBeforeShellDrop(beforeDrop);
                 if (beforeDrop.ExecuteShellDrop)
                 {
-                    if (base.ႷႠ != null)
-                        base.ႷႠ.DragLeave();
+                    if (m_DropTargetHelper != null)
+                        m_DropTargetHelper.DragLeave();
                     System.Runtime.InteropServices.ComTypes.IDataObject dataObject = drgevent.Data as System.Runtime.InteropServices.ComTypes.IDataObject;
-                    dropped = ShellApi.Succeeded(aj.Drop(dataObject, drgevent.KeyState, new POINTL(drgevent.X, drgevent.Y), ref allowed));
+                    dropped = ShellApi.Succeeded(_DropTarget.Drop(dataObject, drgevent.KeyState, new POINTL(drgevent.X, drgevent.Y), ref allowed));
                     // The effect the target actually performed is read from the "Performed
                     // DropEffect" data as a 32-bit value. If fewer than four bytes are present,
                     // the allowed effects are used instead.
@@ -2036,10 +2043,10 @@ namespace RenneBex
                 base.OnDragLeave(e);
                 return;
             }
-            if (aj != null)
+            if (_DropTarget != null)
             {
-                aj.DragLeave();
-                aj = null;
+                _DropTarget.DragLeave();
+                _DropTarget = null;
             }
             m_DragLeaveOccurred = true;
             base.OnDragLeave(e);

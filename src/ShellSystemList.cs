@@ -1846,12 +1846,12 @@ namespace RenneBex
 				m_ShellView = ptr_ShellView as IShellView;
 				if (m_cachedColumns != null)
 				{
-					m_cachedColumns.Read();
+					m_cachedColumns._reset();
 				}
 
 				if (m_cachedAllColumns != null)
 				{
-					m_cachedAllColumns.Read();
+					m_cachedAllColumns._reset();
 				}
 
 				m_FolderFlags |= FolderFlags.NoClientEdge; // hide the default border and raised look
@@ -1879,7 +1879,7 @@ namespace RenneBex
 				// zero. A successful creation therefore always re-subclasses the new shell view
 				// window.
 				m_ShellView_WindowHandle = IntPtr.Zero;
-				Items.OnBeforeFullRefresh();
+				Items.ClearInternal();
 
 				var oldShellViewWindowHandle = m_ShellView_WindowHandle;
 				var retValue = 0;
@@ -2309,6 +2309,8 @@ namespace RenneBex
 		internal class ShellViewNativeWindow : NativeWindow
 		{
 			private readonly ShellSystemList m_ShellSystemList;
+			// Obfuscator table: indexed up to 372 by other code, no content.
+			internal static byte[] ႤႨ = new byte[373];
 
 			public ShellViewNativeWindow(ShellSystemList shellSystemList) => m_ShellSystemList = shellSystemList;
 
@@ -2492,7 +2494,7 @@ namespace RenneBex
 				// content filter and AddItem subscribers can veto it.
 				if (e.CanAdd)
 				{
-					Items.AddShellSystemItem(obj);
+					Items.AddInternal(obj);
 					result = S_OK;
 				}
 			}

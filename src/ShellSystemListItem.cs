@@ -1,7 +1,5 @@
 using System;
 
-using Cysaren.Win32;
-using Cysaren.IO;
 using RenneBex.IO;
 
 namespace RenneBex {

@@ -3,10 +3,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading;
-using Cysaren.Native;
 using RenneBex.IO;
-using RenneBex.Xml;
-using RenneBex.Preview;
 
 namespace RenneBex
 {
@@ -43,7 +40,30 @@ namespace RenneBex
         private bool m_CheckState;
         private bool m_bValueChanging;
         private bool m_bEnableRedraw;
-        private ExtractImageThumbnailExctractorImpl.Ⴀ m_2;
+        private Ⴀ m_2;
+
+        internal bool d_;
+        internal bool e_;
+        internal bool f_;
+
+        /// <summary>
+        /// The node's id lists, overlay index and the enumerable and disabled flags.
+        /// </summary>
+        private struct Ⴀ
+        {
+            public bool ia;
+            public ItemIdList Ⴄ;
+            public bool Ⴅ;
+            public ItemIdList Ⴈ;
+            public int Ⴓ;
+        }
+
+        internal bool Ⴃ { get { return m_CheckState; } set { m_CheckState = value; } }
+        internal bool h_ { set { m_bSelectedForDnd = value; } }
+        internal ItemIdList g_ { get { return RelativeItemIdList; } }
+        internal void Ⴈ() { SetText(); }
+        internal void Ⴓ() { SetDisabledState(); }
+        internal IOleDropTarget Ⴗ() { return GetDropTarget(); }
 
         #endregion
         #region constructor

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Windows.Forms;
 
 using RenneBex.Com;
-using RenneBex.Com.Structs;
 using System.ComponentModel;
 using System.Reflection;
 using Microsoft.Win32;
@@ -42,7 +41,7 @@ namespace RenneBex {
 				if (ႳႳ != value) {
 					ႳႳ = value;
 					FullRefresh();
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -55,7 +54,7 @@ namespace RenneBex {
 				if (ႳႨ != value) {
 					ႳႨ = value;
 					FullRefresh();
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -69,7 +68,7 @@ namespace RenneBex {
 				if (ႳႭ != value) {
 					ႳႭ = value;
 					FullRefresh();
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -84,7 +83,7 @@ namespace RenneBex {
 			set {
 				if (cw.ShowContextMenu != value) {
 					cw.ShowContextMenu = value;
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -106,7 +105,7 @@ namespace RenneBex {
 				if (cw.ShowRecycleBin != value) {
 					cw.ShowRecycleBin = value;
 					FullRefresh();
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -120,7 +119,7 @@ namespace RenneBex {
 			set {
 				if (ႠႰ.ShowErrorMessages != value) {
 					ႠႰ.ShowErrorMessages = value;
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -128,9 +127,9 @@ namespace RenneBex {
 		/// <summary> If set to true, files will be shown in the control. </summary>
 		[DefaultValue(false), Category("Appearance"), Description("If set to true, files will be shown in the control")]
 		public bool ShowFiles {
-			get { return cw.ShowFiles; }
+			get { return m_showFiles; }
 			set {
-				if (cw.ShowFiles != value) {
+				if (m_showFiles != value) {
 					// The change-notification filter follows ShowFiles, so file create, delete and
 					// rename events are received only while files are listed. The filter is
 					// updated before the flag changes and before the tree is refilled.
@@ -142,9 +141,9 @@ namespace RenneBex {
 						ႠႥ.EventFilter &= ~NotificationEvents.FileCreate;
 						ႠႥ.EventFilter &= ~NotificationEvents.FileRename;
 					}
-					cw.ShowFiles = value;
+					m_showFiles = value;
 					FullRefresh();
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -159,7 +158,7 @@ namespace RenneBex {
 				// color packed into the mask as 0x00BBGGRR, red in the low byte. For example,
 				// R=0x10, G=0x20, B=0x30 gives 0x302010.
 				if (!FullRowSelect && !ShellBrowser.IsVistaOrLater)
-					ႠႤ.nColorMask = value.R + (value.G << 8) + (value.B << 16);
+					ႠႤ.BackgroundColor = value.R + (value.G << 8) + (value.B << 16);
 			}
 		}
 
@@ -173,7 +172,7 @@ namespace RenneBex {
 				if (!ႨႣ.Equals(value)) {
 					ႨႣ = value;
 					FullRefresh();
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -186,7 +185,7 @@ namespace RenneBex {
 				if (!ႨႥ.Equals(value)) {
 					ႨႥ = value;
 					FullRefresh();
-					ReInit();
+					FireShellChangeNotify();
 				}
 			}
 		}
@@ -216,7 +215,7 @@ namespace RenneBex {
 				return;
 			#endregion
 
-			node.UpdateNode();
+			node.SetDisabledState();
 		}
 
 		/// <summary> Not yet Documented </summary>
@@ -242,7 +241,7 @@ namespace RenneBex {
 				return;
 			#endregion
 
-			ShellTreeNode_FillChildren(node, true);
+			AddInBackGrnd(node, true);
 		}
 
 		/// <summary>
@@ -255,7 +254,7 @@ namespace RenneBex {
 			public bool pHasChildren;
 			public SetHasChildrenInvoker() {
 			}
-			public void Invoke() { treeView.SetHasChildren(pNode, pHasChildren); }
+			public void Invoke() { treeView.AddInBackGrnd(pNode, pHasChildren); }
 		}
 
 		#endregion

@@ -3,7 +3,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using WSAPI;
 using IO = System.IO;
 
 namespace RenneBex
@@ -12,7 +11,6 @@ namespace RenneBex
 
     using System.Drawing;
 
-    using RenneBex.Win32;
     #endregion // Using Directives
 
     #region ShellTreeView Class
@@ -56,7 +54,7 @@ namespace RenneBex
                 // The rename handler is attached only when label editing is enabled, and it is
                 // detached after the menu closes so that handlers do not pile up across calls.
                 if (LabelEdit)
-                    displayTree.RenameItemSelected += ShellTreeView_RenameItemSelected;
+                    displayTree.RenameItemSelected += OnBeginEdit;
 
                 displayTree.AbsoluteItemIdList = p_ShellTreeNode.AbsoluteItemIdList;
                 // A ContextMenuStrip takes priority over the older ContextMenu when both are
@@ -67,14 +65,14 @@ namespace RenneBex
                     result = displayTree.ShowContextMenu(PointToScreen(p), ContextMenu);
 
                 cw.Node = null;
-                displayTree.RenameItemSelected -= ShellTreeView_RenameItemSelected;
+                displayTree.RenameItemSelected -= OnBeginEdit;
 
                 // After a paste, the clipboard's file-drop list is reported as the source and this
                 // node's path as the destination.
                 if (ShellCommand.IsDelete((string)result))
-                    OnOperation(ShellOperation.Delete | ShellOperation.Remove, p_ShellTreeNode.FullPath, null);
+                    MenuEventDelete(ShellOperation.Delete | ShellOperation.Remove, p_ShellTreeNode.FullPath, null);
                 if (ShellCommand.IsPaste((string)result))
-                    OnOperation(ShellOperation.Paste | ShellOperation.Add, Clipboard.GetFileDropList(), p_ShellTreeNode.FullPath);
+                    MenuEventDelete(ShellOperation.Paste | ShellOperation.Add, Clipboard.GetFileDropList(), p_ShellTreeNode.FullPath);
                 if (ShellCommand.IsUndelete(result as string))
                     this.FullRefresh();
                 ShellCommand.IsEmptyBitBucket(result as string);
@@ -85,7 +83,7 @@ namespace RenneBex
                     if (ႥႷ != null) ႥႷ.Cut = false;
                     ႥႷ = p_ShellTreeNode;
                     p_ShellTreeNode.Cut = true;
-                    OnOperation(ShellOperation.Cut, p_ShellTreeNode.FullPath, null);
+                    MenuEventDelete(ShellOperation.Cut, p_ShellTreeNode.FullPath, null);
                 }
 
                 return (string)result;
@@ -110,7 +108,7 @@ namespace RenneBex
                 return bln;
 
             object arg = new InvokeCommandEventArgs(command);
-            OnInvokeCommand(arg as InvokeCommandEventArgs);
+            OnBeforeInvokeCommandOnSelected(arg as InvokeCommandEventArgs);
 
             if ((arg as InvokeCommandEventArgs).InvocationProcessed)
                 return true;
@@ -139,7 +137,7 @@ namespace RenneBex
                         if (ႥႷ != null) ႥႷ.Cut = false;
                         ႥႷ = SelectedNode;
                         SelectedNode.Cut = true;
-                        OnOperation(ShellOperation.Cut, SelectedNode.FullPath, null);
+                        MenuEventDelete(ShellOperation.Cut, SelectedNode.FullPath, null);
                     }
                     else if (obj as string == "delete")
                     {
@@ -247,7 +245,7 @@ namespace RenneBex
             finally
             {
                 // The delay is reset to ChangeDelay even when a browser notification throws.
-                this.m_Delay = ChangeDelay;
+                this.ChangeTimerInterval = ChangeDelay;
             }
         }
 

@@ -77,7 +77,7 @@ namespace RenneBex
                     by |= ShellOperation.Move | ShellOperation.Remove;
 
                 DataObject ddo = new DataObject(ႣႥ);
-                OnOperation(by, ddo.GetFileDropList(), null);
+                MenuEventDelete(by, ddo.GetFileDropList(), null);
             }
         }
 

@@ -22,7 +22,7 @@ namespace RenneBex
 		{
 			// While m_getselectivelyattr is set, drawing is skipped entirely, including the base
 			// call.
-			if (this.m_getselectivelyattr)
+			if (this.ႳႣ)
 				return;
 			e.DrawDefault = true;
 			if (e.Node as DummyHasChildrenTreeNode == null) //Skip dummy child used for "+" sign display
@@ -43,8 +43,8 @@ namespace RenneBex
 					{
 						// The shared shellbrowser is pointed at this node before CompleteDetails
 						// reads it, so the two calls must stay in this order.
-						this.shellbrowser.AbsoluteItemIdList = (CurrentNode as ShellTreeNode).AbsoluteItemIdList;
-						this.CompleteDetails((ShellTreeNode) e.Node, true, this.shellbrowser);
+						this.m_shellBrowser.AbsoluteItemIdList = (CurrentNode as ShellTreeNode).AbsoluteItemIdList;
+						this.CompleteDetails((ShellTreeNode) e.Node, true, this.m_shellBrowser);
 					}
 				}
 			}
@@ -58,7 +58,7 @@ namespace RenneBex
 		#region internal
 		internal ShellBrowser ShellBrowser
 		{
-			get { return this.shellbrowser; }
+			get { return this.m_shellBrowser; }
 		}
 
 		/// <summary>
@@ -85,11 +85,11 @@ namespace RenneBex
 		{
 			get
 			{
-				return this.cw.ShellDragDrop;
+				return this.m_shellDragDrop;
 			}
 			set
 			{
-				this.cw.ShellDragDrop = (bool) value;
+				this.m_shellDragDrop = (bool) value;
 			}
 		}
 		#endregion
@@ -101,12 +101,12 @@ namespace RenneBex
 		{
 			get
 			{
-				return this.shellbrowser.ShowShellContextMenuOnTop;
+				return this.m_shellBrowser.ShowShellContextMenuOnTop;
 			}
 			set
 			{
 
-					this.shellbrowser.ShowShellContextMenuOnTop = value;
+					this.m_shellBrowser.ShowShellContextMenuOnTop = value;
 	
 			}
 		}
@@ -116,12 +116,12 @@ namespace RenneBex
 		{
 			get
 			{
-				ShellTreeNode MyValue = this.m_selectednode;
+				ShellTreeNode MyValue = this.m_activeOrSelectedNode;
 				return MyValue;
 			}
 			set
 			{
-				this.m_selectednode = (ShellTreeNode)value;
+				this.m_activeOrSelectedNode = (ShellTreeNode)value;
 			}
 		}
 		#endregion
@@ -202,7 +202,7 @@ namespace RenneBex
 					// The delegate is static, so it is created once and then shared by every
 					// instance.
 					if (ShellTreeView.MultipleRootsIterateDelegate == null)
-						ShellTreeView.MultipleRootsIterateDelegate = new IterateRootsDelegate(ReplaceTreeNodeInstances);
+						ShellTreeView.MultipleRootsIterateDelegate = new IterateRootsDelegate(Refresh);
 					// Existing nodes are replaced across every root so they match the new checkbox
 					// state.
 					IterateRoots(ShellTreeView.MultipleRootsIterateDelegate, null);
@@ -235,11 +235,11 @@ namespace RenneBex
 		{
 			get
 			{
-				return this.shellbrowser.FileSystemOnly;
+				return this.m_shellBrowser.FileSystemOnly;
 			}
 			set
 			{
-				this.shellbrowser.FileSystemOnly = value;
+				this.m_shellBrowser.FileSystemOnly = value;
 				// The tree is rebuilt so the filter also applies to nodes that are already loaded.
 				this.FullRefresh();
 			}
@@ -303,11 +303,11 @@ namespace RenneBex
 		{
 			get 
 			{ 
-				return this.cw.UseSystemFont;
+				return this.m_useSystemFont;
 			}
 			set 
 			{
-				this.cw.UseSystemFont = value;
+				this.m_useSystemFont = value;
 				if (value)
 				{
 					this.SetFont(System.Drawing.SystemFonts.IconTitleFont);
@@ -351,7 +351,7 @@ namespace RenneBex
 		{
 			get
 			{
-				this.shellbrowser.Walk(DesignMode);
+				this.m_shellBrowser.Walk(DesignMode);
 				return this.m_rootedAt;
 			}
 			set
@@ -364,7 +364,7 @@ namespace RenneBex
 					if (this.m_rootedAt == ShellFolder.Unknown)
 						return;
 					if (this.m_rootedAt != ShellFolder.FileSystemFolder)
-						this.m_multipleroots = RenneBex.MultipleRoots.SingleRoot;
+						this.m_multipleRoots = RenneBex.MultipleRoots.SingleRoot;
 					// The file-system folder root is cleared, so RootedAt and
 					// RootedAtFileSystemFolder cannot both apply at once.
 					this.m_rootedAtFolder = string.Empty;
@@ -401,7 +401,7 @@ namespace RenneBex
 						if (ShellBrowser.IsVistaOrLater == false)
 						{
 							AddRoot(ShellFolder.Desktop).Expand();
-							this.m_changenotifier.NotificationKey = new ItemIdList(ShellFolder.Desktop);
+							this.m_shellChangeNotifier.RootParent = new ItemIdList(ShellFolder.Desktop);
 						}
 						else
 						{
@@ -428,7 +428,7 @@ namespace RenneBex
 							}
 							// Change notifications are keyed to Drives even when Desktop was added
 							// as the root.
-							this.m_changenotifier.NotificationKey = new ItemIdList(ShellFolder.Drives);
+							this.m_shellChangeNotifier.RootParent = new ItemIdList(ShellFolder.Drives);
 						}
 					}
 					else
@@ -448,7 +448,7 @@ namespace RenneBex
 							if (this.NoFillOnStartup == false)
 								RootNode.Expand();
 
-							this.m_changenotifier.NotificationKey = RootNode.AbsoluteItemIdList;
+							this.m_shellChangeNotifier.RootParent = RootNode.AbsoluteItemIdList;
 						}
 					}
 					// Falls back to a Desktop root so the tree is never left empty, except during
@@ -479,10 +479,10 @@ namespace RenneBex
 			{
 				// The timer is paused during the change and its earlier state is restored even
 				// when an early return happens.
-				bool currEnabled = this._timer.Enabled;
+				bool currEnabled = this.m_pathChangedTimer.Enabled;
 				try
 				{
-					this._timer.Enabled = false;
+					this.m_pathChangedTimer.Enabled = false;
 
 					if (string.IsNullOrEmpty(value) == true)
 					{
@@ -493,13 +493,13 @@ namespace RenneBex
 					{
 						// Error text 3 is reported together with the path, and the current root
 						// stays as it was.
-						this.getMessage(RenneBex.ShellApi.GetErrorMessageText(3) + " (" + value + ")");
+						this.ShowErrorWithConditions(RenneBex.ShellApi.GetErrorMessageText(3) + " (" + value + ")");
 						return;
 					}
 
 					this.m_rootedAtFolder = value;
 					if (this.MultipleRoots == RenneBex.MultipleRoots.MultipleRoots)
-						this.m_multipleroots = RenneBex.MultipleRoots.SingleRoot;
+						this.m_multipleRoots = RenneBex.MultipleRoots.SingleRoot;
 
 					// The field is set directly, because the RootedAt setter would clear
 					// m_rootedAtFolder and rebuild the tree a second time.
@@ -510,7 +510,7 @@ namespace RenneBex
 				}
 				finally
 				{
-					this._timer.Enabled = currEnabled;
+					this.m_pathChangedTimer.Enabled = currEnabled;
 				}
 			}
 		}

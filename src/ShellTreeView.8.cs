@@ -392,7 +392,7 @@ namespace RenneBex
                 // when initialization fills the tree.
                 if (cw.Initialized)
                 {
-                    RefillRootNodes();
+                    RefreshContents();
                 }
 
                 // If the change left nothing selected, a default folder is chosen: the desktop for
@@ -589,7 +589,7 @@ namespace RenneBex
                         // refreshes reuse it.
                         if (ႨႭ == null)
                         {
-                            ႨႭ = RefreshCheckboxes;
+                            ႨႭ = RefreshCheckState;
                         }
 
                         IterateRoots(ႨႭ, null);

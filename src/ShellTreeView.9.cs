@@ -32,7 +32,7 @@ namespace RenneBex {
 
             // Pending full-refresh work is cancelled first so that an older refresh cannot
             // overwrite this one.
-            WorkerThreadPool.Instance.TerminateWorkItemsForTag(FullRefreshTag);
+            WorkerThreadPool.Instance.TerminateWorkItemsForTag(ThreadedDrawingGuid);
 
             using (new SetCursor()) 
             {
@@ -238,7 +238,7 @@ namespace RenneBex {
                     ShellControlConnector.MoveInHistory(1);
             }
 
-            this._menuClickState = 0;
+            this.Ⴓ = 0;
 
             base.OnMouseUp(e);
         }

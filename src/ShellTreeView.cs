@@ -74,7 +74,7 @@ namespace RenneBex {
             base.ShowLines = false;
             base.HideSelection = false;
             // Background drawing waits as long as the configured change delay.
-            this.ThreadedDrawingDelay = this.ChangeDelay;
+            this.ChangeTimerInterval = this.ChangeDelay;
 
             m_pathChangedTimer.Tick += new System.EventHandler(m_pathChangedTimer_Tick);
 
@@ -220,7 +220,7 @@ namespace RenneBex {
                     // refreshed instead.
                     if (!this.GotoFolderIdList(p_changeNotificationEventPidlArgs.Pidl1, GotoFolderIdListAction.Add)) {
                         if (this.SelectedNode != null)
-                            this.RefreshNode(this.SelectedNode, false);
+                            this.RefreshNode(this.SelectedNode, false, false);
                     }
                     break;
                 case NotificationEvents.NetShare:
@@ -262,8 +262,8 @@ namespace RenneBex {
                     // Network nodes are flagged as expanded and the active node is synced before
                     // filling.
                     if (node.AbsoluteItemIdList.IsSpecialFolder(ShellFolder.Network)) {
-                        node.Expanded = true; // is expanded.
-                        this.SyncActiveNodeWithSelected();
+                        node.d_ = true; // is expanded.
+                        this.EnableWsearchBriefNotification();
                     }
                     if (node.HasChildren) {
                         // A DummyHasChildrenTreeNode as first child marks a node whose children
@@ -284,7 +284,7 @@ namespace RenneBex {
         protected override void OnBeforeCollapse(TreeViewCancelEventArgs e) {
             ShellTreeNode node = (ShellTreeNode)e.Node;
             // The node's own Expanded flag is cleared before the base event runs.
-            node.Expanded = false; // is collapsed.
+            node.d_ = false; // is collapsed.
             base.OnBeforeCollapse(e);
         }
 
@@ -306,7 +306,7 @@ namespace RenneBex {
                     sb = new ShellBrowser(this.m_shellBrowser);
                     sb.AbsoluteItemIdList = sel.AbsoluteItemIdList;
                     if (sb.ItemIdList == null)
-                        sb.ItemIdList = sel.ItemIdList;
+                        sb.ItemIdList = sel.RelativeItemIdList;
 
                     // The cancel flag is set before base.OnBeforeLabelEdit, so BeforeLabelEdit
                     // subscribers already see items the shell cannot rename as cancelled.
@@ -358,7 +358,7 @@ namespace RenneBex {
                 // Handlers of InvokeCommand get the "rename" verb first. If one reports
                 // InvocationProcessed, the built-in shell rename is skipped.
                 EventArgs invocationArgs = new InvokeCommandEventArgs("rename");// Give another chance when the label is invalid.
-                this.OnInvokeCommand((InvokeCommandEventArgs)invocationArgs);
+                this.OnBeforeInvokeCommandOnSelected((InvokeCommandEventArgs)invocationArgs);
                 if (((InvokeCommandEventArgs)invocationArgs).InvocationProcessed) {
                     e.CancelEdit = true;
                 }

@@ -1,6 +1,5 @@
 using System;
 
-using RenneBex.Com.Structs;
 using RenneBex.IO;
 
 namespace RenneBex {

@@ -218,6 +218,40 @@ namespace RenneBex
         [Obsolete( "Use ImageWidth" )]
         public int GetWidth() => this.ImageWidth;
 
+        private const SHGFI SHGFI_PIDL = ( SHGFI )0x00000008;
+
+        [DllImport( "shell32.dll", CharSet = CharSet.Unicode )]
+        private static extern IntPtr SHGetFileInfo( IntPtr pidl, FileAttributes dwFileAttributes, ref SHFILEINFO psfi, int cbFileInfo, SHGFI uFlags );
+
+        /// <summary>
+        /// Get the icon-number of the item the id list points to, or -1 if the shell gives none.
+        /// </summary>
+        public static int GetIndexFromItemIdList( ItemIdList pItemIdList, bool pOpened, SystemImageListSize pSize )
+        {
+            if( pItemIdList == null || pItemIdList.IsInvalid )
+            {
+                return -1;
+            }
+            var shinfo = new SHFILEINFO();
+            var flags = SHGFI.SHGFI_SYSICONINDEX | SHGFI_PIDL;
+            if( pSize == SystemImageListSize.SmallIcons )
+            {
+                flags |= SHGFI.SHGFI_SMALLICON;
+            }
+            if( pOpened )
+            {
+                flags |= SHGFI.SHGFI_OPENICON;
+            }
+            using( new ChangeErrorMode( ErrorModes.FailCriticalErrors ) )
+            {
+                if( SHGetFileInfo( pItemIdList.IdList, 0, ref shinfo, Marshal.SizeOf( shinfo ), flags ).Equals( IntPtr.Zero ) )
+                {
+                    return -1;
+                }
+            }
+            return shinfo.iIcon;
+        }
+
         /// <summary>
         /// Get the icon-number of the icon which is associated to the specified path
         /// </summary>

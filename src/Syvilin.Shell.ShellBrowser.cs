@@ -230,6 +230,11 @@ namespace RenneBex
             return ShellApi.Succeeded(p.InvokeCommand(ref ci));
         }
 
+        private bool Ⴐ(string Command, int CommandId, IContextMenu p)
+        {
+            return Invoke(Command, CommandId, p);
+        }
+
         #endregion
 
         #region Helpers

@@ -1417,6 +1417,14 @@ namespace RenneBex
             return retValue;
         }
 
+        /// <summary>
+        /// Posts the command to the control's thread without waiting for it.
+        /// </summary>
+        internal InvokeReturn QueueCommand(Control control, MethodInvoker command)
+        {
+            return InvokeAsynchronous(control, command);
+        }
+
 
         internal enum InvokeReturn
         {

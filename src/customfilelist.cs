@@ -335,7 +335,7 @@ namespace RenneBex
 			{
 				LIST_ITEM item2 = item as LIST_ITEM;
 				if (item2 is FileListItem)
-					item2.Reset();
+					item2.RefreshDetails();
 			}
 		}
 
@@ -408,7 +408,7 @@ namespace RenneBex
                 if (listView != null)
                 {
                     if (!item.ColumnInfoAvailable)
-                        item.Reset();
+                        item.RefreshDetails();
                     if (UseThreadPool)
                         item.AcquireImageIndecesViaThreadPool();
                     else
@@ -496,7 +496,7 @@ namespace RenneBex
 			// Initialize runs only when an AddItem handler is attached, so handlers see an
 			// initialized item.
 			if (AddItem != null)
-				fileListItem.Initialize(this);
+				fileListItem.EnsureSubItems(this);
 			AddFileItemEventArgs addFileItemEventArgs = new AddFileItemEventArgs(fileListItem);
 			OnAddItem(addFileItemEventArgs);
 			if (!addFileItemEventArgs.CanAdd)
@@ -577,7 +577,7 @@ namespace RenneBex
 		    result.Path = p_Path;
 		    result.Checked = p_Checked;
 		    if (absoluteItemIdList != null)
-				result.SetAbsoluteItemIdList(absoluteItemIdList);
+				result.CopyIdlPointers(absoluteItemIdList);
 			p_PathAlreadyExisted = false;
 
             // With duplicates off the dictionary is the authority: a failed Add (ArgumentException
@@ -616,7 +616,7 @@ namespace RenneBex
 			bool p_PathAlreadyExisted;
 			LIST_ITEM item = CreateListItem(p_Path, p_Checked, p_CheckDuplicates, null, out p_PathAlreadyExisted);
 			if (AddItem != null)
-				item.Initialize(this);
+				item.EnsureSubItems(this);
 			AddFileItemEventArgs e = new AddFileItemEventArgs(item);
 			OnAddItem(e);
 			if (e.CanAdd)
@@ -624,7 +624,7 @@ namespace RenneBex
 				if (p_PathAlreadyExisted)
 					return item;
 				Items.Add(item);
-				item.Reset();
+				item.RefreshDetails();
 				OnItemListChanged();
 			}
 			// Also reached for vetoed items, so the existence check can run on an item that is not
@@ -633,7 +633,7 @@ namespace RenneBex
 			{
 				item.ExistenceCheckPending = true;
 				WorkerThreadPool.Instance.AddWorkItem(
-                    new CysarenPathExistsWorkItem(item, this, WorkItemTag));
+                    new CysarenPathExistsWorkItem(item, this, WorkerTag));
 			}
 			return item;
 		}
@@ -645,12 +645,12 @@ namespace RenneBex
         /// </summary>
         public void Clear()
         {
-            PrepareClear();
+            ResetSelectedFiles();
             SelectedItems.Clear();
             m_ItemsDictionary.Clear();
 
             Items.Clear();
-            WorkerThreadPool.Instance.TerminateWorkItemsForTag(WorkItemTag);
+            WorkerThreadPool.Instance.TerminateWorkItemsForTag(WorkerTag);
             OnClearItems();
             OnItemListChanged();
         }
@@ -705,7 +705,7 @@ namespace RenneBex
                     if (PrepareMultiObjects(shellBrowser))
                     {
                         if (ShellCommand.IsRename(command))
-                            OnItemRename(null, null);
+                            RenameListViewItem(null, null);
                         return shellBrowser.InvokeContextMenuCommand(command);
                     }
                     return false;
@@ -730,7 +730,7 @@ namespace RenneBex
 
 
 			InvokeCommandEventArgs invokeClickEventArgs = new InvokeCommandEventArgs(command);
-			OnInvokeClick(invokeClickEventArgs);
+			OnBeforeInvokeCommand(invokeClickEventArgs);
 			if (invokeClickEventArgs.InvocationProcessed)
 				return true;
 			bool result = false;
@@ -773,7 +773,7 @@ namespace RenneBex
                 catch (FileNotFoundException) { }
                 catch (DirectoryNotFoundException) { }
 			}
-			m_ShellBrowser.RenameItemSelected -= new EventHandler(OnItemRename);
+			m_ShellBrowser.RenameItemSelected -= new EventHandler(RenameListViewItem);
 			if (result)
 			{
                 object retStr = null;
@@ -1191,11 +1191,11 @@ namespace RenneBex
 		/// </summary>
 		public override void FullRefresh()
 		{
-			if (!Enabled || IsInitializing || IsRefreshing)
+			if (!Enabled || IsInitializing || Ⴈ)
 				return;
 
             ShellChangeNotifier.Enabled = false;
-			IsRefreshing = true;
+			Ⴈ = true;
             Reset();
 
             string[] items;
@@ -1216,7 +1216,7 @@ namespace RenneBex
 		    finally
 		    {
 		        EndUpdate();
-		        IsRefreshing = false;
+		        Ⴈ = false;
 		        Invalidate();
 		        // Notifications come back only if AutomaticRefresh is set and not in the designer,
 		        // whatever their state was before.

@@ -17,7 +17,7 @@ namespace RenneBex.IO
         /// <summary>
         /// The message id used for the shell change notifications.
         /// </summary>
-        private const int ShellChangeNotificationMessage = 2011;
+        internal const int ShellChangeNotificationMessage = 2011;
 
         /// <summary>
         /// Initialies a new instance of this class.
@@ -59,7 +59,7 @@ namespace RenneBex.IO
             {
                 // let the ChangeNotifier class handle the change
 
-                this.ChangeNotifier.WndProc(ref message);
+                this.ChangeNotifier.WindowProc(ref message);
             }
 
             // Execute the default behaviour for all

@@ -11,12 +11,12 @@ namespace RenneBex.IO
     {
         public virtual bool Exists(String dirName)
         {
-            return Directory.Exists(dirName);
+            return System.IO.Directory.Exists(dirName);
         }
 
         public virtual void Delete(String path, bool recursive)
         {
-            Directory.Delete(path, recursive);
+            System.IO.Directory.Delete(path, recursive);
         }
 
         /// <summary>
@@ -25,26 +25,26 @@ namespace RenneBex.IO
         /// </summary>
         public virtual IDirectoryInfo CreateDirectory(String path)
         {
-            return new SystemIODirectoryInfo(Directory.CreateDirectory(path));
+            return new SystemIODirectoryInfo(System.IO.Directory.CreateDirectory(path));
         }
 
         public virtual String[] GetFiles(String path)
         {
             String[] files;
 
-            files = Directory.GetFiles(path);
+            files = System.IO.Directory.GetFiles(path);
 
             return files;
         }
 
         public virtual String[] GetFileSystemEntries(String path)
         {
-            return Directory.GetFileSystemEntries(path);
+            return System.IO.Directory.GetFileSystemEntries(path);
         }
 
         public virtual String[] GetDirectories(String path)
         {
-            return Directory.GetDirectories(path);
+            return System.IO.Directory.GetDirectories(path);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace RenneBex.IO
         /// </summary>
         public virtual void SetCurrentDirectory(String path)
         {
-            Directory.SetCurrentDirectory(path);
+            System.IO.Directory.SetCurrentDirectory(path);
         }
     }
 }

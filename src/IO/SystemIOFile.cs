@@ -11,27 +11,27 @@ namespace RenneBex.IO
     {
         public virtual bool Exists(String filename)
         {
-            return File.Exists(filename);
+            return System.IO.File.Exists(filename);
         }
 
         public virtual void Delete(String path)
         {
-            File.Delete(path);
+            System.IO.File.Delete(path);
         }
 
         public virtual void Copy(String src, String destination)
         {
-            File.Copy(src, destination);
+            System.IO.File.Copy(src, destination);
         }
 
         public virtual void Move(String src, String destination)
         {
-            File.Move(src, destination);
+            System.IO.File.Move(src, destination);
         }
 
         public virtual FileStream Create(String path)
         {
-            return File.Create(path);
+            return System.IO.File.Create(path);
         }
 
         /// <summary>
@@ -40,12 +40,12 @@ namespace RenneBex.IO
         /// </summary>
         public virtual FileStream Open(String path, FileMode filemode, FileAccess fileAccess, FileShare fileshare)
         {
-            return File.Open(path, filemode, fileAccess, fileshare);
+            return System.IO.File.Open(path, filemode, fileAccess, fileshare);
         }
 
         public virtual FileAttributes GetAttributes(String path)
         {
-            return File.GetAttributes(path);
+            return System.IO.File.GetAttributes(path);
         }
 
         /// <summary>
@@ -53,17 +53,17 @@ namespace RenneBex.IO
         /// </summary>
         public virtual DateTime GetCreationTime(String path)
         {
-            return File.GetCreationTime(path);
+            return System.IO.File.GetCreationTime(path);
         }
 
         public virtual DateTime GetLastAccessTime(String path)
         {
-            return File.GetLastAccessTime(path);
+            return System.IO.File.GetLastAccessTime(path);
         }
 
         public virtual DateTime GetLastWriteTime(String path)
         {
-            return File.GetLastWriteTime(path);
+            return System.IO.File.GetLastWriteTime(path);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace RenneBex.IO
         /// </summary>
         public virtual String Combine(String path1, String path2)
         {
-            return Path.Combine(path1, path2);
+            return System.IO.Path.Combine(path1, path2);
         }
 
         /// <summary>
@@ -22,32 +22,32 @@ namespace RenneBex.IO
         /// </summary>
         public virtual String GetDirectoryName(String path)
         {
-            return Path.GetDirectoryName(path);
+            return System.IO.Path.GetDirectoryName(path);
         }
 
         public virtual String GetExtension(String path)
         {
-            return Path.GetExtension(path);
+            return System.IO.Path.GetExtension(path);
         }
 
         public virtual String GetFileName(String path)
         {
-            return Path.GetFileName(path);
+            return System.IO.Path.GetFileName(path);
         }
 
         public virtual String GetPathRoot(String path)
         {
-            return Path.GetPathRoot(path);
+            return System.IO.Path.GetPathRoot(path);
         }
 
         public virtual String GetTempPath()
         {
-            return Path.GetTempPath();
+            return System.IO.Path.GetTempPath();
         }
 
         public virtual Boolean IsPathRooted(String path)
         {
-            return Path.IsPathRooted(path);
+            return System.IO.Path.IsPathRooted(path);
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace RenneBex.IO
+{
+    /// <summary>
+    /// The directory info returned by IDirectory.CreateDirectory.
+    /// </summary>
+    interface IDirectoryInfo
+    {
+    }
+}
