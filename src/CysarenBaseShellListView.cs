@@ -181,16 +181,16 @@ namespace RenneBex
             // Swaps the private item, selected-item and column collections of the base ListView
             // for this control's own types, found by field name through reflection. If a field is
             // not found, the base collection is left in place and Items, SelectedItems or Columns
-            // keep the stock behaviour.
-            System.Reflection.FieldInfo _itemFieldInfo = (typeof(ListView)).GetField("listItemCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            // keep the stock behaviour. Mono names the fields items, selected_items and columns.
+            System.Reflection.FieldInfo _itemFieldInfo = (typeof(ListView)).GetField("listItemCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? (typeof(ListView)).GetField("items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (_itemFieldInfo != null)
                 _itemFieldInfo.SetValue(this, Activator.CreateInstance(GetItemCollectionType(), new object[] { this }));
 
-            _itemFieldInfo = (typeof(ListView)).GetField("selectedListViewItemCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            _itemFieldInfo = (typeof(ListView)).GetField("selectedListViewItemCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? (typeof(ListView)).GetField("selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (_itemFieldInfo != null)
                 _itemFieldInfo.SetValue(this, Activator.CreateInstance(GetSelectedItemCollectionType(), new object[] { this }));
 
-            _itemFieldInfo = (typeof(ListView)).GetField("columnHeaderCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            _itemFieldInfo = (typeof(ListView)).GetField("columnHeaderCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? (typeof(ListView)).GetField("columns", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (_itemFieldInfo != null)
                 _itemFieldInfo.SetValue(this, Activator.CreateInstance(GetColumnHeaderCollectionType(), new object[] { this }));
         }

@@ -56,14 +56,15 @@ namespace RenneBex
         }
 
         /// <summary>
-        /// Throws ArgumentException when the special folder is not available on this system.
+        /// A special folder that is not available on this system gives an empty (invalid) ItemIdList,
+        /// as the callers test IsInvalid.
         /// </summary>
         public ItemIdList(ShellFolder aSpecialFolder)
             : base(IntPtr.Zero)
         {
             var aSource = GetForSpecialFolder(aSpecialFolder);
             if (aSource == null || aSource.IsInvalid)
-                throw new ArgumentException("The special folder " + aSpecialFolder + " is not available.", "aSpecialFolder");
+                return;
             this.IdList = CopyItemIdList(aSource.IdList);
             this.pPathExistsWorkItem.pSpecialFolder = aSource.pPathExistsWorkItem.pSpecialFolder;
         }

@@ -17,9 +17,11 @@ namespace RenneBex
                // by reflection; if the property is missing or the owner is another list view type,
                // this stays null.
                PropertyInfo property = typeof(ColumnHeader).GetProperty("OwnerListview", BindingFlags.Instance | BindingFlags.NonPublic);
-               if (property != null)
+               // Mono has no such property; it keeps the owner in the field "owner".
+               FieldInfo ownerField = typeof(ColumnHeader).GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic);
+               if (property != null || ownerField != null)
                {
-                  object value = property.GetValue(this, null);
+                  object value = property != null ? property.GetValue(this, null) : ownerField.GetValue(this);
                   if (value is CysarenBaseShellListView)
                      ownerListView = (CysarenBaseShellListView)value;
                }

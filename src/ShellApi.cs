@@ -387,7 +387,7 @@ namespace RenneBex
             internal static extern int SHGetIDListFromObject(IntPtr punk, out IntPtr ppidl);
 
             [DllImport("shell32.dll")]
-            internal static extern int SHGetImageList(int iImageList, ref Guid riid, [MarshalAs(UnmanagedType.Interface)] ref Com.IImageList ppv);
+            internal static extern int SHGetImageList(int iImageList, ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out Com.IImageList ppv);
 
             [DllImport("shell32.dll", EntryPoint = "SHGetImageList")]
             internal static extern int SHGetImageListHandle(int iImageList, ref Guid riid, ref IntPtr handle);

@@ -145,6 +145,8 @@ namespace RenneBex
 			// LOGPIXELSX gives the horizontal DPI of the screen DC; for example 96 means 100%
 			// scaling.
 			int dpi = ShellApi.NativeMethods.GetDeviceCaps(deviceCntxt, ShellApi.LOGPIXELSX); // Logical pixels inch in X
+			// Mono's Graphics finalizer throws (and ends the process) while the HDC is still out.
+			(dc as Graphics).ReleaseHdc(deviceCntxt);
 
 			return dpi;
 		}

@@ -498,7 +498,7 @@ namespace RenneBex
 					break;
 				case -1:
 					// deselect all
-					ListViewEx.SetListViewItemState(ListViewHandle, -1, 0, LVIS.LVIS_SELECTED);
+					ListViewEx.SetListViewItemState(ListViewHandle, -1, LVIS.LVIS_SELECTED, 0);
 					break;
 				default:
 					// Only the first selected item also gets focus. Later ones are added to the
@@ -1342,7 +1342,7 @@ namespace RenneBex
 		{
 			// Clears cut marks from all items first (-1), so only the current selection shows as
 			// cut.
-			ListViewEx.SetListViewItemState(ListViewHandle, -1, 0, LVIS.LVIS_CUT);
+			ListViewEx.SetListViewItemState(ListViewHandle, -1, LVIS.LVIS_CUT, 0);
 
 			for (var index = 0; index <= ItemCount - 1; index++)
 			{

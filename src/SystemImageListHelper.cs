@@ -976,7 +976,7 @@ namespace RenneBex
                     try
                     {
                         RenneBex.Com.IImageList iml = null;
-                        ShellApi.NativeMethods.SHGetImageList( ( int )index, ref iidImageList, ref iml );
+                        ShellApi.NativeMethods.SHGetImageList( ( int )index, ref iidImageList, out iml );
                         var unused = 0;
                         // A negative BackgroundColor, which is the default -1, maps to CLR_NONE,
                         // so icons are drawn without a background fill. Otherwise the value is

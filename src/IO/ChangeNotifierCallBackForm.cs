@@ -32,7 +32,8 @@ namespace RenneBex.IO
             // This code associates the new instance of this child class 
             // to the current process, and allows it to 
             // start receiving some windows events.
-            this.CreateHandle(new CreateParams());
+            // Mono's X11 backend sets the window title from Caption and throws on null.
+            this.CreateHandle(new CreateParams() { Caption = string.Empty });
         }
 
         // Implements the inherited methods from this class.
