@@ -96,11 +96,14 @@ namespace RenneBex
         }
 
         /// <summary>
-        /// Shows the Vista-style dialog through fb; on OK the chosen folder's path is kept here too.
+        /// Shows the Vista-style dialog through fb, opening in SelectedPath; on OK the chosen folder's
+        /// path is kept here too. Where fb can't create its dialog (None), the classic one is shown.
         /// </summary>
         private DialogResult ShowNewDialog(IntPtr hwndOwner)
         {
-            DialogResult result = fb.ShowDialog(hwndOwner);
+            DialogResult result = fb.ShowDialog(hwndOwner, SelectedPath);
+            if (result == DialogResult.None)
+                return ShowOldDialog(hwndOwner);
             if (result == DialogResult.OK)
                 m_selectedPath = fb.SelectedFolderIdList.Path;
             return result;

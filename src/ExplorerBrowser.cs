@@ -148,7 +148,9 @@ namespace RenneBex
     }
     #endregion // Properties
 
-    private static bool IsPreVista() => !ShellBrowser.IsVistaOrLater;
+    // Windows' native ExplorerBrowser exists only on Windows; elsewhere OSVersion is the host's own
+    // (under Mono on Linux the kernel version), so the pre-Vista stand-in is used there.
+    private static bool IsPreVista() => !ShellBrowser.IsVistaOrLater || Environment.OSVersion.Platform != PlatformID.Win32NT;
 
     #region ctor
     public ExplorerBrowser()
@@ -1175,7 +1177,7 @@ namespace RenneBex
             // Items whose id list cannot be obtained are skipped, so indexes here may not line up
             // with the view's own positions.
             if( pidl != IntPtr.Zero )
-              col.Add( new BaseShellItem( new ItemIdList( pidl ) ) );
+              col.AddInternal( new BaseShellItem( new ItemIdList( pidl ) ) );
           }
 
           success = true;
@@ -1197,7 +1199,7 @@ namespace RenneBex
             ShellBrowser.GetItemIDListsFromDataObject( (DataObject)dataObject ) as List<ItemIdList>;
 
           foreach( ItemIdList idl in fdiList )
-            col.Add( new BaseShellItem( idl ) );
+            col.AddInternal( new BaseShellItem( idl ) );
 
           success = true;
         }
@@ -1211,7 +1213,7 @@ namespace RenneBex
         using( ShellBrowser sh = new ShellBrowser( mShellBrowser ) )
         {
           while( sh.Next() )
-            col.Add( new BaseShellItem( sh.AbsoluteItemIdList ) );
+            col.AddInternal( new BaseShellItem( sh.AbsoluteItemIdList ) );
         }
       }
 
@@ -1411,17 +1413,17 @@ namespace RenneBex
 
       if( mShellListData.mItems != null )
       {
-        mShellListData.mItems.Clear();
+        mShellListData.mItems.ClearInternal();
         mShellListData.mItems = null;
       }
 
       if( mShellListData.mSelectedItems != null )
-        mShellListData.mSelectedItems.Clear();
+        mShellListData.mSelectedItems.ClearInternal();
       mShellListData.mSelectedItems = null;
 
       if( mLegacyCheckedItems != null )
       {
-        mLegacyCheckedItems.Clear();
+        mLegacyCheckedItems.ClearInternal();
         mLegacyCheckedItems = null;
       }
 

@@ -207,7 +207,7 @@ namespace RenneBex
                 string Path1 = SearchPaths[Index1];
                 // Each root starts at level 0; the level later decides whether a folder counts
                 // toward the estimated progress.
-                SubDirectoryPaths.Add(new KeyValuePair<int, string>(0, Path1));
+                SubDirectoryPaths.Add(new KeyValuePair<int, string>(0, PathCollection.IncludeTrailingPathDelimiter(Path1)));
             }
 
             // Cancellation is checked only between entries, so a folder with many entries still

@@ -725,6 +725,7 @@ namespace RenneBex
                     WIN32_FIND_DATA l_Data = p_SearchOptions.CurrentItem.Value;
                     bool l_IsFolder = (l_Data.dwFileAttributes & FileAttributes.Directory) > 0;
                     bool l_IsHidden = (l_Data.dwFileAttributes & FileAttributes.Hidden) > 0;
+                    long l_Size = (long)l_Data.nFileSizeHigh << 32 | l_Data.nFileSizeLow;
 
                     //Should we exclude folders from the list?
                     if (p_SearchOptions.FilesOnly && l_IsFolder)
@@ -733,6 +734,12 @@ namespace RenneBex
                     }
                     //Should we exclude hidden files and folders from the list?
                     else if (!p_SearchOptions.IncludeHidden && l_IsHidden)
+                    {
+                        l_FileMatches = false;
+                    }
+                    // Files outside MinFileSize..MaxFileSize (zero: no upper limit) are left out.
+                    else if (!l_IsFolder && (l_Size < p_SearchOptions.MinFileSize
+                        || l_Size > (p_SearchOptions.MaxFileSize == 0 ? long.MaxValue : p_SearchOptions.MaxFileSize)))
                     {
                         l_FileMatches = false;
                     }

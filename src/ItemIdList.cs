@@ -922,7 +922,8 @@ namespace RenneBex
 
         internal bool Ⴈ(ShellFolder aFolder)
         {
-            return this.Is(aFolder);
+            // A special folder missing on this system (Libraries, Quick access) gives false.
+            return this.HasFolderId(aFolder);
         }
 
         public bool HasAttributes(SFGAOF aAttributes)

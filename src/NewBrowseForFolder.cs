@@ -5,11 +5,13 @@ using System.Windows.Forms;
 namespace RenneBex
 {
     /// <summary>
-    /// The Vista-style folder picker (IFileDialog with FOS_PICKFOLDERS). With ForceOldDialog set
-    /// it shows the WinForms FolderBrowserDialog instead.
+    /// The Vista-style folder picker (IFileDialog with FOS_PICKFOLDERS). BrowseForFolder shows its
+    /// classic dialog instead while ForceOldDialog is set.
     /// </summary>
     internal class NewBrowseForFolder
     {
+        private static readonly Guid CLSID_FileOpenDialog = new Guid("DC1C5A9C-E88A-4DDE-A5A1-60F82A20AEF7");
+        private const uint CLSCTX_INPROC_SERVER = 1;
         private const uint FOS_PICKFOLDERS = 0x00000020;
         private const uint FOS_FORCEFILESYSTEM = 0x00000040;
         private const uint FOS_ALLNONSTORAGEITEMS = 0x00000080;
@@ -30,12 +32,20 @@ namespace RenneBex
         /// </summary>
         public ItemIdList SelectedFolderIdList { get; set; }
 
-        public DialogResult ShowDialog(IntPtr hwndOwner)
+        /// <summary>
+        /// Opens in startPath when it parses. Where the dialog's class is not registered, ForceOldDialog
+        /// is set and None is returned, and the caller shows the classic dialog.
+        /// </summary>
+        public DialogResult ShowDialog(IntPtr hwndOwner, string startPath)
         {
-            if (ForceOldDialog || !ShellBrowser.IsVistaOrLater)
-                return ShowFolderBrowserDialog(hwndOwner);
+            object instance;
+            if (!ShellApi.Succeeded(ShellApi.NativeMethods.CoCreateInstance(CLSID_FileOpenDialog, IntPtr.Zero, CLSCTX_INPROC_SERVER, typeof(IFileDialog).GUID, out instance)))
+            {
+                ForceOldDialog = true;
+                return DialogResult.None;
+            }
 
-            var dialog = (IFileDialog)new FileOpenDialog();
+            var dialog = (IFileDialog)instance;
             try
             {
                 uint options;
@@ -44,6 +54,9 @@ namespace RenneBex
                 dialog.SetOptions(options);
                 if (!string.IsNullOrEmpty(Title))
                     dialog.SetTitle(Title);
+                IShellItemNative folder;
+                if (!string.IsNullOrEmpty(startPath) && ShellApi.Succeeded(VistaControl.SHCreateItemFromParsingName(startPath, IntPtr.Zero, typeof(IShellItemNative).GUID, out folder)))
+                    dialog.SetFolder(folder);
 
                 int hr = dialog.Show(hwndOwner);
                 if (hr == ERROR_CANCELLED)
@@ -59,27 +72,6 @@ namespace RenneBex
             {
                 Marshal.ReleaseComObject(dialog);
             }
-        }
-
-        private DialogResult ShowFolderBrowserDialog(IntPtr hwndOwner)
-        {
-            using (var dialog = new FolderBrowserDialog())
-            {
-                dialog.Description = Description;
-                dialog.ShowNewFolderButton = ShowNewFolderButton;
-                if (SelectedFolderIdList != null && !SelectedFolderIdList.IsInvalid)
-                    dialog.SelectedPath = SelectedFolderIdList.Path;
-
-                DialogResult result = dialog.ShowDialog(hwndOwner == IntPtr.Zero ? null : Control.FromHandle(hwndOwner));
-                if (result == DialogResult.OK)
-                    SelectedFolderIdList = new ItemIdList(dialog.SelectedPath);
-                return result;
-            }
-        }
-
-        [ComImport, Guid("DC1C5A9C-E88A-4DDE-A5A1-60F82A20AEF7")]
-        private class FileOpenDialog
-        {
         }
 
         /// <summary>

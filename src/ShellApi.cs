@@ -301,7 +301,7 @@ namespace RenneBex
 
         public static void CreateShellShortcut(string targetPath, string linkPath)
         {
-            var link = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_ShellLink, true));
+            var link = CreateShellLink();
             try
             {
                 ((IShellLinkW)link).SetPath(targetPath);
@@ -313,9 +313,17 @@ namespace RenneBex
             }
         }
 
+        private static object CreateShellLink()
+        {
+            object link;
+            Marshal.ThrowExceptionForHR(NativeMethods.CoCreateInstance(CLSID_ShellLink, IntPtr.Zero, 1 /* CLSCTX_INPROC_SERVER */,
+                typeof(IShellLinkW).GUID, out link));
+            return link;
+        }
+
         private static object LoadShellLink(string linkPath)
         {
-            var link = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_ShellLink, true));
+            var link = CreateShellLink();
             try
             {
                 ((ComTypes.IPersistFile)link).Load(linkPath, 0 /* STGM_READ */);

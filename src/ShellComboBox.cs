@@ -440,6 +440,10 @@ namespace RenneBex
 		protected void RemoveNonPersistentItems()
 		{
 			int Counter;
+			// Mono raises SelectedIndexChanged when RemoveAt moves the selection (Windows does not);
+			// the guard keeps that handler from rebuilding the list while it is emptied here.
+			bool WasChanging = m_ChangingFolder.IsChanging;
+			m_ChangingFolder.IsChanging = true;
 
 			Counter = 0;
 			// The counter only advances when nothing is removed, because RemoveAt shifts the next
@@ -463,6 +467,7 @@ namespace RenneBex
 					++Counter;
 				} // else
 			} // while
+			m_ChangingFolder.IsChanging = WasChanging;
 		} // protected void RemoveNonPersistentItems
 
 		/// <summary>

@@ -642,7 +642,10 @@ namespace RenneBex
                     return;
                 }
 
-                base.Nodes.Clear();
+                // Mono repaints the tree even when an empty collection is cleared, and the repaint
+                // of this node comes back here, so only a filled collection is cleared.
+                if (base.Nodes.Count != 0)
+                    base.Nodes.Clear();
             }
         }
 

@@ -20,8 +20,8 @@ namespace RenneBex
         {
             bool result = false;        //  Result from invoked command
 
-            //  Call OnContextMenuItemSelected, in case we have any Invoke in the parent, that can process this command
-            if (OnContextMenuItemSelected(Command))
+            //  Call OnContextMenuItemSelected; a handler that clears ExecuteCommand stops the command
+            if (!OnContextMenuItemSelected(Command))
             {
                 return result;
             }

@@ -76,7 +76,8 @@ namespace RenneBex.IO
             // The flag is set before DestroyHandle, because destroying the handle still sends
             // messages through WndProc.
             this.isDisposing = true;
-            this.DestroyHandle();
+            // Mono's X11 driver destroys only a Control's window (it casts the NativeWindow); this one is released.
+            try { this.DestroyHandle(); } catch (System.InvalidCastException) { this.ReleaseHandle(); }
         }
 
         /// <summary>

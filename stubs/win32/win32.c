@@ -29,6 +29,7 @@
 #include <sys/stat.h>
 #include <sys/statvfs.h>
 #include <sys/wait.h>
+#include "win32.h"
 
 #define EXPORT __attribute__((visibility("default")))
 typedef int32_t HRESULT;
@@ -42,7 +43,6 @@ typedef struct { uint32_t a; uint16_t b, c; uint8_t d[8]; } GUID;
 #define HR_WIN32(e) ((HRESULT)(0x80070000u | (e)))
 #define MSGUID(x) { x, 0, 0, { 0xC0, 0, 0, 0, 0, 0, 0, 0x46 } }
 
-enum { K_DESKTOP, K_COMPUTER, K_HOME, K_DRIVE, K_FILE };
 enum { SFGAO_CANCOPY = 1, SFGAO_CANMOVE = 2, SFGAO_CANLINK = 4, SFGAO_STORAGE = 8, SFGAO_CANRENAME = 0x10,
 	SFGAO_CANDELETE = 0x20, SFGAO_HASPROPSHEET = 0x40, SFGAO_DROPTARGET = 0x100, SFGAO_LINK = 0x10000,
 	SFGAO_READONLY = 0x40000, SFGAO_HIDDEN = 0x80000, SFGAO_STREAM = 0x400000, SFGAO_STORAGEANCESTOR = 0x800000,
@@ -63,7 +63,7 @@ static const WCHAR nul = 0;
 static size_t wlen(const WCHAR *w) { size_t n = 0; while (w && w[n]) n++; return n; }
 
 /* UTF-8 to UTF-16 into d (cap units, NUL included, truncating); returns the units the whole string needs */
-static size_t to16(WCHAR *d, size_t cap, const char *s)
+size_t to16(WCHAR *d, size_t cap, const char *s)
 {
 	const unsigned char *p = (const unsigned char *)s;
 	size_t n = 0;
@@ -86,7 +86,7 @@ static size_t to16(WCHAR *d, size_t cap, const char *s)
 	return n;
 }
 
-static WCHAR *w16(const char *s)
+WCHAR *w16(const char *s)
 {
 	size_t n = to16(NULL, 0, s);
 	WCHAR *w = malloc((n + 1) * 2);
@@ -94,7 +94,7 @@ static WCHAR *w16(const char *s)
 	return w;
 }
 
-static char *u8(const WCHAR *w)
+char *u8(const WCHAR *w)
 {
 	size_t n = wlen(w);
 	char *s = malloc(n * 3 + 1), *o = s;
@@ -222,7 +222,7 @@ static const char *home(void)
 static unsigned cb(const uint8_t *p) { return p ? p[0] | p[1] << 8 : 0; }
 static const uint8_t *next(const uint8_t *p) { return cb(p) ? p + cb(p) : NULL; }
 
-static size_t pidl_size(const uint8_t *p)
+size_t pidl_size(const uint8_t *p)
 {
 	size_t n = 0;
 	if (!p) return 0;
@@ -251,17 +251,14 @@ static uint8_t *pidl_cat(const uint8_t *a, const uint8_t *b)
 	return p;
 }
 
-static uint8_t *pidl_add(uint8_t *a, int kind, const char *name)
+uint8_t *pidl_add(uint8_t *a, int kind, const char *name)
 {
 	uint8_t *i = pidl_item(kind, name), *r = pidl_cat(a, i);
 	free(a); free(i);
 	return r;
 }
 
-/* what an absolute list stands for: the kind of its last item, its file system path (or NULL), its name */
-typedef struct { int kind; char *path; const char *name; } Info;
-
-static int resolve(const uint8_t *p, Info *in)
+int resolve(const uint8_t *p, Info *in)
 {
 	in->kind = K_DESKTOP; in->path = NULL; in->name = "Desktop";
 	for (; cb(p); p = next(p)) {
@@ -354,7 +351,8 @@ static int has_subdir(const char *path)
 
 static int is_dir(const char *path) { struct stat st; return path && !stat(path, &st) && S_ISDIR(st.st_mode); }
 
-/* SFGAO flags of an item (only asks for subfolders when mask wants them); fails when the file is gone */
+/* SFGAO flags of an item (only asks for subfolders when mask wants them); fails when the file is gone, except
+   that its ID still says SFGAO_FILESYSTEM (so the path of a deleted item can be had, for notify.c) */
 static HRESULT attributes(const Info *in, uint32_t mask, uint32_t *out)
 {
 	struct stat ls, st;
@@ -364,7 +362,8 @@ static HRESULT attributes(const Info *in, uint32_t mask, uint32_t *out)
 			| SFGAO_STORAGEANCESTOR | SFGAO_HASPROPSHEET : 0;
 		return S_OK;
 	}
-	if (lstat(in->path, &ls)) return HR_WIN32(win32err(errno));
+	if (lstat(in->path, &ls))
+		return errno == ENOENT && in->kind == K_FILE && !(mask & ~SFGAO_FILESYSTEM) ? (*out = SFGAO_FILESYSTEM, S_OK) : HR_WIN32(win32err(errno));
 	if (stat(in->path, &st)) st = ls;
 	a = SFGAO_FILESYSTEM | SFGAO_CANCOPY | SFGAO_CANLINK | SFGAO_HASPROPSHEET;
 	if (S_ISDIR(st.st_mode)) {
@@ -632,7 +631,13 @@ static HRESULT F_CompareIDs(Folder *f, int lparam, const uint8_t *a, const uint8
 	return (uint16_t)r;
 }
 
-static HRESULT F_CreateViewObject(Folder *f, void *hwnd, const GUID *riid, void **ppv) { *ppv = NULL; return E_NOINTERFACE; }
+/* the shell view is Windows' own class, not registered here (views.c) */
+static HRESULT F_CreateViewObject(Folder *f, void *hwnd, const GUID *riid, void **ppv)
+{
+	static const GUID IID_IShellView = MSGUID(0x000214E3);
+	*ppv = NULL;
+	return is(riid, &IID_IShellView) ? (HRESULT)0x80040154 : E_NOINTERFACE;   /* REGDB_E_CLASSNOTREG */
+}
 
 static HRESULT F_GetAttributesOf(Folder *f, uint32_t cidl, const uint8_t **apidl, uint32_t *inout)
 {
@@ -1092,9 +1097,7 @@ EXPORT HRESULT SHGetImageList(int i, const GUID *riid, void **ppv) { return qi(&
 
 EXPORT void SHChangeNotify(int event, uint32_t flags, const void *a, const void *b) { }
 
-/* change notification comes with issue 6 (inotify); until then nothing is registered and 0 says so */
-EXPORT uint32_t SHChangeNotifyRegister(void *hwnd, int sources, int events, int msg, int n, void *entries) { return 0; }
-EXPORT int SHChangeNotifyDeregister(uint32_t id) { return 0; }
+/* SHChangeNotifyRegister, SHChangeNotifyDeregister: notify.c */
 
 EXPORT HRESULT SHDoDragDrop(void *hwnd, void *data, void *src, int effect, int *performed) { *performed = 0; return E_NOTIMPL; }
 EXPORT HRESULT SHCreateShellItemArrayFromDataObject(void *pdo, const GUID *riid, void **ppv) { *ppv = NULL; return E_NOTIMPL; }
@@ -1280,10 +1283,10 @@ EXPORT int FindNextFileW(Find *h, FINDDATA *fd)
 EXPORT HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t ctx, const GUID *riid, void **ppv)
 {
 	*ppv = NULL;
-	return (HRESULT)0x80040154;   /* REGDB_E_CLASSNOTREG: no COM classes are registered here */
+	if (is(clsid, &(const GUID)MSGUID(0x00021401))) return shelllink_create(riid, ppv);   /* CLSID_ShellLink: shelllink.c */
+	return (HRESULT)0x80040154;   /* REGDB_E_CLASSNOTREG: no other COM classes are registered here */
 }
 
-EXPORT HRESULT CreateStreamOnHGlobal(void *h, int del, void **ppstm) { *ppstm = NULL; return E_NOTIMPL; }
 
 typedef struct { uint32_t tymed; void *h; Obj *unk; } STGMEDIUM;
 
