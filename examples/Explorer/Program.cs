@@ -57,6 +57,7 @@ namespace Explorer
 				main.SplitterDistance = 260;
 				right.SplitterDistance = 560;
 				tree.SelectedPath = folder;
+				ActiveControl = tree;
 			};
 		}
 

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace RenneBex.Tests
+{
+    [Collection("WinForms")]
+    public class ShellComboBoxTests : IDisposable
+    {
+        private readonly string folder = TestFolder.Make();
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        private string In(params string[] names) => Path.Combine(new[] { folder }.Concat(names).ToArray());
+
+        [Fact]
+        public void Combo_ListsTheHierarchyAndSpecialFolders_AndATypedPathMovesTheJoinedList()
+        {
+            var form = new Form();
+            var connector = new ShellControlConnector();
+            var list = new ShellListView { Dock = DockStyle.Fill, ShellDragDrop = false, ShellControlConnector = connector };
+            var combo = new ShellComboBox { Dock = DockStyle.Top, ShellControlConnector = connector };
+            form.Controls.Add(list);
+            form.Controls.Add(combo);
+            form.Show();
+            try
+            {
+                list.Path = folder;
+                Assert.True(TestFolder.Pump(() => combo.CurrentFolderIdList != null && combo.SelectedPath == folder));
+                var items = combo.Items.Cast<ShellComboItem>().ToList();
+                // the Desktop, then below it the home folder and Computer, then the drive and each folder down to this one
+                Assert.Equal("Desktop", items[0].Caption);
+                Assert.Contains(items, i => i.Indent == 1 && i.PIDL.Path == Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+                int computer = items.FindIndex(i => i.Indent == 1 && i.Caption == "Computer");
+                var chain = new List<string>();
+                for (string dir = folder; dir != null; dir = Path.GetDirectoryName(dir))
+                    chain.Insert(0, dir);
+                Assert.Equal(chain, items.Skip(computer + 1).Select(i => i.PIDL.Path));
+                Assert.Equal(Enumerable.Range(2, chain.Count), items.Skip(computer + 1).Select(i => i.Indent));
+                Assert.Equal(folder, ((ShellComboItem)combo.SelectedItem).PIDL.Path);
+
+                // a typed path takes the combo and the list joined to it there
+                combo.TryExecuteOverlayTextBoxCommand(In("sub1"));
+                Assert.True(TestFolder.Pump(() => PathCollection.SamePath(In("sub1"), list.Path)));
+                Assert.Equal(In("sub1"), combo.SelectedPath);
+                Assert.Equal(new[] { "inner" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal(In("sub1"), combo.Items.Cast<ShellComboItem>().Last().PIDL.Path);
+
+                // a typed path that does not exist parses to nothing: neither moves
+                combo.TryExecuteOverlayTextBoxCommand(In("missing"));
+                Assert.Equal(In("sub1"), combo.SelectedPath);
+                Assert.True(PathCollection.SamePath(In("sub1"), list.Path));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+    }
+}
