@@ -74,9 +74,8 @@ namespace RenneBex
         #endregion
 
         /// <summary>
-        /// A path counts as fully selected when it is listed itself, or, for UNC paths and "\*"
-        /// folder entries, when its parent folder entry is found through the recursive parent
-        /// lookup.
+        /// A path counts as fully selected when it is listed itself, or when its parent folder
+        /// entry is found through the recursive parent lookup.
         /// </summary>
         protected bool IsItemFullSelected(
             string p_Path)
@@ -100,7 +99,7 @@ namespace RenneBex
                 }
                 else
                 {
-                    directoryPath = null;
+                    directoryPath = p_Path.TrimEnd(Path.DirectorySeparatorChar);
                 }
 
                 if (!string.IsNullOrEmpty(directoryPath))
@@ -111,7 +110,7 @@ namespace RenneBex
                     {
                         directoryPath = Path.Combine(directoryPath, "*");
 
-                        if (PathCollection.SamePath(directoryPath, p_Path))
+                        if (!PathCollection.SamePath(directoryPath, p_Path))
                         {
                             if (IsItemFullSelected(directoryPath))
                             {
@@ -131,7 +130,7 @@ namespace RenneBex
 
                 if (PathCollection.SamePath(directoryPath, p_Path))
                 {
-                    if (IsItemFullSelected(directoryPath))
+                    if (IsItemFullSelected(directoryPath.TrimEnd('*')))
                     {
                         return true;
                     }
@@ -319,6 +318,11 @@ namespace RenneBex
             string p_Path,
             string p_ExcludeFolder)
         {
+            // p_Path is split into its children, so it no longer counts as a selected folder.
+            if (CalculateSelectedFiles)
+            {
+                System.Threading.Interlocked.Decrement(ref m_FolderCount);
+            }
             string[] subdirectories = Directory.GetDirectories(p_Path);
             for (int j = 0; j < subdirectories.Length; j++)
             {
@@ -831,14 +835,12 @@ namespace RenneBex
 
                     // This handles a path that is selected only through a selected parent. The
                     // parent entry is replaced by explicit entries for all its siblings except
-                    // this path, and the parent's size is taken off before those siblings add
-                    // their own sizes.
+                    // this path; the siblings stay in the totals, only this path's size is taken
+                    // off.
                     if (IsPathSelected(parentPath) == CheckState.Checked
                         && String.Compare(pPath, parentPath, StringComparison.OrdinalIgnoreCase) != 0
                         && bIsSubItemOf)
                     {
-                        CalculateAndUpdateSize(parentPath, true);
-
                         // AddAllExclude walks upward through every ancestor that is still fully
                         // selected. It returns the highest folder that was split, and that
                         // folder's own entry is deleted below without adjusting the size again.
