@@ -36,7 +36,7 @@ namespace RenneBex
 		 bool ret = true;
 
 		// The control starts hidden and disabled; Show enables it, and ThumbnailLoaded disables it
-		// again once loading ends.
+		// again when loading ends with no image.
 		m_ThumbnailImage = new ThumbnailImage();
          m_ThumbnailImage.Dock = DockStyle.Fill;
 		 m_ThumbnailImage.Parent = HostControl;
@@ -90,8 +90,8 @@ namespace RenneBex
    if (m_ThumbnailImage.Image == null)
    {
     m_ThumbnailImage.Visible = false;
+    m_ThumbnailImage.Enabled = false;
    }
-   m_ThumbnailImage.Enabled = false;
   }
 
 

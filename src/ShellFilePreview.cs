@@ -539,7 +539,7 @@ namespace RenneBex
 			}
 			
 			if (args.LoadThumbnail)
-				return false;
+				args.PreviewHandlerGuid = null;
 			
 			if (args.PreviewHandlerGuid.HasValue)
 				return true;

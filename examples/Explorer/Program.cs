@@ -66,6 +66,19 @@ namespace Explorer
 		{
 			string folder = Path.GetFullPath(args.Length > 0 ? args[0] : Environment.CurrentDirectory);
 			Application.EnableVisualStyles();
+			// The shell stand-in makes no thumbnails, so the preview draws pictures from the file itself.
+			ShellBrowser.SetThumbnailProvider((path, size) =>
+			{
+				try
+				{
+					using (var image = System.Drawing.Image.FromFile(path))
+					{
+						float scale = Math.Min(1f, Math.Min((float)size.Width / image.Width, (float)size.Height / image.Height));
+						return new System.Drawing.Bitmap(image, Math.Max(1, (int)(image.Width * scale)), Math.Max(1, (int)(image.Height * scale)));
+					}
+				}
+				catch (Exception) { return null; }   // not a picture
+			});
 			Application.Run(new ExplorerForm(folder));
 		}
 	}
