@@ -1,8 +1,9 @@
 /* Stands in for shell32's change notification (SHChangeNotifyRegister, SHChangeNotifyDeregister), watching
    with inotify. Each registration has its own inotify descriptor and thread. A folder registration watches the
    folder; with fRecursive also its subfolders, breadth first, on the folder's own file system (like find -xdev),
-   at most WATCH_MAX folders, and each subfolder made or moved in later. A file registration watches the file
-   through its folder. A recursive registration of the Desktop or Computer watches the drive "/".
+   at most WATCH_MAX folders, each subfolder made or moved in later, and each folder below it that is listed
+   (IShellFolder::EnumObjects calls notify_listed), so what a view shows is watched. A file registration watches
+   the file through its folder. A recursive registration of the Desktop or Computer watches the drive "/".
    Events: a file or folder made (SHCNE_CREATE/MKDIR), deleted (DELETE/RMDIR), renamed or moved within the
    watch (RENAMEITEM/RENAMEFOLDER, the old and the new list), moved in or out (CREATE/MKDIR, DELETE/RMDIR),
    written and closed (UPDATEITEM), attributes changed (ATTRIBUTES); only those in the registration's fEvents.
@@ -46,6 +47,7 @@ typedef struct { void *pidl; int recursive; } SHChangeNotifyEntry;
 typedef struct Reg {
 	struct Reg *next;
 	uint32_t id;
+	pthread_mutex_t mu;   /* guards paths: the watching thread and notify_listed */
 	int fd, wake[2], recursive, events, msg, stop;
 	void *hwnd, *domain;   /* the Mono application domain that registered */
 	uint8_t *base;      /* the list of the watched folder */
@@ -55,7 +57,7 @@ typedef struct Reg {
 	int npaths, nwatch;
 } Reg;
 
-static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER, blocks_lock = PTHREAD_MUTEX_INITIALIZER;   /* regs; posted */
 static Reg *regs;
 static uint32_t last_id;
 
@@ -94,13 +96,13 @@ static void post(Reg *r, int event, const uint8_t *p1, const uint8_t *p2)
 	b->pidls[0] = memcpy(b + 1, p1, s1);
 	b->pidls[1] = p2 ? memcpy((char *)(b + 1) + s1, p2, s2) : NULL;
 	b->at = now;
-	pthread_mutex_lock(&lock);
+	pthread_mutex_lock(&blocks_lock);
 	for (pp = &posted; *pp; )
 		if (now - (*pp)->at > KEEP_SECONDS) { Block *old = *pp; *pp = old->next; free(old); }
 		else pp = &(*pp)->next;
 	b->next = posted;
 	posted = b;
-	pthread_mutex_unlock(&lock);
+	pthread_mutex_unlock(&blocks_lock);
 	if (!r->domain) return;
 	/* the thread joins the runtime for the call only and leaves it wholly (mono_thread_info_detach) after it,
 	   so that a collection or the program's end never waits for it while it waits for inotify */
@@ -124,7 +126,7 @@ static void post(Reg *r, int event, const uint8_t *p1, const uint8_t *p2)
 static char *rel_join(const char *a, const char *b)
 {
 	char *p;
-	if (asprintf(&p, "%s%s%s", a, *a ? "/" : "", b) < 0) return NULL;
+	if (asprintf(&p, "%s%s%s", a, *a && a[strlen(a) - 1] != '/' ? "/" : "", b) < 0) return NULL;
 	return p;
 }
 
@@ -168,7 +170,7 @@ static void watch_tree(Reg *r, const char *rel)
 		struct dirent *e;
 		struct stat st;
 		while (d && (e = readdir(d))) {
-			if (!strcmp(e->d_name, ".") || !strcmp(e->d_name, "..")) continue;
+			if (!strcmp(e->d_name, ".") || !strcmp(e->d_name, "..") || (e->d_type != DT_DIR && e->d_type != DT_UNKNOWN)) continue;
 			char *child = rel_join(full, e->d_name);
 			if (!lstat(child, &st) && S_ISDIR(st.st_mode) && st.st_dev == r->dev && n < WATCH_MAX) {
 				queue = realloc(queue, (n + 1) * sizeof *queue);
@@ -199,7 +201,9 @@ static void report(Reg *r, int event, const char *rel1, const char *rel2)
 {
 	if (!(r->events & event)) return;
 	uint8_t *p1 = list_of(r, rel1), *p2 = rel2 ? list_of(r, rel2) : NULL;
+	pthread_mutex_unlock(&r->mu);   /* not held into Mono */
 	post(r, event, p1, p2);
+	pthread_mutex_lock(&r->mu);
 	free(p1); free(p2);
 }
 
@@ -216,6 +220,7 @@ static void moved_out(Reg *r, char **from, int dir)
 static void reg_free(Reg *r)
 {
 	if (r->fd >= 0) close(r->fd);
+	pthread_mutex_destroy(&r->mu);
 	for (int i = 0; i < r->npaths; i++) free(r->paths[i]);
 	free(r->paths); free(r->base); free(r->dir); free(r->only); free(r);
 }
@@ -226,31 +231,29 @@ static void *watcher(void *arg)
 	char buf[64 * 1024] __attribute__((aligned(8))), *from = NULL;
 	uint32_t cookie = 0;
 	int from_dir = 0;
-	if (r->recursive) {
-		char *top = strdup("");
-		watch_tree(r, top);
-		free(top);
-	}
 	while (!r->stop) {
 		struct pollfd pf[] = { { r->fd, POLLIN, 0 }, { r->wake[0], POLLIN, 0 } };
 		int n = poll(pf, 2, from ? 20 : -1);
 		if (r->stop || pf[1].revents) break;
-		if (n == 0) { moved_out(r, &from, from_dir); continue; }
-		ssize_t len = read(r->fd, buf, sizeof buf);
+		pthread_mutex_lock(&r->mu);
+		if (n == 0) moved_out(r, &from, from_dir);
+		ssize_t len = n > 0 ? read(r->fd, buf, sizeof buf) : 0;
 		for (char *p = buf; len > 0 && p < buf + len; ) {
 			struct inotify_event *e = (struct inotify_event *)p;
 			p += sizeof *e + e->len;
-			if (e->mask & IN_IGNORED && e->wd < r->npaths && r->paths[e->wd]) {
+			if (e->wd < 0 || e->wd >= r->npaths || !r->paths[e->wd]) continue;   /* also IN_Q_OVERFLOW */
+			if (e->mask & IN_IGNORED) {
 				free(r->paths[e->wd]);
 				r->paths[e->wd] = NULL;
 				r->nwatch--;
+				continue;
 			}
-			if (!e->len || e->wd >= r->npaths || !r->paths[e->wd] || (r->only && strcmp(e->name, r->only))) continue;
-			int dir = !!(e->mask & IN_ISDIR);
+			int dir = !!(e->mask & IN_ISDIR), pair = from && e->mask & IN_MOVED_TO && e->cookie == cookie;
+			if (!e->len || (r->only && strcmp(e->name, r->only) && !pair)) continue;
 			char *rel = rel_join(r->paths[e->wd], e->name);
-			if (from && !(e->mask & IN_MOVED_TO && e->cookie == cookie)) moved_out(r, &from, from_dir);
+			if (from && !pair) moved_out(r, &from, from_dir);
 			if (e->mask & IN_MOVED_FROM) { from = rel; cookie = e->cookie; from_dir = dir; continue; }
-			if (e->mask & IN_MOVED_TO && from) {
+			if (pair) {
 				if (dir && r->recursive) watch_tree(r, rel);
 				report(r, dir ? SHCNE_RENAMEFOLDER : SHCNE_RENAMEITEM, from, rel);
 				free(from);
@@ -265,11 +268,25 @@ static void *watcher(void *arg)
 			else if (e->mask & IN_ATTRIB) report(r, SHCNE_ATTRIBUTES, rel, NULL);
 			free(rel);
 		}
+		pthread_mutex_unlock(&r->mu);
 	}
 	free(from);
-	close(r->wake[0]); close(r->wake[1]);
+	close(r->wake[0]);
 	reg_free(r);
 	return NULL;
+}
+
+void notify_listed(const char *path)
+{
+	pthread_mutex_lock(&lock);
+	for (Reg *r = regs; r; r = r->next) {
+		size_t l = strlen(r->dir);
+		if (!r->recursive || strncmp(path, r->dir, l) || (path[l] != '/' && r->dir[l - 1] != '/')) continue;
+		pthread_mutex_lock(&r->mu);
+		watch(r, path + l + (path[l] == '/'), IN_DONT_FOLLOW);
+		pthread_mutex_unlock(&r->mu);
+	}
+	pthread_mutex_unlock(&lock);
 }
 
 /* ---- shell32 ---- */
@@ -285,6 +302,7 @@ EXPORT uint32_t SHChangeNotifyRegister(void *hwnd, int sources, int events, int 
 	if (n < 1 || !entries || !entries->pidl || resolve(entries->pidl, &in)) return 0;
 	Reg *r = calloc(1, sizeof *r);
 	r->hwnd = hwnd; r->events = events; r->msg = msg; r->recursive = entries->recursive; r->fd = -1;
+	pthread_mutex_init(&r->mu, NULL);
 	if (in.path) { r->dir = in.path; r->base = ILClone(entries->pidl); }
 	else if (r->recursive) { r->dir = strdup("/"); r->base = ILCreateFromPathW(slash); }
 	if (r->dir && !stat(r->dir, &st)) {
@@ -300,6 +318,7 @@ EXPORT uint32_t SHChangeNotifyRegister(void *hwnd, int sources, int events, int 
 		r->dev = st.st_dev;
 		r->fd = inotify_init1(IN_CLOEXEC);
 	}
+	if (r->recursive && r->fd >= 0) watch_tree(r, "");   /* before returning, as Windows: no change is missed */
 	if (r->fd < 0 || watch(r, "", 0) < 0 || pipe2(r->wake, O_CLOEXEC)) {
 		reg_free(r);
 		return 0;
@@ -324,7 +343,9 @@ EXPORT int SHChangeNotifyDeregister(uint32_t id)
 		if ((*pp)->id == id) { r = *pp; *pp = r->next; break; }
 	pthread_mutex_unlock(&lock);
 	if (!r) return 0;
-	r->stop = 1;   /* the thread sees it and frees the registration */
-	if (write(r->wake[1], "", 1) < 0) { }
+	int wake = r->wake[1];
+	__atomic_store_n(&r->stop, 1, __ATOMIC_SEQ_CST);   /* from here on the thread frees the registration */
+	if (write(wake, "", 1) < 0) { }
+	close(wake);
 	return 1;
 }

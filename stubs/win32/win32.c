@@ -563,6 +563,7 @@ static HRESULT F_EnumObjects(Folder *f, void *hwnd, uint32_t flags, Enum **ppenu
 				enum_add(e, pidl_item(K_FILE, de->d_name));
 		}
 		closedir(d);
+		notify_listed(f->in.path);
 		qsort(e->items, e->n, sizeof *e->items, cmp_sort);
 	} else {
 		e = (Enum *)obj_new(sizeof *e, enum_vt, enum_fin, enum_iids);

@@ -16,4 +16,6 @@ size_t to16(uint16_t *d, size_t cap, const char *s);   /* into d (cap units, tru
 uint16_t *w16(const char *s);
 char *u8(const uint16_t *w);
 
+void notify_listed(const char *path);   /* a folder listed here is watched by the recursive registrations above it (notify.c) */
+
 int32_t shelllink_create(const void *riid, void **ppv);   /* the shell link object (shelllink.c) */
