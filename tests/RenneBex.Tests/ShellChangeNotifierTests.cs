@@ -32,16 +32,6 @@ namespace RenneBex.Tests
 
         private string In(params string[] parts) => Path.Combine(new[] { folder }.Concat(parts).ToArray());
 
-        private static bool Pump(Func<bool> until)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!until() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-            return until();
-        }
 
         [Fact]
         public void WatchedFolder_RaisesChangeAndChangePIDL_ForCreateRenameDelete_AsFilteredAndRecursive()
@@ -60,7 +50,7 @@ namespace RenneBex.Tests
                 File.Delete(In("renamed.txt"));
                 File.WriteAllText(In("sub", "inner.txt"), "");   // below the folder: not watched without Recursive
                 File.WriteAllText(In("last.txt"), "");
-                Assert.True(Pump(() => changes.Count >= 4), string.Join("|", changes));
+                Assert.True(TestFolder.Pump(() => changes.Count >= 4), string.Join("|", changes));
                 var expected = new[] {
                     "FileCreate " + In("new.txt") + " ",
                     "FileRename " + In("new.txt") + " " + In("renamed.txt"),
@@ -72,7 +62,7 @@ namespace RenneBex.Tests
                 changes.Clear();
                 notifier.Recursive = true;
                 File.WriteAllText(In("sub", "deep.txt"), "");
-                Assert.True(Pump(() => changes.Count >= 1));
+                Assert.True(TestFolder.Pump(() => changes.Count >= 1));
                 Assert.Equal("FileCreate " + In("sub", "deep.txt") + " ", changes.Single());
             }
         }
@@ -91,16 +81,16 @@ namespace RenneBex.Tests
                 tree.RootedAtFileSystemFolder = folder;
                 Func<string> listed = () => string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t, StringComparer.Ordinal));
                 Func<string> folders = () => string.Join(",", tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t, StringComparer.Ordinal));
-                Assert.True(Pump(() => listed() == "old.txt,sub" && folders() == "sub"), listed() + " / " + folders());
+                Assert.True(TestFolder.Pump(() => listed() == "old.txt,sub" && folders() == "sub"), listed() + " / " + folders());
                 Assert.True(list.AutomaticRefresh && tree.AutomaticRefresh);
 
                 Directory.CreateDirectory(In("made"));
                 File.WriteAllText(In("new.txt"), "");
-                Assert.True(Pump(() => listed() == "made,new.txt,old.txt,sub" && folders() == "made,sub"), listed() + " / " + folders());
+                Assert.True(TestFolder.Pump(() => listed() == "made,new.txt,old.txt,sub" && folders() == "made,sub"), listed() + " / " + folders());
 
                 rename(In("made"), In("renamed"));
                 File.Delete(In("old.txt"));
-                Assert.True(Pump(() => listed() == "new.txt,renamed,sub" && folders() == "renamed,sub"), listed() + " / " + folders());
+                Assert.True(TestFolder.Pump(() => listed() == "new.txt,renamed,sub" && folders() == "renamed,sub"), listed() + " / " + folders());
             }
         }
     }

@@ -34,15 +34,6 @@ namespace RenneBex.Tests
 
         private string In(params string[] names) => Path.Combine(new[] { folder }.Concat(names).ToArray());
 
-        private static void Pump(Func<bool> until)
-        {
-            DateTime end = DateTime.Now.AddSeconds(20);
-            while (!until() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
 
         private class RenamingListView : ShellListView
         {
@@ -109,7 +100,7 @@ namespace RenneBex.Tests
                 list.OperationPerformed += record;
                 tree.OperationPerformed += record;
                 list.Path = folder;
-                Pump(() => list.Items.Count == 4);
+                TestFolder.Pump(() => list.Items.Count == 4);
                 ListViewItem Item(string name) => list.Items.Cast<ListViewItem>().First(i => i.Text == name);
 
                 var cancel = true;
@@ -127,7 +118,7 @@ namespace RenneBex.Tests
                 Assert.True(File.Exists(In("c.txt")));
 
                 // a selection of two goes to the shell as one command
-                Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "c.txt"));
+                TestFolder.Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "c.txt"));
                 Item("b.txt").Selected = true;
                 Item("c.txt").Selected = true;
                 Assert.True(list.InvokeCommandOnSelected(ShellCommand.Delete));
@@ -135,7 +126,7 @@ namespace RenneBex.Tests
                 Assert.Equal(new[] { "Rename c.txt " + In("c.txt"), "Delete, Remove b.txt,c.txt " }, operations);
 
                 // "open" on a folder browses into it
-                Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "sub"));
+                TestFolder.Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "sub"));
                 list.SelectedItems.Clear();
                 Item("sub").Selected = true;
                 Assert.True(list.InvokeCommandOnSelected(ShellCommand.Open));
@@ -193,7 +184,7 @@ namespace RenneBex.Tests
 
                 // the list view follows a link to a file before its shell command runs (cancelled here: it would open the file)
                 list.Refresh(RefreshLevel.Full);
-                Pump(() => list.Items.Count == 6);
+                TestFolder.Pump(() => list.Items.Count == 6);
                 list.Items.Cast<ListViewItem>().First(i => i.Text == "to a.lnk").Selected = true;
                 var verbs = new List<string>();
                 list.BeforeShellCommand += (s, e) => { verbs.Add(e.Verb); e.ExecuteShellCommand = false; };

@@ -54,12 +54,6 @@ namespace RenneBex.Tests
 
         private string In(string name) => Path.Combine(folder, name);
 
-        private static bool Pump(Func<bool> until, int ms = 20000)
-        {
-            for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end && !until(); Thread.Sleep(5))
-                Application.DoEvents();
-            return until();
-        }
 
         private ThumbnailImage Thumbnail => preview.Controls.OfType<ThumbnailImage>().SingleOrDefault();
 
@@ -80,7 +74,7 @@ namespace RenneBex.Tests
                 events.Clear();
                 preview.Path = In(name);
                 // the picture is still there after ThumbnailLoaded
-                Assert.True(Pump(() => Thumbnail?.Image != null), name);
+                Assert.True(TestFolder.Pump(() => Thumbnail?.Image != null), name);
                 Assert.True(Thumbnail.Visible);
                 Color middle = ((Bitmap)Thumbnail.Image).GetPixel(Thumbnail.Image.Width / 2, Thumbnail.Image.Height / 2);
                 Assert.True(middle.B > 240 && middle.R < 16 && middle.G < 16, name + " " + middle);
@@ -113,7 +107,7 @@ namespace RenneBex.Tests
             useOwn = false;
             preview.Path = In("b.jpg");
             Assert.Equal("Unload", own.Calls.Last());
-            Assert.True(Pump(() => Thumbnail?.Image != null));
+            Assert.True(TestFolder.Pump(() => Thumbnail?.Image != null));
         }
 
         [Fact]
@@ -121,7 +115,7 @@ namespace RenneBex.Tests
         {
             // no picture for a text file: the thumbnail stays hidden, the handler still reports it loaded
             preview.Path = In("c.txt");
-            Assert.True(Pump(() => !Thumbnail.Visible));
+            Assert.True(TestFolder.Pump(() => !Thumbnail.Visible));
             Assert.Null(Thumbnail.Image);
             Assert.Equal(new[] { "LoadPreview c.txt True ", "AfterPreviewLoaded" }, events);
 
@@ -135,7 +129,8 @@ namespace RenneBex.Tests
             // 32-bit process and Acrobat, so nothing shows and nothing reports loaded
             preview.LoadPreview += (s, e) => { e.LoadThumbnail = false; e.PreviewHandlerGuid = ShellFilePreview.PdfPreviewHandler; };
             preview.Path = In("d.pdf");
-            Pump(() => false, 300);
+            DateTime settled = DateTime.Now.AddMilliseconds(300);
+            TestFolder.Pump(() => DateTime.Now > settled);
             Assert.Empty(preview.Controls);
             Assert.Equal(new[] { "LoadPreview d.pdf True " }, events);
         }
