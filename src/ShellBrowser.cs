@@ -268,10 +268,12 @@ namespace RenneBex
 			set
 			{
 				// The active object is kept, so callers can put back a saved object and folder in
-				// either order. A list that cannot be bound leaves no shell folder, which
-				// BrowseObject reports as failure. Enumeration starts again even for the same
-				// folder.
+				// either order. A list that cannot be bound to a folder throws
+				// DirectoryNotFoundException, as the callers expect. Enumeration starts again even
+				// for the same folder.
 				IShellFolder folder = value == null ? null : value.BindToFolder();
+				if (value != null && folder == null)
+					throw new System.IO.DirectoryNotFoundException("The folder " + value.Path + " cannot be found.");
 				_absoluteItemIdList = null;
 				_beginChangeIndex = -1;
 				_FolderIdList = value;
