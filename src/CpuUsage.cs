@@ -4,12 +4,10 @@ using System.Runtime.InteropServices;
 namespace RenneBex
 {
     /// <summary>
-    /// Measures how idle the processors were since the previous sample: from /proc/stat where it
-    /// exists (Linux), otherwise from GetSystemTimes.
+    /// Measures how idle the processors were since the previous sample, from GetSystemTimes.
     /// </summary>
     internal class CpuUsage
     {
-        private const string ProcStat = "/proc/stat";
         // Samples closer together than this return the previous result.
         private const int MinSampleInterval = 250;
 
@@ -50,30 +48,7 @@ namespace RenneBex
 
         private static bool ReadTimes(out long idle, out long total)
         {
-            idle = 0;
             total = 0;
-            if (System.IO.File.Exists(ProcStat))
-            {
-                string line;
-                using (var reader = new System.IO.StreamReader(ProcStat))
-                    line = reader.ReadLine();
-                if (line == null)
-                    return false;
-
-                // cpu user nice system idle iowait irq softirq steal guest guest_nice
-                string[] fields = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (fields.Length < 5 || fields[0] != "cpu")
-                    return false;
-                for (int i = 1; i < fields.Length && i <= 8; i++)
-                {
-                    long value = long.Parse(fields[i]);
-                    total += value;
-                    if (i == 4 || i == 5)
-                        idle += value;
-                }
-                return true;
-            }
-
             long kernel, user;
             if (!GetSystemTimes(out idle, out kernel, out user))
                 return false;
