@@ -391,6 +391,9 @@ namespace RenneBex
             [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
             internal static extern IntPtr SHGetFileInfo(string pszPath, FileAttributes dwFileAttributes, ref SHFILEINFO psfi, int cbFileInfo, SHGFI uFlags);
 
+[DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+            internal static extern IntPtr SHGetFileInfo(IntPtr pidl, FileAttributes dwFileAttributes, ref SHFILEINFO psfi, int cbFileInfo, SHGFI uFlags);
+
             [DllImport("shell32.dll")]
             internal static extern int SHGetIDListFromObject(IntPtr punk, out IntPtr ppidl);
 

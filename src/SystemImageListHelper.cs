@@ -220,9 +220,6 @@ namespace RenneBex
 
         private const SHGFI SHGFI_PIDL = ( SHGFI )0x00000008;
 
-        [DllImport( "shell32.dll", CharSet = CharSet.Unicode )]
-        private static extern IntPtr SHGetFileInfo( IntPtr pidl, FileAttributes dwFileAttributes, ref SHFILEINFO psfi, int cbFileInfo, SHGFI uFlags );
-
         /// <summary>
         /// Get the icon-number of the item the id list points to, or -1 if the shell gives none.
         /// </summary>
@@ -244,7 +241,7 @@ namespace RenneBex
             }
             using( new ChangeErrorMode( ErrorModes.FailCriticalErrors ) )
             {
-                if( SHGetFileInfo( pItemIdList.IdList, 0, ref shinfo, Marshal.SizeOf( shinfo ), flags ).Equals( IntPtr.Zero ) )
+                if( ShellApi.NativeMethods.SHGetFileInfo( pItemIdList.IdList, 0, ref shinfo, Marshal.SizeOf( shinfo ), flags ).Equals( IntPtr.Zero ) )
                 {
                     return -1;
                 }
