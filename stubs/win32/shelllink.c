@@ -40,7 +40,6 @@ static HRESULT L_QueryInterface(Link *l, const GUID *riid, void **ppv)
 	return (HRESULT)0x80004002;   /* E_NOINTERFACE */
 }
 
-static HRESULT notimpl(void) { return (HRESULT)0x80004001; }
 
 static HRESULT L_GetPath(Link *l, uint16_t *buf, int cch, void *fd, uint32_t flags)
 {

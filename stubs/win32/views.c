@@ -7,6 +7,7 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include "win32.h"
 
 #define EXPORT __attribute__((visibility("default")))
 typedef int32_t HRESULT;
@@ -35,10 +36,8 @@ static uint32_t S_Release(Stream *s)
 	return r;
 }
 
-static HRESULT S_NotImpl(void) { return (HRESULT)0x80004001; }
-
-static void *stream_vt[] = { S_QueryInterface, S_AddRef, S_Release, S_NotImpl, S_NotImpl, S_NotImpl, S_NotImpl,
-	S_NotImpl, S_NotImpl, S_NotImpl, S_NotImpl, S_NotImpl, S_NotImpl, S_NotImpl };
+static void *stream_vt[] = { S_QueryInterface, S_AddRef, S_Release, notimpl, notimpl, notimpl, notimpl,
+	notimpl, notimpl, notimpl, notimpl, notimpl, notimpl, notimpl };
 
 /* the block (GlobalAlloc's calloc) is freed at once when the stream is to own it */
 EXPORT HRESULT CreateStreamOnHGlobal(void *h, int del, void **ppstm)

@@ -319,7 +319,7 @@ static uint32_t release(Obj *o)
 	return r;
 }
 
-static HRESULT notimpl(void) { return E_NOTIMPL; }
+HRESULT notimpl(void) { return E_NOTIMPL; }
 
 static Obj *obj_new(size_t size, void **vt, void (*fin)(Obj *), const GUID *const *iids)
 {

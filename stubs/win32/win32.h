@@ -18,4 +18,6 @@ char *u8(const uint16_t *w);
 
 void notify_listed(const char *path);   /* a folder listed here is watched by the recursive registrations above it (notify.c) */
 
+int32_t notimpl(void);   /* E_NOTIMPL, for the vtable slots an object leaves unwritten */
+
 int32_t shelllink_create(const void *riid, void **ppv);   /* the shell link object (shelllink.c) */
