@@ -19,8 +19,10 @@ namespace RenneBex.Tests
 
             for (int i = 0; i < 5; i++)
                 pool.QueueUserWorkItem(state => { Thread.Sleep(50); done.Add((int)state); }, i);
-            IWorkItem item = pool.QueueUserWorkItem(state => done.Add(99));
+            ManualResetEvent attached = new ManualResetEvent(false);
+            IWorkItem item = pool.QueueUserWorkItem(state => { attached.WaitOne(); done.Add(99); });
             item.WorkDone += (s, e) => Interlocked.Increment(ref workDone);
+            attached.Set();
 
             Assert.True(pool.WaitFinish(10000));
             Assert.Equal(new[] { 0, 1, 2, 3, 4, 99 }, done.ToArray().OrderBy(n => n));
