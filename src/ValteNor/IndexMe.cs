@@ -546,8 +546,8 @@ namespace ValteNor
                         lsInformation = "ID_DISCOUNT";
                         break;
                     case "creditnote":
-                        // The creditnote key writes the Type node. Reading it back uses the key
-                        // "type" in getMetadataFromInvoice.
+                        // The creditnote key writes the Type node, which getMetadataFromInvoice reads
+                        // back for the key "type".
                         lsInformation = "Type";
                         break;
                     case "bankaccount":
@@ -601,8 +601,8 @@ namespace ValteNor
             // the path is done a diff way, so we replace it with a local object
             IMInformation ImDo = myInvoice.GetInformation("VCSCode");
             // These two are read through GetInformation instead of properties, using the node
-            // names "VCSCode" and "type".
-            IMInformation ImDoType = myInvoice.GetInformation("type");
+            // names "VCSCode" and "Type".
+            IMInformation ImDoType = myInvoice.GetInformation("Type");
             for (int a = 0; a < infoTypes.Count(); a++)
             {
                 switch (infoTypes[a])

@@ -1,10 +1,13 @@
 // Stand-in for the DTK barcode reader SDK (namespace DTKBarReader): only the members that
-// src/ValteNor/ObreViaBarcodeReader.cs calls. Decoding is handed on to ZXing.Net. Reading a PDF
-// needs a page renderer, and there is none here: ReadFromFile only reads image files, and a PDF
-// fails to load whatever PDFReadingType says.
+// src/ValteNor/ObreViaBarcodeReader.cs calls. Decoding is handed on to ZXing.Net. A PDF is read
+// with PDFReadingType ptRenderAndRecognize only: poppler's pdftoppm renders its pages at PDFRenderDPI
+// and each page is read as an image. Reading a PDF's embedded images (ptRecognize) is not rebuilt:
+// such a PDF fails to load.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using ZXing;
 
@@ -98,11 +101,44 @@ namespace DTKBarReader
         }
 
         /// <summary>
-        /// Reads the image (only inside ScanRectangle when one is set) and fills Barcodes.
+        /// Reads the image, or each rendered page of a PDF (only inside ScanRectangle when one is set),
+        /// and fills Barcodes.
         /// </summary>
         public void ReadFromFile(string fileName)
         {
-            using (Bitmap image = new Bitmap(fileName))
+            if (!fileName.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
+            {
+                Barcodes = Read(fileName);
+                return;
+            }
+            if (PDFReadingType != PDFReadingTypeEnum.ptRenderAndRecognize)
+            {
+                throw new NotSupportedException("Only rendered PDF pages are read.");
+            }
+            string pages = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                ProcessStartInfo start = new ProcessStartInfo("pdftoppm", "-r " + PDFRenderDPI + " -png \"" + fileName + "\" \"" + Path.Combine(pages, "page") + "\"") { UseShellExecute = false, RedirectStandardError = true };
+                using (Process process = Process.Start(start))
+                {
+                    string error = process.StandardError.ReadToEnd();
+                    process.WaitForExit();
+                    if (process.ExitCode != 0)
+                    {
+                        throw new IOException(error);
+                    }
+                }
+                Barcodes = Directory.GetFiles(pages, "page*.png").OrderBy(page => page).SelectMany(Read).ToArray();
+            }
+            finally
+            {
+                Directory.Delete(pages, true);
+            }
+        }
+
+        private Barcode[] Read(string imageFile)
+        {
+            using (Bitmap image = new Bitmap(imageFile))
             {
                 Rectangle area = ScanRectangle.IsEmpty ? new Rectangle(Point.Empty, image.Size) : Rectangle.Intersect(ScanRectangle, new Rectangle(Point.Empty, image.Size));
                 using (Bitmap scanned = image.Clone(area, image.PixelFormat))
@@ -113,7 +149,7 @@ namespace DTKBarReader
                     // Any orientation beside upright lets ZXing turn the image.
                     reader.AutoRotate = (BarcodeOrientation & ~BarcodeOrientationEnum.bo0) != 0;
                     Result[] results = reader.DecodeMultiple(scanned) ?? new Result[0];
-                    Barcodes = results.Select(r => new Barcode { BarcodeString = r.Text }).ToArray();
+                    return results.Select(r => new Barcode { BarcodeString = r.Text }).ToArray();
                 }
             }
         }

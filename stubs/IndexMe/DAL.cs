@@ -1,7 +1,8 @@
 // Stands in for the indexing service client SDK's data access objects (IMWSConnector.DAL): folders,
 // batches and documents are directories and files in the local store (see Connection.cs).
 // Recognising invoices is not rebuilt: closing a batch for processing gives a result batch with each
-// document and an invoice XML beside it that names the document and holds no values.
+// document and, beside it, an invoice XML named after the document's file name ("a.pdf.xml") that names
+// the document and holds no values.
 using System;
 using System.IO;
 using System.Linq;
@@ -125,11 +126,22 @@ namespace IMWSConnector.DAL
                 string result = Guid.NewGuid().ToString("N");
                 string resultDir = Path.Combine(Path.GetDirectoryName(dir), result);
                 Directory.CreateDirectory(resultDir);
-                foreach (string file in Directory.GetFiles(dir))
+                string[] names = Directory.GetFiles(dir).Select(Path.GetFileName).ToArray();
+                foreach (string name in names)
                 {
-                    string name = Path.GetFileName(file);
-                    File.Copy(file, Path.Combine(resultDir, name));
-                    new XDocument(new XElement("Invoice", new XAttribute("Document", name))).Save(Path.Combine(resultDir, Path.GetFileNameWithoutExtension(name) + ".xml"));
+                    File.Copy(Path.Combine(dir, name), Path.Combine(resultDir, name));
+                }
+                // Each document's result is named after its whole file name ("doc.pdf" gives "doc.pdf.xml"),
+                // so documents that share a base name keep their own result; a name already taken gets
+                // one more ".xml".
+                foreach (string name in names)
+                {
+                    string resultName = name + ".xml";
+                    while (File.Exists(Path.Combine(resultDir, resultName)))
+                    {
+                        resultName += ".xml";
+                    }
+                    new XDocument(new XElement("Invoice", new XAttribute("Document", name))).Save(Path.Combine(resultDir, resultName));
                 }
                 Connection.WriteSetting(dir, "Result", result);
             }

@@ -81,9 +81,9 @@ namespace ValteNor.Tests
             Assert.NotEqual("", result);
             Assert.Equal("", indexMe.CheckBatchIfReady(batch, true, "", false));
             Assert.Equal(result, indexMe.CheckBatchIfReady(batch, true, output, false));
-            Assert.Equal(new[] { "a.pdf", "a.xml", "b.pdf", "b.xml", "c.pdf", "c.xml" }, Names(output));
+            Assert.Equal(new[] { "a.pdf", "a.pdf.xml", "b.pdf", "b.pdf.xml", "c.pdf", "c.pdf.xml" }, Names(output));
             // The result XML is an invoice that names its document and holds no recognised values.
-            Assert.Equal(new[] { Path.Combine(output, "b.xml"), null }, indexMe.getInvoiceInfoFromFile(Path.Combine(output, "b.xml"), new[] { "path", "number" }));
+            Assert.Equal(new[] { Path.Combine(output, "b.pdf.xml"), null }, indexMe.getInvoiceInfoFromFile(Path.Combine(output, "b.pdf.xml"), new[] { "path", "number" }));
         }
 
         [Fact]
@@ -93,10 +93,24 @@ namespace ValteNor.Tests
             string xml = Path.Combine(folder, "xml"), byId = Path.Combine(folder, "byId");
 
             indexMe.DownloadWithResultBatch(result, xml, true);
-            Assert.Equal(Enumerable.Range(1, 6).Select(i => "201801010000000000DOC0" + i + ".xml"), Names(xml));
+            Assert.Equal(Enumerable.Range(1, 6).Select(i => "201801010000000000DOC0" + i + ".pdf.xml"), Names(xml));
             Assert.True(indexMe.DownloadWithDOCID(result, byId, "DOC02"));
-            Assert.Equal(new[] { "201801010000000000DOC02.pdf", "201801010000000000DOC02.xml" }, Names(byId));
+            Assert.Equal(new[] { "201801010000000000DOC02.pdf", "201801010000000000DOC02.pdf.xml" }, Names(byId));
             Assert.False(indexMe.DownloadWithDOCID(result, byId, "DOC09"));
+        }
+
+        [Fact]
+        public void CloseBatch_KeepsDocumentsThatShareABaseName_EachWithItsOwnResult()
+        {
+            indexMe.Connect("user", "secret");
+            string batch = indexMe.CreateBatch("batch", false, "BE0123456789", "Acme");
+            string output = Path.Combine(folder, "out");
+            indexMe.addMultipuleDocumentsToExistingBatch(batch, new[] { MakeFile("doc.pdf", "pdf"), MakeFile("doc.png", "png"), MakeFile("doc.xml", "<Invoice><Number>F-7</Number></Invoice>") });
+            Assert.True(indexMe.CloseBatchAndProcessInvoice(batch, false, true));
+
+            Assert.NotEqual("", indexMe.CheckBatchIfReady(batch, true, output, false));
+            Assert.Equal(new[] { "doc.pdf", "doc.pdf.xml", "doc.png", "doc.png.xml", "doc.xml", "doc.xml.xml" }, Names(output));
+            Assert.Equal(new[] { "F-7" }, indexMe.getInvoiceInfoFromFile(Path.Combine(output, "doc.xml"), new[] { "number" }));
         }
 
         [Fact]
@@ -124,6 +138,9 @@ namespace ValteNor.Tests
 
             Assert.True(indexMe.modifyMetadata_XML(first, keys, new[] { "F-1", "2024-03-01", "EUR", "121.50", "+++090/9337/55493+++", "5" }));
             Assert.False(indexMe.modifyMetadata_XML(first, new[] { "unknown" }, new[] { "x" }));
+            Assert.Equal(new string[] { null }, indexMe.getInvoiceInfoFromFile(first, new[] { "type" }));
+            Assert.True(indexMe.modifyMetadata_XML(first, new[] { "creditnote" }, new[] { "CreditNote" }));
+            Assert.Equal(new[] { "CreditNote" }, indexMe.getInvoiceInfoFromFile(first, new[] { "type" }));
             Assert.Equal(new[] { "F-1", new DateTime(2024, 3, 1).ToString(), "EUR", "121.50", "+++090/9337/55493+++", "5" }, indexMe.getInvoiceInfoFromFile(first, keys));
             Assert.Equal(new[] { "F-1", "121.50", "F-2", "50" }, indexMe.getInvoiceInfoFromFolder(Path.Combine(folder, "invoices"), new[] { "number", "amountttc" }));
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
 using ValteNor;
 using Xunit;
 using ZXing;
@@ -47,6 +49,32 @@ namespace ValteNor.Tests
             string result = new ObreViaBarcodeReader().ReadBarcodesOnlocation(MakePage(), 600, 0, 300, 300);
 
             Assert.Equal("VAT BE0123456789\r\n", result);
+        }
+
+        [Fact]
+        public void ReadBarcodes_PdfPagesAreRenderedWhenAsked()
+        {
+            // The page (900 by 300 pixels) fills a 216 by 72 point page: 300 dpi gives it back pixel for pixel.
+            string pdf = Path.Combine(folder, "codes.pdf");
+            using (PdfDocument document = new PdfDocument())
+            {
+                PdfPage page = document.AddPage();
+                page.Width = XUnit.FromPoint(216);
+                page.Height = XUnit.FromPoint(72);
+                using (XGraphics gfx = XGraphics.FromPdfPage(page))
+                using (XImage image = XImage.FromFile(MakePage()))
+                    gfx.DrawImage(image, 0, 0, 216, 72);
+                document.Save(pdf);
+            }
+            ObreViaBarcodeReader reader = new ObreViaBarcodeReader();
+
+            Assert.Equal("ERROR\r\nUnable to load File!", reader.ReadBarcodes(pdf));
+            reader.RenderPDF();
+            string result = reader.ReadBarcodes(pdf);
+            Assert.Contains("INV-2026-0042\r\n", result);
+            Assert.Contains("VAT BE0123456789\r\n", result);
+            reader.RenderPDF();
+            Assert.Equal("VAT BE0123456789\r\n", reader.ReadBarcodesOnlocation(pdf, 600, 0, 300, 300));
         }
 
         [Fact]
