@@ -325,7 +325,7 @@ namespace RenneBex
             }
 
             // A node without an icon index yet gets no checkbox state.
-            if (ImageIndex < -1 || (ImageIndex == -1 && !NoIcons)) return;
+            if (ImageIndex <= -1) return;
 
             // An unset state image index is set to 0 so the node has a state image before the
             // selection lookup finishes.
@@ -756,15 +756,6 @@ namespace RenneBex
 
         #region private col helpers
         /// <summary>
-        /// True when the shell gives no icons at all (ImageIndex then stays -1 for good), so the
-        /// check state does not wait for one.
-        /// </summary>
-        private static bool NoIcons
-        {
-            get { return SystemImageListHelper.GetFolderIconNumber(false, SystemImageListSize.SmallIcons) < 0; }
-        }
-
-        /// <summary>
         /// Updates the checkstate of a node, invoking the UI thread if required.
         /// </summary>
         /// <param name="p_Value">The <see cref="CheckState"/> value to use to update the UI.</param>
@@ -786,7 +777,7 @@ namespace RenneBex
 
                 // A node with no icon yet is left alone; the state is set again later by
                 // RefreshCheckState.
-                if (ImageIndex == -1 && !NoIcons)
+                if (ImageIndex == -1)
                     return;
 
                 // The old state is read so the change event fires only on a real change, and not

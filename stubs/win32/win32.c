@@ -4,8 +4,9 @@
    those dll names to this library for Mono.
    The shell namespace is real here, over the Linux file system: the Desktop (empty ID list) holds "Computer"
    and the user's home folder, Computer holds the drive "/", below it every folder and file. An item ID is one
-   SHITEMID per level: cb, a kind byte, the UTF-8 name. What only draws or shows Windows UI (icons and image
-   lists, menus, window messages, drag and drop, shell views) answers empty or failed, as the callers handle.
+   SHITEMID per level: cb, a kind byte, the UTF-8 name. Every item has one blank placeholder icon. What only draws
+   or shows Windows UI (menus, window messages, drag and drop, shell views) answers empty or failed, as the
+   callers handle.
    Strings are UTF-16; what the callers free (ID lists, STRRET strings, BSTRs) comes from malloc, which Mono's
    FreeCoTaskMem/FreeBSTR free. */
 #define _GNU_SOURCE
@@ -26,6 +27,7 @@
 #include <wctype.h>
 #include <pthread.h>
 #include <spawn.h>
+#include <dlfcn.h>
 #include <sys/stat.h>
 #include <sys/statvfs.h>
 #include <sys/wait.h>
@@ -977,14 +979,40 @@ static HRESULT I_GetProperty(Item *it, const SCID *key, VARIANT *pv)
 static void *item_vtbl[] = { qi, addref, release, notimpl, notimpl, notimpl, notimpl, notimpl,
 	notimpl, notimpl, notimpl, notimpl, notimpl, I_GetProperty, notimpl, notimpl, notimpl, notimpl, notimpl, notimpl, notimpl };
 
-/* ---- IImageList: one empty list; icons are Windows UI ---- */
+/* ---- IImageList: the system image lists (SHIL_LARGE, _SMALL, _EXTRALARGE, _SYSSMALL, _JUMBO), each holding one
+   blank placeholder icon, index 0, which every item gets, as Windows always hands out an icon. An HICON here is a
+   libgdiplus bitmap, which Mono's Icon.FromHandle takes; DestroyIcon disposes it. ---- */
 
-static HRESULT L_GetImageCount(Obj *o, int *n) { *n = 0; return S_OK; }
+typedef struct { Obj o; int size; } ImageList;
+
+static void *gdiplus(const char *name)
+{
+	static void *lib;
+	if (!lib) lib = dlopen("libgdiplus.so.0", RTLD_LAZY);
+	return lib ? dlsym(lib, name) : NULL;
+}
+
+static void *blank_icon(int size)
+{
+	int (*create)(int, int, int, int, void *, void **) = gdiplus("GdipCreateBitmapFromScan0");
+	void *bitmap = NULL;
+	return create && !create(size, size, 0, 0x26200A, NULL, &bitmap) ? bitmap : NULL;   /* PixelFormat32bppARGB, transparent */
+}
+
+static HRESULT L_GetImageCount(Obj *o, int *n) { *n = 1; return S_OK; }
+static HRESULT L_GetIconSize(ImageList *l, int *cx, int *cy) { *cx = *cy = l->size; return S_OK; }
 static HRESULT L_SetBkColor(Obj *o, uint32_t clr, int *prev) { if (prev) *prev = -1; return S_OK; }
 static void *imagelist_vtbl[] = { qi, addref, release, notimpl, notimpl, notimpl, notimpl, notimpl, notimpl, notimpl,
-	notimpl, notimpl, notimpl, notimpl, notimpl, notimpl, notimpl, notimpl, L_GetImageCount, notimpl, L_SetBkColor };
+	notimpl, notimpl, notimpl, notimpl, notimpl, notimpl, L_GetIconSize, notimpl, L_GetImageCount, notimpl, L_SetBkColor };
 static const GUID *const imagelist_iids[] = { &IID_IUnknown, &IID_IImageList, NULL };
-static Obj imagelist = { imagelist_vtbl, 1 << 30, NULL, imagelist_iids };
+#define IMAGELIST(size) { { imagelist_vtbl, 1 << 30, NULL, imagelist_iids }, size }
+static ImageList imagelists[] = { IMAGELIST(32), IMAGELIST(16), IMAGELIST(48), IMAGELIST(16), IMAGELIST(256) };
+
+static ImageList *imagelist_of(void *himl)
+{
+	for (size_t i = 0; i < sizeof imagelists / sizeof *imagelists; i++) if (himl == &imagelists[i]) return &imagelists[i];
+	return NULL;
+}
 
 __attribute__((constructor)) static void init(void)
 {
@@ -1085,16 +1113,20 @@ EXPORT uintptr_t SHGetFileInfoW(const void *path, uint32_t fileattr, SHFILEINFOW
 	if (hr) { free(p); return 0; }
 	if (!(flags & 0x10) && (hr = attributes(&in, (flags & 0x800) ? sfi->dwAttributes | SFGAO_FOLDER : SFGAO_FOLDER, &a))) { free(p); free(in.path); return 0; }
 	dir = (a & SFGAO_FOLDER) != 0;
-	sfi->hIcon = NULL;
-	sfi->iIcon = -1;
+	sfi->hIcon = flags & 0x100 ? blank_icon(flags & 1 ? 16 : 32) : NULL;   /* SHGFI_ICON, SHGFI_SMALLICON */
+	sfi->iIcon = 0;
 	if (flags & 0x200) { char *n = display_name(&in, 0); to16(sfi->szDisplayName, 260, n); free(n); }
 	if (flags & 0x400) { type_name(&in, dir, type, sizeof type); to16(sfi->szTypeName, 80, type); }
 	if (flags & 0x800) sfi->dwAttributes = a;
 	free(p); free(s); free(in.path);
-	return flags & (0x100 | 0x4000) ? 0 : 1;   /* SHGFI_ICON, SHGFI_SYSICONINDEX */
+	return flags & 0x4000 ? (uintptr_t)&imagelists[flags & 1] : 1;   /* SHGFI_SYSICONINDEX: the image list */
 }
 
-EXPORT HRESULT SHGetImageList(int i, const GUID *riid, void **ppv) { return qi(&imagelist, riid, ppv); }
+EXPORT HRESULT SHGetImageList(int i, const GUID *riid, void **ppv)
+{
+	if (i < 0 || i >= (int)(sizeof imagelists / sizeof *imagelists)) { *ppv = NULL; return E_INVALIDARG; }
+	return qi(&imagelists[i].o, riid, ppv);
+}
 
 EXPORT void SHChangeNotify(int event, uint32_t flags, const void *a, const void *b) { }
 
@@ -1133,7 +1165,11 @@ EXPORT int DestroyMenu(void *h) { return 0; }
 EXPORT int GetMenuDefaultItem(void *h, uint32_t bypos, uint32_t flags) { return -1; }
 EXPORT int GetMenuItemID(void *h, int pos) { return -1; }
 EXPORT int TrackPopupMenu(void *h, uint32_t flags, int x, int y, int r, void *hwnd, void *rc) { return 0; }
-EXPORT int DestroyIcon(void *h) { return 0; }
+EXPORT int DestroyIcon(void *h)
+{
+	int (*dispose)(void *) = gdiplus("GdipDisposeImage");
+	return h && dispose && !dispose(h);
+}
 EXPORT int EnumChildWindows(void *hwnd, void *cb, intptr_t lp) { return 0; }
 EXPORT void *FindWindowExW(void *parent, void *after, const void *cls, const void *title) { return NULL; }
 EXPORT void *GetFocus(void) { return NULL; }
@@ -1145,9 +1181,18 @@ EXPORT int LockWindowUpdate(void *hwnd) { return 0; }
 EXPORT int SetWindowPos(void *hwnd, void *after, int x, int y, int cx, int cy, uint32_t flags) { return 0; }
 EXPORT int LoadStringW(void *inst, uint32_t id, WCHAR *buf, int max) { if (buf && max > 0) buf[0] = 0; return 0; }
 EXPORT intptr_t SendMessageW(void *hwnd, int msg, intptr_t wp, intptr_t lp) { return 0; }
-EXPORT int ImageList_Draw(void *himl, int i, void *hdc, int x, int y, uint32_t style) { return 0; }
-EXPORT void *ImageList_GetIcon(void *himl, int i, int flags) { return NULL; }
-EXPORT int ImageList_GetIconSize(void *himl, int *cx, int *cy) { return 0; }
+/* the one icon is blank: drawing it leaves the picture as it is */
+EXPORT int ImageList_Draw(void *himl, int i, void *hdc, int x, int y, uint32_t style) { return imagelist_of(himl) && i == 0; }
+EXPORT void *ImageList_GetIcon(void *himl, int i, int flags)
+{
+	ImageList *l = imagelist_of(himl);
+	return l && i == 0 ? blank_icon(l->size) : NULL;
+}
+EXPORT int ImageList_GetIconSize(void *himl, int *cx, int *cy)
+{
+	ImageList *l = imagelist_of(himl);
+	return l && !L_GetIconSize(l, cx, cy);
+}
 EXPORT HRESULT SetWindowTheme(void *hwnd, const WCHAR *app, const WCHAR *idlist) { return E_NOTIMPL; }
 EXPORT int GetDeviceCaps(void *hdc, int index) { return index == 88 || index == 90 ? 96 : 0; }   /* LOGPIXELSX/Y */
 EXPORT int DeleteObject(void *h) { return 0; }

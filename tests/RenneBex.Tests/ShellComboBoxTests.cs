@@ -49,6 +49,15 @@ namespace RenneBex.Tests
                 Assert.Equal(new[] { "inner" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
                 Assert.Equal(In("sub1"), combo.Items.Cast<ShellComboItem>().Last().PIDL.Path);
 
+                // the drop-down opens, sized by each item's caption and icon, and choosing a folder in it moves the list there
+                combo.DroppedDown = true;
+                Assert.True(combo.DroppedDown);
+                combo.SelectedItem = combo.Items.Cast<ShellComboItem>().First(i => i.PIDL.Path == folder);
+                combo.DroppedDown = false;
+                Assert.True(TestFolder.Pump(() => PathCollection.SamePath(folder, list.Path)));
+                combo.TryExecuteOverlayTextBoxCommand(In("sub1"));
+                Assert.True(TestFolder.Pump(() => PathCollection.SamePath(In("sub1"), list.Path)));
+
                 // a typed path that does not exist parses to nothing: neither moves
                 combo.TryExecuteOverlayTextBoxCommand(In("missing"));
                 Assert.Equal(In("sub1"), combo.SelectedPath);

@@ -59,7 +59,9 @@ namespace RenneBex.Tests
                 Assert.True(AllOn(folder));
                 Assert.Equal(count, connector.HistoryCount);
 
-                // the visited folders, back and forward through the history strip's buttons
+                // the visited folders, back and forward through the history strip's buttons (blank placeholder images)
+                Assert.NotNull(history.HistoryBackButton.Image);
+                Assert.NotNull(history.HistoryForwardButton.Image);
                 Assert.Equal(new[] { folder, In("sub1"), In("sub2"), folder }, connector.GetHistoryEnumerable().Select(i => i.PIDL.Path).Where(p => p.StartsWith(folder)));
                 history.HistoryBackButton.PerformClick();
                 Assert.True(TestFolder.Pump(() => AllOn(In("sub2"))), Where());

@@ -8,7 +8,7 @@ using Xunit;
 namespace RenneBex.Tests
 {
     /// <summary>
-    /// The shell stand-in gives no thumbnails and no icons, so what shows is the provider's (ShellBrowser.SetThumbnailProvider).
+    /// The shell stand-in gives no thumbnails and only a blank icon, so what shows is the provider's (ShellBrowser.SetThumbnailProvider).
     /// </summary>
     [Collection("WinForms")]
     public class ThumbnailTests : IDisposable
@@ -35,7 +35,9 @@ namespace RenneBex.Tests
         public void TheProvider_MakesWhatTheShellDoesNot_AndThumbnailImageShowsIt()
         {
             var browser = new ShellBrowser { ObjectName = file };
-            Assert.Null(browser.GetThumbnailBitmap(new Size(32, 32)));
+            // no provider: the shell makes no thumbnail here, so the item's (blank) icon stands for it
+            using (Bitmap icon = browser.GetThumbnailBitmap(new Size(32, 32)))
+                Assert.Equal(new Size(32, 32), icon.Size);
             string asked = null;
             ShellBrowser.SetThumbnailProvider((path, size) => { asked = path + " " + size.Width; return Red(path, size); });
             using (Bitmap thumbnail = browser.GetThumbnailBitmap(new Size(32, 32)))
