@@ -501,6 +501,9 @@ namespace RenneBex {
       _thumbNailImageList.ImageSize = ThumbnailSize;
       // 32-bit depth keeps the alpha channel of the thumbnails.
       _thumbNailImageList.ColorDepth = ColorDepth.Depth32Bit;
+      // The items dispose each bitmap once it is added. Mono's image list keeps added images by
+      // reference until its handle exists (Windows copies them), so the handle is made at once.
+      _ = _thumbNailImageList.Handle;
     }
 
     protected void ResetItems() {

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -83,6 +84,41 @@ namespace RenneBex.Tests
             finally
             {
                 form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ListInThumbnailsView_ShowsTheProvidersPictures_AndTheIconForOtherFiles()
+        {
+            string folder = TestFolder.Make();
+            string picture = Path.Combine(folder, "red.png");
+            using (Image red = Red(picture, new Size(64, 64)))
+                red.Save(picture);
+            ShellBrowser.SetThumbnailProvider((path, size) => path.EndsWith(".png") ? Red(path, size) : null);
+            var form = new Form { Width = 600, Height = 400 };
+            var list = new ShellListView { Dock = DockStyle.Fill, ShellDragDrop = false };
+            form.Controls.Add(list);
+            form.Show();
+            try
+            {
+                list.ViewState = ViewState.Thumbnails;
+                list.Path = folder;
+                Color Center(string name)
+                {
+                    ListViewItem item = list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == name);
+                    if (item == null || item.ImageIndex < 0 || list.LargeImageList == null || item.ImageIndex >= list.LargeImageList.Images.Count)
+                        return Color.Empty;
+                    using (var image = (Bitmap)list.LargeImageList.Images[item.ImageIndex])
+                        return image.GetPixel(image.Width / 2, image.Height / 2);
+                }
+                Assert.True(TestFolder.Pump(() => Center("red.png").ToArgb() == Color.Red.ToArgb()));
+                Assert.True(TestFolder.Pump(() => Center("a.txt") != Color.Empty));
+                Assert.NotEqual(Color.Red.ToArgb(), Center("a.txt").ToArgb());
+            }
+            finally
+            {
+                form.Dispose();
+                Directory.Delete(folder, true);
             }
         }
     }
