@@ -214,8 +214,9 @@ namespace RenneBex {
                     // The check box sits left of the node image, so its left edge is the label
                     // bounds moved back by the image width, the state image width and a 2-pixel
                     // gap. Only clicks that fall within one state image width from that edge
-                    // change the check state.
-                    checkBounds.X -= ႠႤ.ImageWidth + StateImageList.ImageSize.Width + 2;
+                    // change the check state. Mono draws no node image (the system image list reaches
+                    // only a native tree), so there the box lies directly left of the label.
+                    checkBounds.X -= (IsMono ? 0 : ႠႤ.ImageWidth) + StateImageList.ImageSize.Width + 2;
 
                     if (e.X >= checkBounds.X)
                         if (e.X < checkBounds.X + StateImageList.ImageSize.Width)

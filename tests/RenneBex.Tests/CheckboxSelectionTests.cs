@@ -25,6 +25,7 @@ namespace RenneBex.Tests
         private class KeyedTree : ShellTreeView
         {
             public void Key(Keys key) => OnKeyDown(new KeyEventArgs(key));
+            public void LeftClickAt(int x, int y) => OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
         }
 
         private class KeyedList : ShellListView
@@ -73,6 +74,12 @@ namespace RenneBex.Tests
                 Assert.True(TestFolder.Pump(() => Totals(selection) == "200/1/1"), Totals(selection));
                 list.Path = folder;
                 Assert.True(TestFolder.Pump(() => Item("sub1") == CheckState.Grayed && Item("sub2") == CheckState.UnChecked));
+
+                // a left click on sub2's check box, just left of its label, ticks it
+                ShellTreeNode sub2 = root.Nodes.Cast<ShellTreeNode>().First(n => n.Text == "sub2");
+                tree.LeftClickAt(sub2.Bounds.X - tree.StateImageList.ImageSize.Width / 2 - 2, sub2.Bounds.Y + sub2.Bounds.Height / 2);
+                Assert.Contains(In("sub2", "*"), selection.Cast<string>());
+                Assert.True(TestFolder.Pump(() => sub2.CheckState == CheckState.Checked && Item("sub2") == CheckState.Checked));
             }
             finally
             {
