@@ -732,7 +732,9 @@ namespace RenneBex
         /// <returns>the parent path from a path or file</returns>
         public static string GetParentPathFromPath(string aPath)
         {
-            return Path.GetDirectoryName(ExcludeTrailingPathDelimiter(aPath));
+            // "/" is the drive here and, like "C:\", has no parent; cut to "" it is no path at all.
+            string path = ExcludeTrailingPathDelimiter(aPath);
+            return path.Length == 0 ? null : Path.GetDirectoryName(path);
         }
 
         /// <summary>

@@ -81,7 +81,7 @@ namespace RenneBex
                 return DateTime.MinValue;
 
             }
-            return File.GetLastAccessTime(Path.Combine(Folder, ObjectName));
+            return File.GetLastWriteTime(Path.Combine(Folder, ObjectName));
         }
 
       

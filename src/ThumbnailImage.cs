@@ -532,12 +532,11 @@ namespace RenneBex
             get
             {
                 if (m_IsInitialized == null)
-                    return false;
+                    return true;
 
                 // m_IsInitialized is null before BeginInit, true between BeginInit and EndInit,
-                // and false afterwards; IsInitialized is true only in that last state, so a
-                // control never passed through BeginInit/EndInit never loads from Path, resize or
-                // selection changes.
+                // and false afterwards; only in the middle state, while the designer initializes
+                // the control, do Path, resize and selection changes wait for EndInit to load.
                 return !(bool)m_IsInitialized;
             }
         }

@@ -48,6 +48,9 @@ namespace RenneBex.Tests
             Assert.Equal(list.Path, list.DisplayPath);
             Assert.Equal("sub1", list.Caption);
             Assert.Equal(folder, list.Parent.Path);
+            Assert.Equal(folder, list.ParentPath);
+            // the drive "/" has no parent path, like a drive root on Windows
+            Assert.Null(new ItemIdList("/").ParentPath);
             Assert.True(list.IsFolder);
             Assert.False(new ItemIdList(Path.Combine(folder, "a.txt")).IsFolder);
 
@@ -116,6 +119,10 @@ namespace RenneBex.Tests
             Assert.Equal(new[] { "Name", "Size", "Type", "Date modified" }, Enumerable.Range(0, 4).Select(i => browser.GetColumnText(i, true)));
             Assert.Equal(new[] { "b.log", "3 KB", "LOG File" }, Enumerable.Range(0, 3).Select(i => browser.GetColumnText(i, false)));
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d$", browser.GetColumnText(3, false));
+            // the last change is the last write, not the last access
+            File.SetLastWriteTime(Path.Combine(folder, "b.log"), new DateTime(2026, 12, 13, 23, 14, 22));
+            File.SetLastAccessTime(Path.Combine(folder, "b.log"), new DateTime(2026, 12, 13, 23, 15, 1));
+            Assert.Equal(new DateTime(2026, 12, 13, 23, 14, 22), browser.GetLastChangeDate());
             Assert.Equal(string.Empty, browser.GetColumnText(4, true));
 
             object value;

@@ -48,10 +48,9 @@ namespace RenneBex.Tests
             }
 
             var form = new Form();
+            // made in code, never passed through the designer's BeginInit/EndInit
             var image = new ThumbnailImage { Dock = DockStyle.Fill };
             form.Controls.Add(image);
-            image.BeginInit();
-            image.EndInit();
             form.Show();
             try
             {
