@@ -185,6 +185,9 @@ namespace RenneBex
             System.Reflection.FieldInfo _itemFieldInfo = (typeof(ListView)).GetField("listItemCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? (typeof(ListView)).GetField("items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (_itemFieldInfo != null)
                 _itemFieldInfo.SetValue(this, Activator.CreateInstance(GetItemCollectionType(), new object[] { this }));
+            // Mono's selected index list is reset only by the item collection it was made with, so
+            // it is made again for this control's own collection.
+            (typeof(ListView)).GetField("selected_indices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(this, new SelectedIndexCollection(this));
 
             _itemFieldInfo = (typeof(ListView)).GetField("selectedListViewItemCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? (typeof(ListView)).GetField("selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (_itemFieldInfo != null)

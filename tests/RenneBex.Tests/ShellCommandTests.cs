@@ -124,9 +124,11 @@ namespace RenneBex.Tests
                 Assert.True(list.InvokeCommandOnSelected(ShellCommand.Delete));
                 Assert.False(File.Exists(In("b.txt")) || File.Exists(In("c.txt")));
                 Assert.Equal(new[] { "Rename c.txt " + In("c.txt"), "Delete, Remove b.txt,c.txt " }, operations);
+                // the change notification takes the deleted items out of the list and out of its selection
+                Assert.True(TestFolder.Pump(() => list.Items.Count == 2));
+                Assert.Empty(list.SelectedIndices);
 
                 // "open" on a folder browses into it
-                TestFolder.Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "sub"));
                 list.SelectedItems.Clear();
                 Item("sub").Selected = true;
                 Assert.True(list.InvokeCommandOnSelected(ShellCommand.Open));
