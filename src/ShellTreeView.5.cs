@@ -153,7 +153,7 @@ namespace RenneBex
                         if (SelectedNode.IsFolder)
                             SelectedNode.Refresh(false);
                         if (bln)
-                            OnOperation(ShellOperation.Paste | ShellOperation.Add, paths, (displayTree as ShellBrowser).Folder);
+                            OnOperation(ShellOperation.Paste | ShellOperation.Add, paths, (displayTree as ShellBrowser).FullPath);
                     }
                     else if ((string)obj == "rename")
                         SelectedNode.BeginEdit();

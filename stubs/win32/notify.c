@@ -72,17 +72,43 @@ static struct {
 	void *(*class_from_name)(void *, const char *, const char *);
 	void *(*method_from_name)(void *, const char *, int);
 	void *(*runtime_invoke)(void *, void *, void **, void **);
+	void *(*object_new)(void *, void *);
+	void (*object_init)(void *);
+	void *(*string_new)(void *, const char *);
 } mono;
+static pthread_once_t mono_once = PTHREAD_ONCE_INIT;
 static void *post_method;
 
 static void mono_init(void)
 {
 	static const char *const names[] = { "mono_domain_get", "mono_thread_attach", "mono_thread_detach",
 		"mono_thread_info_detach", "mono_image_loaded", "mono_class_from_name", "mono_class_get_method_from_name",
-		"mono_runtime_invoke" };
+		"mono_runtime_invoke", "mono_object_new", "mono_runtime_object_init", "mono_string_new" };
 	void **f = (void **)&mono;
-	for (int i = 0; i < 8; i++)
+	for (int i = 0; i < 11; i++)
 		if (!(f[i] = dlsym(RTLD_DEFAULT, names[i]))) { memset(&mono, 0, sizeof mono); return; }
+}
+
+/* Windows' copy and cut put the files on the clipboard, where the callers read them back
+   (Clipboard.GetFileDropList): here they go to Mono's Clipboard.SetFileDropList, called on the calling thread,
+   which must be one of the runtime's (the UI thread that invoked the command). Outside Mono nothing is set. */
+void clipboard_set_files(char *const *paths, int n)
+{
+	void *domain, *system, *forms, *strings, *clipboard, *list, *exc = NULL;
+	pthread_once(&mono_once, mono_init);
+	if (!mono.domain_get || !(domain = mono.domain_get())) return;
+	system = mono.image_loaded("System");
+	forms = mono.image_loaded("System.Windows.Forms");
+	strings = system ? mono.class_from_name(system, "System.Collections.Specialized", "StringCollection") : NULL;
+	clipboard = forms ? mono.class_from_name(forms, "System.Windows.Forms", "Clipboard") : NULL;
+	if (!strings || !clipboard) return;
+	list = mono.object_new(domain, strings);
+	mono.object_init(list);
+	for (int i = 0; i < n; i++) {
+		void *args[] = { mono.string_new(domain, paths[i]) };
+		mono.runtime_invoke(mono.method_from_name(strings, "Add", 1), list, args, &exc);
+	}
+	mono.runtime_invoke(mono.method_from_name(clipboard, "SetFileDropList", 1), NULL, &list, &exc);
 }
 
 typedef struct Block { struct Block *next; time_t at; void *pidls[2]; } Block;
@@ -294,7 +320,6 @@ void notify_listed(const char *path)
 EXPORT uint32_t SHChangeNotifyRegister(void *hwnd, int sources, int events, int msg, int n, const SHChangeNotifyEntry *entries)
 {
 	static const WCHAR slash[] = { '/', 0 };
-	static pthread_once_t once = PTHREAD_ONCE_INIT;
 	Info in;
 	struct stat st;
 	pthread_t t;
@@ -323,7 +348,7 @@ EXPORT uint32_t SHChangeNotifyRegister(void *hwnd, int sources, int events, int 
 		reg_free(r);
 		return 0;
 	}
-	pthread_once(&once, mono_init);
+	pthread_once(&mono_once, mono_init);
 	r->domain = mono.domain_get ? mono.domain_get() : NULL;
 	pthread_mutex_lock(&lock);
 	id = r->id = ++last_id;

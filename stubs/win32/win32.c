@@ -835,7 +835,7 @@ static void *enum_vtbl[] = { qi, addref, release, E_Next, E_Skip, E_Reset, E_Clo
 /* ---- IContextMenu2: the verbs do their file system part; no menu items are added ---- */
 
 static pthread_mutex_t clip_lock = PTHREAD_MUTEX_INITIALIZER;
-static char **clip;   /* the paths cut or copied, kept here (the Windows clipboard is not reachable) */
+static char **clip;   /* the paths cut or copied, kept here for paste and handed to the callers' clipboard */
 static int nclip, clipcut;
 
 static int rm_one(const char *p, const struct stat *st, int flag, struct FTW *ftw) { return remove(p); }
@@ -924,6 +924,7 @@ static HRESULT M_InvokeCommand(Menu *m, const CMINVOKE *ci)
 		for (int i = 0; i < m->n; i++)
 			if (m->items[i].path) clip[nclip++] = strdup(m->items[i].path);
 		clipcut = tolower(verb[1]) == 'u';
+		clipboard_set_files(clip, nclip);
 		pthread_mutex_unlock(&clip_lock);
 	} else if (!strcasecmp(verb, "paste")) {
 		pthread_mutex_lock(&clip_lock);

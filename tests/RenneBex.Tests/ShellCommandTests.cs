@@ -117,13 +117,24 @@ namespace RenneBex.Tests
                 list.EndEdit(Item("a.txt").Index, "c.txt");
                 Assert.True(File.Exists(In("c.txt")));
 
+                // a copy pasted on a folder is reported with the copied file, which the copy put on the clipboard
+                list.SelectedItems.Clear();
+                Item("b.txt").Selected = true;
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Copy));
+                Assert.Equal(new[] { In("b.txt") }, Clipboard.GetFileDropList().Cast<string>());
+                list.SelectedItems.Clear();
+                Item("sub").Selected = true;
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Paste));
+                Assert.True(File.Exists(In("sub", "b.txt")));
+                list.SelectedItems.Clear();
+
                 // a selection of two goes to the shell as one command
                 TestFolder.Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "c.txt"));
                 Item("b.txt").Selected = true;
                 Item("c.txt").Selected = true;
                 Assert.True(list.InvokeCommandOnSelected(ShellCommand.Delete));
                 Assert.False(File.Exists(In("b.txt")) || File.Exists(In("c.txt")));
-                Assert.Equal(new[] { "Rename c.txt " + In("c.txt"), "Delete, Remove b.txt,c.txt " }, operations);
+                Assert.Equal(new[] { "Rename c.txt " + In("c.txt"), "Add, Paste b.txt " + In("sub"), "Delete, Remove b.txt,c.txt " }, operations);
                 // the change notification takes the deleted items out of the list and out of its selection
                 Assert.True(TestFolder.Pump(() => list.Items.Count == 2));
                 Assert.Empty(list.SelectedIndices);
@@ -134,7 +145,7 @@ namespace RenneBex.Tests
                 Assert.True(list.InvokeCommandOnSelected(ShellCommand.Open));
                 Assert.Equal(In("sub") + "/", list.Path);
 
-                // the tree pastes into the selected folder; a delete is reported (a paste only with files on the clipboard)
+                // the tree pastes into the selected folder; the paste (the copied files, from the clipboard) and a delete are reported
                 operations.Clear();
                 tree.RootedAtFileSystemFolder = folder;
                 tree.SelectedPath = In("sub");
@@ -150,7 +161,7 @@ namespace RenneBex.Tests
                 cancel = false;
                 Assert.True(tree.InvokeCommandOnSelected(ShellCommand.Delete));
                 Assert.False(Directory.Exists(In("sub")));
-                Assert.Equal(new[] { "Delete, Remove sub " }, operations);
+                Assert.Equal(new[] { "Add, Paste sub " + In("sub2"), "Delete, Remove sub " }, operations);
             }
             finally
             {
