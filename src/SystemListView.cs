@@ -91,6 +91,18 @@ namespace RenneBex
 
             this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
             this.SetStyle(ControlStyles.EnableNotifyMessage, true);   
+
+            // Mono's header control sends no NM_RCLICK: its right-click raises HeaderRightClick here,
+            // with the header's screen rectangle as the header control would give it.
+            Control header = typeof(ListView).GetField("header_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(this) as Control;
+            if (header != null)
+                header.MouseUp += (sender, e) =>
+                {
+                    if (e.Button != MouseButtons.Right)
+                        return;
+                    HeaderRectangle = header.RectangleToScreen(header.ClientRectangle);
+                    OnHeaderRightClick();
+                };
         }
 
         static SystemListView()

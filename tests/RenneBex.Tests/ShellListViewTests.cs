@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -89,6 +91,45 @@ namespace RenneBex.Tests
                 Assert.Equal(6, list.Items.Count);
                 Assert.Equal(6, pathChanged);
                 Assert.Equal(8, populated);
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RightClickOnTheHeader_OpensTheColumnMenu_WhichHidesAndShowsAColumn()
+        {
+            var form = new Form { Width = 600, Height = 400 };
+            var list = new ShellListView { Dock = DockStyle.Fill, ShellDragDrop = false };
+            form.Controls.Add(list);
+            form.Show();
+            try
+            {
+                list.Path = folder;
+                Assert.True(TestFolder.Pump(() => list.Items.Count == 6));
+                string[] Columns() => list.Columns.Cast<ColumnHeader>().Select(c => c.Text).ToArray();
+                // Mono's header control, right-clicked where the pointer is
+                var header = (Control)typeof(ListView).GetField("header_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
+                void RightClick(Point at)
+                {
+                    Cursor.Position = header.PointToScreen(at);
+                    typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(header, new object[] { new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0) });
+                }
+
+                RightClick(new Point(200, 5));
+                Assert.True(TestFolder.Pump(() => list.HeaderMenuStrip.Visible));
+                Assert.Equal(Columns(), list.HeaderMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                list.HeaderMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Size").PerformClick();
+                Assert.Equal(new[] { "Name", "Type", "Date modified" }, Columns());
+                list.HeaderMenuStrip.Close();
+
+                RightClick(new Point(100, 5));
+                Assert.True(TestFolder.Pump(() => list.HeaderMenuStrip.Visible));
+                list.HeaderMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Size").PerformClick();
+                Assert.Contains("Size", Columns());
+                list.HeaderMenuStrip.Close();
             }
             finally
             {
