@@ -85,7 +85,7 @@ static void mono_init(void)
 		"mono_thread_info_detach", "mono_image_loaded", "mono_class_from_name", "mono_class_get_method_from_name",
 		"mono_runtime_invoke", "mono_object_new", "mono_runtime_object_init", "mono_string_new" };
 	void **f = (void **)&mono;
-	for (int i = 0; i < 11; i++)
+	for (size_t i = 0; i < sizeof names / sizeof *names; i++)
 		if (!(f[i] = dlsym(RTLD_DEFAULT, names[i]))) { memset(&mono, 0, sizeof mono); return; }
 }
 
@@ -94,7 +94,7 @@ static void mono_init(void)
    which must be one of the runtime's (the UI thread that invoked the command). Outside Mono nothing is set. */
 void clipboard_set_files(char *const *paths, int n)
 {
-	void *domain, *system, *forms, *strings, *clipboard, *list, *exc = NULL;
+	void *domain, *system, *forms, *strings, *clipboard, *list, *add, *exc = NULL;
 	pthread_once(&mono_once, mono_init);
 	if (!mono.domain_get || !(domain = mono.domain_get())) return;
 	system = mono.image_loaded("System");
@@ -104,9 +104,10 @@ void clipboard_set_files(char *const *paths, int n)
 	if (!strings || !clipboard) return;
 	list = mono.object_new(domain, strings);
 	mono.object_init(list);
+	add = mono.method_from_name(strings, "Add", 1);
 	for (int i = 0; i < n; i++) {
 		void *args[] = { mono.string_new(domain, paths[i]) };
-		mono.runtime_invoke(mono.method_from_name(strings, "Add", 1), list, args, &exc);
+		mono.runtime_invoke(add, list, args, &exc);
 	}
 	mono.runtime_invoke(mono.method_from_name(clipboard, "SetFileDropList", 1), NULL, &list, &exc);
 }
