@@ -1114,7 +1114,7 @@ EXPORT uintptr_t SHGetFileInfoW(const void *path, uint32_t fileattr, SHFILEINFOW
 	if (hr) { free(p); return 0; }
 	if (!(flags & 0x10) && (hr = attributes(&in, (flags & 0x800) ? sfi->dwAttributes | SFGAO_FOLDER : SFGAO_FOLDER, &a))) { free(p); free(in.path); return 0; }
 	dir = (a & SFGAO_FOLDER) != 0;
-	sfi->hIcon = flags & 0x100 ? blank_icon(flags & 1 ? 16 : 32) : NULL;   /* SHGFI_ICON, SHGFI_SMALLICON */
+	sfi->hIcon = flags & 0x100 ? blank_icon(imagelists[flags & 1].size) : NULL;   /* SHGFI_ICON, of the list SHGFI_SMALLICON picks */
 	sfi->iIcon = 0;
 	if (flags & 0x200) { char *n = display_name(&in, 0); to16(sfi->szDisplayName, 260, n); free(n); }
 	if (flags & 0x400) { type_name(&in, dir, type, sizeof type); to16(sfi->szTypeName, 80, type); }
