@@ -16,8 +16,8 @@ size_t to16(uint16_t *d, size_t cap, const char *s);   /* into d (cap units, tru
 uint16_t *w16(const char *s);
 char *u8(const uint16_t *w);
 
-void notify_listed(const char *path);
-void clipboard_set_files(char *const *paths, int n);   /* on the clipboard the callers read (notify.c) */   /* a folder listed here is watched by the recursive registrations above it (notify.c) */
+void notify_listed(const char *path);   /* a folder listed here is watched by the recursive registrations above it (notify.c) */
+void clipboard_set_files(char *const *paths, int n);   /* on the clipboard the callers read (notify.c) */
 
 int32_t notimpl(void);   /* E_NOTIMPL, for the vtable slots an object leaves unwritten */
 
