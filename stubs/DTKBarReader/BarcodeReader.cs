@@ -101,8 +101,8 @@ namespace DTKBarReader
         }
 
         /// <summary>
-        /// Reads the image, or each rendered page of a PDF (only inside ScanRectangle when one is set),
-        /// and fills Barcodes.
+        /// Reads the image, or each rendered page of a PDF (only inside ScanRectangle when one is set;
+        /// a page it does not meet holds no barcode), and fills Barcodes.
         /// </summary>
         public void ReadFromFile(string fileName)
         {
@@ -141,6 +141,10 @@ namespace DTKBarReader
             using (Bitmap image = new Bitmap(imageFile))
             {
                 Rectangle area = ScanRectangle.IsEmpty ? new Rectangle(Point.Empty, image.Size) : Rectangle.Intersect(ScanRectangle, new Rectangle(Point.Empty, image.Size));
+                if (area.Width == 0 || area.Height == 0)
+                {
+                    return new Barcode[0];
+                }
                 using (Bitmap scanned = image.Clone(area, image.PixelFormat))
                 {
                     ZXing.BarcodeReader reader = new ZXing.BarcodeReader();

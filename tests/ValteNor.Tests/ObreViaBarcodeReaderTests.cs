@@ -78,7 +78,7 @@ namespace ValteNor.Tests
         }
 
         [Fact]
-        public void ReadBarcodes_MissingFileOrNoBarcode_ReturnsError()
+        public void ReadBarcodes_MissingFileOrNoBarcodeOrRectangleOutside_ReturnsError()
         {
             string missing = Path.Combine(folder, "missing.png");
             string blank = Path.Combine(folder, "blank.png");
@@ -88,6 +88,7 @@ namespace ValteNor.Tests
 
             Assert.Equal("ERROR\r\nFile " + missing + " does not exist!", reader.ReadBarcodes(missing));
             Assert.Equal("ERROR\r\n", reader.ReadBarcodes(blank));
+            Assert.Equal("ERROR\r\n", reader.ReadBarcodesOnlocation(blank, 300, 300, 100, 100));
         }
     }
 }
