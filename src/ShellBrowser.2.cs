@@ -105,7 +105,9 @@ namespace RenneBex
 					}
 				}
 				catch (SystemException) { }
-				// Reached both when nothing matched and when enumeration threw a SystemException.
+				// Reached both when nothing matched and when enumeration threw a SystemException;
+				// the browser is left on no item rather than on the last one the walk reached.
+				this.ItemIdList = null;
 				throw new System.IO.FileNotFoundException("Cannot find object " + value + " in folder: " + Folder);
 			}
 		}

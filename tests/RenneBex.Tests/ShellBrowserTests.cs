@@ -110,6 +110,9 @@ namespace RenneBex.Tests
             Assert.True(browser.IsLink());
             browser.ObjectName = "a.txt";
             Assert.False(browser.IsLink() || browser.IsHidden());
+            // a name the folder lacks throws and leaves the browser on no item, not on the walk's last
+            Assert.Throws<FileNotFoundException>(() => browser.ObjectName = "missing.png");
+            Assert.Equal("", browser.ObjectName);
         }
 
         [Fact]
