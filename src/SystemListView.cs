@@ -93,9 +93,23 @@ namespace RenneBex
             this.SetStyle(ControlStyles.EnableNotifyMessage, true);   
 
             // Mono's header control sends no NM_RCLICK: its right-click raises HeaderRightClick here,
-            // with the header's screen rectangle as the header control would give it.
-            Control header = typeof(ListView).GetField("header_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(this) as Control;
+            // with the header's screen rectangle as the header control would give it. Mono's header
+            // also presses a column for any button and raises ColumnClick (a sort) when it is let go,
+            // so a right-click lets go of the column it pressed.
+            const System.Reflection.BindingFlags Hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            Control header = typeof(ListView).GetField("header_control", Hidden)?.GetValue(this) as Control;
             if (header != null)
+            {
+                header.MouseDown += (sender, e) =>
+                {
+                    var clicked = header.GetType().GetField("clicked_column", Hidden);
+                    if (e.Button != MouseButtons.Right || !(clicked.GetValue(header) is ColumnHeader column))
+                        return;
+                    typeof(ColumnHeader).GetField("pressed", Hidden).SetValue(column, false);
+                    header.GetType().GetField("drag_column", Hidden).SetValue(header, null);
+                    clicked.SetValue(header, null);
+                    header.Invalidate();
+                };
                 header.MouseUp += (sender, e) =>
                 {
                     if (e.Button != MouseButtons.Right)
@@ -103,6 +117,7 @@ namespace RenneBex
                     HeaderRectangle = header.RectangleToScreen(header.ClientRectangle);
                     OnHeaderRightClick();
                 };
+            }
         }
 
         static SystemListView()

@@ -99,7 +99,7 @@ namespace RenneBex.Tests
         }
 
         [Fact]
-        public void RightClickOnTheHeader_OpensTheColumnMenu_WhichHidesAndShowsAColumn()
+        public void RightClickOnTheHeader_OpensTheColumnMenu_WhichHidesAndShowsAColumn_AndDoesNotSort()
         {
             var form = new Form { Width = 600, Height = 400 };
             var list = new ShellListView { Dock = DockStyle.Fill, ShellDragDrop = false };
@@ -110,26 +110,34 @@ namespace RenneBex.Tests
                 list.Path = folder;
                 Assert.True(TestFolder.Pump(() => list.Items.Count == 6));
                 string[] Columns() => list.Columns.Cast<ColumnHeader>().Select(c => c.Text).ToArray();
-                // Mono's header control, right-clicked where the pointer is
+                // Mono's header control, clicked where the pointer is
                 var header = (Control)typeof(ListView).GetField("header_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
-                void RightClick(Point at)
+                void Click(MouseButtons button, Point at)
                 {
                     Cursor.Position = header.PointToScreen(at);
-                    typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(header, new object[] { new MouseEventArgs(MouseButtons.Right, 1, at.X, at.Y, 0) });
+                    foreach (string name in new[] { "OnMouseDown", "OnMouseUp" })
+                        typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(header, new object[] { new MouseEventArgs(button, 1, at.X, at.Y, 0) });
                 }
+                string[] order = Texts(list);
 
-                RightClick(new Point(200, 5));
+                // a right-click on the Name column opens the menu and leaves the sort as it was
+                Click(MouseButtons.Right, new Point(10, 5));
                 Assert.True(TestFolder.Pump(() => list.HeaderMenuStrip.Visible));
+                Assert.Equal(order, Texts(list));
                 Assert.Equal(Columns(), list.HeaderMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text));
                 list.HeaderMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Size").PerformClick();
                 Assert.Equal(new[] { "Name", "Type", "Date modified" }, Columns());
                 list.HeaderMenuStrip.Close();
 
-                RightClick(new Point(100, 5));
+                Click(MouseButtons.Right, new Point(200, 5));
                 Assert.True(TestFolder.Pump(() => list.HeaderMenuStrip.Visible));
                 list.HeaderMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Size").PerformClick();
                 Assert.Contains("Size", Columns());
                 list.HeaderMenuStrip.Close();
+
+                // a left click on it still sorts (descending now)
+                Click(MouseButtons.Left, new Point(10, 5));
+                Assert.NotEqual(order, Texts(list));
             }
             finally
             {
