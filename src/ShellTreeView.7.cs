@@ -199,15 +199,16 @@ namespace RenneBex
 							Refresh(RefreshLevel.Checkboxes, (ItemIdList) null);
 							return;
 						}
+						SetImageListMember(SystemImageListHelper.GetCheckboxImageList());
 					}
 					else
 						SetImageListMember(null);
 					// The delegate is static, so it is created once and then shared by every
 					// instance.
 					if (ShellTreeView.MultipleRootsIterateDelegate == null)
-						ShellTreeView.MultipleRootsIterateDelegate = new IterateRootsDelegate(Refresh);
-					// Existing nodes are replaced across every root so they match the new checkbox
-					// state.
+						ShellTreeView.MultipleRootsIterateDelegate = new IterateRootsDelegate(RefreshCheckState);
+					// The check states of the nodes under every root are read again so they match
+					// the new checkbox state.
 					IterateRoots(ShellTreeView.MultipleRootsIterateDelegate, null);
 				}
 			}

@@ -154,6 +154,11 @@ namespace RenneBex {
             if (this.ImageList == null)
                 this.m_shlImageListHelper.SetSystemImageList(this);
 
+            // A check state looked up before the handle existed was dropped (see
+            // ShellTreeNode.RefreshCheckState), so the states are read again now.
+            if (this.CheckBoxes)
+                this.Refresh(RefreshLevel.Checkboxes);
+
             // Add events to be listen for
             this.m_shellChangeNotifier.EventFilter =
                         NotificationEvents.FileDelete

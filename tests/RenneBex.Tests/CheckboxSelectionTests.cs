@@ -54,6 +54,8 @@ namespace RenneBex.Tests
                 root.Expand();
                 ShellTreeNode sub1 = root.Nodes.Cast<ShellTreeNode>().First(n => n.Text == "sub1");
                 CheckState Item(string name) => list.Items.Cast<ShellListBaseItem>().FirstOrDefault(i => i.Text == name)?.CheckState ?? CheckState.None;
+                // the root, made before the tree had a handle, has its box too
+                Assert.True(TestFolder.Pump(() => root.CheckState == CheckState.UnChecked));
 
                 // Space on the selected node ticks sub1; the list, which the connector moved there, shows all in it ticked
                 tree.SelectedNode = sub1;
@@ -80,6 +82,33 @@ namespace RenneBex.Tests
                 tree.LeftClickAt(sub2.Bounds.X - tree.StateImageList.ImageSize.Width / 2 - 2, sub2.Bounds.Y + sub2.Bounds.Height / 2);
                 Assert.Contains(In("sub2", "*"), selection.Cast<string>());
                 Assert.True(TestFolder.Pump(() => sub2.CheckState == CheckState.Checked && Item("sub2") == CheckState.Checked));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void CheckBoxesTurnedOnAfterTheFormIsShown_EveryNodeGetsItsBox_AndAClickTicksTheRoot()
+        {
+            var form = new Form { Width = 900, Height = 600 };
+            var tree = new KeyedTree { Dock = DockStyle.Fill, ShellDragDrop = false, RootedAtFileSystemFolder = folder, ShellControlConnector = new ShellControlConnector() };
+            form.Controls.Add(tree);
+            form.Show();
+            try
+            {
+                var root = (ShellTreeNode)tree.Nodes[0];
+                root.Expand();
+                // the nodes are drawn, and so have their icons, before the boxes are turned on
+                Assert.True(TestFolder.Pump(() => root.Nodes.Count == 3 && root.Nodes.Cast<TreeNode>().All(n => n.ImageIndex >= 0)));
+                tree.CheckBoxes = true;
+                Assert.NotNull(tree.StateImageList);
+                Assert.True(TestFolder.Pump(() => new[] { root }.Concat(root.Nodes.Cast<ShellTreeNode>()).All(n => n.CheckState == CheckState.UnChecked)));
+
+                tree.LeftClickAt(root.Bounds.X - tree.StateImageList.ImageSize.Width / 2 - 2, root.Bounds.Y + root.Bounds.Height / 2);
+                Assert.Equal(new[] { In("*") }, tree.ShellControlConnector.SelectionList.Cast<string>());
+                Assert.True(TestFolder.Pump(() => root.CheckState == CheckState.Checked && root.Nodes.Cast<ShellTreeNode>().All(n => n.CheckState == CheckState.Checked)));
             }
             finally
             {
