@@ -188,6 +188,23 @@ namespace RenneBex
             // Mono's selected index list is reset only by the item collection it was made with, so
             // it is made again for this control's own collection.
             (typeof(ListView)).GetField("selected_indices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(this, new SelectedIndexCollection(this));
+            // Mono's list view keeps room for a state image left of the icon only while its own
+            // CheckBoxes is on (see CheckBoxes), and draws there image 0 or 1 from Checked: each
+            // item's own state image is drawn over it once the items are painted.
+            Control itemControl = (typeof(ListView)).GetField("item_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(this) as Control;
+            System.Reflection.PropertyInfo checkRect = (typeof(ListViewItem)).GetProperty("CheckRectReal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            if (itemControl != null && checkRect != null)
+                itemControl.Paint += (sender, e) =>
+                {
+                    if (!base.CheckBoxes || StateImageList == null)
+                        return;
+                    foreach (ListViewItem item in Items)
+                    {
+                        Rectangle box = (Rectangle)checkRect.GetValue(item);
+                        if (item.StateImageIndex >= 0 && item.StateImageIndex < StateImageList.Images.Count && box.IntersectsWith(e.ClipRectangle))
+                            StateImageList.Draw(e.Graphics, box.Location, item.StateImageIndex);
+                    }
+                };
 
             _itemFieldInfo = (typeof(ListView)).GetField("selectedListViewItemCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? (typeof(ListView)).GetField("selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (_itemFieldInfo != null)
@@ -470,6 +487,10 @@ namespace RenneBex
                     {
                         StateImageList = null;
                     }
+                    // Under Mono the list's own CheckBoxes keeps the room for the state images
+                    // (see the constructor).
+                    if (Type.GetType("Mono.Runtime") != null)
+                        base.CheckBoxes = m_CheckBoxes;
                     // Runs on every real change, including when the request was reverted, so items
                     // are rebuilt with or without state images.
                     FullRefresh();

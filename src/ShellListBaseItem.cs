@@ -176,6 +176,8 @@ namespace RenneBex
 					return;
 
 				StateImageIndex=(int)value;
+				// Mono's list view does not redraw an item for a new state image.
+				ListView?.Invalidate(Bounds);
 
 				CysarenBaseShellListView listView=(ListView as CysarenBaseShellListView);
 				
@@ -684,6 +686,7 @@ namespace RenneBex
 				CheckState oldState=(CheckState)StateImageIndex;
 
 				StateImageIndex=(int)state;
+				ListView.Invalidate(Bounds);
 
 				// A change from Disabled raises no check state event.
 				if(oldState != CheckState.Disabled)

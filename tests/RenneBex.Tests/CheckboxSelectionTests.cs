@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -31,6 +32,11 @@ namespace RenneBex.Tests
         private class KeyedList : ShellListView
         {
             public void Key(Keys key) => OnKeyDown(new KeyEventArgs(key));
+            public void LeftClickAt(int x, int y)
+            {
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            }
         }
 
         private static string Totals(PathSelectionList selection) => selection.Size + "/" + selection.FileCount + "/" + selection.FolderCount;
@@ -109,6 +115,56 @@ namespace RenneBex.Tests
                 tree.LeftClickAt(root.Bounds.X - tree.StateImageList.ImageSize.Width / 2 - 2, root.Bounds.Y + root.Bounds.Height / 2);
                 Assert.Equal(new[] { In("*") }, tree.ShellControlConnector.SelectionList.Cast<string>());
                 Assert.True(TestFolder.Pump(() => root.CheckState == CheckState.Checked && root.Nodes.Cast<ShellTreeNode>().All(n => n.CheckState == CheckState.Checked)));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TheListDrawsEachItemsCheckBoxLeftOfItsIcon_WhereAClickTogglesIt()
+        {
+            var form = new Form { Width = 900, Height = 600 };
+            var list = new KeyedList { Dock = DockStyle.Fill, ShellDragDrop = false, ShellControlConnector = new ShellControlConnector() };
+            form.Controls.Add(list);
+            list.CheckBoxes = true;
+            form.Show();
+            try
+            {
+                list.Path = folder;
+                Assert.True(TestFolder.Pump(() => list.Items.Count == 6));
+                ShellListBaseItem Item(string name) => list.Items.Cast<ShellListBaseItem>().First(i => i.Text == name);
+                // what the screen shows in the box Mono's list view keeps left of an item's icon
+                PropertyInfo checkRect = typeof(ListViewItem).GetProperty("CheckRectReal", BindingFlags.NonPublic | BindingFlags.Instance);
+                bool Shows(ListViewItem item, CheckState state)
+                {
+                    var box = (Rectangle)checkRect.GetValue(item);
+                    if (box.IsEmpty || box.Right > item.GetBounds(ItemBoundsPortion.Icon).Left)
+                        return false;
+                    using (var shot = new Bitmap(box.Width, box.Height))
+                    using (var expected = new Bitmap(box.Width, box.Height))
+                    {
+                        using (Graphics g = Graphics.FromImage(shot))
+                            g.CopyFromScreen(list.PointToScreen(box.Location), Point.Empty, box.Size);
+                        using (Graphics g = Graphics.FromImage(expected))
+                        {
+                            g.Clear(list.BackColor);
+                            list.StateImageList.Draw(g, 0, 0, (int)state);
+                        }
+                        return Enumerable.Range(0, box.Width * box.Height).All(i => shot.GetPixel(i % box.Width, i / box.Width).ToArgb() == expected.GetPixel(i % box.Width, i / box.Width).ToArgb());
+                    }
+                }
+
+                foreach (var (view, ticked) in new[] { (ViewState.Details, CheckState.Checked), (ViewState.LargeIcons, CheckState.UnChecked) })
+                {
+                    list.ViewState = view;
+                    Assert.True(TestFolder.Pump(() => Shows(Item("a.txt"), ticked == CheckState.Checked ? CheckState.UnChecked : CheckState.Checked) && Shows(Item("b.log"), CheckState.UnChecked)), view.ToString());
+                    Rectangle icon = Item("a.txt").GetBounds(ItemBoundsPortion.Icon);
+                    list.LeftClickAt(icon.Left - 8, icon.Bottom - 8);
+                    Assert.Equal(ticked == CheckState.Checked, list.ShellControlConnector.SelectionList.Cast<string>().Contains(In("a.txt")));
+                    Assert.True(TestFolder.Pump(() => Item("a.txt").CheckState == ticked && Shows(Item("a.txt"), ticked) && Shows(Item("b.log"), CheckState.UnChecked)), view.ToString());
+                }
             }
             finally
             {
