@@ -263,6 +263,7 @@ namespace RenneBex
 
                 m_viewState = value;
 
+                SetMonoCheckBoxes(false);
                 switch (value)
                 {
                     case ViewState.Details:
@@ -302,6 +303,7 @@ namespace RenneBex
                         base.View = System.Windows.Forms.View.LargeIcon;
                         break;
                 }
+                SetMonoCheckBoxes(m_CheckBoxes);
 
                 // Check that this object has been initialized:
                 if (this.IsInitialized)
@@ -487,15 +489,22 @@ namespace RenneBex
                     {
                         StateImageList = null;
                     }
-                    // Under Mono the list's own CheckBoxes keeps the room for the state images
-                    // (see the constructor).
-                    if (Type.GetType("Mono.Runtime") != null)
-                        base.CheckBoxes = m_CheckBoxes;
+                    SetMonoCheckBoxes(m_CheckBoxes);
                     // Runs on every real change, including when the request was reverted, so items
                     // are rebuilt with or without state images.
                     FullRefresh();
                 }
             }
+        }
+
+        /// <summary>
+        /// Under Mono the list's own CheckBoxes keeps the room for the state images (see the
+        /// constructor); Mono's list view has no check boxes in Tile view.
+        /// </summary>
+        private void SetMonoCheckBoxes(bool on)
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+                base.CheckBoxes = on && base.View != System.Windows.Forms.View.Tile;
         }
 
         #endregion // CheckBoxes

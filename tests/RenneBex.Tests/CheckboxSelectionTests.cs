@@ -156,6 +156,8 @@ namespace RenneBex.Tests
                     }
                 }
 
+                // Mono's list view has no check boxes in Tile view: the list goes through it, and they come back after it
+                list.ViewState = ViewState.Tile;
                 foreach (var (view, ticked) in new[] { (ViewState.Details, CheckState.Checked), (ViewState.LargeIcons, CheckState.UnChecked) })
                 {
                     list.ViewState = view;
