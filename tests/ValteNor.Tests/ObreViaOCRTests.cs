@@ -50,7 +50,8 @@ namespace ValteNor.Tests
             Assert.Equal(0, new ObreViaOCR().OcrFile("key", "dev", MakeScannedPdf(), output, "", "English"));
 
             Process text = Process.Start(new ProcessStartInfo("pdftotext", "\"" + output + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
-            string layer = text.StandardOutput.ReadToEnd();
+            // the words, whichever blocks the layout analysis puts them in
+            string layer = System.Text.RegularExpressions.Regex.Replace(text.StandardOutput.ReadToEnd(), @"\s+", " ");
             Assert.Contains("Invoice total paid", layer);
             Assert.Contains("Order 4711 shipped", layer);
         }
