@@ -503,7 +503,7 @@ namespace RenneBex
         /// </summary>
         private void SetMonoCheckBoxes(bool on)
         {
-            if (Type.GetType("Mono.Runtime") != null)
+            if (ShellBrowser.IsMono)
                 base.CheckBoxes = on && base.View != System.Windows.Forms.View.Tile;
         }
 

@@ -267,6 +267,11 @@ namespace RenneBex
 		}
 
 		/// <summary>
+		/// True under Mono, whose Windows Forms the controls meet in a few places of their own.
+		/// </summary>
+		internal static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
+		/// <summary>
 		/// Returns 'true' if the operating system version running is more
 		/// than or equal to Windows Vista 
 		/// </summary>

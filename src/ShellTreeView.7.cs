@@ -49,7 +49,7 @@ namespace RenneBex
 				}
 			}
 			// Mono paints no selection behind an owner-drawn node.
-			if (IsMono && e.Node.IsSelected)
+			if (ShellBrowser.IsMono && e.Node.IsSelected)
 				e.Graphics.FillRectangle(Focused ? SystemBrushes.Highlight : SystemBrushes.Control, e.Bounds);
 			base.OnDrawNode(e);
 		}

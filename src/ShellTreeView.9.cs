@@ -216,7 +216,7 @@ namespace RenneBex {
                     // gap. Only clicks that fall within one state image width from that edge
                     // change the check state. Mono draws no node image (the system image list reaches
                     // only a native tree), so there the box lies directly left of the label.
-                    checkBounds.X -= (IsMono ? 0 : ႠႤ.ImageWidth) + StateImageList.ImageSize.Width + 2;
+                    checkBounds.X -= (ShellBrowser.IsMono ? 0 : ႠႤ.ImageWidth) + StateImageList.ImageSize.Width + 2;
 
                     if (e.X >= checkBounds.X)
                         if (e.X < checkBounds.X + StateImageList.ImageSize.Width)

@@ -56,7 +56,6 @@ namespace RenneBex {
         private EventHandler<OperationEventArgs> m_operation;
         private EventHandler<InvokeCommandEventArgs> m_invokeCommand;
 
-        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
         private bool m_showFiles;
         private ShellControlConnector m_shellControlConnector;
         private EventHandler m_initialized;
@@ -92,7 +91,7 @@ namespace RenneBex {
             // Auto drawing.
             this.DrawMode = TreeViewDrawMode.OwnerDrawAll;
             // Mono draws no plus/minus signs for OwnerDrawAll; OwnerDrawText still calls OnDrawNode.
-            if (IsMono)
+            if (ShellBrowser.IsMono)
                 base.DrawMode = TreeViewDrawMode.OwnerDrawText;
             // Setting these through the properties applies their side effects, even though the
             // fields already start true.

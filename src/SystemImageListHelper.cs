@@ -547,7 +547,7 @@ namespace RenneBex
             _ = ShellApi.NativeMethods.SendMessage( aListView.Handle, LVM.LVM_SETIMAGELIST, ( IntPtr )smallImageListResult, this.Handle );
             // Mono's list view takes no LVM_SETIMAGELIST and lays its items out from its own image
             // lists: it gets one of this list's image size, so each item keeps room for its icon.
-            if( Type.GetType( "Mono.Runtime" ) != null )
+            if( ShellBrowser.IsMono )
             {
                 var imageList = new ImageList { ImageSize = new Size( this.ImageWidth, this.ImageHeight ) };
                 if( smallImageListResult == 1 ) aListView.SmallImageList = imageList; else aListView.LargeImageList = imageList;
