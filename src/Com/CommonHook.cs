@@ -96,10 +96,15 @@ namespace RenneBex.Com
         /// Contains a handle to the drag image bitmap. Be sure to remove it from memory in the Dispose method.
         /// </summary>
         public IntPtr hbmpDragImage;
+        private int crColorKeyValue;
         /// <summary>
         /// Contains the color to be treated as transparent when the drag image is drawn.
         /// </summary>
-        public Color crColorKey;
+        public Color crColorKey
+        {
+            get { return ColorTranslator.FromWin32(crColorKeyValue); }
+            set { crColorKeyValue = ColorTranslator.ToWin32(value); }
+        }
     }
 
     #endregion
