@@ -82,6 +82,7 @@ namespace RenneBex {
 
                 this.m_AbsoluteItemIdList = null;
                 this.m_RelativeItemIdList = null;
+                this.m_IsFolder = null;
             }
         }
 
