@@ -429,12 +429,13 @@ namespace RenneBex
 				return;
 			}
 
+			string oldFullPath = shellbase.FullPath;
 			if (shellbase.Rename(e.Label))
 			{
 				PathCollection oldPath = new PathCollection();
-				// This is read after Rename, so it holds the path after the rename; the same value
-				// is also passed as the target.
-				oldPath.Add(shellbase.FullPath);
+				// This is read before Rename, so it holds the path before the rename; the path
+				// after the rename is passed as the target.
+				oldPath.Add(oldFullPath);
 				// On Vista and later the list is refreshed from the shell, and the edit is
 				// cancelled so the control does not overwrite the refreshed item text with the
 				// typed label.

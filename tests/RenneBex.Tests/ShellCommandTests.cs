@@ -134,7 +134,7 @@ namespace RenneBex.Tests
                 Item("c.txt").Selected = true;
                 Assert.True(list.InvokeCommandOnSelected(ShellCommand.Delete));
                 Assert.False(File.Exists(In("b.txt")) || File.Exists(In("c.txt")));
-                Assert.Equal(new[] { "Rename c.txt " + In("c.txt"), "Add, Paste b.txt " + In("sub"), "Delete, Remove b.txt,c.txt " }, operations);
+                Assert.Equal(new[] { "Rename a.txt " + In("c.txt"), "Add, Paste b.txt " + In("sub"), "Delete, Remove b.txt,c.txt " }, operations);
                 // the change notification takes the deleted items out of the list and out of its selection
                 Assert.True(TestFolder.Pump(() => list.Items.Count == 2));
                 Assert.Empty(list.SelectedIndices);
