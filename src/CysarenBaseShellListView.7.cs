@@ -174,9 +174,9 @@ namespace RenneBex
             }
             if (m_DropTargetHelper != null)
             {
-                // DragEventArgs carries screen coordinates, so they are turned into client
-                // coordinates before they reach the helper.
-                Point v_Point = PointToClient(new Point(e.X, e.Y));
+                // DragEventArgs carries screen coordinates, which the helper expects, so they
+                // are passed on as given.
+                Point v_Point = new Point(e.X, e.Y);
                 this.m_DropTargetHelper.DragOver(ref v_Point, e.Effect);
             }
             base.OnDragOver(e);
