@@ -273,9 +273,9 @@ namespace RenneBex
                         base.View = System.Windows.Forms.View.LargeIcon;
                         break;
                     case ViewState.SmallIcons:
-                        // SmallIcons maps to the Details view, not to View.SmallIcon. Because of
-                        // this, the View getter reports Details after View is set to SmallIcon.
-                        base.View = System.Windows.Forms.View.Details;
+                        // SmallIcons maps to View.SmallIcon, so the View getter reports SmallIcon
+                        // after View is set to SmallIcon.
+                        base.View = System.Windows.Forms.View.SmallIcon;
                         break;
                     case ViewState.List:
                         base.View = System.Windows.Forms.View.List;
