@@ -661,8 +661,9 @@ namespace RenneBex
 
         // Entering or leaving Checkboxes mode needs the browser rebuilt; other changes only
         // reapply the flags.
-        if( value == CheckMode.Checkboxes
-        || oldcheckmode == CheckMode.Checkboxes )
+        if( value != oldcheckmode
+        && ( value == CheckMode.Checkboxes
+        || oldcheckmode == CheckMode.Checkboxes ) )
         {
           FullRefresh();
           return;
@@ -1031,8 +1032,11 @@ namespace RenneBex
       if( ShellApi.Succeeded(
       mShellListData.mIExplorerBrowser.GetCurrentView( ref iidIFolderView2 ,
       out iFolderViewPtr ) ) )
+      {
         this.mIFolderView = (Com.IFolderView)
           Marshal.GetObjectForIUnknown( iFolderViewPtr );
+        Marshal.Release( iFolderViewPtr );
+      }
 
       return mIFolderView;
     }
@@ -1057,8 +1061,11 @@ namespace RenneBex
       if( ShellApi.Succeeded(
       mShellListData.mIExplorerBrowser.GetCurrentView( ref iidIShellView ,
       out iShellViewPtr ) ) )
+      {
         this.mIShellView = (Com.IShellView)
           Marshal.GetObjectForIUnknown( iShellViewPtr );
+        Marshal.Release( iShellViewPtr );
+      }
 
       return mIShellView;
     }
@@ -1371,9 +1378,11 @@ namespace RenneBex
       mShellListData.mIExplorerBrowser = new ExplorerBrowserNative() as IExplorerBrowser;
 
       ShellApi.NativeMethods.IUnknown_SetSite( mShellListData.mIExplorerBrowser , this );
+      IntPtr eventsPtr = Marshal.GetComInterfaceForObject( this , typeof( IExplorerBrowserEvents ) );
       mShellListData.mIExplorerBrowser.Advise(
-        Marshal.GetComInterfaceForObject( this , typeof( IExplorerBrowserEvents ) ) ,
+        eventsPtr ,
         out mControlShellViewEventCookie );
+      Marshal.Release( eventsPtr );
 
       RECT rect = new RECT( ClientRectangle );
 
@@ -1967,7 +1976,8 @@ namespace RenneBex
         return false;
 
       mShellBrowser.SelectParent();
-      FolderIdList = mShellBrowser.FolderIdList;
+      NavigateToFolder();
+      ConnectorPathChanged();
 
       return true;
     }
@@ -2159,6 +2169,9 @@ namespace RenneBex
       // With no native browser there is nothing to route keys to, so every message passes through
       // untouched.
       if( mShellListData.mIExplorerBrowser == null )
+        return false;
+
+      if( !ContainsFocus )
         return false;
 
       bool isKeyMessage = false;
