@@ -165,7 +165,7 @@ namespace RenneBex
 				try {
 					if( !si.IsFolder || AbsoluteItemIdList.Path.EndsWith( ".zip", StringComparison.CurrentCultureIgnoreCase ) ) {
 						try {
-							string newFilePath = RenneBex.IO.Path.Combine( RenneBex.IO.Path.GetDirectoryName( oldName ), p_NewName );
+							string newFilePath = RenneBex.IO.Path.Combine( RenneBex.IO.Path.GetDirectoryName( oldName ), p_NewName + RenneBex.IO.Path.GetExtension( oldName ) );
 							RenneBex.IO.File.Move( oldName, newFilePath );
 							si.ObjectName = newFilePath;
 							Path = newFilePath;
