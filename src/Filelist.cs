@@ -749,7 +749,7 @@ namespace RenneBex
                         if (p_SearchOptions.CreationInterval != null)
                         {
                             DateTime l_FTC = ShellApi.FiletimeToDateTime(l_Data.ftCreationTime);
-                            l_FileMatches = m_SearchOptions.CreationInterval.IsInInterval(l_FTC);
+                            l_FileMatches = p_SearchOptions.CreationInterval.IsInInterval(l_FTC);
                         }
 
                         if (l_FileMatches)
@@ -757,7 +757,7 @@ namespace RenneBex
                             if (p_SearchOptions.AccessInterval != null)
                             {
                                 DateTime l_FTLA = ShellApi.FiletimeToDateTime(l_Data.ftLastAccessTime);
-                                l_FileMatches = m_SearchOptions.AccessInterval.IsInInterval(l_FTLA);
+                                l_FileMatches = p_SearchOptions.AccessInterval.IsInInterval(l_FTLA);
                             }
 
                             if (l_FileMatches)
@@ -765,7 +765,7 @@ namespace RenneBex
                                 if (p_SearchOptions.LastWriteInterval != null)
                                 {
                                     DateTime l_FTLW = ShellApi.FiletimeToDateTime(l_Data.ftLastWriteTime);
-                                    l_FileMatches = m_SearchOptions.LastWriteInterval.IsInInterval(l_FTLW);
+                                    l_FileMatches = p_SearchOptions.LastWriteInterval.IsInInterval(l_FTLW);
                                 }
                             }
                         }
@@ -777,18 +777,18 @@ namespace RenneBex
                     // failing interval makes the result false while the later checks still run.
                     if (p_SearchOptions.CreationInterval != null)
                     {
-                        l_FileMatches &= m_SearchOptions.CreationInterval.IsInInterval(RenneBex.IO.File.GetCreationTime(filename));
+                        l_FileMatches &= p_SearchOptions.CreationInterval.IsInInterval(RenneBex.IO.File.GetCreationTime(filename));
                     }
 
                     if (p_SearchOptions.AccessInterval != null)
                     {
-                        l_FileMatches &= m_SearchOptions.AccessInterval.IsInInterval(
+                        l_FileMatches &= p_SearchOptions.AccessInterval.IsInInterval(
                             RenneBex.IO.File.GetLastAccessTime(filename));
                     }
 
                     if (p_SearchOptions.LastWriteInterval != null)
                     {
-                        l_FileMatches &= m_SearchOptions.LastWriteInterval.IsInInterval(
+                        l_FileMatches &= p_SearchOptions.LastWriteInterval.IsInInterval(
                             RenneBex.IO.File.GetLastWriteTime(filename));
                     }
                 }
