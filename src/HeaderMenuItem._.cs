@@ -476,6 +476,9 @@ namespace RenneBex
             {
                 lock (m_LockObject)
                 {
+                    if (m_PreviewHandlerCom == null)
+                        return;
+
                     // The handler's own Unload runs before the release, so it can free its file
                     // and window first.
                     m_PreviewHandlerCom.Unload();
