@@ -27,7 +27,7 @@ namespace RenneBex {
 					case ShellApi.WM.DRAWITEM:				// 0x002B
 					case ShellApi.WM.MEASUREITEM:		// 0x002C
 						if (m_ShellContextMenu != null) {
-							m_ShellContextMenu.HandleMenuMsg(message.Msg, message.WParam.ToInt32(), message.LParam.ToInt32());
+							m_ShellContextMenu.HandleMenuMsg(message.Msg, message.WParam, message.LParam);
 						}
 						break;
 					default:

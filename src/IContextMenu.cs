@@ -74,8 +74,8 @@ namespace RenneBex
         [PreserveSig]
         Int32 HandleMenuMsg(
             Int32 message,
-            Int32 wParam,
-            Int32 lParam);
+            IntPtr wParam,
+            IntPtr lParam);
     }
 
     #endregion
