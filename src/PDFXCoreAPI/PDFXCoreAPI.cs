@@ -312,10 +312,10 @@ public enum PXC_WatermarkType
 }
 
 /// <summary>
-/// Pack 4 with IntPtr fields keeps this layout in step with the native certificate context on both
+/// Pack 8 with IntPtr fields keeps this layout in step with the native certificate context on both
 /// 32- and 64-bit processes.
 /// </summary>
-[StructLayout(LayoutKind.Sequential, Pack = 4), TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "PDFXCoreAPI._CERT_CONTEXT")]
+[StructLayout(LayoutKind.Sequential, Pack = 8), TypeIdentifier("5521ef47-d777-4167-811a-04c668417782", "PDFXCoreAPI._CERT_CONTEXT")]
 public struct _CERT_CONTEXT
 {
 	public uint dwCertEncodingType;
