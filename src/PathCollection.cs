@@ -225,11 +225,13 @@ namespace RenneBex
         /// <returns>true if the item was found</returns>
         public bool Remove(string item)
         {
-            // Membership is checked before removal so the result tells whether anything was
-            // actually removed. BaseRemove uses the exact key, not SamePath.
-            bool onCollection = this.Contains(item);
+            // The first entry matching by SamePath is looked up and removed at its index, so the
+            // result tells whether anything was actually removed.
+            int index = this.IndexOf(item);
+            bool onCollection = index >= 0;
             OnChanging();
-            BaseRemove(item);
+            if (onCollection)
+                BaseRemoveAt(index);
             OnChanged();
             return onCollection;
         }
@@ -390,9 +392,18 @@ namespace RenneBex
         /// <returns></returns>
         public PathCollection Clone()
         {
-            // A shallow copy. The clone shares the underlying storage with the original and also
-            // takes its event subscribers.
-            return (PathCollection)this.MemberwiseClone();
+            // The clone gets its own storage with the same paths and objects, and also takes the
+            // event subscribers.
+            PathCollection clone = new PathCollection();
+            clone.m_Check = m_Check;
+            clone.m_AllowDuplicates = m_AllowDuplicates;
+            clone.m_UpdateCounter = m_UpdateCounter;
+            for (int i = 0; i < Count; i++)
+                clone.BaseAdd(BaseGetKey(i), BaseGet(i));
+            clone.IsReadOnly = IsReadOnly;
+            clone.Change = Change;
+            clone.Changing = Changing;
+            return clone;
         }
 
         public void CopyTo(string[] array, int arrayIndex)
@@ -530,7 +541,7 @@ namespace RenneBex
 
             // If the conversion fails, for example because the path does not exist, the input is
             // returned unchanged.
-            if (pPath.Length >= 10 && ShellApi.NativeMethods.GetLongPathName(pPath.ToString(), (longPath), (uint)ShellApi.MAX_NTFSPATH) == 0)
+            if (pPath.Length < 10 || ShellApi.NativeMethods.GetLongPathName(pPath.ToString(), (longPath), (uint)ShellApi.MAX_NTFSPATH) == 0)
                 return pPath;
 
             return longPath.ToString();
