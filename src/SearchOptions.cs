@@ -200,9 +200,11 @@ namespace RenneBex
 					return;
 				m_FilterIgnoreCase = value;
 				// Reassigning Filter rebuilds FilterRegex with the new case option. After
-				// RegexPattern has cleared Filter, the custom regex is replaced by whatever
-				// Filter2Regex builds from that empty Filter.
-				Filter = Filter;
+				// RegexPattern has cleared Filter, the custom regex is rebuilt from its own pattern.
+				if( string.IsNullOrEmpty( m_Filter ) && FilterRegex != null )
+					RegexPattern = RegexPattern;
+				else
+					Filter = Filter;
 			}
 		}
 
@@ -246,6 +248,10 @@ namespace RenneBex
 		public void Assign( SearchOptions other )
 		{
 			m_Filter = other.m_Filter;
+			m_FilterRegex = other.m_FilterRegex;
+			m_FilterIgnoreCase = other.m_FilterIgnoreCase;
+			m_MaxFileSize = other.m_MaxFileSize;
+			m_MinFileSize = other.m_MinFileSize;
 			// DateTimeInterval is a class, so both objects share the same interval instances, and
 			// changing Min or Max through one shows in the other.
 			m_LastWriteInterval = other.m_LastWriteInterval;
