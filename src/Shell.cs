@@ -52,11 +52,14 @@ namespace RenneBex {
 		public int Clear() {
 			int returnValue;
 			lock (m_List) {
-				foreach (IWorkItem workItem in m_List) {
-					workItem.Terminate();
+				foreach (T item in m_List) {
+					var workItem = item as IWorkItem;
+					if (workItem != null) {
+						workItem.Terminate();
+					}
 				}
-				// The count is read after every item is terminated and before clearing, so the
-				// return value is the number of items that were stopped.
+				// The count is read after every work item is terminated and before clearing, so the
+				// return value is the number of items that were removed.
 				returnValue = m_List.Count;
 				m_List.Clear();
 			}
