@@ -349,7 +349,7 @@ namespace RenneBex
 					{
 						// A value that is not an int reports extensions as shown; a missing key or
 						// value yields 0, also shown.
-						keyVal = (int)key.GetValue(Resources.ExtensionsHiddenValue);
+						keyVal = (int)key.GetValue(Resources.ExtensionsHiddenValue, 0);
 					}
 					catch (InvalidCastException)
 					{
