@@ -455,6 +455,8 @@ namespace RenneBex
                 }
             }
 
+            Marshal.FreeHGlobal(shellIdArrayPtr);
+
             return itemIdList;
         }
 
