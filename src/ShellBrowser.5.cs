@@ -63,7 +63,7 @@ namespace RenneBex {
 							// Inside a non-file-system item, only a Drives or Network object is
 							// kept, and only while the current folder is not the Network folder
 							// itself; everything else is skipped.
-							if (!(SpecialObject == ShellFolder.Drives || SpecialObject == ShellFolder.Network || SpecialFolder != ShellFolder.Network)
+							if (!((SpecialObject == ShellFolder.Drives || SpecialObject == ShellFolder.Network) && SpecialFolder != ShellFolder.Network)
 								|| SpecialFolder == ShellFolder.Network)
 								continue;
 						}
