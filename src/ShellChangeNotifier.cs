@@ -382,7 +382,21 @@ namespace RenneBex
 					case NotificationEvents.DriveAdd:
 					{
 						if(this.allDrivesWatched)
-							directories.AddPath(tmp1.Path);
+						{
+							this.changing = true;
+							try
+							{
+								directories.AddPath(tmp1.Path);
+							}
+							finally
+							{
+								this.changing = false;
+							}
+							bool recursiveOld = this.recursive;
+							this.recursive = true;
+							Start();
+							this.recursive = recursiveOld;
+						}
 						break;
 					}
 
