@@ -517,8 +517,8 @@ namespace RenneBex
 					AddShellFolder(ShellBrowserDialog, ShellFolder.Drives, ListKind.FolderItems | ListKind.SpecialItems, true);
 				} // if
 
-				// FullRefresh calls AddDesktopContent again after this, so desktop children can be
-				// added twice in a full refresh.
+				// FullRefresh removes these non-persistent items before calling AddDesktopContent
+				// again, so desktop children appear once in a full refresh.
 				AddDesktopContent();
 			} // using
 		} //protected virtual void RefreshPersistent
@@ -785,6 +785,7 @@ namespace RenneBex
 			RefreshPersistent();
 
 			// Next, add the desktop sub-items
+			RemoveNonPersistentItems();
 			AddDesktopContent();
 
 			// Select the current folder, or the first item if there is none
