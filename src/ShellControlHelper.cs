@@ -147,6 +147,7 @@ namespace RenneBex
 			int dpi = ShellApi.NativeMethods.GetDeviceCaps(deviceCntxt, ShellApi.LOGPIXELSX); // Logical pixels inch in X
 			// Mono's Graphics finalizer throws (and ends the process) while the HDC is still out.
 			(dc as Graphics).ReleaseHdc(deviceCntxt);
+			(dc as Graphics).Dispose();
 
 			return dpi;
 		}
@@ -300,6 +301,9 @@ namespace RenneBex
 
 				if (_bitmapQ is Bitmap && _clonedBitmap is BitmapData)
 					(_bitmapQ as Bitmap).UnlockBits(_clonedBitmap as BitmapData);
+
+				if (_bitmapSource is Bitmap)
+					(_bitmapSource as Bitmap).Dispose();
 			}
 
 			// When no alpha copy was made, the bitmap is reloaded from the handle, because the
