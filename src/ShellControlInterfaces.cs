@@ -113,7 +113,7 @@ namespace RenneBex
         int EnumSearches(IntPtr pEnum);
 
         [PreserveSig]
-        int GetDefaultColumn(Int32 dwReserved, UInt32 pSort, ref UInt32 pDisplay);
+        int GetDefaultColumn(Int32 dwReserved, ref UInt32 pSort, ref UInt32 pDisplay);
 
         [PreserveSig]
         int GetDefaultColumnState(int iColumn, out SHCOLSTATE pcsFlags);
