@@ -71,6 +71,8 @@ namespace RenneBex
         [PreserveSig]
         int GetString([In] ref SHCOLUMNID key, [MarshalAs(UnmanagedType.LPWStr)] out string ppsz);
 
+        void GetUInt32([In] ref SHCOLUMNID key, out UInt32 pui);
+
         void GetUInt64([In] ref SHCOLUMNID key, out UInt64 pull);
 
         void GetBool([In] ref SHCOLUMNID key, out Int32 pf);
