@@ -886,7 +886,7 @@ namespace RenneBex
                 additionalSelected.Add(SelectedFiles);
                 BeginUpdate();
                 // Marks a refresh in progress so that re-entrant FullRefresh or SmartRefresh calls
-                // return at once. It is cleared in the inner finally together with EndUpdate.
+                // return at once. It is cleared in a finally block together with EndUpdate.
                 base.Ⴈ = true;
                 try
                 {
@@ -951,6 +951,11 @@ namespace RenneBex
                 }
                 finally
                 {
+                    if (base.Ⴈ)
+                    {
+                        EndUpdate();
+                        base.Ⴈ = false;
+                    }
                     Ⴅ = false;
                     ShellChangeNotifier.Enabled = AutomaticRefresh && !this.DesignMode;
                 }
