@@ -26,7 +26,7 @@ namespace RenneBex {
 
 		/// <summary>
 		/// This constructor leaves the owning list null, so setting Cut or OverlayImage through it
-		/// throws NullReferenceException.
+		/// only stores the value.
 		/// </summary>
 		public ShellSystemListItem(ItemIdList itemIdList) {
 			_OverlayImage = -1;
@@ -65,7 +65,7 @@ namespace RenneBex {
 
 					// Without a window handle only the field changes; the list view is not
 					// updated.
-					if (_ShellSystemList.Handle != IntPtr.Zero) {
+					if (_ShellSystemList != null && _ShellSystemList.Handle != IntPtr.Zero) {
 						ListViewEx.SetListViewItemState(_ShellSystemList.Handle, Index, LVIS.LVIS_CUT, _CutSelection ? LVIS.LVIS_CUT : (LVIS)0);
 					}
 				}
@@ -80,7 +80,7 @@ namespace RenneBex {
 			set {
 				_OverlayImage = value;
 
-				if (_ShellSystemList.Handle != System.IntPtr.Zero) {
+				if (_ShellSystemList != null && _ShellSystemList.Handle != System.IntPtr.Zero) {
 					// Overlay images are stored zero-based with -1 for none, while the state mask
 					// is one-based with 0 for none, so -1 clears the overlay and 0 becomes overlay
 					// 1.
