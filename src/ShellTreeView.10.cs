@@ -104,7 +104,7 @@ namespace RenneBex
 					// When context menus are off, Apps is left unhandled so the base control still
 					// sees it.
 					e.Handled = ShowContextMenu;
-					if (ShowContextMenu)
+					if (ShowContextMenu && SelectedNode != null)
 					{
 						if (ShellContextMenu)
 							ShowContextMenuForNode(SelectedNode,
