@@ -155,7 +155,7 @@ namespace RenneBex
                         if (bln)
                             OnOperation(ShellOperation.Paste | ShellOperation.Add, paths, (displayTree as ShellBrowser).FullPath);
                     }
-                    else if ((string)obj == "rename")
+                    else if ((string)obj == "rename" && LabelEdit)
                         SelectedNode.BeginEdit();
                 }
             }
@@ -228,7 +228,7 @@ namespace RenneBex
                     // folder and no file selection is reported.
                     if (iiList.HasAttributes(SFGAOF.SFGAO_LINK))
                     {
-                        iiList = p_NewNode.AbsoluteItemIdList.LinkTarget;
+                        iiList = p_NewNode.AbsoluteItemIdList.LinkTarget ?? iiList;
                         if (iiList.IsFolder)
                         {
                             ႳႥ.PathChanged(this, iiList);
