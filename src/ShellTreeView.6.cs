@@ -235,7 +235,10 @@ namespace RenneBex
                 // The helper always gets the final effect, including None, so its drag image stays
                 // in step even when an earlier step returns or throws.
                 if (ႣႣ != null)
-                    ႣႣ.DragOver(ref tvp, drgevent.Effect);
+                {
+                    System.Drawing.Point sp = new System.Drawing.Point(drgevent.X, drgevent.Y);
+                    ႣႣ.DragOver(ref sp, drgevent.Effect);
+                }
             }
         }
 
@@ -341,7 +344,7 @@ namespace RenneBex
                     drgevent.Effect = DragDropEffects.None;
                     if (items is RenneBex.PathCollection && (items as RenneBex.PathCollection).Count > 0)
                     {
-                        sho &= ShellOperation.Move;
+                        sho |= ShellOperation.Move;
                         OnOperation(sho, items as RenneBex.PathCollection, cw.Ⴄ.FullPath);
                     }
                 }
