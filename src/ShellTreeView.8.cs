@@ -133,6 +133,11 @@ namespace RenneBex
                     }
                 }
 
+                if (result == null)
+                {
+                    return;
+                }
+
                 // Before initialization ends the target is only stored in cw and applied later;
                 // afterwards the tree navigates at once.
                 if (IsInitialized)
