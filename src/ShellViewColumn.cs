@@ -64,6 +64,6 @@ namespace RenneBex {
 		}
 
 		/// <summary> Serves as a hash function for a particular type. </summary>
-		public override int GetHashCode() { return base.GetHashCode(); }
+		public override int GetHashCode() { return ShellColumnId.GetHashCode(); }
 	}
 }
