@@ -104,11 +104,13 @@ namespace RenneBex
                     IntPtr pListColumn = IntPtr.Zero;
                     Marshal.QueryInterface(nativeInterface,
                         ref ShellApi.IID_IColumnManager, out pListColumn);
+                    Marshal.Release(nativeInterface);
 
                     if (pListColumn != IntPtr.Zero)
                     {
                         _columnManager =
                             (IColumnManager)Marshal.GetObjectForIUnknown(pListColumn);
+                        Marshal.Release(pListColumn);
                     }
                 }
 
@@ -130,6 +132,10 @@ namespace RenneBex
 
         public void Clear()
         {
+            if (_isReadOnly)
+            {
+                return;
+            }
             // An empty order hides every column.
             SetColumnsInternal(_columns, new List<SHCOLUMNID>());
             m_columnCollection?.Clear();
@@ -287,6 +293,10 @@ namespace RenneBex
         /// </summary>
         public bool SetColumns(IList<SHCOLUMNID> pShellColumnIds)
         {
+            if (_isReadOnly)
+            {
+                return false;
+            }
             bool flag = SetColumnsInternal(_columns, pShellColumnIds);
 
             // refresh cache column info.
