@@ -607,7 +607,7 @@ namespace RenneBex
             get
             {
                 // Reading ImageWidth fills height as a side effect.
-                if( this.height < 0 )
+                if( this.height <= 0 )
                 {
                     var width = this.ImageWidth;
                 }
@@ -737,7 +737,7 @@ namespace RenneBex
                 Bitmap b_Thumbnail;
 
                 // The old image at the index is disposed before it is replaced.
-                if( pImageList.Images.Empty == false )
+                if( pImageList.Images.Empty == false && pImageIndex < pImageList.Images.Count )
                     pImageList.Images[pImageIndex].Dispose();
 
                 // An index past the end discards the thumbnail and leaves the list as it was.
