@@ -115,12 +115,10 @@ namespace RenneBex
                         }
                         else if (ShellCommand.IsRename(Command))
                         {
-                            // Rename is handed to the parent instead of the shell handler, and the
-                            // rename event fires only when that parent accepted it.
-                            result = OnContextMenuItemSelected(Command);
-
-                            if (result)
-                                OnRenameItemSelected();
+                            // Rename is not sent to the shell handler; the parent did not take it
+                            // above, so the rename event is raised here.
+                            OnRenameItemSelected();
+                            result = true;
                         }
                         else
                         {
@@ -300,7 +298,7 @@ namespace RenneBex
                         else
                             if (HasAttributes(SFGAOF.SFGAO_FILESYSTEM))
                         {
-                            return !HasFileExtension(ObjectName, ".ZIP");
+                            return false;
                         }
                         else
                             return false;
