@@ -228,12 +228,10 @@ namespace RenneBex
             lock (m_ThreadListLock)
             {
                 // Idle threads are retired only while the total exceeds MinWorkerThreads.
-                // CheckIdleTime re-checks this per thread, but m_ThreadCount is decremented only
-                // after the whole pass, so the re-check sees the count from before the pass.
+                // CheckIdleTime re-checks this per thread and decrements m_ThreadCount for each
+                // thread it stops, so the re-check sees the current count.
                 if (this.m_ThreadCount <= MinWorkerThreads) return;
                 threadsToTerminate = this.m_IdleThreads.RemoveItems(this.CheckIdleTime, null);
-                if (threadsToTerminate > 0)
-                    this.m_ThreadCount -= threadsToTerminate;
             }
         }
 
@@ -250,6 +248,10 @@ namespace RenneBex
 
             if (thread.IdleTime <= MaxIdleTime) return false;
 
+            lock (m_ThreadListLock)
+            {
+                this.m_ThreadCount--;
+            }
             thread.Stop();
             return true;
         }
@@ -846,11 +848,16 @@ namespace RenneBex
             lock (m_ThreadListLock)
             {
                 this.m_BusyThreads.Remove(worker);
-                // A thread that is not put back into either list is still counted in
-                // m_ThreadCount.
+                // A thread that is not put back into either list is stopped and no longer
+                // counted in m_ThreadCount.
                 if (this.m_ThreadCount <= MaxWorkerThreads)
                 {
                     this.m_IdleThreads.Add(worker);
+                }
+                else
+                {
+                    this.m_ThreadCount--;
+                    worker.Stop();
                 }
             }
 
@@ -1121,7 +1128,14 @@ namespace RenneBex
 
             try
             {
-                this.m_BusyThreads.RemoveItems(this.CheckThreadForType, null);
+                int removedThreads = this.m_BusyThreads.RemoveItems(this.CheckThreadForType, null);
+                if (removedThreads > 0)
+                {
+                    lock (m_ThreadListLock)
+                    {
+                        this.m_ThreadCount -= removedThreads;
+                    }
+                }
             }
             finally
             {
