@@ -377,7 +377,7 @@ namespace RenneBex
             SuspendLayout();
 		    try
 		    {
-                foreach (FileListItem listViewItem in Items)
+                foreach (LIST_ITEM listViewItem in Items)
                 {
                     listViewItem.Selected = true;
                 }
@@ -500,7 +500,11 @@ namespace RenneBex
 			AddFileItemEventArgs addFileItemEventArgs = new AddFileItemEventArgs(fileListItem);
 			OnAddItem(addFileItemEventArgs);
 			if (!addFileItemEventArgs.CanAdd)
+			{
+				if (!AllowDuplicates)
+					m_ItemsDictionary.Remove(fileListItem.Path);
 				return fileListItem;
+			}
 
 			itemsToBeAdded.Add(fileListItem);
             if (CheckBoxes && p_Checked && ShellControlConnector != null)
@@ -627,6 +631,8 @@ namespace RenneBex
 				item.RefreshDetails();
 				OnItemListChanged();
 			}
+			else if (!AllowDuplicates && !p_PathAlreadyExisted)
+				m_ItemsDictionary.Remove(item.Path);
 			// Also reached for vetoed items, so the existence check can run on an item that is not
 			// in the list.
 			if (CheckIfExists)
