@@ -372,13 +372,13 @@ namespace RenneBex {
                 }
                 if (e.CancelEdit == false) {
                     transferedFiles = new PathCollection();
+                    transferedFiles.Add(sel.FullPath);
                     // If the shell rejects the name, the edit is cancelled and reopened so the
                     // user can correct the label instead of losing it.
                     if (sel.Rename(e.Label, true) == false) {
                         e.CancelEdit = true;
                         sel.BeginEdit(); // Editing was aborted, let it go on.
                     } else {
-                        transferedFiles.Add(sel.FullPath);
                         OnOperation(ShellOperation.Rename, transferedFiles, sel.FullPath);
                         // When the selected node is the folder the browser shows, listeners get
                         // the selected node's path. Otherwise they get the renamed node.
