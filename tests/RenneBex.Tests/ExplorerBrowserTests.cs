@@ -49,6 +49,12 @@ namespace RenneBex.Tests
                 Assert.Equal(Path.Combine(folder, "sub"), browser.Path.TrimEnd('/'));
                 Assert.Equal(0, completed);
                 Assert.Empty(browser.Items);
+                // up moves the list under it too, which (having no view either) shows its folder's parent
+                var list = browser.Controls.OfType<SplitContainer>().Single().Panel2.Controls.OfType<ShellSystemList>().Single();
+                Assert.Equal(folder, list.Path.TrimEnd('/'));
+                Assert.True(browser.GoUp());
+                Assert.Equal(folder, browser.Path.TrimEnd('/'));
+                Assert.Equal(Path.GetDirectoryName(folder), list.Path.TrimEnd('/'));
                 browser.CheckMode = CheckMode.Checkboxes;
                 Assert.Equal(CheckMode.Checkboxes, browser.CheckMode);
                 Application.DoEvents();

@@ -106,6 +106,11 @@ namespace RenneBex.Tests
             SearchOptions options = list.SearchOptions;
             options.RegexPattern = @"^[ab]\.";
             Assert.Equal(new[] { "a.txt", "sub/b.txt" }, Search());
+            // the pattern stays when the case rule changes, and goes with a copy
+            options.FilterIgnoreCase = false;
+            Assert.Equal(new[] { "a.txt", "sub/b.txt" }, Search());
+            Assert.False(new SearchOptions(options).FilterMatches("big.txt"));
+            options.FilterIgnoreCase = true;
 
             options.Filter = "*";
             options.RecursiveSearch = false;
@@ -127,6 +132,9 @@ namespace RenneBex.Tests
             Assert.Equal(new[] { "pic.PNG" }, Search());
             options.LastWriteInterval = new DateTimeInterval(new DateTime(2002, 1, 1), true);
             Assert.DoesNotContain("pic.PNG", Search());
+            // FileMatches goes by the options it is given, not by the list's own
+            var other = new SearchOptions { LastWriteInterval = new DateTimeInterval(new DateTime(2000, 1, 1), new DateTime(2002, 1, 1)) };
+            Assert.True(list.FileMatches(other, Path.Combine(folder, "pic.PNG")));
         }
 
         [Fact]
@@ -193,6 +201,17 @@ namespace RenneBex.Tests
             list.Clear();
             Assert.Equal(0, list.TotalFileCount);
             Assert.Equal(0, list.TotalFileSize);
+
+            // with duplicates off, paths the AddItem handler turned down can be added later
+            list.AllowDuplicates = false;
+            EventHandler<AddFileItemEventArgs> veto = (s, e) => e.CanAdd = false;
+            list.AddItem += veto;
+            list.Add(a);
+            list.AddStrings(new[] { big });
+            list.AddItem -= veto;
+            list.Add(a);
+            list.AddStrings(new[] { big });
+            Assert.Equal(2, list.Items.Count);
         }
     }
 }

@@ -24,6 +24,18 @@ namespace RenneBex.Tests
             Assert.True(PathCollection.SamePath("/tmp/a/", "/tmp/a"));
             Assert.True(PathCollection.SamePath("/tmp/a/*", "/tmp/a/"));
             Assert.False(PathCollection.SamePath("/tmp/a", "/tmp/ab"));
+            Assert.True(PathCollection.SamePath("/tmp/~a", "/tmp/~a"));
+        }
+
+        [Fact]
+        public void Remove_FindsThePathAsSamePathDoes_AndAClone_KeepsItsOwnPaths()
+        {
+            var paths = new PathCollection(new[] { "/tmp/a", "/tmp/b" });
+            var clone = paths.Clone();
+            Assert.True(paths.Remove("/tmp/a/"));
+            Assert.False(paths.Contains("/tmp/a"));
+            Assert.False(paths.Remove("/tmp/a"));
+            Assert.Equal(new[] { "/tmp/a", "/tmp/b" }, clone);
         }
 
         [Fact]

@@ -110,6 +110,9 @@ namespace RenneBex.Tests
             Assert.True(browser.IsLink());
             browser.ObjectName = "a.txt";
             Assert.False(browser.IsLink() || browser.IsHidden());
+            // with only file-system objects shown, a file is still no folder
+            browser.FileSystemOnly = true;
+            Assert.False(browser.IsFolder);
             // a name the folder lacks throws and leaves the browser on no item, not on the walk's last
             Assert.Throws<FileNotFoundException>(() => browser.ObjectName = "missing.png");
             Assert.Equal("", browser.ObjectName);

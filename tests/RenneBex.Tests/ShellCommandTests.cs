@@ -40,6 +40,11 @@ namespace RenneBex.Tests
             public void EndEdit(int index, string label) => OnAfterLabelEdit(new LabelEditEventArgs(index, label));
         }
 
+        private class RenamingTreeView : ShellTreeView
+        {
+            public void EndEdit(TreeNode node, string label) => OnAfterLabelEdit(new NodeLabelEditEventArgs(node, label));
+        }
+
         [Fact]
         public void InvokeContextMenuCommand_RunsEachVerb_UnlessAHandlerStopsIt()
         {
@@ -88,7 +93,7 @@ namespace RenneBex.Tests
         {
             var form = new Form();
             var list = new RenamingListView { Dock = DockStyle.Fill, LabelEdit = true };
-            var tree = new ShellTreeView { Dock = DockStyle.Left };
+            var tree = new RenamingTreeView { Dock = DockStyle.Left };
             form.Controls.Add(list);
             form.Controls.Add(tree);
             form.Show();
@@ -162,6 +167,11 @@ namespace RenneBex.Tests
                 Assert.True(tree.InvokeCommandOnSelected(ShellCommand.Delete));
                 Assert.False(Directory.Exists(In("sub")));
                 Assert.Equal(new[] { "Add, Paste sub " + In("sub2"), "Delete, Remove sub " }, operations);
+                // a renamed node is reported with its old path, the new one being the target
+                tree.SelectedPath = In("sub2");
+                tree.EndEdit(tree.SelectedNode, "sub3");
+                Assert.True(Directory.Exists(In("sub3")));
+                Assert.Equal("Rename sub2 " + In("sub3"), operations.Last());
             }
             finally
             {

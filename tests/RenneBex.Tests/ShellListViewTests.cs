@@ -91,6 +91,10 @@ namespace RenneBex.Tests
                 Assert.Equal(6, list.Items.Count);
                 Assert.Equal(6, pathChanged);
                 Assert.Equal(8, populated);
+
+                // small icons are shown as small icons
+                list.View = View.SmallIcon;
+                Assert.Equal(View.SmallIcon, list.View);
             }
             finally
             {
