@@ -55,12 +55,12 @@ namespace RenneBex
 				// the last item: {"a","b"} becomes "a; b".
 				for (int i = 0; i < ((string[])pVariant).Length; i++)
 				{
-					_labelText = (_labelText as String) + ((string[])pVariant)[i];
+					_labelText = _labelText + ((string[])pVariant)[i];
 					if (i >= (((string[])pVariant).Length - 1)) break;
-					_labelText = (_labelText as String) + "; ";
+					_labelText = _labelText + "; ";
 				}
 
-				return _labelText as String;
+				return _labelText;
 			}
 			
 			return pVariant.ToString();
@@ -139,15 +139,15 @@ namespace RenneBex
 		/// <returns></returns>
 		public static int GetCurrentDPI()
 		{
-			IDeviceContext dc = Graphics.FromHwnd(IntPtr.Zero);
+			Graphics dc = Graphics.FromHwnd(IntPtr.Zero);
 
-			IntPtr deviceCntxt = (dc as Graphics).GetHdc();
+			IntPtr deviceCntxt = dc.GetHdc();
 			// LOGPIXELSX gives the horizontal DPI of the screen DC; for example 96 means 100%
 			// scaling.
 			int dpi = ShellApi.NativeMethods.GetDeviceCaps(deviceCntxt, ShellApi.LOGPIXELSX); // Logical pixels inch in X
 			// Mono's Graphics finalizer throws (and ends the process) while the HDC is still out.
-			(dc as Graphics).ReleaseHdc(deviceCntxt);
-			(dc as Graphics).Dispose();
+			dc.ReleaseHdc(deviceCntxt);
+			dc.Dispose();
 
 			return dpi;
 		}
@@ -160,22 +160,16 @@ namespace RenneBex
 		{
 			if (pForDataObject == null) return;
 
-			object _dataObject = null;
-			object _dragHelper = null;
-
 			Type _dragHelperClsType = Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true);
-			_dataObject = Activator.CreateInstance(_dragHelperClsType);
-
-			if (_dataObject != null)
-				_dragHelper = (_dataObject as IDragSourceHelper2);
+			IDragSourceHelper2 _dragHelper = Activator.CreateInstance(_dragHelperClsType) as IDragSourceHelper2;
 
 			// SetFlags(1) is passed on as given. The drag image is taken from the current cursor
 			// position, with no source window.
-			if (_dragHelper is IDragSourceHelper2)
+			if (_dragHelper != null)
 			{
-				(_dragHelper as IDragSourceHelper2).SetFlags(1);
+				_dragHelper.SetFlags(1);
 				Point point = Cursor.Position;
-				(_dragHelper as IDragSourceHelper2).InitializeFromWindow(IntPtr.Zero, ref point, pForDataObject);
+				_dragHelper.InitializeFromWindow(IntPtr.Zero, ref point, pForDataObject);
 			}
 		}
 
@@ -226,7 +220,7 @@ namespace RenneBex
 		/// <returns></returns>
 		public static System.Drawing.Image FromHbitmap(IntPtr pHBitmap, Size pSize, out Bitmap pBitmapSource)
 		{
-			object _bitmapCopy = null;
+			Image _bitmapCopy = null;
 			pBitmapSource = null;
 
 			try
@@ -241,26 +235,26 @@ namespace RenneBex
 
 			// Fallback: MakeTransparent with no argument uses the colour of the bottom-left pixel
 			// as the transparent colour.
-			if (!(_bitmapCopy is System.Drawing.Image))
+			if (_bitmapCopy == null)
 			{
-				object _bitmap = System.Drawing.Image.FromHbitmap(pHBitmap);
-				(_bitmap as Bitmap).MakeTransparent();
-				_bitmapCopy = (Bitmap)_bitmap;
+				Bitmap _bitmap = System.Drawing.Image.FromHbitmap(pHBitmap);
+				_bitmap.MakeTransparent();
+				_bitmapCopy = _bitmap;
 			}
 
-			if ((_bitmapCopy as Image) != null)
+			if (_bitmapCopy != null)
 			{
 				// Only bitmaps larger than pSize are scaled down; smaller ones are returned at
 				// their own size. The larger one is disposed once it has been replaced.
-				if ((_bitmapCopy as Image).Height > pSize.Height || (_bitmapCopy as Image).Width > pSize.Width)
+				if (_bitmapCopy.Height > pSize.Height || _bitmapCopy.Width > pSize.Width)
 				{
-					object resizedBitmap = new Bitmap((_bitmapCopy as Image), pSize);
-					(_bitmapCopy as Image).Dispose();
-					_bitmapCopy = (resizedBitmap as Image);
+					Image resizedBitmap = new Bitmap(_bitmapCopy, pSize);
+					_bitmapCopy.Dispose();
+					_bitmapCopy = resizedBitmap;
 				}
 			}
 
-			return (_bitmapCopy as Image);
+			return _bitmapCopy;
 		}
 
 		/// <summary>
@@ -273,46 +267,46 @@ namespace RenneBex
 		{
 			pShellBitmap = null;
 
-			object _bitmapQ = null;
-			object _bitmapSource = null;
-			object _sourceBitmap = null;
-			object _clonedBitmap = null;
+			Bitmap _bitmapQ = null;
+			Bitmap _bitmapSource = null;
+			BitmapData _sourceBitmap = null;
+			BitmapData _clonedBitmap = null;
 
 			try
 			{
 				_bitmapSource = Image.FromHbitmap(pBitmap);
-				_sourceBitmap = (_bitmapSource as Bitmap).LockBits(new Rectangle(0, 0, (_bitmapSource as Bitmap).Width, (_bitmapSource as Bitmap).Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, (_bitmapSource as Bitmap).PixelFormat);
+				_sourceBitmap = _bitmapSource.LockBits(new Rectangle(0, 0, _bitmapSource.Width, _bitmapSource.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, _bitmapSource.PixelFormat);
 
 				// The pixels are copied into a new 32bppArgb bitmap only when partial alpha is
 				// found; otherwise GDI+ would show the alpha bytes of a 32bppRgb source as opaque.
-				if (IsAlphaBitmap(_sourceBitmap as BitmapData))
+				if (IsAlphaBitmap(_sourceBitmap))
 				{
-					_bitmapQ = new Bitmap((_bitmapSource as Bitmap).Width, (_bitmapSource as Bitmap).Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-					_clonedBitmap = (_bitmapQ as Bitmap).LockBits(new Rectangle(0,0, (_bitmapSource as Bitmap).Width, (_bitmapSource as Bitmap).Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-					CopySourceToTarget(_sourceBitmap as BitmapData, _clonedBitmap as BitmapData);
+					_bitmapQ = new Bitmap(_bitmapSource.Width, _bitmapSource.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					_clonedBitmap = _bitmapQ.LockBits(new Rectangle(0,0, _bitmapSource.Width, _bitmapSource.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					CopySourceToTarget(_sourceBitmap, _clonedBitmap);
 				}
 			}
 			finally
 			{
 				// Each UnlockBits is guarded by its own checks, so a failure part way through
 				// unlocks only what was locked.
-				if (_bitmapSource is Bitmap && _sourceBitmap is BitmapData)
-					(_bitmapSource as Bitmap).UnlockBits(_sourceBitmap as BitmapData);
+				if (_bitmapSource != null && _sourceBitmap != null)
+					_bitmapSource.UnlockBits(_sourceBitmap);
 
-				if (_bitmapQ is Bitmap && _clonedBitmap is BitmapData)
-					(_bitmapQ as Bitmap).UnlockBits(_clonedBitmap as BitmapData);
+				if (_bitmapQ != null && _clonedBitmap != null)
+					_bitmapQ.UnlockBits(_clonedBitmap);
 
-				if (_bitmapSource is Bitmap)
-					(_bitmapSource as Bitmap).Dispose();
+				if (_bitmapSource != null)
+					_bitmapSource.Dispose();
 			}
 
 			// When no alpha copy was made, the bitmap is reloaded from the handle, because the
 			// first one stays locked until the finally block runs.
-			if (!(_bitmapQ is Bitmap))
+			if (_bitmapQ == null)
 				_bitmapQ = Image.FromHbitmap(pBitmap);
 
-			(_bitmapQ as Bitmap).MakeTransparent(Color.FromArgb(13, 11, 12));
-			return (Bitmap)_bitmapQ;
+			_bitmapQ.MakeTransparent(Color.FromArgb(13, 11, 12));
+			return _bitmapQ;
 		}
 
 		/// <summary>
@@ -332,20 +326,20 @@ namespace RenneBex
 			{
 				// The offsets step by Stride on both sides, so the source and target rows stay
 				// matched; Math.Abs keeps the copy length positive when Stride is negative.
-				for (int y = 0; y < (target as BitmapData).Height; y++, sourceLine += (source as BitmapData).Stride, targetLine += (target as BitmapData).Stride, height++)
+				for (int y = 0; y < target.Height; y++, sourceLine += source.Stride, targetLine += target.Stride, height++)
 				{
 					IntPtr sourceLinePtr = new IntPtr(source.Scan0.ToInt32() + sourceLine);
 					IntPtr targetLinePtr = new IntPtr(target.Scan0.ToInt32() + targetLine);
-						ShellApi.NativeMethods.CopyMemory(targetLinePtr, sourceLinePtr, Math.Abs((target as BitmapData).Stride));
+						ShellApi.NativeMethods.CopyMemory(targetLinePtr, sourceLinePtr, Math.Abs(target.Stride));
 				}
 			}
 			else
 			{
-				for (int y = 0; y < (target as BitmapData).Height; y++, sourceLine += (source as BitmapData).Stride, targetLine += (target as BitmapData).Stride, height++)
+				for (int y = 0; y < target.Height; y++, sourceLine += source.Stride, targetLine += target.Stride, height++)
 				{
 					IntPtr sourceLinePtr = new IntPtr(source.Scan0.ToInt64() + sourceLine);
 					IntPtr targetLinePtr = new IntPtr(target.Scan0.ToInt64() + targetLine);
-						ShellApi.NativeMethods.CopyMemory(targetLinePtr, sourceLinePtr, Math.Abs((target as BitmapData).Stride));
+						ShellApi.NativeMethods.CopyMemory(targetLinePtr, sourceLinePtr, Math.Abs(target.Stride));
 				}
 			}
 		}
