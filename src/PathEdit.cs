@@ -395,12 +395,12 @@ namespace RenneBex
         /// </summary>
         protected void BrowseForFolder()
         {
-            Object filedlg = FolderBrowserDialog;
+            BrowseForFolder filedlg = FolderBrowserDialog;
 
             // The typed text seeds the dialog only while SelectedPath is empty. After the first
             // successful browse, the previous selection takes precedence over the text.
             if (string.IsNullOrEmpty(FolderBrowserDialog.SelectedPath))
-                ((BrowseForFolder)filedlg).SelectedPath = this.m_PathEditor.Text;
+                filedlg.SelectedPath = this.m_PathEditor.Text;
 
             // The title is copied only when the dialog has no Description yet, so a Description
             // set directly on FolderBrowserDialog wins.
@@ -410,35 +410,35 @@ namespace RenneBex
 
             // Assigning the textbox text raises Change and PropertyChanged; a cancelled dialog
             // leaves the text untouched.
-            if (((filedlg as BrowseForFolder).ShowDialog() == DialogResult.OK))
-                this.m_PathEditor.Text = (filedlg as BrowseForFolder).SelectedPath;
+            if (filedlg.ShowDialog() == DialogResult.OK)
+                this.m_PathEditor.Text = filedlg.SelectedPath;
         }
 
         protected void BrowseForFile()
         {
-            Object filedlg = FileBrowserDialog;
+            OpenFileDialog filedlg = FileBrowserDialog;
             // Unlike the folder dialog, the title is overwritten on every opening, even with an
             // empty string.
             FileBrowserDialog.Title = DialogTitle;
-            Object dummy = m_PathEditor.Text;
-            if (!string.IsNullOrEmpty(dummy as string))
+            string dummy = m_PathEditor.Text;
+            if (!string.IsNullOrEmpty(dummy))
             {
                 // If the text is not an existing folder, its parent is used as the start folder.
                 // For example, "C:\a\b.txt" starts the dialog in "C:\a".
-                if (!RenneBex.IO.Directory.Exists(dummy as string))
+                if (!RenneBex.IO.Directory.Exists(dummy))
                     dummy = RenneBex.IO.Path.GetDirectoryName(m_PathEditor.Text);
-                FileBrowserDialog.InitialDirectory = dummy as string;
+                FileBrowserDialog.InitialDirectory = dummy;
             }
 
-            (filedlg as OpenFileDialog).DefaultExt = info.DefaultExt;
-            (filedlg as OpenFileDialog).Filter = info.Filter;
+            filedlg.DefaultExt = info.DefaultExt;
+            filedlg.Filter = info.Filter;
 
-            if ((filedlg as OpenFileDialog).ShowDialog() == DialogResult.OK)
+            if (filedlg.ShowDialog() == DialogResult.OK)
             {
                 // FileNames is updated only on OK. After a cancel it keeps the previous selection,
                 // or null if nothing was ever chosen.
-                m_FileNames = (filedlg as OpenFileDialog).FileNames;
-                m_PathEditor.Text = (filedlg as OpenFileDialog).FileName;
+                m_FileNames = filedlg.FileNames;
+                m_PathEditor.Text = filedlg.FileName;
             }
         }
 

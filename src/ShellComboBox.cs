@@ -387,27 +387,26 @@ namespace RenneBex
 			// paths resolve.
 			a_Command = System.Environment.ExpandEnvironmentVariables(a_Command);
 
-			object Result = ItemIdList.Parse(a_Command);
+			ItemIdList Result = ItemIdList.Parse(a_Command);
 
-			// The cast also fails when Parse returns something that is not an ItemIdList; an
-			// unparsable command just refreshes the text box.
-			if ((ItemIdList)Result != null)
+			// An unparsable command just refreshes the text box.
+			if (Result != null)
 			{
-				if ((Result as ItemIdList).IsFolder)
+				if (Result.IsFolder)
 				{
-					ShellBrowser.FolderIdList = Result as ItemIdList;
+					ShellBrowser.FolderIdList = Result;
 				} // if
 				else
 				{
 					// A non-folder is selected as the absolute item, and its default verb is
 					// invoked. The combo then moves to the folder that contains it.
-					ShellBrowser.AbsoluteItemIdList = (ItemIdList)Result;
+					ShellBrowser.AbsoluteItemIdList = Result;
 
 					Result = ShellBrowser.FolderIdList;
 					ShellBrowser.InvokeContextMenuCommand("default");
 				} // else
 
-				FolderChanged(Result as ItemIdList);
+				FolderChanged(Result);
 			} // if
 			
 			UpdateOverlayTextBox();
@@ -530,41 +529,41 @@ namespace RenneBex
 		protected virtual void GetPersistentItems(List<ItemIdList> p_PIDLList)
 		{
 			// Init
-			IComparable<ItemIdList> TmpIdList = null;
+			ItemIdList TmpIdList = null;
 
 			// Now add the root folders in this specific order only if shell folder is visible
 			if (this.ShowMyDocuments == true)
 			{
 				TmpIdList = new ItemIdList(ShellFolder.Personal);
-				if ((TmpIdList as ItemIdList).IsInvalid == false)
-					p_PIDLList.Add(TmpIdList as ItemIdList);
+				if (TmpIdList.IsInvalid == false)
+					p_PIDLList.Add(TmpIdList);
 			} // if
 
 			if (ShowDrives == true)
 			{
 				TmpIdList = new ItemIdList(ShellFolder.Drives);
-				if ((TmpIdList as ItemIdList).IsInvalid == false)
-					p_PIDLList.Add(TmpIdList as ItemIdList);
+				if (TmpIdList.IsInvalid == false)
+					p_PIDLList.Add(TmpIdList);
 			} // if
 			if (ShowNethood == true)
 			{
 				TmpIdList = new ItemIdList(ShellFolder.Nethood);
-				if ((TmpIdList as ItemIdList).IsInvalid == false)
-					p_PIDLList.Add(TmpIdList as ItemIdList);
+				if (TmpIdList.IsInvalid == false)
+					p_PIDLList.Add(TmpIdList);
 			} // if
 
 			if (ShowNetwork == true)
 			{
 				TmpIdList = new ItemIdList(ShellFolder.Network);
-				if ((TmpIdList as ItemIdList).IsInvalid == false)
-					p_PIDLList.Add(TmpIdList as ItemIdList);
+				if (TmpIdList.IsInvalid == false)
+					p_PIDLList.Add(TmpIdList);
 			} // if
 
 			if (ShowRecycleBin == true)
 			{
 				TmpIdList = new ItemIdList(ShellFolder.BitBucket);
-				if ((TmpIdList as ItemIdList).IsInvalid == false)
-					p_PIDLList.Add((ItemIdList)TmpIdList);
+				if (TmpIdList.IsInvalid == false)
+					p_PIDLList.Add(TmpIdList);
 			} // if
 		} // protected virtual void GetPersistentItems
 
@@ -1058,9 +1057,9 @@ namespace RenneBex
 			// told that no file is selected.
 			if (ShellControlConnector != null)
 			{
-				if (Item is ShellComboItem)
+				if (Item != null)
 				{
-					ShellControlConnector.PathChanged(this, (Item as ShellComboItem).PIDL);
+					ShellControlConnector.PathChanged(this, Item.PIDL);
 				} // if
 				else
 				{
