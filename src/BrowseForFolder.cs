@@ -14,14 +14,14 @@ namespace RenneBex
     {
         public string Title
         {
-            get { return fb.Title; }
-            set { fb.Title = value; }
+            get { return m_newDialog.Title; }
+            set { m_newDialog.Title = value; }
         }
 
         public string Description
         {
-            get { return fb.Description; }
-            set { fb.Description = value; }
+            get { return m_newDialog.Description; }
+            set { m_newDialog.Description = value; }
         }
 
         public Environment.SpecialFolder RootFolder
@@ -40,32 +40,32 @@ namespace RenneBex
 
         public ItemIdList SelectedFolderIdList
         {
-            get { return fb.SelectedFolderIdList; }
+            get { return m_newDialog.SelectedFolderIdList; }
         }
 
         public bool FileSystemOnly
         {
-            get { return fb.FileSystemOnly; }
-            set { fb.FileSystemOnly = value; }
+            get { return m_newDialog.FileSystemOnly; }
+            set { m_newDialog.FileSystemOnly = value; }
         }
 
         public bool ShowNewFolderButton
         {
-            get { return fb.ShowNewFolderButton; }
-            set { fb.ShowNewFolderButton = value; }
+            get { return m_newDialog.ShowNewFolderButton; }
+            set { m_newDialog.ShowNewFolderButton = value; }
         }
 
         public bool ForceOldDialog
         {
-            get { return fb.ForceOldDialog; }
-            set { fb.ForceOldDialog = value; }
+            get { return m_newDialog.ForceOldDialog; }
+            set { m_newDialog.ForceOldDialog = value; }
         }
 
         /// <summary>
         /// Title, Description, FileSystemOnly, ShowNewFolderButton, ForceOldDialog and the selected
         /// id list are stored here; RootFolder and SelectedPath are kept on this class instead.
         /// </summary>
-        NewBrowseForFolder fb = new NewBrowseForFolder();
+        NewBrowseForFolder m_newDialog = new NewBrowseForFolder();
 
         /// <summary>
         /// Shows the standard (shell32 helper) browse dialog.
@@ -86,9 +86,9 @@ namespace RenneBex
             if (result == DialogResult.OK)
             {
                 m_selectedPath = dlg.SelectedPath;
-                // SelectedFolderIdList reads from fb, so it is refreshed here to match the chosen
+                // SelectedFolderIdList reads from m_newDialog, so it is refreshed here to match the chosen
                 // path; on Cancel both keep their earlier values.
-                fb.SelectedFolderIdList = new ItemIdList(SelectedPath);
+                m_newDialog.SelectedFolderIdList = new ItemIdList(SelectedPath);
             }
 
             return result;
@@ -96,16 +96,16 @@ namespace RenneBex
         }
 
         /// <summary>
-        /// Shows the Vista-style dialog through fb, opening in SelectedPath; on OK the chosen folder's
-        /// path is kept here too. Where fb can't create its dialog (None), the classic one is shown.
+        /// Shows the Vista-style dialog through m_newDialog, opening in SelectedPath; on OK the chosen folder's
+        /// path is kept here too. Where m_newDialog can't create its dialog (None), the classic one is shown.
         /// </summary>
         private DialogResult ShowNewDialog(IntPtr hwndOwner)
         {
-            DialogResult result = fb.ShowDialog(hwndOwner, SelectedPath);
+            DialogResult result = m_newDialog.ShowDialog(hwndOwner, SelectedPath);
             if (result == DialogResult.None)
                 return ShowOldDialog(hwndOwner);
             if (result == DialogResult.OK)
-                m_selectedPath = fb.SelectedFolderIdList.Path;
+                m_selectedPath = m_newDialog.SelectedFolderIdList.Path;
             return result;
         }
 

@@ -21,23 +21,23 @@ namespace RenneBex
     {
       get
       {
-        return m_InitializationData.ib;
+        return m_InitializationData.DropItem;
       }
       set
       {
         // The previous item's highlight is cleared before the new item is stored, so at most one
         // item shows as a drop target.
-        if (m_InitializationData.ib != null)
+        if (m_InitializationData.DropItem != null)
         {
-          if (m_InitializationData.ib is IDropTarget)
-            (m_InitializationData.ib as IDropTarget).IsDropTarget = false;
+          if (m_InitializationData.DropItem is IDropTarget)
+            (m_InitializationData.DropItem as IDropTarget).IsDropTarget = false;
         }
 
         // A value that is not a ShellListBaseItem is stored as null, which clears the drop target.
-        m_InitializationData.ib = value as ShellListBaseItem;
+        m_InitializationData.DropItem = value as ShellListBaseItem;
 
-        if (m_InitializationData.ib is IDropTarget)
-          (m_InitializationData.ib as IDropTarget).IsDropTarget = true;
+        if (m_InitializationData.DropItem is IDropTarget)
+          (m_InitializationData.DropItem as IDropTarget).IsDropTarget = true;
       }
     }
 
@@ -64,11 +64,11 @@ namespace RenneBex
     {
       get
       {
-        return ႷႭ;
+        return m_AllowDrag;
       }
       set
       {
-        ႷႭ = value;
+        m_AllowDrag = value;
       }
     }
 
@@ -105,16 +105,16 @@ namespace RenneBex
     {
       get
       {
-        return ႣႳ;
+        return m_ShowContextMenu;
       }
       set
       {
         // Same as ShowErrorMessages: OnShowOptionChanged runs only when the value actually
         // changes.
-        if (ႣႳ == value)
+        if (m_ShowContextMenu == value)
           return;
 
-        ႣႳ = value;
+        m_ShowContextMenu = value;
         OnShowOptionChanged();
       }
     }
@@ -150,11 +150,11 @@ namespace RenneBex
     {
       get
       {
-        return ႣႰ;
+        return m_NoFillOnStartup;
       }
       set
       {
-        ႣႰ = value;
+        m_NoFillOnStartup = value;
       }
     }
 
@@ -167,11 +167,11 @@ namespace RenneBex
     {
       get
       {
-        return ႷႷ;
+        return m_IsDropTarget;
       }
       set
       {
-        ႷႷ = value;
+        m_IsDropTarget = value;
       }
     }
 
@@ -280,29 +280,29 @@ namespace RenneBex
     private void SyncSortColumn()
     {
       // Returns at once unless SetSortOrder has changed the stored column since the last sync.
-      if (!ႣႠ)
+      if (!m_SortColumnsInvalid)
         return;
 
       // The sort column is kept per folder, looked up by the current folder's id list, so each
       // folder keeps its own choice.
-      m_InitializationData.Ⴍ = m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].SortColumnShellId;
+      m_InitializationData.SortColumnShellId = m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].SortColumnShellId;
 
-      if (m_InitializationData.Ⴍ != SHCOLUMNID.ShellColumnInvalid)
+      if (m_InitializationData.SortColumnShellId != SHCOLUMNID.ShellColumnInvalid)
       {
         // A visible column gives both indexes. The name column still maps to 0 when it is not
         // listed. Any other hidden column gets -1 as its visible index but keeps its shell index,
         // so sorting can still use it.
-        if (Columns != null && Columns[m_InitializationData.Ⴍ] != null)
+        if (Columns != null && Columns[m_InitializationData.SortColumnShellId] != null)
         {
-          m_SortColumnIndex = Columns[m_InitializationData.Ⴍ].Index;
-          m_SortColumnShellIndex = Columns[m_InitializationData.Ⴍ].ShellIndex;
+          m_SortColumnIndex = Columns[m_InitializationData.SortColumnShellId].Index;
+          m_SortColumnShellIndex = Columns[m_InitializationData.SortColumnShellId].ShellIndex;
         }
-        else if (m_InitializationData.Ⴍ == SHCOLUMNID.ShellColumnName)
+        else if (m_InitializationData.SortColumnShellId == SHCOLUMNID.ShellColumnName)
           m_SortColumnShellIndex = m_SortColumnIndex = 0;
         else
         {
           m_SortColumnIndex = -1;
-          m_SortColumnShellIndex = this.ShellBrowser.GetIndexOfShColumnID(m_InitializationData.Ⴍ);
+          m_SortColumnShellIndex = this.ShellBrowser.GetIndexOfShColumnID(m_InitializationData.SortColumnShellId);
         }
       }
       else
@@ -310,7 +310,7 @@ namespace RenneBex
 
       // Clearing the flag means later reads skip this lookup until SetSortOrder stores a different
       // column.
-      ႣႠ = false;
+      m_SortColumnsInvalid = false;
     }
 
     /// <summary>
@@ -323,7 +323,7 @@ namespace RenneBex
       {
         // Syncs first so the id belongs to the current folder.
         SyncSortColumn();
-        return m_InitializationData.Ⴍ;
+        return m_InitializationData.SortColumnShellId;
       }
       set
       {
@@ -333,7 +333,7 @@ namespace RenneBex
         // ascending, and the invalid id turns sorting off.
         if (value == SHCOLUMNID.ShellColumnInvalid)
           NewSortOrder = SortOrder.None;
-        else if (value == m_InitializationData.Ⴍ)
+        else if (value == m_InitializationData.SortColumnShellId)
           NewSortOrder = Sorting == SortOrder.Ascending ? SortOrder.Descending : SortOrder.Ascending;
         else
           NewSortOrder = SortOrder.Ascending;
@@ -362,18 +362,18 @@ namespace RenneBex
     protected void SetSortOrder(SHCOLUMNID p_SortColumnShellId, SortOrder p_SortOrder)
     {
       // Even when nothing changes, the column bitmaps are refreshed.
-      if (p_SortColumnShellId == m_InitializationData.Ⴍ && p_SortOrder == m_SortOrder)
+      if (p_SortColumnShellId == m_InitializationData.SortColumnShellId && p_SortOrder == m_SortOrder)
       {
         UpdateColumnBitmaps();
         return;
       }
 
-      if (p_SortColumnShellId != m_InitializationData.Ⴍ)
+      if (p_SortColumnShellId != m_InitializationData.SortColumnShellId)
       {
         // The new column is written to the folder's entry and the cached indexes are marked stale
         // so the next read recomputes them.
         m_SpecialFolderViewCache[m_ShellBrowser.FolderIdList].SortColumnShellId = p_SortColumnShellId;
-        ႣႠ = true;
+        m_SortColumnsInvalid = true;
       }
 
       if (p_SortOrder != Sorting)
@@ -409,13 +409,13 @@ namespace RenneBex
     [Browsable(true)]
     public int AutoSizeColumn
     {
-      get { return m_InitializationData.Ⴅ; }
+      get { return m_InitializationData.AutoSizeColumn; }
       set
       {
-        if (value == m_InitializationData.Ⴅ)
+        if (value == m_InitializationData.AutoSizeColumn)
           return;
 
-        m_InitializationData.Ⴅ = value;
+        m_InitializationData.AutoSizeColumn = value;
         // Before the handle exists or initialization ends, the index is only stored.
         if (this.IsHandleCreated && IsInitialized)
         {
@@ -496,11 +496,11 @@ namespace RenneBex
     {
       get
       {
-        return ႣႤ;
+        return m_ShellContextMenu;
       }
       set
       {
-        ႣႤ = value;
+        m_ShellContextMenu = value;
       }
     }
 

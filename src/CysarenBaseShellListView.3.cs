@@ -267,7 +267,7 @@ namespace RenneBex {
       try {
         return visible ? ShowColumn(p_ColID) : HideColumn(p_ColID);
       } finally {
-        ႣႠ = true;
+        m_SortColumnsInvalid = true;
       }
     }
 
@@ -480,7 +480,7 @@ namespace RenneBex {
     }
 
     protected internal void InvalidateSortColumns() {
-      ႣႠ = true;
+      m_SortColumnsInvalid = true;
     }
 
     protected void CleanUpThumbnails() {

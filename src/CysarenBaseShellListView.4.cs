@@ -94,7 +94,7 @@ namespace RenneBex
 			this.ClearColumns();
 			// The flag must be cleared between clearing and rebuilding so InitColumns creates the
 			// columns again instead of treating the control as already set up.
-			Ⴗ = false;
+			m_ColumnsCreated = false;
 			this.InitColumns();
 			this.ResetItems();
 		}
@@ -236,11 +236,11 @@ namespace RenneBex
 				{
 					SHCOLSTATE state = SHCOLSTATE.SHCOLSTATE_DEFAULT;
 
-					if (m_ShellBrowser.m_ShellFolder2 != null)
+					if (m_ShellBrowser.IShellFolder2 != null)
 					{
 						// If the folder has no IShellFolder2 or the state query fails, the column
 						// is treated as default and gets a menu entry.
-						if (ShellApi.Succeeded(m_ShellBrowser.m_ShellFolder2.GetDefaultColumnState(item, out state)))
+						if (ShellApi.Succeeded(m_ShellBrowser.IShellFolder2.GetDefaultColumnState(item, out state)))
 						{
 							if ((state & SHCOLSTATE.SHCOLSTATE_SECONDARYUI) != 0)
 								continue;

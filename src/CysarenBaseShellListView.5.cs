@@ -138,8 +138,8 @@ namespace RenneBex
 				FullRefresh();
 			}
             UpdateColumnBitmaps();
-			if (ႠႨ != null) {
-				ႠႨ.Invoke(this, new EventArgs());
+			if (m_InitializedEvent != null) {
+				m_InitializedEvent.Invoke(this, new EventArgs());
 			}
         }
 

@@ -78,11 +78,11 @@ namespace RenneBex
 				{
 					if (this.ContextMenuStrip != null)
 					{
-						cmd = this.m_ShellBrowser.Ⴃ(this.PointToScreen(p), this.ContextMenuStrip, this.GetUIObject(ShellApi.IID_IContextMenu) as IContextMenu);
+						cmd = this.m_ShellBrowser.ShowItemOrSelectionContextMenu(this.PointToScreen(p), this.ContextMenuStrip, this.GetUIObject(ShellApi.IID_IContextMenu) as IContextMenu);
 					}
 					else
 					{
-						cmd = this.m_ShellBrowser.Ⴅ(this.PointToScreen(p), this.ContextMenu, this.GetUIObject(ShellApi.IID_IContextMenu) as IContextMenu);
+						cmd = this.m_ShellBrowser.ShowItemOrSelectionContextMenu(this.PointToScreen(p), this.ContextMenu, this.GetUIObject(ShellApi.IID_IContextMenu) as IContextMenu);
 					}
 				}
 				catch (DirectoryNotFoundException)
@@ -148,7 +148,7 @@ namespace RenneBex
 		/// <param name="exception">The exception to write out</param>
 		protected void LogError(string message, Exception exception)
 		{
-			ShellBrowser.Ⴄ(message, this.ShowErrorMessages, exception);
+			ShellBrowser.ShowError(message, this.ShowErrorMessages, exception);
 		}
 
 		/// <summary>
@@ -159,11 +159,11 @@ namespace RenneBex
 		{
 			add
 			{
-				ႠႨ += value;
+				m_InitializedEvent += value;
 			}
 			remove
 			{
-				ႠႨ -= value;
+				m_InitializedEvent -= value;
 			}
 		}
 
@@ -176,11 +176,11 @@ namespace RenneBex
 		{
 			add
 			{
-				m_InitializationData.Ⴀ += value;
+				m_InitializationData.CreatedColumns += value;
 			}
 			remove
 			{
-				m_InitializationData.Ⴀ -= value;
+				m_InitializationData.CreatedColumns -= value;
 			}
 		}
 
@@ -193,11 +193,11 @@ namespace RenneBex
 		{
 			add
 			{
-				ႠႤ += value;
+				m_OperationPerformed += value;
 			}
 			remove
 			{
-				ႠႤ -= value;
+				m_OperationPerformed -= value;
 			}
 		}
 

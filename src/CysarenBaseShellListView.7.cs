@@ -239,9 +239,9 @@ namespace RenneBex
 
         protected void OnCreateColumns()
         {
-            if (m_InitializationData.Ⴀ == null)
+            if (m_InitializationData.CreatedColumns == null)
                 return;
-            m_InitializationData.Ⴀ(this, new EventArgs());
+            m_InitializationData.CreatedColumns(this, new EventArgs());
             // The shell name column is always kept at index 0, added after the handler has had its
             // chance to build the columns.
             if (Columns[SHCOLUMNID.ShellColumnName] == null)
@@ -274,8 +274,8 @@ namespace RenneBex
             // Operations with no paths raise no event and refresh nothing.
             if ((p_Paths == null) || (p_Paths.Count == 0))
                 return;
-            if (this.ႠႤ != null)
-                this.ႠႤ(this, new OperationEventArgs(this, p_Operation, p_Paths, p_Destination));
+            if (this.m_OperationPerformed != null)
+                this.m_OperationPerformed(this, new OperationEventArgs(this, p_Operation, p_Paths, p_Destination));
             // Only operations that change folder contents make linked controls refresh; a plain
             // copy does not, for example.
             if ((((int)((ShellOperation.Delete | ShellOperation.Cut | ShellOperation.Paste | ShellOperation.Rename) & p_Operation))) > 0)
@@ -335,7 +335,7 @@ namespace RenneBex
             if (e.ColumnIndex >= this.Columns.Count)
                 return;
             ColumnHeader v_ColumnHeader = InternalColumns[e.ColumnIndex];
-            if (((RenneBexColumnHeader)(object)v_ColumnHeader).Ⴄ)
+            if (((RenneBexColumnHeader)(object)v_ColumnHeader).IsHidden)
                 return;
             if (((RenneBexColumnHeader)(object)v_ColumnHeader).IsCustomColumn())
                 return;

@@ -59,17 +59,16 @@ namespace RenneBex
         private bool m_ShowThumbnailBorder;
         private Color m_ThumbnailBackColor;
         private ImageList _thumbNailImageList;
-        private EventHandler ႠႨ;
-        private EventHandler<OperationEventArgs> ႠႤ;
-        // ႣႠ: the cached sort column indexes are stale; Ⴈ: a refresh is running; Ⴗ: columns were built.
-        private bool ႣႠ;
-        private bool ႣႤ = true;
-        private bool ႣႰ;
-        private bool ႣႳ = true;
-        private bool ႷႭ = true;
-        private bool ႷႷ;
-        internal bool Ⴈ;
-        internal bool Ⴗ;
+        private EventHandler m_InitializedEvent;
+        private EventHandler<OperationEventArgs> m_OperationPerformed;
+        private bool m_SortColumnsInvalid;
+        private bool m_ShellContextMenu = true;
+        private bool m_NoFillOnStartup;
+        private bool m_ShowContextMenu = true;
+        private bool m_AllowDrag = true;
+        private bool m_IsDropTarget;
+        internal bool m_IsRefreshing;
+        internal bool m_ColumnsCreated;
 
 
         #region m_InitializationData

@@ -11,14 +11,14 @@ namespace RenneBex {
 	[System.ComponentModel.Description("Use the DriveList to display available drives in the host")]
 	[System.Drawing.ToolboxBitmap(typeof(Resfinder), "RenneBex.Resources.RenneBexDriveList16.gif")]
 	public partial class DriveList:CustomFileList<DriveListItem> {
-		private Log.Ⴅ m_Settings;
+		private Log.ListControlSettings m_Settings;
 		private string m_ColumnSizeText;
 		private string m_ColumnFreePercentageText;
 		private Color m_PercentBarWarningColor;
 		private Color m_PercentTextColor;
 
 		public DriveList() {
-			m_Settings = new Log.Ⴅ();
+			m_Settings = new Log.ListControlSettings();
 			// These defaults match the DefaultValue attributes on ErrorLevelPercent and
 			// WarnLevelPercent. The designer writes out only values that differ from DefaultValue,
 			// so both must change together.
@@ -117,7 +117,7 @@ namespace RenneBex {
 			InitColumns();
 			// While this flag is set, shell change notifications are ignored, so a refresh cannot
 			// start another refresh.
-			Ⴈ=true;
+			m_IsRefreshing=true;
 			try {
 				BeginUpdate();
 				this.Items.Clear();
@@ -157,7 +157,7 @@ namespace RenneBex {
 				// Runs even when enumeration throws, so the list is never left in BeginUpdate
 				// state and notifications are handled again.
 				this.EndUpdate();
-				Ⴈ=false;
+				m_IsRefreshing=false;
 			}
 		}
 
@@ -398,7 +398,7 @@ namespace RenneBex {
         internal void m_ShellChangeNotifier_Change(object sender, ChangeNotificationEventArgs e) {
             // Paired drive and media events still cause a full refresh each, unless they arrive
             // while a refresh is running.
-            if (Ⴈ) return;
+            if (m_IsRefreshing) return;
             switch (e.Event) {
                 case NotificationEvents.DriveAdd:
                 case NotificationEvents.MediaInsert:

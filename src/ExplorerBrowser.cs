@@ -1844,7 +1844,7 @@ namespace RenneBex
         return ret;
 
       return IndexOf(
-        ItemIdList.Combine(mShellBrowser.m_AbsoluteItemIdList, IO.Path.GetFileName(pPath))
+        ItemIdList.Combine(mShellBrowser.FolderIdList, IO.Path.GetFileName(pPath))
       );
     }
 

@@ -891,7 +891,7 @@ namespace RenneBex
                 // The first fill creates the default columns; later fills rebuild the columns from
                 // those stored for the current folder, so user changes to the visible columns and
                 // their widths are kept.
-                if (!Ⴗ)
+                if (!m_ColumnsCreated)
                 {
                     // Create the default columns.
                     int l_Width;
@@ -939,7 +939,7 @@ namespace RenneBex
                 // These steps run in finally, so even after a failure the control leaves update
                 // mode and the initializing flag is cleared; m_FillListComplete is only set when
                 // at least one column exists.
-                Ⴗ = Columns.Count > 0;
+                m_ColumnsCreated = Columns.Count > 0;
                 DoAutoSizeColumn();
                 EndUpdate();
                 m_InColumnsInitializing = false;

@@ -94,9 +94,7 @@ namespace RenneBex
 		}
 
 		/// <summary>
-		/// Per-control state of a CysarenBaseShellListView. Object is the worker tag (-1 until set),
-		/// ib the current drop item, Ⴀ the CreatedColumns handlers, Ⴅ the auto-size column and Ⴍ
-		/// the sort column id.
+		/// Per-control state of a CysarenBaseShellListView. Object is the worker tag (-1 until set).
 		/// </summary>
 		internal class ListViewSettings
 		{
@@ -106,10 +104,10 @@ namespace RenneBex
 			internal System.Windows.Forms.ContextMenuStrip HeaderMenuStrip;
 			internal System.Drawing.Size ThumbnailSize;
 			internal int Object = -1;
-			internal ShellListBaseItem ib;
-			internal EventHandler Ⴀ;
-			internal int Ⴅ;
-			internal SHCOLUMNID Ⴍ;
+			internal ShellListBaseItem DropItem;
+			internal EventHandler CreatedColumns;
+			internal int AutoSizeColumn;
+			internal SHCOLUMNID SortColumnShellId;
 		}
 	}
 }

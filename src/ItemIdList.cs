@@ -920,11 +920,6 @@ namespace RenneBex
             return (aFolderIdList != null) && aFolderIdList.IsParentOf(this);
         }
 
-        internal bool Ⴈ(ShellFolder aFolder)
-        {
-            // A special folder missing on this system (Libraries, Quick access) gives false.
-            return this.HasFolderId(aFolder);
-        }
 
         public bool HasAttributes(SFGAOF aAttributes)
         {

@@ -39,19 +39,19 @@ namespace RenneBex
         /// Settings of a list control: the obfuscated members are those of ShellListView, the named
         /// ones those of DriveList.
         /// </summary>
-        internal class Ⴅ
+        internal class ListControlSettings
         {
-            internal System.Drawing.Color gt;
-            internal System.Drawing.Color Ⴈ;
-            internal EventHandler Ⴀ;
-            internal System.Collections.Generic.List<string> Ⴃ;
-            internal System.Timers.Timer Ⴄ;
-            internal int Ⴍ;
-            internal bool Ⴐ;
-            internal bool Ⴓ;
-            internal bool Ⴗ;
-            internal bool ႷႤ;
-            internal bool Ⴜ;
+            internal System.Drawing.Color EncryptedColor;
+            internal System.Drawing.Color CompressedColor;
+            internal EventHandler Populated;
+            internal System.Collections.Generic.List<string> DroppedFiles;
+            internal System.Timers.Timer RefreshTimer;
+            internal int AutoScrollDelay;
+            internal bool CheckSelectionExists;
+            internal bool ShowRecycleBin;
+            internal bool ShowDetails;
+            internal bool ShowParentFolder;
+            internal bool ShowFolders;
             internal string ColumnNameText;
             internal string ColumnFreeText;
             internal int ErrorLevelPercent;

@@ -461,10 +461,6 @@ namespace RenneBex
             return PathSelected(aPath, out isSubItemOf);
         }
 
-        internal CheckState Ⴓ(ItemIdList listItemIdList)
-        {
-            return IsItemIdSelected(listItemIdList);
-        }
 
         internal CheckState IsItemIdSelected(
             ItemIdList listItemIdList)

@@ -36,32 +36,32 @@ namespace RenneBex
          {
             // A value of -1 means no shell index is known yet; it is looked up lazily from the
             // column id once a browser is present, and stays -1 for custom or invalid ids.
-            if (columnInfo.Ⴈ == -1)
+            if (columnInfo.ShellIndex == -1)
             {
                if (!shellColumnId.IsInvalid())
                {
                   if (shellColumnId.IsCustomId())
-                     columnInfo.Ⴈ = -1;
+                     columnInfo.ShellIndex = -1;
                   else
                      if (OwnerListView != null) // could be in the designer
                      {
                         if (OwnerListView.ShellBrowser != null)
                         {
-                           columnInfo.Ⴈ = OwnerListView.ShellBrowser.GetIndexOfShColumnID(shellColumnId);
+                           columnInfo.ShellIndex = OwnerListView.ShellBrowser.GetIndexOfShColumnID(shellColumnId);
                         }
                      }
                }
             }
-            return columnInfo.Ⴈ;
+            return columnInfo.ShellIndex;
          }
 
          set
          {
-            if (value != columnInfo.Ⴈ)
+            if (value != columnInfo.ShellIndex)
             {
                if (value == -1)
                {
-                  columnInfo.Ⴈ = value;
+                  columnInfo.ShellIndex = value;
                   // Clearing the index also clears the id, so both stay in the "not a shell
                   // column" state together.
                   shellColumnId = SHCOLUMNID.ShellColumnInvalid;
@@ -79,10 +79,10 @@ namespace RenneBex
                         return;
                      }
                      else
-                        columnInfo.Ⴈ = value;
+                        columnInfo.ShellIndex = value;
                   }
                   else
-                     columnInfo.Ⴈ = value;
+                     columnInfo.ShellIndex = value;
                   // Without a browser the index alone is stored, and the id is cleared so the
                   // getter of ShellColumnId re-derives it from the index later.
                   shellColumnId = SHCOLUMNID.ShellColumnInvalid;
@@ -99,12 +99,12 @@ namespace RenneBex
             // id is returned as is.
             if (shellColumnId.IsInvalid())
             {
-               if (columnInfo.Ⴈ >= 0)
+               if (columnInfo.ShellIndex >= 0)
                {
                   if (OwnerListView != null)
                   {
                      if (OwnerListView.ShellBrowser != null)
-                        shellColumnId = OwnerListView.ShellBrowser.GetShColumnIdFromColumnNumber(columnInfo.Ⴈ);
+                        shellColumnId = OwnerListView.ShellBrowser.GetShColumnIdFromColumnNumber(columnInfo.ShellIndex);
                   }
                }
             }
@@ -135,14 +135,14 @@ namespace RenneBex
                         shellColumnId = value;
                         // With no browser to resolve it, the index is reset so ShellIndex looks it
                         // up again from the new id.
-                        columnInfo.Ⴈ = -1;
+                        columnInfo.ShellIndex = -1;
                      }
                   }
                }
                else
                {
                   shellColumnId = value;
-                  columnInfo.Ⴈ = -1;
+                  columnInfo.ShellIndex = -1;
                }
             }
          }
@@ -150,19 +150,19 @@ namespace RenneBex
 
       public bool Visible
       {
-         get { return columnInfo.Ⴓ; }
+         get { return columnInfo.Visible; }
          set
          {
-            if (value != columnInfo.Ⴓ)
+            if (value != columnInfo.Visible)
             {
-               columnInfo.Ⴓ = value;
+               columnInfo.Visible = value;
                // Hiding stores the current width and sets it to 0; showing restores that width, or
                // DefaultColumnWidth if none was stored.
-               if (columnInfo.Ⴓ)
-                  Width = columnInfo.Ⴅ > 0 ? columnInfo.Ⴅ : DefaultColumnWidth;
+               if (columnInfo.Visible)
+                  Width = columnInfo.SavedWidth > 0 ? columnInfo.SavedWidth : DefaultColumnWidth;
                else
                {
-                  columnInfo.Ⴅ = Width;
+                  columnInfo.SavedWidth = Width;
                   Width = 0;
                }
             }
@@ -171,14 +171,14 @@ namespace RenneBex
 
       public bool FixedPosition
       {
-         get { return columnInfo.hi; }
-         set { columnInfo.hi = value; }
+         get { return columnInfo.FixedPosition; }
+         set { columnInfo.FixedPosition = value; }
       }
 
       /// <summary>
       /// True while the column is hidden, so its zero width is not stored as the column width.
       /// </summary>
-      internal bool Ⴄ { get { return !columnInfo.Ⴓ; } }
+      internal bool IsHidden { get { return !columnInfo.Visible; } }
       #endregion
 
       #region Attributes
@@ -190,17 +190,17 @@ namespace RenneBex
 
       private bool isActive = true;
 
-      private Ⴍ columnInfo = new Ⴍ();
+      private ColumnState columnInfo = new ColumnState();
       #endregion
 
       #region Constructors
       public RenneBexColumnHeader() : base()
       {
-         columnInfo.Ⴈ = -1; //ShellBrowser not yet created.
+         columnInfo.ShellIndex = -1; //ShellBrowser not yet created.
          shellColumnId = SHCOLUMNID.ShellColumnInvalid;
-         columnInfo.Ⴓ = true;
+         columnInfo.Visible = true;
          isActive = true;
-         columnInfo.Ⴅ = DefaultColumnWidth;
+         columnInfo.SavedWidth = DefaultColumnWidth;
       }
 
       public RenneBexColumnHeader(string text) : this() { Text = text; }
@@ -229,11 +229,11 @@ namespace RenneBex
          {
             if (shellBrowser.CheckIfValid(false, true))
             {
-               this.columnInfo.Ⴈ = columnIndex;
-               shellColumnId = shellBrowser.GetShColumnIdFromColumnNumber(this.columnInfo.Ⴈ);
-               Text = shellBrowser.GetColumnText(this.columnInfo.Ⴈ, true);
+               this.columnInfo.ShellIndex = columnIndex;
+               shellColumnId = shellBrowser.GetShColumnIdFromColumnNumber(this.columnInfo.ShellIndex);
+               Text = shellBrowser.GetColumnText(this.columnInfo.ShellIndex, true);
                int align;
-               TextAlign = shellBrowser.GetColumnInfo(this.columnInfo.Ⴈ, out align);
+               TextAlign = shellBrowser.GetColumnInfo(this.columnInfo.ShellIndex, out align);
                // Width falls back from the given width to the value from GetColumnInfo, then to
                // DefaultColumnWidth, taking the first that is positive.
                Width = width > 0 ? width : align > 0 ? align : DefaultColumnWidth;
@@ -252,15 +252,15 @@ namespace RenneBex
       public static readonly int DefaultColumnWidth = 100;
 
       /// <summary>
-      /// Column state: Ⴈ the shell index (-1 if none), Ⴓ visible, Ⴅ the width kept while hidden,
-      /// hi fixed position.
+      /// Column state: the shell index (-1 if none), visibility, the width kept while hidden and
+      /// whether the column keeps its position.
       /// </summary>
-      private class Ⴍ
+      private class ColumnState
       {
-         internal int Ⴈ;
-         internal bool Ⴓ;
-         internal int Ⴅ;
-         internal bool hi;
+         internal int ShellIndex;
+         internal bool Visible;
+         internal int SavedWidth;
+         internal bool FixedPosition;
       }
    }
 }

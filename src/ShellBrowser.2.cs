@@ -93,7 +93,7 @@ namespace RenneBex
 				{
 					// Fallback: enumerate the folder and compare against both the object name and
 					// the shell display name, so a name with hidden extension can still match.
-					while ((ed != null) && Next())
+					while ((Interface != null) && Next())
 					{
 						if (PathCollection.SamePath(value, ObjectName) || PathCollection.SamePath(value, GetShellObjectName()))
 						{
@@ -124,11 +124,11 @@ namespace RenneBex
 		{
 			get
 			{
-				return this.el;
+				return this._ReadOnly;
 			}
 			set
 			{
-				this.el = value;
+				this._ReadOnly = value;
 			}
 		}
 		#endregion
@@ -146,11 +146,11 @@ namespace RenneBex
 			{
 				// Error messages are shown exactly when FailCriticalErrors is not set in the error
 				// mode.
-				return ((this.ew.errorModes & ErrorModes.FailCriticalErrors) == 0);
+				return ((this._errorMode & ErrorModes.FailCriticalErrors) == 0);
 			}
 			set
 			{
-				this.ew.errorModes = (value ? 0 : ErrorModes.FailCriticalErrors);
+				this._errorMode = (value ? 0 : ErrorModes.FailCriticalErrors);
 			}
 		}
 		#endregion
@@ -179,11 +179,11 @@ namespace RenneBex
 		{
 			get
 			{
-				return this.ek;
+				return this._showShellContextMenuOnTop;
 			}
 			set
 			{
-				this.ek = value;
+				this._showShellContextMenuOnTop = value;
 			}
 		}
 		#endregion membervariable
@@ -207,7 +207,7 @@ namespace RenneBex
 				return Process.GetCurrentProcess().MainWindowHandle;
 
 			// Without a parent control, network folders and drive roots get no window.
-			if (this.ew.parentControl == null)
+			if (this._parentControl == null)
 			{
 				if (this.FolderIdList == null)
 					return IntPtr.Zero;
@@ -227,7 +227,6 @@ namespace RenneBex
 		}
 		#endregion
 
-		internal static void Ⴄ(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
 		internal static void ThrowError(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
 		internal static void Error(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
 		internal static void MsgBox(string message, bool alwaysShow, Exception e) => ShowError(message, alwaysShow, e);
@@ -315,18 +314,18 @@ namespace RenneBex
 		{
 			get
 			{
-				if (eq == null)
+				if (_oWindowsVersion == null)
 				{
 					// The registry major and minor values are preferred over
 					// Environment.OSVersion; when the major value is missing the OSVersion value
-					// is used. The result is cached in eq for the process lifetime.
+					// is used. The result is cached in _oWindowsVersion for the process lifetime.
 					var major = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", null);
 					if (major != null)
-						eq = new Version((int)major, (int)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMinorVersionNumber", 0));
+						_oWindowsVersion = new Version((int)major, (int)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMinorVersionNumber", 0));
 					else
-						eq = Environment.OSVersion.Version;
+						_oWindowsVersion = Environment.OSVersion.Version;
 				}
-				return eq >= new Version(10, 0);
+				return _oWindowsVersion >= new Version(10, 0);
 			}
 		}
 
@@ -517,9 +516,9 @@ namespace RenneBex
 		/// </summary>
 		protected void OnRenameItemSelected()
 		{
-			if (ev == null)
+			if (operationHandler == null)
 				return;
-			ev(this, new EventArgs());
+			operationHandler(this, new EventArgs());
 		}
 		#endregion
 
@@ -534,10 +533,10 @@ namespace RenneBex
 			ContextMenuItemSelectedEventArgs e;
 
 			// With no handler the command always executes.
-			if (this.ew.contextMenuItemSelected == null)
+			if (this._contextMenuItemSelected == null)
 				return true;
 			e = new ContextMenuItemSelectedEventArgs(command);
-			this.ew.contextMenuItemSelected(this, e);
+			this._contextMenuItemSelected(this, e);
 			return e.ExecuteCommand;
 		}
 		#endregion
@@ -555,7 +554,7 @@ namespace RenneBex
 			BeforeShellCommandEventArgs eventArgs;
 
 			// With no handler the verb always executes.
-			if (this.ew.beforeShellCommand == null)
+			if (this._beforeShellCommand == null)
 				return true;
 			// Multiple selection wins; otherwise the single path is built from Folder and
 			// ObjectName.
@@ -564,7 +563,7 @@ namespace RenneBex
 			else
 				objects = new PathCollection(Path.Combine(this.Folder, this.ObjectName));
 			eventArgs = new BeforeShellCommandEventArgs(verb, objects);
-			this.ew.beforeShellCommand(this, eventArgs);
+			this._beforeShellCommand(this, eventArgs);
 			return eventArgs.ExecuteShellCommand;
 		}
 		#endregion

@@ -66,7 +66,7 @@ namespace RenneBex
 
         public IEnumerator GetEnumerator()
         {
-            return new aa(0) { browser = this };
+            return new ItemIdListEnumerator(0) { browser = this };
         }
 
         
@@ -135,7 +135,7 @@ namespace RenneBex
         public bool FilterMatch()
         {
             // A null filter means every item passes.
-            if (ej == null)
+            if (_FilterRegEx == null)
             {
                 return true;
             }
@@ -152,9 +152,9 @@ namespace RenneBex
             // An empty ObjectName falls back to the shell display name for matching.
             if (string.IsNullOrEmpty(ObjectName))
             {
-                return ej.Match(GetShellObjectName()).Success;
+                return _FilterRegEx.Match(GetShellObjectName()).Success;
             }
-            return ej.Match(ObjectName).Success;
+            return _FilterRegEx.Match(ObjectName).Success;
         }
 
       
@@ -317,7 +317,7 @@ namespace RenneBex
             }
             // The flag records an earlier CreateViewObject failure, so the call is not retried on
             // every column query.
-            if (eu)
+            if (_shellDetailsUnavailable)
             {
                 return false;
             }
@@ -328,7 +328,7 @@ namespace RenneBex
                 // Clearing Interface makes later calls fail at the first null check.
                 this.Interface = null;
                 
-                eu = true;
+                _shellDetailsUnavailable = true;
                 return false;
             }
             return (this.Interface != null);
@@ -502,10 +502,6 @@ namespace RenneBex
             return folder.CompareIDs(column, pidl1.IdList, pidl2.IdList);
         }
 
-        internal int Ⴀ(ItemIdList pidl1, ItemIdList pidl2, int column)
-        {
-            return ComparePidls(pidl1, pidl2, column);
-        }
 
         /// <summary>
         /// Checks if the current object is a folder whose content can be enumerated.
@@ -588,9 +584,5 @@ namespace RenneBex
             return GetShellObjectName();
         }
 
-        internal string Ⴍ(string newName, out bool success)
-        {
-            return Rename(newName, out success);
-        }
     }
 }

@@ -20,7 +20,7 @@ namespace RenneBex
     {
         protected void Reset()
         {
-            ew.EnumIdList = null;
+            _enumIDList = null;
         }
 
         /// <summary>
@@ -201,10 +201,6 @@ namespace RenneBex
             return GetUIObject(ShellApi.IID_IDropTarget) as IOleDropTarget;
         }
 
-        internal IOleDropTarget Ⴈ()
-        {
-            return GetOleDropTarget();
-        }
 
         /// <summary>
         /// Gets the data object.

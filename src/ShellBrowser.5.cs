@@ -24,8 +24,8 @@ namespace RenneBex {
 
 			// The enumerator is created lazily on the first call and kept between calls, so each
 			// call continues where the last one stopped.
-			if (ew.Enumerator == null) {
-				ChangeErrorMode errorMode = new ChangeErrorMode(ew.ErrorMode);
+			if (_enumIDList == null) {
+				ChangeErrorMode errorMode = new ChangeErrorMode(_errorMode);
 				try {
 					if (Interface == null)
 						return false;
@@ -34,14 +34,14 @@ namespace RenneBex {
 					// be slow.
 					if (FolderIdList.IsSpecialFolder(ShellFolder.Network))
 						flags |= SHCONTF.ENABLE_ASYNC;
-					int hr = Interface.EnumObjects(GetWindowHandle(false), flags, out ew.Enumerator);
+					int hr = Interface.EnumObjects(GetWindowHandle(false), flags, out _enumIDList);
 					// Access denied is raised as an exception so the caller can tell it apart from
 					// an empty or unreadable folder, which simply returns false.
 					if (hr == E_ACCESSDENIED)
 						throw new UnauthorizedAccessException("Access denied");
 					if (!ShellApi.Succeeded(hr))
 						return false;
-					if (ew.Enumerator == null)
+					if (_enumIDList == null)
 						return false;
 				} finally {
 					// The previous error mode is restored even when enumeration fails or throws.
@@ -54,7 +54,7 @@ namespace RenneBex {
 			try {
 				// Items are fetched one at a time, and a non-zero result (S_FALSE or an error)
 				// ends the walk; skipped items continue the loop without leaving the method.
-				while (ew.Enumerator.Next(1u, out pidl, out fetched) == 0) {
+				while (_enumIDList.Next(1u, out pidl, out fetched) == 0) {
 					ItemIdList = new ItemIdList(pidl);
 					if (FileSystemOnly && !HasAttributes(SFGAOF.SFGAO_FILESYSTEM) && !HasAttributes(SFGAOF.SFGAO_FILESYSANCESTOR)) {
 						if (string.IsNullOrEmpty(ObjectName))
@@ -75,7 +75,7 @@ namespace RenneBex {
 				// After an access violation in the enumerator, one more item is tried; if that
 				// also fails, the current id list is cleared and the enumeration ends below.
 				try {
-					if (ShellApi.Succeeded(ew.Enumerator.Next(1u, out pidl, out fetched))) {
+					if (ShellApi.Succeeded(_enumIDList.Next(1u, out pidl, out fetched))) {
 						ItemIdList = new ItemIdList(pidl);
 						return true;
 					}
@@ -86,9 +86,9 @@ namespace RenneBex {
 
 			// Releasing and nulling the enumerator at the end means the next call starts a fresh
 			// enumeration of the folder from the first item.
-			if (ew.Enumerator != null) {
-				Marshal.ReleaseComObject(ew.Enumerator);
-				ew.Enumerator = null;
+			if (_enumIDList != null) {
+				Marshal.ReleaseComObject(_enumIDList);
+				_enumIDList = null;
 			}
 			return false;
 		}
@@ -152,8 +152,8 @@ namespace RenneBex {
 		internal string ShowItemOrSelectionContextMenu(System.Drawing.Point p, Menu b, IContextMenu c) {
 
 			CMF qcmdsflags = CMF.CMF_EXPLORE;
-			// Rename is offered only when ev is set.
-			if (ev != null)
+			// Rename is offered only when operationHandler is set.
+			if (operationHandler != null)
 				qcmdsflags |= CMF.CMF_CANRENAME;
 			// Holding Shift asks the shell for extended verbs, as Explorer does.
 			if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift) {
@@ -205,13 +205,7 @@ namespace RenneBex {
 			return ShowItemOrSelectionContextMenu(p, pMenu, c);
 		}
 
-		internal string Ⴃ(System.Drawing.Point p, ContextMenuStrip pContextMenuStrip, IContextMenu c) {
-			return ShowItemOrSelectionContextMenu(p, pContextMenuStrip, c);
-		}
 
-		internal string Ⴅ(System.Drawing.Point p, Menu pMenu, IContextMenu c) {
-			return ShowItemOrSelectionContextMenu(p, pMenu, c);
-		}
 		#endregion
 	}
 	#endregion

@@ -20,20 +20,20 @@ namespace RenneBex
 			// Synchronized add and remove lock the instance, so concurrent subscribers do not lose
 			// each other's handlers.
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { this.ew.Ⴓ = System.Delegate.Combine(this.ew.Ⴓ, value) as EventHandler<ContextMenuItemSelectedEventArgs>; }
+			add { this._contextMenuItemSelected = System.Delegate.Combine(this._contextMenuItemSelected, value) as EventHandler<ContextMenuItemSelectedEventArgs>; }
 			
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { this.ew.Ⴓ = System.Delegate.Remove(this.ew.Ⴓ, value) as EventHandler<ContextMenuItemSelectedEventArgs>; }
+			remove { this._contextMenuItemSelected = System.Delegate.Remove(this._contextMenuItemSelected, value) as EventHandler<ContextMenuItemSelectedEventArgs>; }
 		}
 
 		[Category("ShellBrowser")]
 		public event EventHandler<BeforeShellCommandEventArgs> BeforeShellCommand
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { this.ew.Ⴗ = System.Delegate.Combine(this.ew.Ⴗ, value) as EventHandler<BeforeShellCommandEventArgs>; }
+			add { this._beforeShellCommand = System.Delegate.Combine(this._beforeShellCommand, value) as EventHandler<BeforeShellCommandEventArgs>; }
 			
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { this.ew.Ⴗ = System.Delegate.Remove(this.ew.Ⴗ, value) as EventHandler<BeforeShellCommandEventArgs>; }
+			remove { this._beforeShellCommand = System.Delegate.Remove(this._beforeShellCommand, value) as EventHandler<BeforeShellCommandEventArgs>; }
 		}
 		
 		/// <summary>
@@ -44,10 +44,10 @@ namespace RenneBex
 		public event EventHandler RenameItemSelected
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { ev += value; }
+			add { operationHandler += value; }
 
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { ev -= value; }
+			remove { operationHandler -= value; }
 		}
 		
 		/// <summary>
@@ -60,7 +60,7 @@ namespace RenneBex
 		{
 			bool fSuccess = false;
 			// The success flag is not passed on; only the returned string reaches the caller.
-			return this.Ⴍ(newName, out fSuccess);
+			return this.Rename(newName, out fSuccess);
 		}
 
 		/// <summary>
@@ -224,9 +224,9 @@ namespace RenneBex
 					using (ShellPartContextMenu pSPCM = new ShellPartContextMenu(aMenu))
 					{
 						int hr = 0, idCmdFirst = 0;
-						// When ek is set, shell items are inserted at the top of the menu;
+						// When _showShellContextMenuOnTop is set, shell items are inserted at the top of the menu;
 						// otherwise they go after the user items.
-						if (this.ek)
+						if (this._showShellContextMenuOnTop)
 							idCmdFirst = 0;
 						else
 							idCmdFirst = pSPCM.MenuItems.Count;
@@ -293,7 +293,7 @@ namespace RenneBex
 											else
 											{
 												// If the command fails, an empty string is returned.
-												if (!this.Ⴐ(String.Empty, iRetID, icm))
+												if (!this.Invoke(String.Empty, iRetID, icm))
 													Test02 = String.Empty;
 
 												// A delete is reported only when the item is gone
@@ -323,7 +323,7 @@ namespace RenneBex
 				finally
 				{
 					// This runs on every exit path, including the early return and exceptions.
-					this.ew.Ⴅ.Clear();	
+					this.m_multiObjects.Clear();	
 					ResetFPU();
 				} //endtry					
 			} //using ChangeErrorMode.

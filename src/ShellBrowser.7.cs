@@ -9,10 +9,10 @@ namespace RenneBex;
 
 public partial class ShellBrowser : Component
 {
-	private sealed partial class aa : IEnumerator<object>, IEnumerator, IDisposable
+	private sealed partial class ItemIdListEnumerator : IEnumerator<object>, IEnumerator, IDisposable
 	{
 		/// <summary>
-		/// The non-generic Current returns the value of hx that was read before the static array
+		/// The non-generic Current returns the value of _current that was read before the static array
 		/// update, so that update never changes what the caller gets back.
 		/// </summary>
 		object IEnumerator.Current
@@ -20,32 +20,32 @@ public partial class ShellBrowser : Component
 			[DebuggerHidden]
 			get
 			{
-				object value = hx;
+				object value = _current;
 				FILEGROUPDESCRIPTORA.ႤႭ[17] = (char)((uint)FILEGROUPDESCRIPTORA.ႤႭ[17] - (uint)ShellSystemList.ShellViewNativeWindow.ႤႨ[372] & 0xECu);
 				return value;
 			}
 		}
 
 		/// <summary>
-		/// hy is the state: 0 before the first item, 1 on an item, -1 when finished.
+		/// _state is the state: 0 before the first item, 1 on an item, -1 when finished.
 		/// </summary>
-		private int hy;
+		private int _state;
 
-		private object hx;
+		private object _current;
 
 		internal ShellBrowser browser;
 
 		object IEnumerator<object>.Current
 		{
 			[DebuggerHidden]
-			get { return hx; }
+			get { return _current; }
 		}
 
 		[DebuggerHidden]
-		public aa(int state)
+		public ItemIdListEnumerator(int state)
 		{
-			// The constructor stores the starting state in hy.
-			hy = state;
+			// The constructor stores the starting state in _state.
+			_state = state;
 		}
 
 		/// <summary>
@@ -53,13 +53,13 @@ public partial class ShellBrowser : Component
 		/// </summary>
 		public bool MoveNext()
 		{
-			if (hy < 0)
+			if (_state < 0)
 				return false;
-			hy = -1;
+			_state = -1;
 			if (!browser.SafeNext())
 				return false;
-			hx = browser.ItemIdList;
-			hy = 1;
+			_current = browser.ItemIdList;
+			_state = 1;
 			return true;
 		}
 
@@ -67,13 +67,13 @@ public partial class ShellBrowser : Component
 		public void Reset()
 		{
 			browser.Reset();
-			hy = 0;
+			_state = 0;
 		}
 
 		[DebuggerHidden]
 		public void Dispose()
 		{
-			hy = -1;
+			_state = -1;
 		}
 	}
 }

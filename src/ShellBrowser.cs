@@ -61,17 +61,16 @@ namespace RenneBex
 		private EventHandler operationHandler;
 
 		ErrorModes _errorMode;
-		int _beginChangeIndex;
+		int _subFoldersState;
 		string _filter;
 		StringCollection m_multiObjects;
 		IEnumIDList _enumIDList;
 
-		// ek: shell menu items go above the caller's items; es/et: licence refused / checked;
-		// eu: the shell details could not be created; er: PresentationFramework is loaded.
-		bool ek;
+		// es/et: licence refused / checked; er: PresentationFramework is loaded.
+		bool _showShellContextMenuOnTop;
 		bool es;
 		bool et;
-		bool eu;
+		bool _shellDetailsUnavailable;
 		static bool? er;
 		Control _parentControl;
 		EventHandler<ContextMenuItemSelectedEventArgs> _contextMenuItemSelected;
@@ -105,7 +104,7 @@ namespace RenneBex
 			_errorMode = ErrorModes.FailCriticalErrors;
 			_FolderIdList = new ItemIdList();
 			_ObjectIdList = new ItemIdList();
-			_beginChangeIndex = -1;
+			_subFoldersState = -1;
 			_filter = string.Empty;
 			m_multiObjects = new StringCollection();
 		}
@@ -122,7 +121,7 @@ namespace RenneBex
 			_errorMode = ErrorModes.FailCriticalErrors;
 			_FolderIdList = new ItemIdList();
 			_ObjectIdList = new ItemIdList();
-			_beginChangeIndex = -1;
+			_subFoldersState = -1;
 			_filter = string.Empty;
 			m_multiObjects = new StringCollection();
 
@@ -150,7 +149,7 @@ namespace RenneBex
 			_errorMode = ErrorModes.FailCriticalErrors;
 			_FolderIdList = new ItemIdList();
 			_ObjectIdList = new ItemIdList();
-			_beginChangeIndex = -1;
+			_subFoldersState = -1;
 			_filter = string.Empty;
 			m_multiObjects = new StringCollection();
 			this.ObjectName = ObjectPath;
@@ -168,7 +167,7 @@ namespace RenneBex
 			_errorMode = ErrorModes.FailCriticalErrors;
 			_FolderIdList = new ItemIdList();
 			_ObjectIdList = new ItemIdList();
-			_beginChangeIndex = -1;
+			_subFoldersState = -1;
 			_filter = string.Empty;
 			m_multiObjects = new StringCollection();
 			AbsoluteItemIdList = ActiveShellObject;
@@ -275,7 +274,7 @@ namespace RenneBex
 				if (value != null && folder == null)
 					throw new System.IO.DirectoryNotFoundException("The folder " + value.Path + " cannot be found.");
 				_absoluteItemIdList = null;
-				_beginChangeIndex = -1;
+				_subFoldersState = -1;
 				_FolderIdList = value;
 				Interface = folder;
 				Reset();
@@ -300,7 +299,7 @@ namespace RenneBex
 				_ObjectIdList = value;
 				// A new item invalidates any change index that was begun, so it returns to the -1
 				// "none" state.
-				_beginChangeIndex = -1;
+				_subFoldersState = -1;
 			}
 		}
 
@@ -623,41 +622,6 @@ namespace RenneBex
 		public StringCollection MultiObjects
 		{
 			get { return m_multiObjects; }
-		}
-
-		// The same fields under the names the other parts use.
-		private IShellFolder ed => Interface;
-		private IShellFolder k_ => Interface;
-		internal IShellFolder ShellFolderInterface => Interface;
-		internal IShellFolder2 m_ShellFolder2 => IShellFolder2;
-		internal ItemIdList m_AbsoluteItemIdList => FolderIdList;
-		private Regex ej => _FilterRegEx;
-		private bool el { get { return _ReadOnly; } set { _ReadOnly = value; } }
-		private static System.Version eq { get { return _oWindowsVersion; } set { _oWindowsVersion = value; } }
-		private EventHandler ev { get { return operationHandler; } set { operationHandler = value; } }
-		private BrowserState ew => new BrowserState(this);
-
-		/// <summary>
-		/// The browser's own fields, reached by reference under the names used by the other parts.
-		/// </summary>
-		private readonly struct BrowserState
-		{
-			private readonly ShellBrowser b;
-
-			internal BrowserState(ShellBrowser browser) { b = browser; }
-
-			internal ref ErrorModes errorModes => ref b._errorMode;
-			internal ref ErrorModes ErrorMode => ref b._errorMode;
-			internal ref IEnumIDList EnumIdList => ref b._enumIDList;
-			internal ref IEnumIDList Enumerator => ref b._enumIDList;
-			internal ref StringCollection multiObjects => ref b.m_multiObjects;
-			internal ref StringCollection Ⴅ => ref b.m_multiObjects;
-			internal ref int hasSubFolders => ref b._beginChangeIndex;
-			internal ref Control parentControl => ref b._parentControl;
-			internal ref EventHandler<ContextMenuItemSelectedEventArgs> contextMenuItemSelected => ref b._contextMenuItemSelected;
-			internal ref EventHandler<ContextMenuItemSelectedEventArgs> Ⴓ => ref b._contextMenuItemSelected;
-			internal ref EventHandler<BeforeShellCommandEventArgs> beforeShellCommand => ref b._beforeShellCommand;
-			internal ref EventHandler<BeforeShellCommandEventArgs> Ⴗ => ref b._beforeShellCommand;
 		}
 	}
 }

@@ -518,10 +518,6 @@ namespace RenneBex
 			set { RootParent = value; }
 		}
 
-		internal ItemIdList Ⴍ
-		{
-			set { RootParent = value; }
-		}
 
 		internal ItemIdList RootParent
 		{

@@ -63,9 +63,7 @@ namespace RenneBex {
             this.CacheLocked.RecursiveCall--;
         }
 
-        internal void Ⴈ() { AddRecursiveCall(); }
 
-        internal void Ⴍ() { RemoveRecursiveCall(); }
 
         private bool RecursiveCallHappended() {
             return (this.CacheLocked.RecursiveCall > 0);

@@ -53,14 +53,14 @@ namespace RenneBex
         bool m_DragLeaveOccurred;
         bool m_ShowHidden;
         bool m_ShowFiles;
-        Log.Ⴅ m_Settings;
-        EventHandler ႭႷ;
-        EventHandler ႭႥ;
-        EventHandler<AddItemEventArgs> ႭႣ;
-        bool ႭႤ;
-        bool ႭႳ;
+        Log.ListControlSettings m_Settings;
+        EventHandler m_BeforeFullRefresh;
+        EventHandler m_PathChanged;
+        EventHandler<AddItemEventArgs> m_AddItem;
+        bool m_ShowNetHood;
+        bool m_ShowOverlayIcons;
         // Set while the list is reloading, a label is edited or the control is disposed.
-        bool Ⴅ;
+        bool m_SuppressRefresh;
         #endregion
 
         /// <summary>
@@ -97,15 +97,15 @@ namespace RenneBex
         public event EventHandler BeforeFullRefresh
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { ႭႷ += value; }
+            add { m_BeforeFullRefresh += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { ႭႷ -= value; }
+            remove { m_BeforeFullRefresh -= value; }
         }
         ///<summary>Calls the BeforeFullRefresh event</summary>
         protected void OnBeforeFullRefresh()
         {
-            if (ႭႷ != null)
-                ႭႷ(this, new EventArgs());
+            if (m_BeforeFullRefresh != null)
+                m_BeforeFullRefresh(this, new EventArgs());
         }
         #endregion
 
@@ -125,8 +125,8 @@ namespace RenneBex
         ///<summary>Calls the Populated event.</summary>
         protected void OnPopulated()
         {
-            if (m_Settings.Ⴀ != null)
-                m_Settings.Ⴀ(this, new EventArgs());
+            if (m_Settings.Populated != null)
+                m_Settings.Populated(this, new EventArgs());
         }
         ///<summary>This event is fired after a ShellListView was filled completely.</summary>
         [Category("ShellBrowser")]
@@ -134,9 +134,9 @@ namespace RenneBex
         public event EventHandler Populated
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { m_Settings.Ⴀ = (EventHandler)Delegate.Combine(m_Settings.Ⴀ, value); }
+            add { m_Settings.Populated = (EventHandler)Delegate.Combine(m_Settings.Populated, value); }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { m_Settings.Ⴀ = (EventHandler)Delegate.Remove(m_Settings.Ⴀ, value); }
+            remove { m_Settings.Populated = (EventHandler)Delegate.Remove(m_Settings.Populated, value); }
         }
         #endregion
         #region PathChanged
@@ -145,8 +145,8 @@ namespace RenneBex
         /// </summary>
         protected void OnPathChanged()
         {
-            if (ႭႥ != null)
-                ႭႥ(this, new EventArgs());
+            if (m_PathChanged != null)
+                m_PathChanged(this, new EventArgs());
         }
         /// <summary>
         /// This event is fired when the users changes the path.
@@ -156,9 +156,9 @@ namespace RenneBex
         public event EventHandler PathChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { ႭႥ += value; }
+            add { m_PathChanged += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { ႭႥ -= value; }
+            remove { m_PathChanged -= value; }
         }
         /// <summary>
         /// Calls the AddItem event.
@@ -166,10 +166,10 @@ namespace RenneBex
         /// <remarks>Only if validation succeeds, the item will be inserted into the ListView.</remarks>
         protected bool OnAddItem(ShellListItem pItem)
         {
-            if (ႭႣ == null)
+            if (m_AddItem == null)
                 return true;
             AddItemEventArgs e = new AddItemEventArgs(pItem);
-            ႭႣ(this, e);
+            m_AddItem(this, e);
             return e.CanAdd;
         }
         /// <summary>
@@ -180,9 +180,9 @@ namespace RenneBex
         public event EventHandler<AddItemEventArgs> AddItem
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { ႭႣ += value; }
+            add { m_AddItem += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { ႭႣ -= value; }
+            remove { m_AddItem -= value; }
         }
         #endregion
 
@@ -191,7 +191,7 @@ namespace RenneBex
         /// Determines wether a file object should be displayed.
         /// </summary>
         ///<param name="item">The ShellBrowser positioned on the file object.</param>
-        internal virtual bool ႥႰ(ShellBrowser item)
+        internal virtual bool ShouldShowItem(ShellBrowser item)
         {
             // Filters are applied in this order: hidden items, network entries, the recycle bin,
             // then files or folders. Any filter that is switched off rejects the item.
@@ -237,12 +237,12 @@ namespace RenneBex
         [Description("If set to 'false', the Network Neighbourhood will be hidden")]
         public bool ShowNetHood
         {
-            get { return ႭႤ; }
+            get { return m_ShowNetHood; }
             set
             {
-                if (ႭႤ != value)
+                if (m_ShowNetHood != value)
                 {
-                    ႭႤ = value;
+                    m_ShowNetHood = value;
                     FullRefresh();
                     OnShowOptionChanged();
                 }
@@ -253,12 +253,12 @@ namespace RenneBex
         [Description("If set to 'false', no overlay icons will be shown, which improves the performance of the control")]
         public bool ShowOverlayIcons
         {
-            get { return ႭႳ; }
+            get { return m_ShowOverlayIcons; }
             set
             {
-                if (ႭႳ != value)
+                if (m_ShowOverlayIcons != value)
                 {
-                    ႭႳ = value;
+                    m_ShowOverlayIcons = value;
                     FullRefresh();
                     OnShowOptionChanged();
                 }
@@ -269,12 +269,12 @@ namespace RenneBex
         [Description("If set to true, the recycle bin will be visible, otherwise hidden")]
         public bool ShowRecycleBin
         {
-            get { return m_Settings.Ⴓ; }
+            get { return m_Settings.ShowRecycleBin; }
             set
             {
-                if (m_Settings.Ⴓ != value)
+                if (m_Settings.ShowRecycleBin != value)
                 {
-                    m_Settings.Ⴓ = value;
+                    m_Settings.ShowRecycleBin = value;
                     FullRefresh();
                     OnShowOptionChanged();
                 }
@@ -302,12 +302,12 @@ namespace RenneBex
             "If set, compressed files and folders will be shown in that particular color, show normally otherwise (if null).")]
         public Color ShowColorCompressed
         {
-            get { return m_Settings.Ⴈ; }
+            get { return m_Settings.CompressedColor; }
             set
             {
-                if (!m_Settings.Ⴈ.Equals(value))
+                if (!m_Settings.CompressedColor.Equals(value))
                 {
-                    m_Settings.Ⴈ = value;
+                    m_Settings.CompressedColor = value;
                     FullRefresh();
                     OnShowOptionChanged();
                 }
@@ -319,12 +319,12 @@ namespace RenneBex
             "If set, encrypted files and folders will be shown in that particular color, show normally otherwise (if null).")]
         public Color ShowColorEncrypted
         {
-            get { return m_Settings.gt; }
+            get { return m_Settings.EncryptedColor; }
             set
             {
-                if (!m_Settings.gt.Equals(value))
+                if (!m_Settings.EncryptedColor.Equals(value))
                 {
-                    m_Settings.gt = value;
+                    m_Settings.EncryptedColor = value;
                     FullRefresh();
                     OnShowOptionChanged();
                 }
@@ -338,12 +338,12 @@ namespace RenneBex
         [Description("Use this property to show an additional folder \"..\" to navigate upwards")]
         public bool ShowParentFolder
         {
-            get { return m_Settings.ႷႤ; }
+            get { return m_Settings.ShowParentFolder; }
             set
             {
-                if (m_Settings.ႷႤ != value)
+                if (m_Settings.ShowParentFolder != value)
                 {
-                    m_Settings.ႷႤ = value;
+                    m_Settings.ShowParentFolder = value;
                     FullRefresh();
                     OnShowOptionChanged();
                 }
@@ -357,12 +357,12 @@ namespace RenneBex
         [Description("Allow folders in the control.")]
         public bool ShowFolders
         {
-            get { return m_Settings.Ⴜ; }
+            get { return m_Settings.ShowFolders; }
             set
             {
-                if (m_Settings.Ⴜ != value)
+                if (m_Settings.ShowFolders != value)
                 {
-                    m_Settings.Ⴜ = value;
+                    m_Settings.ShowFolders = value;
                     FullRefresh();
                     OnShowOptionChanged();
                 }
@@ -391,12 +391,12 @@ namespace RenneBex
         [DefaultValue(true)]
         public bool Details
         {
-            get { return m_Settings.Ⴗ; }
+            get { return m_Settings.ShowDetails; }
             set
             {
-                if (m_Settings.Ⴗ == value)
+                if (m_Settings.ShowDetails == value)
                     return;
-                m_Settings.Ⴗ = value;
+                m_Settings.ShowDetails = value;
                 FullRefresh();
             }
         }
@@ -593,8 +593,8 @@ namespace RenneBex
         [Description("The delay in milliseconds after that the control scrolls automatically during a drag and drop operation.")]
         public int AutoScrollDelay
         {
-            get { return m_Settings.Ⴍ; }
-            set { m_Settings.Ⴍ = value; }
+            get { return m_Settings.AutoScrollDelay; }
+            set { m_Settings.AutoScrollDelay = value; }
         }
 
         public CysarenBaseShellListView.ShellListViewSelectedItemCollection<ShellListItem> SelectedItems
@@ -608,22 +608,22 @@ namespace RenneBex
         /// </summary>
         public ShellListView()
         {
-            m_Settings = new Log.Ⴅ();
+            m_Settings = new Log.ListControlSettings();
             // The refresh timer starts disabled. With an interval of 600 ms and
             // SynchronizingObject set to this control, Elapsed runs on the UI thread, which the
             // item access in OnRefreshTimerElapsed needs.
-            m_Settings.Ⴄ = new System.Timers.Timer();
-            m_Settings.Ⴗ = true;
+            m_Settings.RefreshTimer = new System.Timers.Timer();
+            m_Settings.ShowDetails = true;
             _DragDropEffects = DragDropEffects.All;
-            m_Settings.Ⴍ = 150;
+            m_Settings.AutoScrollDelay = 150;
             m_UseThreadPool = true;
             m_PendingItems = new List<ListViewItem>();
             _dragItems = new System.Collections.ArrayList();
             m_ShowHidden = true;
-            ႭႤ = true;
-            m_Settings.Ⴓ = true;
+            m_ShowNetHood = true;
+            m_Settings.ShowRecycleBin = true;
             m_ShowFiles = true;
-            m_Settings.Ⴜ = true;
+            m_Settings.ShowFolders = true;
             // OwnerDraw must stay true. OnDrawItem uses it to fill in item details lazily as items
             // are painted.
             OwnerDraw = true;
@@ -638,10 +638,10 @@ namespace RenneBex
             AllowDrop = true;
             this.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(HandleItemSelectionChanged);
 
-            m_Settings.Ⴄ.Enabled = false;
-            m_Settings.Ⴄ.Interval = 600;
-            m_Settings.Ⴄ.SynchronizingObject = this;
-            m_Settings.Ⴄ.Elapsed += new System.Timers.ElapsedEventHandler(OnRefreshTimerElapsed);
+            m_Settings.RefreshTimer.Enabled = false;
+            m_Settings.RefreshTimer.Interval = 600;
+            m_Settings.RefreshTimer.SynchronizingObject = this;
+            m_Settings.RefreshTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnRefreshTimerElapsed);
 
             // The notifier stays disabled until the first FullRefresh enables it, so no change
             // events arrive before any items exist.
@@ -658,12 +658,12 @@ namespace RenneBex
         {
             // This flag is set before disposal, so change notifications that arrive during
             // teardown are dropped.
-            Ⴅ = true;
+            m_SuppressRefresh = true;
             if (disposing)
             {
                 // Release the managed resources you added in
                 // this derived class here.
-                m_Settings.Ⴄ.Dispose();
+                m_Settings.RefreshTimer.Dispose();
                 ShellChangeNotifier.Dispose();
                 ShellControlConnector = null;
             }
@@ -736,21 +736,21 @@ namespace RenneBex
         /// </summary>
         private void OnRefreshTimerElapsed(object sender, EventArgs e)
         {
-            m_Settings.Ⴄ.Enabled = false;
+            m_Settings.RefreshTimer.Enabled = false;
             SmartRefresh();
 
-            if (m_Settings.Ⴃ == null)
+            if (m_Settings.DroppedFiles == null)
                 return;
-            if (m_Settings.Ⴃ.Count == 0)
+            if (m_Settings.DroppedFiles.Count == 0)
             {
-                m_Settings.Ⴃ = null;
+                m_Settings.DroppedFiles = null;
                 return;
             }
 
             // The list is copied and the field cleared before the loop, so a new drop during this
             // method starts a fresh list.
-            var files = m_Settings.Ⴃ.ToArray();
-            m_Settings.Ⴃ = null;
+            var files = m_Settings.DroppedFiles.ToArray();
+            m_Settings.DroppedFiles = null;
 
             ListViewItem renamed = null;
             this.Focus();
@@ -782,7 +782,7 @@ namespace RenneBex
             // Notifications can arrive before the handle exists, during disposal or during a
             // reload; all of these are ignored. The null check on e comes after these guards, so a
             // null argument is ignored while the control is busy.
-            if (!this.IsHandleCreated || this.DesignMode || Ⴅ || this.Disposing)
+            if (!this.IsHandleCreated || this.DesignMode || m_SuppressRefresh || this.Disposing)
                 return;
             if (e == null)
                 throw new ArgumentNullException("e");
@@ -793,10 +793,10 @@ namespace RenneBex
             // still exist.
             if ((e.Event & (NotificationEvents.MediaRemoved | NotificationEvents.DriveRemoved | NotificationEvents.NetShare)) != 0)
             {
-                m_Settings.Ⴄ.Enabled = false;
+                m_Settings.RefreshTimer.Enabled = false;
                 if (this.ShellBrowser.FolderIdList.IsSpecialFolder(ShellFolder.Drives)
                     && (e.Event & (NotificationEvents.MediaRemoved | NotificationEvents.DriveRemoved)) != 0)
-                    m_Settings.Ⴐ = true;
+                    m_Settings.CheckSelectionExists = true;
                 FullRefresh();
                 return;
             }
@@ -850,8 +850,8 @@ namespace RenneBex
 
             // Stop then Start restarts the 600 ms timer. A burst of notifications therefore
             // produces a single SmartRefresh, 600 ms after the last one.
-            m_Settings.Ⴄ.Stop();
-            m_Settings.Ⴄ.Start();
+            m_Settings.RefreshTimer.Stop();
+            m_Settings.RefreshTimer.Start();
         }
         /// <summary>
         /// Refreshes the whole ShellListView's contents.
@@ -859,7 +859,7 @@ namespace RenneBex
         [Description("Fully refreshs the contents of the control.")]
         public override void FullRefresh()
         {
-            if (!Enabled || IsInitializing || base.Ⴈ)
+            if (!Enabled || IsInitializing || base.m_IsRefreshing)
                 return;
 
             if (m_ShellBrowser.FolderIdList == null || m_ShellBrowser.FolderIdList.IsInvalid)
@@ -876,18 +876,18 @@ namespace RenneBex
                 // This flag is set for the whole reload; SmartRefresh and
                 // ChangeNotificationHandler return early while it is set. It is reset in the outer
                 // finally, even if the reload throws.
-                Ⴅ = true;
+                m_SuppressRefresh = true;
                 // The current selection is captured before Items.Clear() so it can be restored
                 // after the reload. CheckIfExists takes a flag that is set when a drive or media
                 // removal refreshes the Drives folder, and that flag is consumed (reset) here.
                 PathCollection additionalSelected = new PathCollection();
-                additionalSelected.CheckIfExists = m_Settings.Ⴐ;
-                m_Settings.Ⴐ = false;
+                additionalSelected.CheckIfExists = m_Settings.CheckSelectionExists;
+                m_Settings.CheckSelectionExists = false;
                 additionalSelected.Add(SelectedFiles);
                 BeginUpdate();
                 // Marks a refresh in progress so that re-entrant FullRefresh or SmartRefresh calls
                 // return at once. It is cleared in a finally block together with EndUpdate.
-                base.Ⴈ = true;
+                base.m_IsRefreshing = true;
                 try
                 {
                     Items.Clear();
@@ -930,7 +930,7 @@ namespace RenneBex
                     finally
                     {
                         EndUpdate();
-                        base.Ⴈ = false;
+                        base.m_IsRefreshing = false;
                         m_PendingItems.Clear();
                     }
                     if (DesignMode)
@@ -947,16 +947,16 @@ namespace RenneBex
                     // The notifier is pointed at the newly listed folder only after population, so
                     // that events for the folder just loaded are watched.
                     if (AutomaticRefresh)
-                        this.ShellChangeNotifier.Ⴍ = FolderIdList;
+                        this.ShellChangeNotifier.RootParent = FolderIdList;
                 }
                 finally
                 {
-                    if (base.Ⴈ)
+                    if (base.m_IsRefreshing)
                     {
                         EndUpdate();
-                        base.Ⴈ = false;
+                        base.m_IsRefreshing = false;
                     }
-                    Ⴅ = false;
+                    m_SuppressRefresh = false;
                     ShellChangeNotifier.Enabled = AutomaticRefresh && !this.DesignMode;
                 }
             }
@@ -967,7 +967,7 @@ namespace RenneBex
         [Description("Performs a quick refresh of the contents of the ShellListView.")]
         public override void SmartRefresh()
         {
-            if (!Enabled || Ⴅ || base.Ⴈ)
+            if (!Enabled || m_SuppressRefresh || base.m_IsRefreshing)
                 return;
 
             // Above 500 items a full reload is used instead of an incremental diff. The window is
@@ -1006,7 +1006,7 @@ namespace RenneBex
             {
                 while (m_ShellBrowser.Next())
                 {
-                    if (!ႥႰ(m_ShellBrowser))
+                    if (!ShouldShowItem(m_ShellBrowser))
                         continue;
 
                     ShellListItem item = ItemOfPidl(m_ShellBrowser.ItemIdList) as ShellListItem;
@@ -1139,8 +1139,8 @@ namespace RenneBex
         {
             if (this.DesignMode)
                 return;
-            m_Settings.Ⴄ.Stop();
-            m_Settings.Ⴄ.Start();
+            m_Settings.RefreshTimer.Stop();
+            m_Settings.RefreshTimer.Start();
         }
         #endregion
         /// <summary>
@@ -1178,13 +1178,13 @@ namespace RenneBex
             // For library folders on Vista and later, any column other than the first is compared
             // by its property value through VariantCompare. All other columns are compared by the
             // shell folder's own column comparison.
-            if (RenneBex.ShellBrowser.IsVistaOrLater && SortColumn > 0 && FolderIdList.Ⴈ(ShellFolder.Libraries))
+            if (RenneBex.ShellBrowser.IsVistaOrLater && SortColumn > 0 && FolderIdList.HasFolderId(ShellFolder.Libraries))
             {
                 object v1 = i1.GetVariantValue(SortColumnShellID, true);
                 object v2 = i2.GetVariantValue(SortColumnShellID, true);
                 return orderMod * ShellApi.NativeMethods.VariantCompare(ref v1, ref v2);
             }
-            return orderMod * m_ShellBrowser.Ⴀ(i1.m_RelativeItemIdList, i2.m_RelativeItemIdList, m_SortColumnShellIndex);
+            return orderMod * m_ShellBrowser.ComparePidls(i1.m_RelativeItemIdList, i2.m_RelativeItemIdList, m_SortColumnShellIndex);
         }
 
         #region Mouse & keyboard
@@ -1389,7 +1389,7 @@ namespace RenneBex
         [Description("Creates a new directory in the current folder.")]
         public void CreateDir(string p_Name, bool p_EditMode)
         {
-            if (p_EditMode && FocusedItem != null && Ⴅ)
+            if (p_EditMode && FocusedItem != null && m_SuppressRefresh)
                 ShellApi.NativeMethods.SendMessage(this.Handle, LVM.LVM_CANCELEDITLABEL, (IntPtr)FocusedItem.Index, IntPtr.Zero);
 
             if (string.IsNullOrEmpty(p_Name))
@@ -1624,13 +1624,13 @@ namespace RenneBex
         /// </summary>
         protected override void OnBeforeLabelEdit(LabelEditEventArgs e)
         {
-            Ⴅ = true;
+            m_SuppressRefresh = true;
             base.OnBeforeLabelEdit(e);
         }
 
         protected override void OnAfterLabelEdit(LabelEditEventArgs e)
         {
-            Ⴅ = false;
+            m_SuppressRefresh = false;
             base.OnAfterLabelEdit(e);
         }
 
@@ -1723,11 +1723,11 @@ namespace RenneBex
                 if ((itemName as string).Equals(ResourceUtils.ResourceAllControlPanelElements, StringComparison.CurrentCultureIgnoreCase))
                     return null;
             }
-            if (!ႥႰ(m_ShellBrowser))
+            if (!ShouldShowItem(m_ShellBrowser))
                 return null;
 
             ShellListItem UserData = new ShellListItem(m_ShellBrowser.AbsoluteItemIdList, m_ShellBrowser.ItemIdList, itemName as string, m_ShellBrowser.IsFolder);
-            if (ႭႣ != null)
+            if (m_AddItem != null)
                 UserData.EnsureSubItems(this);
             // A subscriber to AddItem can veto an item. Vetoed items are never added to the
             // pending list.
@@ -1796,7 +1796,7 @@ namespace RenneBex
             BeginUpdate();
             try
             {
-                bool find = !base.Ⴗ;
+                bool find = !base.m_ColumnsCreated;
                 ClearColumns();
                 if (find || m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].VisibleColumns == null)
                 {
@@ -1818,7 +1818,7 @@ namespace RenneBex
             {
                 // Records whether columns exist, so later rebuilds use the saved column layout
                 // instead of the defaults.
-                base.Ⴗ = Columns.Count > 0;
+                base.m_ColumnsCreated = Columns.Count > 0;
                 DoAutoSizeColumn();
                 EndUpdate();
             }
@@ -1919,7 +1919,7 @@ namespace RenneBex
                         _DropTarget.DragLeave();
                         _DropTarget = null;
                     }
-                    _DropTarget = ႥႨ(item);
+                    _DropTarget = GetDropTarget(item);
                     if (_DropTarget != null)
                     {
                         if (ShellApi.Succeeded(_DropTarget.DragEnter(m_DroppedDataObject, drgevent.KeyState, default(POINTL), ref effect)))
@@ -2010,11 +2010,11 @@ namespace RenneBex
             }
 
             // The dropped paths are stored so that the next timer refresh can select them.
-            if (m_Settings.Ⴃ == null)
-                m_Settings.Ⴃ = new List<string>();
+            if (m_Settings.DroppedFiles == null)
+                m_Settings.DroppedFiles = new List<string>();
             else
-                m_Settings.Ⴃ.Clear();
-            m_Settings.Ⴃ.AddRange(droppedFiles);
+                m_Settings.DroppedFiles.Clear();
+            m_Settings.DroppedFiles.AddRange(droppedFiles);
             if (DropItem != null)
                 target = DropItem.FullPath;
             else
@@ -2057,7 +2057,7 @@ namespace RenneBex
             base.OnDragLeave(e);
         }
 
-        internal IOleDropTarget ႥႨ(ShellListBaseItem item)
+        internal IOleDropTarget GetDropTarget(ShellListBaseItem item)
         {
             // With no item under the cursor, the target is the shown folder itself. The browser
             // moves to the parent, takes the target, and browses back into the folder. When the
@@ -2068,7 +2068,7 @@ namespace RenneBex
                 if (m_DraggedDataObject != null)
                     return null;
                 m_ShellBrowser.SelectParent();
-                IOleDropTarget folderTarget = (IOleDropTarget)m_ShellBrowser.Ⴈ();
+                IOleDropTarget folderTarget = (IOleDropTarget)m_ShellBrowser.GetOleDropTarget();
                 m_ShellBrowser.BrowseObject();
                 return folderTarget;
             }
@@ -2082,12 +2082,12 @@ namespace RenneBex
                     parentBrowser.FolderIdList = m_ShellBrowser.FolderIdList;
                     parentBrowser.SelectParent();
                     parentBrowser.SelectParent();
-                    return (IOleDropTarget)parentBrowser.Ⴈ();
+                    return (IOleDropTarget)parentBrowser.GetOleDropTarget();
                 }
             }
 
             m_ShellBrowser.ItemIdList = item.RelativeItemIdList;
-            return (IOleDropTarget)m_ShellBrowser.Ⴈ();
+            return (IOleDropTarget)m_ShellBrowser.GetOleDropTarget();
         }
         #endregion
 

@@ -711,7 +711,7 @@ namespace RenneBex
 			var index = IndexOf(new ItemIdList(pPath));
 			if (index < 0)
 			{
-				index = IndexOf(ItemIdList.FromParentAndName(Browser.ShellFolderInterface, RenneBex.IO.Path.GetFileName(pPath)));
+				index = IndexOf(ItemIdList.FromParentAndName(Browser.Interface, RenneBex.IO.Path.GetFileName(pPath)));
 			}
 
 			return index;
@@ -1820,7 +1820,7 @@ namespace RenneBex
 					// A fresh empty stream for every view. The shell reads and writes view state
 					// through GetViewStateStream, which hands out this stream.
 					Marshal.ThrowExceptionForHR(CreateStreamOnHGlobal(GlobalAlloc(GlobalAllocFlags, UIntPtr.Zero), true, out m_ViewState));
-					Marshal.ThrowExceptionForHR(m_ShellBrowser.ShellFolderInterface.CreateViewObject(Handle, ref iid, out ptr_ShellView));
+					Marshal.ThrowExceptionForHR(m_ShellBrowser.Interface.CreateViewObject(Handle, ref iid, out ptr_ShellView));
 				}
 				catch (Exception exception)
 				{
@@ -2201,7 +2201,7 @@ namespace RenneBex
 			}
 
 			// With no folder set, the view opens on the desktop.
-			if (m_ShellBrowser.ShellFolderInterface == null)
+			if (m_ShellBrowser.Interface == null)
 			{
 				m_ShellBrowser.SpecialFolder = ShellFolder.Desktop;
 			}

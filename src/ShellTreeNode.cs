@@ -40,30 +40,24 @@ namespace RenneBex
         private bool m_CheckState;
         private bool m_bValueChanging;
         private bool m_bEnableRedraw;
-        private Ⴀ m_2;
+        private NodeData m_data;
 
-        internal bool d_;
-        internal bool e_;
-        internal bool f_;
+        internal bool m_bExpanded;
+        internal bool m_bAddedByNavigation;
+        internal bool m_bIsSeparator;
 
         /// <summary>
         /// The node's id lists, overlay index and the enumerable and disabled flags.
         /// </summary>
-        private struct Ⴀ
+        private struct NodeData
         {
-            public bool ia;
-            public ItemIdList Ⴄ;
-            public bool Ⴅ;
-            public ItemIdList Ⴈ;
-            public int Ⴓ;
+            public bool m_isEnumerable;
+            public ItemIdList m_relativeItemIdList;
+            public bool m_isDisabled;
+            public ItemIdList m_absoluteItemIdList;
+            public int m_overlayIndex;
         }
 
-        internal bool Ⴃ { get { return m_CheckState; } set { m_CheckState = value; } }
-        internal bool h_ { set { m_bSelectedForDnd = value; } }
-        internal ItemIdList g_ { get { return RelativeItemIdList; } }
-        internal void Ⴈ() { SetText(); }
-        internal void Ⴓ() { SetDisabledState(); }
-        internal IOleDropTarget Ⴗ() { return GetDropTarget(); }
 
         #endregion
         #region constructor
@@ -78,11 +72,11 @@ namespace RenneBex
             : base(p_Text)
         {
             m_bIsFolder = true;
-            this.m_2.ia = true;
+            this.m_data.m_isEnumerable = true;
             m_CheckState = true;
             AbsoluteItemIdList = p_AbsoluteItemIdList;
             m_bIsFolder = p_IsFolder;
-            this.m_2.ia = p_IsEnumerable;
+            this.m_data.m_isEnumerable = p_IsEnumerable;
             if (p_Parent != null) p_Parent.Nodes.Add(this);
         }
 
@@ -97,7 +91,7 @@ namespace RenneBex
         /// </summary>
         public void Refresh(bool p_Recursive)
         {
-            TreeView.ႷႠ(this, p_Recursive);
+            TreeView.OnEntireTreeNodesDownloaded(this, p_Recursive);
         }
 
         internal void SetText()
@@ -105,7 +99,7 @@ namespace RenneBex
             if (AbsoluteItemIdList == null) return;
             // A temporary browser is built over the tree view's shared one, pointed at this node's
             // id list, and disposed once the caption has been read.
-            using (ShellBrowser tmpBrowser = new ShellBrowser(TreeView.Ⴍ))
+            using (ShellBrowser tmpBrowser = new ShellBrowser(TreeView.ShellBrowser))
             {
                 tmpBrowser.AbsoluteItemIdList = this.AbsoluteItemIdList;
                 TreeView.CompleteDetails(this, false, tmpBrowser);
@@ -161,15 +155,15 @@ namespace RenneBex
             {
                 // The tree view flag is saved, set for the whole rename and restored in the
                 // finally block, including on the early return when the rename fails.
-                bool tmpOldValue = TreeView.Ⴐ;
-                TreeView.Ⴐ = true;
+                bool tmpOldValue = TreeView.IsRenaming;
+                TreeView.IsRenaming = true;
 
                 try
                 {
                     tmpBrower.ShowErrorMessages = true;
                     // The caption is set from the value returned even on failure; only afterwards
                     // does the result decide whether to go on.
-                    Text = tmpBrower.Ⴍ(p_NewName, out tmpResult);
+                    Text = tmpBrower.Rename(p_NewName, out tmpResult);
                     if (!tmpResult) return false;
 
                     // Renaming gives the item a new id list, so it must be taken from the browser
@@ -239,7 +233,7 @@ namespace RenneBex
                 }
                 finally
                 {
-                    TreeView.Ⴐ = tmpOldValue;
+                    TreeView.IsRenaming = tmpOldValue;
                 }
             }
 
@@ -336,7 +330,7 @@ namespace RenneBex
 
             // Looking up the check state in the selection list is queued on a worker thread; the
             // result comes back through SetCheckState, which moves to the UI thread.
-            WorkerThreadPool.Instance.QueueUserWorkItem(new WaitCallback(UpdateCheckStateFromSelection), null, TreeView.Ⴃ);
+            WorkerThreadPool.Instance.QueueUserWorkItem(new WaitCallback(UpdateCheckStateFromSelection), null, TreeView.ThreadedDrawingGuid);
         }
 
         private void UpdateCheckStateFromSelection(object p_Args)
@@ -347,7 +341,7 @@ namespace RenneBex
             {
                 if (TreeView.ShellControlConnector != null && TreeView.ShellControlConnector.SelectionList != null)
                 {
-                    CheckState tmpCheckState = TreeView.ShellControlConnector.SelectionList.Ⴓ(this.AbsoluteItemIdList);
+                    CheckState tmpCheckState = TreeView.ShellControlConnector.SelectionList.IsItemIdSelected(this.AbsoluteItemIdList);
                     SetCheckState(tmpCheckState);
                 }
             }
@@ -427,8 +421,8 @@ namespace RenneBex
             if (AbsoluteItemIdList == null || AbsoluteItemIdList.IsInvalid) return null;
             // The drop target is taken from the tree view's shared browser, which is pointed at
             // this node first; this changes that browser's current item.
-            TreeView.Ⴍ.AbsoluteItemIdList = AbsoluteItemIdList;
-            return TreeView.Ⴍ.Ⴈ();
+            TreeView.ShellBrowser.AbsoluteItemIdList = AbsoluteItemIdList;
+            return TreeView.ShellBrowser.GetOleDropTarget();
         }
 
         /// <summary>
@@ -563,8 +557,8 @@ namespace RenneBex
         /// </summary>
         internal bool m_bDisabled
         {
-            get { return this.m_2.Ⴅ; }
-            set { this.m_2.Ⴅ = value; }
+            get { return this.m_data.m_isDisabled; }
+            set { this.m_data.m_isDisabled = value; }
         }
 
         /// <summary>
@@ -607,7 +601,7 @@ namespace RenneBex
         {
             get
             {
-                return this.m_2.ia;
+                return this.m_data.m_isEnumerable;
             }
         }
 
@@ -656,16 +650,16 @@ namespace RenneBex
         {
             get
             {
-                return this.m_2.Ⴈ;
+                return this.m_data.m_absoluteItemIdList;
             }
             private set
             {
-                this.m_2.Ⴈ = value;
+                this.m_data.m_absoluteItemIdList = value;
                 // The relative id list is kept in step with the absolute one: it is always the
                 // last part, and is left unchanged when null is set.
-                if (this.m_2.Ⴈ != null)
+                if (this.m_data.m_absoluteItemIdList != null)
                 {
-                    this.m_2.Ⴄ = (ItemIdList)this.m_2.Ⴈ.LastPart();
+                    this.m_data.m_relativeItemIdList = (ItemIdList)this.m_data.m_absoluteItemIdList.LastPart();
                 }
             }
         }
@@ -674,7 +668,7 @@ namespace RenneBex
         {
             get
             {
-                return this.m_2.Ⴄ;
+                return this.m_data.m_relativeItemIdList;
             }
         }
 
@@ -729,13 +723,13 @@ namespace RenneBex
         {
             get
             {
-                return m_2.Ⴓ;
+                return m_data.m_overlayIndex;
             }
             set
             {
                 // The index is stored before the handle is read, so if the node has no handle yet
                 // the value is still kept.
-                m_2.Ⴓ = value; TVITEM tmpItem = new TVITEM();
+                m_data.m_overlayIndex = value; TVITEM tmpItem = new TVITEM();
                 try
                 {
                     tmpItem.hItem = Handle;
@@ -749,7 +743,7 @@ namespace RenneBex
                 tmpItem.stateMask = TVIS.TVIS_OVERLAYMASK;
                 // Overlay images are 1-based in the native state: index 0 is stored as overlay 1,
                 // and -1 as 0, which means no overlay.
-                tmpItem.state = ShellApi.INDEXTOOVERLAYMASK(m_2.Ⴓ + 1);
+                tmpItem.state = ShellApi.INDEXTOOVERLAYMASK(m_data.m_overlayIndex + 1);
                 ShellApi.NativeMethods.SendMessage(this.TreeView.Handle, TVM.TVM_SETITEM, new IntPtr(Index), ref tmpItem);
             }
         }
@@ -875,9 +869,9 @@ namespace RenneBex
                 {
                     // Only the first highlight of a drag saves the selected node and clears the
                     // highlight; later calls just move the highlight.
-                    if (TreeView.Ⴗ == null)
+                    if (TreeView.SelectedNodeBeforeDropHighlight == null)
                     {
-                        TreeView.Ⴗ = TreeView.SelectedNode;
+                        TreeView.SelectedNodeBeforeDropHighlight = TreeView.SelectedNode;
                         ShellApi.NativeMethods.SendMessage(TreeView.Handle, TVM.TVM_SELECTITEM,
                             TVGN.TVGN_DROPHILITE, IntPtr.Zero);
                     }
@@ -892,10 +886,10 @@ namespace RenneBex
 
                 // When the highlight ends, the node selected before the drag is selected again and
                 // the saved value cleared.
-                if (TreeView.Ⴗ != null)
+                if (TreeView.SelectedNodeBeforeDropHighlight != null)
                 {
-                    TreeView.SelectedNode = TreeView.Ⴗ;
-                    TreeView.Ⴗ = null;
+                    TreeView.SelectedNode = TreeView.SelectedNodeBeforeDropHighlight;
+                    TreeView.SelectedNodeBeforeDropHighlight = null;
                 }
             }
         }

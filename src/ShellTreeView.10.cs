@@ -34,7 +34,7 @@ namespace RenneBex
 		]
 		public ShellControlConnector ShellControlConnector
 		{
-			get {return ႳႥ;}
+			get {return m_shellControlConnector;}
 			set
 			{
 				// At design time no connector registration takes place and the value is not
@@ -45,13 +45,13 @@ namespace RenneBex
 				// The old connector is released before the new one is stored, so this control is
 				// never registered with two connectors at once; assigning the same connector
 				// deregisters and re-registers it.
-				if (ႳႥ != null)
-					ႳႥ.DeregisterShellControl(this);
+				if (m_shellControlConnector != null)
+					m_shellControlConnector.DeregisterShellControl(this);
 
-				ႳႥ = value;
+				m_shellControlConnector = value;
 
-				if (ႳႥ != null)
-					ႳႥ.RegisterShellControl(this);
+				if (m_shellControlConnector != null)
+					m_shellControlConnector.RegisterShellControl(this);
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace RenneBex
 					FullRefresh();
 					break;
 				case Keys.Return:
-					ႭႠ();
+					BeginLabelEditOnReturn();
 					break;
 				case Keys.Space:
 					// Space only toggles the check state when check boxes are shown and a
@@ -176,7 +176,7 @@ namespace RenneBex
 		/// </summary>
 		public void FolderChanged(ItemIdList p_ItemIdList)
 		{
-			if (ႤႣ)	return;
+			if (m_ignoreFolderChanges)	return;
 			if (p_ItemIdList == null) throw new ArgumentNullException("p_ItemIdList");
 			// A folder that is already selected is not navigated to again, which avoids
 			// re-expanding the tree when linked controls echo the change back.
@@ -190,7 +190,7 @@ namespace RenneBex
 		/// </summary>
 		public void SelectedFileChange(ItemIdList p_ItemIdList)
 		{
-			if (ႤႣ) return;
+			if (m_ignoreFolderChanges) return;
 			if (p_ItemIdList == null) return;
 			if (!ShowFiles) return;
 
@@ -208,7 +208,7 @@ namespace RenneBex
 		/// </summary>
 		public void BeginInit()
 		{
-			cw.Ⴍ = false;
+			m_settings.Initialized = false;
 		}
 
 		/// <summary>
@@ -219,13 +219,13 @@ namespace RenneBex
 		{
 			// Ending initialization twice does nothing; the flag is set first so the rest runs
 			// only once.
-			if (cw.Ⴍ)
+			if (m_settings.Initialized)
 				return;
 
-			cw.Ⴍ = true;
+			m_settings.Initialized = true;
 
 			Sorted = false;
-			ႷႷ();
+			Initialize();
 
 			#region Themes API & SystemFont initialization
 
@@ -240,7 +240,7 @@ namespace RenneBex
 			#region Tree initialization
 
 			if (Nodes.Count == 0)
-				ႭႷ();
+				RefreshContents();
 
 			if (!NoFillOnStartup)
 			{
@@ -251,19 +251,19 @@ namespace RenneBex
 
 			// If no start folder was stored during initialization, the tree opens on the Drives
 			// folder.
-			if (cw.Ⴃ == null)
-				cw.Ⴃ = new ItemIdList(ShellFolder.Drives);
+			if (m_settings.CurrentAbsoluteItemIdList == null)
+				m_settings.CurrentAbsoluteItemIdList = new ItemIdList(ShellFolder.Drives);
 
-			if (cw.Ⴃ != null)
+			if (m_settings.CurrentAbsoluteItemIdList != null)
 			{
-				GotoFolderIdList(cw.Ⴃ, GotoFolderIdListAction.Select);
+				GotoFolderIdList(m_settings.CurrentAbsoluteItemIdList, GotoFolderIdListAction.Select);
 				// The pending folder is cleared after use so a later initialization pass does not
 				// jump back to it.
-				cw.Ⴃ = null;
+				m_settings.CurrentAbsoluteItemIdList = null;
 			}
 
-			if (ႳႤ != null)
-				ႳႤ(this, new EventArgs());
+			if (m_initialized != null)
+				m_initialized(this, new EventArgs());
 		}
 
 		/// <summary>
@@ -276,8 +276,8 @@ namespace RenneBex
 		]
 		public event EventHandler Initialized
 		{
-			add {ႳႤ += value;}
-			remove {ႳႤ -= value;}
+			add {m_initialized += value;}
+			remove {m_initialized -= value;}
 		}
 
 		/// <summary>
@@ -286,7 +286,7 @@ namespace RenneBex
 		[Browsable(false)]
 		public bool IsInitialized
 		{
-			get {return cw.Ⴍ;}
+			get {return m_settings.Initialized;}
 		}
 
 		/// <summary>
@@ -295,7 +295,7 @@ namespace RenneBex
 		[Browsable(false)]
 		public bool IsInitializing
 		{
-			get {return !cw.Ⴍ;}
+			get {return !m_settings.Initialized;}
 		}
 		#endregion
 
@@ -310,8 +310,8 @@ namespace RenneBex
 		]
 		public event EventHandler ShowOptionChanged
 		{
-			add {cw.ႣႨ = (EventHandler)Delegate.Combine(cw.ႣႨ, value);}
-			remove {cw.ႣႨ = (EventHandler)Delegate.Remove(cw.ႣႨ, value);}
+			add {m_settings.ShowOptionChanged = (EventHandler)Delegate.Combine(m_settings.ShowOptionChanged, value);}
+			remove {m_settings.ShowOptionChanged = (EventHandler)Delegate.Remove(m_settings.ShowOptionChanged, value);}
 		}
 
 		/// <summary>
@@ -324,8 +324,8 @@ namespace RenneBex
 		]
 		public event EventHandler<NodeCheckStateChangedEventArgs> CheckStateChanged
 		{
-			add {cw.ႣႣ = (EventHandler<NodeCheckStateChangedEventArgs>)Delegate.Combine(cw.ႣႣ, value);}
-			remove {cw.ႣႣ = (EventHandler<NodeCheckStateChangedEventArgs>)Delegate.Remove(cw.ႣႣ, value);}
+			add {m_settings.CheckStateChanged = (EventHandler<NodeCheckStateChangedEventArgs>)Delegate.Combine(m_settings.CheckStateChanged, value);}
+			remove {m_settings.CheckStateChanged = (EventHandler<NodeCheckStateChangedEventArgs>)Delegate.Remove(m_settings.CheckStateChanged, value);}
 		}
 
 		/// <summary>
@@ -336,7 +336,7 @@ namespace RenneBex
 			// Non-folder items are hidden when files are not shown, except inside the Links
 			// folder, which always lists its items.
 			if (!ShowFiles && !node.IsFolder
-				&& Ⴍ.FolderIdList.SpecialFolder != ShellFolder.Links)
+				&& ShellBrowser.FolderIdList.SpecialFolder != ShellFolder.Links)
 				return false;
 
 			if (!ShowHidden && node.IsHidden())
@@ -359,10 +359,10 @@ namespace RenneBex
 		/// </summary>
 		private void FireShellChangeNotify()
 		{
-			if (cw.ႣႨ == null)
+			if (m_settings.ShowOptionChanged == null)
 				return;
 
-			cw.ႣႨ(this, new EventArgs());
+			m_settings.ShowOptionChanged(this, new EventArgs());
 		}
 		#endregion
 

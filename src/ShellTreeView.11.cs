@@ -17,9 +17,9 @@ namespace RenneBex {
 
 		internal protected void OnCheckStateChanged(ShellTreeNode node, CheckState oldCheckState) {
 			// The event args object is only created when someone is subscribed.
-			if (cw.CheckStateChanged != null) {
+			if (m_settings.CheckStateChanged != null) {
 				NodeCheckStateChangedEventArgs eargs = new NodeCheckStateChangedEventArgs(node, oldCheckState);
-				cw.CheckStateChanged(this, eargs);
+				m_settings.CheckStateChanged(this, eargs);
 			}
 		}
 
@@ -36,10 +36,10 @@ namespace RenneBex {
 			// The tree is refilled and reinitialised only when the value actually changes, so
 			// setting the current value again costs nothing. The other appearance setters below
 			// follow the same pattern.
-			get { return ႳႳ; }
+			get { return m_showHidden; }
 			set {
-				if (ႳႳ != value) {
-					ႳႳ = value;
+				if (m_showHidden != value) {
+					m_showHidden = value;
 					FullRefresh();
 					FireShellChangeNotify();
 				}
@@ -49,10 +49,10 @@ namespace RenneBex {
 		/// <summary> If set to false, the Network Neighbourhood will be hidden. </summary>
 		[DefaultValue(true), Category("Appearance"), Description("If set to 'false', the Network Neighbourhood will be hidden")]
 		public bool ShowNetHood {
-			get { return ႳႨ; }
+			get { return m_showNetHood; }
 			set {
-				if (ႳႨ != value) {
-					ႳႨ = value;
+				if (m_showNetHood != value) {
+					m_showNetHood = value;
 					FullRefresh();
 					FireShellChangeNotify();
 				}
@@ -63,10 +63,10 @@ namespace RenneBex {
 		/// <summary> If set to false, no overlay icons will be shown, which improves the performance of the control. </summary>
 		[DefaultValue(false), Category("Appearance"), Description("If set to 'false', no overlay icons will be show, which improves the performance of the control")]
 		public bool ShowOverlayIcons {
-			get { return ႳႭ; }
+			get { return m_showOverlayIcons; }
 			set {
-				if (ႳႭ != value) {
-					ႳႭ = value;
+				if (m_showOverlayIcons != value) {
+					m_showOverlayIcons = value;
 					FullRefresh();
 					FireShellChangeNotify();
 				}
@@ -79,10 +79,10 @@ namespace RenneBex {
 		public bool ShowContextMenu {
 			// This only reinitialises, because showing the context menu does not change which
 			// items are in the tree, so no FullRefresh is needed.
-			get { return cw.ShowContextMenu; }
+			get { return m_settings.ShowContextMenu; }
 			set {
-				if (cw.ShowContextMenu != value) {
-					cw.ShowContextMenu = value;
+				if (m_settings.ShowContextMenu != value) {
+					m_settings.ShowContextMenu = value;
 					FireShellChangeNotify();
 				}
 			}
@@ -93,17 +93,17 @@ namespace RenneBex {
 		[DefaultValue(false), Category("ShellBrowser"), Description("If set to true, the control will not fill automatically after it was created. The FullRefresh method must be called explicitly. Since filling shell control with the appropriate items is a costly operation, this property can be useful to prevent unneccessary refreshes of the control")]
 		public bool NoFillOnStartup {
 			// Setting this has no effect by itself; it neither fills nor clears the tree.
-			get { return ႳႼ; }
-			set { ႳႼ = value; }
+			get { return m_noFillOnStartup; }
+			set { m_noFillOnStartup = value; }
 		}
 
 		/// <summary> If set to true, the recycly bin will be visible, otherwise hidden. </summary>
 		[DefaultValue(true), Category("Appearance"), Description("If set to true, the recycly bin will be visible, otherwise hidden")]
 		public bool ShowRecycleBin {
-			get { return cw.ShowRecycleBin; }
+			get { return m_settings.ShowRecycleBin; }
 			set {
-				if (cw.ShowRecycleBin != value) {
-					cw.ShowRecycleBin = value;
+				if (m_settings.ShowRecycleBin != value) {
+					m_settings.ShowRecycleBin = value;
 					FullRefresh();
 					FireShellChangeNotify();
 				}
@@ -115,10 +115,10 @@ namespace RenneBex {
 		public bool ShowErrorMessages {
 			// The error-message setting lives on another object, so this property only forwards it
 			// and reinitialises.
-			get { return ႠႰ.ShowErrorMessages; }
+			get { return m_shellBrowser.ShowErrorMessages; }
 			set {
-				if (ႠႰ.ShowErrorMessages != value) {
-					ႠႰ.ShowErrorMessages = value;
+				if (m_shellBrowser.ShowErrorMessages != value) {
+					m_shellBrowser.ShowErrorMessages = value;
 					FireShellChangeNotify();
 				}
 			}
@@ -134,12 +134,12 @@ namespace RenneBex {
 					// rename events are received only while files are listed. The filter is
 					// updated before the flag changes and before the tree is refilled.
 					if (value)
-						ႠႥ.EventFilter |= NotificationEvents.FileDelete |
+						m_shellChangeNotifier.EventFilter |= NotificationEvents.FileDelete |
 							NotificationEvents.FileCreate | NotificationEvents.FileRename;
 					else {
-						ႠႥ.EventFilter &= ~NotificationEvents.FileDelete;
-						ႠႥ.EventFilter &= ~NotificationEvents.FileCreate;
-						ႠႥ.EventFilter &= ~NotificationEvents.FileRename;
+						m_shellChangeNotifier.EventFilter &= ~NotificationEvents.FileDelete;
+						m_shellChangeNotifier.EventFilter &= ~NotificationEvents.FileCreate;
+						m_shellChangeNotifier.EventFilter &= ~NotificationEvents.FileRename;
 					}
 					m_showFiles = value;
 					FullRefresh();
@@ -158,19 +158,19 @@ namespace RenneBex {
 				// color packed into the mask as 0x00BBGGRR, red in the low byte. For example,
 				// R=0x10, G=0x20, B=0x30 gives 0x302010.
 				if (!FullRowSelect && !ShellBrowser.IsVistaOrLater)
-					ႠႤ.BackgroundColor = value.R + (value.G << 8) + (value.B << 16);
+					m_shlImageListHelper.BackgroundColor = value.R + (value.G << 8) + (value.B << 16);
 			}
 		}
 
 		/// <summary> If set, compressed files an folders will be shown in that particular color, show normally otherwise (if null) </summary>
 		[DefaultValue(null), Category("Appearance"), Description("If set, compressed files an folders will be shown in that particular color, show normally otherwise (if null).")]
 		public Color ShowColorCompressed {
-			get { return ႨႣ; }
+			get { return m_showColorCompressed; }
 			set {
 				// Color is a struct, so Equals compares by value, and Color.Empty stands for "no
 				// special color".
-				if (!ႨႣ.Equals(value)) {
-					ႨႣ = value;
+				if (!m_showColorCompressed.Equals(value)) {
+					m_showColorCompressed = value;
 					FullRefresh();
 					FireShellChangeNotify();
 				}
@@ -180,10 +180,10 @@ namespace RenneBex {
 		/// <summary> If set, encrypted files an folders will be shown in that particular color, show normally otherwise (if null) </summary>
 		[DefaultValue(null), Category("Appearance"), Description("If set, encrypted files an folders will be shown in that particular color, show normally otherwise (if null).")]
 		public Color ShowColorEncrypted {
-			get { return ႨႥ; }
+			get { return m_showColorEncrypted; }
 			set {
-				if (!ႨႥ.Equals(value)) {
-					ႨႥ = value;
+				if (!m_showColorEncrypted.Equals(value)) {
+					m_showColorEncrypted = value;
 					FullRefresh();
 					FireShellChangeNotify();
 				}
@@ -201,10 +201,10 @@ namespace RenneBex {
 		internal bool Data {
 			[System.Diagnostics.DebuggerStepThrough]
 			[System.Reflection.Obfuscation(Exclude = false, Feature = "renaming")]
-			get { return ႤႣ; }
+			get { return m_ignoreFolderChanges; }
 			[System.Diagnostics.DebuggerStepThrough]
 			[System.Reflection.Obfuscation(Exclude = false, Feature = "renaming")]
-			set { ႤႣ = value; }
+			set { m_ignoreFolderChanges = value; }
 		}
 
 		/// <summary> Not yet Documented </summary>

@@ -5,55 +5,29 @@ using System.Windows.Forms;
 
 namespace RenneBex {
     public partial class ShellTreeView {
-        // The obfuscated names used by the partial files stand for the fields of ShellTreeView.cs.
-        internal ShellBrowser ႠႰ { get { return m_shellBrowser; } }
-        internal ShellBrowser Ⴍ { get { return m_shellBrowser; } }
-        private ShellFolder ႠႠ { set { m_rootedAt = value; } }
-        private string ႠႣ { set { m_rootedAtFolder = value; } }
-        private SystemImageListHelper ႠႤ { get { return m_shlImageListHelper; } }
-        private ShellChangeNotifier ႠႥ { get { return m_shellChangeNotifier; } }
-        private System.Windows.Forms.Timer ႠႳ { get { return m_pathChangedTimer; } }
-        private const int Ⴅ = PATH_CHANGED_TIMER_INTERVAL;
-        internal int Ⴃ { get { return ThreadedDrawingGuid; } }
-        private RenneBex.Com.IDropTargetHelper ႣႣ { get { return m_dropTargetHelper; } set { m_dropTargetHelper = value; } }
-        private System.Runtime.InteropServices.ComTypes.IDataObject ႣႥ { get { return m_dataObject; } set { m_dataObject = value; } }
-        private DragDropEffects ႣႨ { get { return m_dropEffect; } set { m_dropEffect = value; } }
-        private ContextMenuStrip ႥႨ { get { return m_contextMenuStrip; } set { m_contextMenuStrip = value; } }
-        private MultipleRoots ႤႰ { get { return m_multipleRoots; } set { m_multipleRoots = value; } }
-        private EventHandler<AddTreeNodeEventArgs> ႤႭ { get { return m_addTreeNode; } set { m_addTreeNode = value; } }
-        private EventHandler<UpdateFolderEventArgs> ႤႷ { get { return m_folderUpdated; } set { m_folderUpdated = value; } }
-        private EventHandler<OperationEventArgs> ႤႼ { get { return m_operation; } set { m_operation = value; } }
-        private EventHandler<InvokeCommandEventArgs> ႳႰ { get { return m_invokeCommand; } set { m_invokeCommand = value; } }
-        private EventHandler ႳႤ { get { return m_initialized; } set { m_initialized = value; } }
-        private ShellControlConnector ႳႥ { get { return m_shellControlConnector; } set { m_shellControlConnector = value; } }
-        internal bool Ⴐ { get { return m_isEditing; } set { m_isEditing = value; } }
-        internal ShellTreeNode Ⴗ { get { return m_singleSelectionStart; } set { m_singleSelectionStart = value; } }
-        private EventHandler ႰႨ { get { return OnNetworkRefreshTick; } }
-        private bool ႭႭ(ShellBrowser node) { return FolderContentsChanged(node); }
-        private ShellTreeNode ႰႥ(ShellTreeNode a, ItemIdList b, ShellBrowser c) { return FindNodeInNodes(a, b, c); }
-        internal void ႷႠ(ShellTreeNode pNode, bool pRecursive) { OnEntireTreeNodesDownloaded(pNode, pRecursive); }
-        private void ႭႷ() { RefreshContents(); }
-        private void ႷႷ() { Initialize(); }
+        // ShellTreeNode's names for two private fields of ShellTreeView.cs.
+        internal bool IsRenaming { get { return m_isEditing; } set { m_isEditing = value; } }
+        internal ShellTreeNode SelectedNodeBeforeDropHighlight { get { return m_singleSelectionStart; } set { m_singleSelectionStart = value; } }
 
         private static IterateRootsDelegate MultipleRootsIterateDelegate;
-        private static IterateRootsDelegate ႨႭ;
-        private readonly TreeViewSettings cw = new TreeViewSettings();
-        private readonly ArrayList ႤႥ = new ArrayList();
+        private static IterateRootsDelegate RefreshCheckStateIterateDelegate;
+        private readonly TreeViewSettings m_settings = new TreeViewSettings();
+        private readonly ArrayList m_childNodeBuffer = new ArrayList();
         private string m_rootedAtFolder = string.Empty;
         private bool m_allowdrag = true;
-        private bool ႳႳ = true;
-        private bool ႳႨ = true;
-        private bool ႳႭ;
-        private bool ႳႼ;
-        private bool ႤႣ;
-        private bool ႳႣ;
+        private bool m_showHidden = true;
+        private bool m_showNetHood = true;
+        private bool m_showOverlayIcons;
+        private bool m_noFillOnStartup;
+        private bool m_ignoreFolderChanges;
+        private bool m_suppressDrawNode;
         private int Ⴓ;
-        private int ႥႠ;
-        private Color ႨႣ;
-        private Color ႨႥ;
-        private ShellTreeNode ႣႷ;
-        private ShellTreeNode ႥႷ;
-        private System.Windows.Forms.Timer ႤႳ;
+        private int m_dragHoverStartTick;
+        private Color m_showColorCompressed;
+        private Color m_showColorEncrypted;
+        private ShellTreeNode m_draggedNode;
+        private ShellTreeNode m_cutNode;
+        private System.Windows.Forms.Timer m_networkRefreshTimer;
 
         /// <summary>
         /// Tag of the work items this tree queues on the WorkerThreadPool.
@@ -115,7 +89,7 @@ namespace RenneBex {
         /// <summary>
         /// Return starts the label edit of the selected node.
         /// </summary>
-        private void ႭႠ() {
+        private void BeginLabelEditOnReturn() {
             if (this.LabelEdit)
                 OnBeginEdit(this, EventArgs.Empty);
         }
@@ -134,21 +108,16 @@ namespace RenneBex {
             public bool ShowRecycleBin = true;
             public bool UseSystemStyles = true;
             public EventHandler<BeforeShellDropEventArgs> BeforeShellDrop;
-            public ItemIdList Ⴃ;
-            public EventHandler<NodeCheckStateChangedEventArgs> ႣႣ;
-            public EventHandler ႣႨ;
-            public ShellTreeNode Ⴄ;
-            public int ႨႤ;
-            public System.Windows.Forms.Timer ႨႳ;
-            public bool Ⴍ;
-            public ShellTreeNode Ⴐ;
-            public IOleDropTarget Ⴗ;
-            public int Ⴜ;
-
-            public ItemIdList CurrentAbsoluteItemIdList { get { return Ⴃ; } set { Ⴃ = value; } }
-            public EventHandler<NodeCheckStateChangedEventArgs> CheckStateChanged { get { return ႣႣ; } }
-            public bool Initialized { get { return Ⴍ; } }
-            public ShellTreeNode Node { set { Ⴐ = value; } }
+            public ItemIdList CurrentAbsoluteItemIdList;
+            public EventHandler<NodeCheckStateChangedEventArgs> CheckStateChanged;
+            public EventHandler ShowOptionChanged;
+            public ShellTreeNode DragOverNode;
+            public int NetworkRefreshTickCount;
+            public System.Windows.Forms.Timer BeginEditTimer;
+            public bool Initialized;
+            public ShellTreeNode ContextMenuNode;
+            public IOleDropTarget ShellDropTarget;
+            public int DragKeyState;
         }
     }
 }

@@ -31,12 +31,12 @@ namespace RenneBex
             if ( p_Node.AbsoluteItemIdList.IsInvalid )
                 return;
 
-            bool timer_enabled = ႠႳ.Enabled;
+            bool timer_enabled = m_pathChangedTimer.Enabled;
             using ( new SetCursor() )
             {
                 BeginUpdate();
                 // This list is shared between calls, so it is cleared before each fill.
-                ႤႥ.Clear();
+                m_childNodeBuffer.Clear();
 
                 try
                 {
@@ -44,7 +44,7 @@ namespace RenneBex
 
                     try
                     {
-                        ႠႰ.FolderIdList = p_Node.AbsoluteItemIdList;
+                        m_shellBrowser.FolderIdList = p_Node.AbsoluteItemIdList;
                     }
                     catch (DirectoryNotFoundException)
                     {
@@ -55,17 +55,17 @@ namespace RenneBex
                     try
                     {
                         ShellTreeNode display_node;
-                        while ( ႠႰ.Next() )
+                        while ( m_shellBrowser.Next() )
                         {
-                            display_node = CreateShellTreeNode(p_Node, ႠႰ);
+                            display_node = CreateShellTreeNode(p_Node, m_shellBrowser);
                             if (display_node == null)
                                 continue;
 
-                            ႤႥ.Add(display_node);
+                            m_childNodeBuffer.Add(display_node);
                         }
-                        if (ႤႥ.Count > 0 )
+                        if (m_childNodeBuffer.Count > 0 )
                         {
-                            ႤႥ.Sort(this);
+                            m_childNodeBuffer.Sort(this);
 
                             // A folder not yet loaded holds a placeholder child that only makes
                             // the expand glyph show; it is dropped only when real children were
@@ -78,10 +78,10 @@ namespace RenneBex
 
                             // Added in one AddRange after sorting, so the children are inserted
                             // together and appear in the order this control's IComparer gives.
-                            p_Node.Nodes.AddRange((ShellTreeNode[])ႤႥ.ToArray(typeof(ShellTreeNode)));
+                            p_Node.Nodes.AddRange((ShellTreeNode[])m_childNodeBuffer.ToArray(typeof(ShellTreeNode)));
 
-                            // Expands the node after filling unless its d_ flag is set.
-                            if ( p_Node.d_ == false )
+                            // Expands the node after filling unless its m_bExpanded flag is set.
+                            if ( p_Node.m_bExpanded == false )
                                 p_Node.Expand();
                         }
                     }
@@ -90,14 +90,14 @@ namespace RenneBex
                     }
                     // Only non-root nodes with a non-UNC path are added to the directory list.
                     if ( p_Node.Level > 0 && !PathCollection.IsUNCPath( p_Node.FullPath ) )
-                        ႠႥ.Directories.Add( p_Node.FullPath );
+                        m_shellChangeNotifier.Directories.Add( p_Node.FullPath );
                 }
                 finally
                 {
                     EndUpdate();
                     // Restores the timer's Enabled state as it was on entry, even when loading
                     // returns early or throws.
-                    ႠႳ.Enabled = timer_enabled;
+                    m_pathChangedTimer.Enabled = timer_enabled;
                 }
             }
         }
@@ -123,9 +123,9 @@ namespace RenneBex
                 if ( Application.RenderWithVisualStyles && UseSystemStyles )
                 {
                     separator_node = new ShellTreeNode(ItemIdList.EmptyIdList, null, null, true);
-                    separator_node.f_ = true;
+                    separator_node.m_bIsSeparator = true;
                     Nodes.Add(separator_node);
-                    ((ShellTreeNode)separator_node).Ⴓ();
+                    ((ShellTreeNode)separator_node).SetDisabledState();
                 }
             }
             ShellTreeNode node = new ShellTreeNode( p_IdList, null, null, true );
@@ -137,12 +137,12 @@ namespace RenneBex
             }
             else
             {
-                ႠႰ.AbsoluteItemIdList = p_IdList;
+                m_shellBrowser.AbsoluteItemIdList = p_IdList;
                 node.Text = p_IdList.Caption;
                 Nodes.Add(node);
                 // Setting the folder id first lets HasSubFolders describe this root; with
                 // ShowFiles or ShowHidden the node always gets an expand glyph.
-                node.HasChildren = ShowFiles || ShowHidden || ႠႰ.HasSubFolders;
+                node.HasChildren = ShowFiles || ShowHidden || m_shellBrowser.HasSubFolders;
             }
             node.ImageIndex = SystemImageListHelper.GetIndexFromItemIdList(p_IdList, false, SystemImageListSize.SmallIcons);
             node.SelectedImageIndex = SystemImageListHelper.GetIndexFromItemIdList(p_IdList, true, SystemImageListSize.SmallIcons);
@@ -189,8 +189,8 @@ namespace RenneBex
             {
                 SelectedNode = null;
                 Nodes.Clear();
-                // Clears the directory list's Ⴍ value along with the root nodes.
-                ႠႥ.Ⴍ = null;
+                // Clears the change notifier's root along with the root nodes.
+                m_shellChangeNotifier.RootParent = null;
             }
             finally
             {
@@ -278,10 +278,10 @@ namespace RenneBex
                 {
                     // Editing starts from a short timer, not directly, so the selection change has
                     // finished before BeginEdit runs.
-                    this.cw.ႨႳ = new System.Windows.Forms.Timer();
-                    cw.ႨႳ.Interval = 20;
-                    cw.ႨႳ.Tick += new EventHandler( OnEditTimerTick );
-                    cw.ႨႳ.Start();
+                    this.m_settings.BeginEditTimer = new System.Windows.Forms.Timer();
+                    m_settings.BeginEditTimer.Interval = 20;
+                    m_settings.BeginEditTimer.Tick += new EventHandler( OnEditTimerTick );
+                    m_settings.BeginEditTimer.Start();
                 }
                 break;
             }
@@ -290,7 +290,7 @@ namespace RenneBex
         void OnEditTimerTick(object sender, EventArgs e)
         {
             // Stopped at once so BeginEdit runs only a single time.
-            cw.ႨႳ.Stop();
+            m_settings.BeginEditTimer.Stop();
             SelectedNode.BeginEdit();
         }
         #endregion
@@ -302,11 +302,11 @@ namespace RenneBex
         /// </summary>
         protected bool OnAddTreeNode( ShellTreeNode p_Node )
         {
-            if ( this.ႤႭ == null )
+            if ( this.m_addTreeNode == null )
                 return true;
 
             AddTreeNodeEventArgs e = new AddTreeNodeEventArgs(p_Node);
-            ႤႭ(this, e);
+            m_addTreeNode(this, e);
             return ((AddTreeNodeEventArgs)e).CanAdd;
         }
 
@@ -321,7 +321,7 @@ namespace RenneBex
                 if ( pShellBrowser.IsEnumerable == false )
                     return null;
             }
-            if ( !ႭႭ(pShellBrowser) )
+            if ( !FolderContentsChanged(pShellBrowser) )
                 return null;
 
             ShellTreeNode p_Node = null;

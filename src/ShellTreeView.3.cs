@@ -28,8 +28,8 @@ namespace RenneBex
 
             pParent.Nodes.Add(lNewNode);
 
-            // A node whose d_ flag is set is expanded once it has a real child.
-            if (pParent.d_)
+            // A node whose m_bExpanded flag is set is expanded once it has a real child.
+            if (pParent.m_bExpanded)
                 pParent.Expand();
 
             return lNewNode;
@@ -115,7 +115,7 @@ namespace RenneBex
         protected internal void CompleteDetails(ShellTreeNode p_Node, bool p_FullRefresh, ShellBrowser p_ShellBrowser)
         {
             if (p_ShellBrowser == null)
-                p_ShellBrowser = ႠႰ;
+                p_ShellBrowser = m_shellBrowser;
 
             if (p_Node == null) throw new ArgumentNullException("p_Node");
 
@@ -128,12 +128,12 @@ namespace RenneBex
                     p_Node.ImageIndex = SystemImageListHelper.GetIndexFromExtension(RenneBex.IO.Path.GetExtension(p_Node.FullPath));
 
             SystemImageListHelper.FetchIconAsync(p_Node.AbsoluteItemIdList, p_Node.IsSelected, false, SystemImageListSize.SmallIcons,
-                new SystemImageListHelper.SetIconDelegate(p_Node.SetIcon), Ⴃ);
+                new SystemImageListHelper.SetIconDelegate(p_Node.SetIcon), ThreadedDrawingGuid);
 
             // With files hidden, whether a folder has subfolders is checked on a worker thread so
             // the UI is not blocked by slow drives or network paths.
             if (ShowFiles == false)
-                WorkerThreadPool.Instance.QueueUserWorkItem(new WaitCallback(AddInBackGrnd), p_Node, Ⴃ);
+                WorkerThreadPool.Instance.QueueUserWorkItem(new WaitCallback(AddInBackGrnd), p_Node, ThreadedDrawingGuid);
 
             if (ShowOverlayIcons)
             {
@@ -159,7 +159,7 @@ namespace RenneBex
                 // removable drive) while the overlay icon is fetched.
                 using (ChangeErrorMode lErrorMode = new ChangeErrorMode(ErrorModes.FailCriticalErrors))
                 {
-                    SystemImageListHelper.FetchIconAsync(p_Node.AbsoluteItemIdList, false, true, SystemImageListSize.SmallIcons, new SystemImageListHelper.SetIconDelegate(p_Node.SetIcon), Ⴃ);
+                    SystemImageListHelper.FetchIconAsync(p_Node.AbsoluteItemIdList, false, true, SystemImageListSize.SmallIcons, new SystemImageListHelper.SetIconDelegate(p_Node.SetIcon), ThreadedDrawingGuid);
                 }
             }
             else
@@ -203,7 +203,7 @@ namespace RenneBex
         {
             if (p_Node == null) throw new ArgumentNullException("p_Node");
 
-            ShellBrowser lShBr = new ShellBrowser(ႠႰ);
+            ShellBrowser lShBr = new ShellBrowser(m_shellBrowser);
             try
             {
                 if (!p_Node.HasChildren)
@@ -252,7 +252,7 @@ namespace RenneBex
 
                     if (lShNode is ShellTreeNode)
                     {
-                        lShNode.Ⴃ = false;
+                        lShNode.m_bCheckStateFlag = false;
                     }
                 }
 
@@ -261,11 +261,11 @@ namespace RenneBex
                     //Iterate all items
                     while (lShBr.Next())
                     {
-                        if (!ႭႭ(lShBr))
+                        if (!FolderContentsChanged(lShBr))
                             continue;
 
                         //Check if found node alreay exists in nodecollection
-                        ShellTreeNode lFoundNode = ႰႥ(p_Node, lShBr.ItemIdList, lShBr);
+                        ShellTreeNode lFoundNode = FindNodeInNodes(p_Node, lShBr.ItemIdList, lShBr);
 
                         if (lFoundNode != null)
                         {
@@ -279,8 +279,8 @@ namespace RenneBex
                             else
                                 lFoundNode.Text = ((ShellBrowser)lShBr).GetShellObjectName();
 
-                            lFoundNode.Ⴃ = true;
-                            lFoundNode.e_ = false;
+                            lFoundNode.m_bCheckStateFlag = true;
+                            lFoundNode.m_bAddedByNavigation = false;
                             continue;
                         }
 
@@ -297,9 +297,9 @@ namespace RenneBex
                 {
                 }
 
-                // If the selected node was neither found again nor has its e_ flag set, it is
+                // If the selected node was neither found again nor has its m_bAddedByNavigation flag set, it is
                 // about to be removed, so selection moves to its parent first.
-                if (SelectedNode != null && !((ShellTreeNode)SelectedNode).Ⴃ && !((ShellTreeNode)SelectedNode).e_ && SelectedNode.Parent != null)
+                if (SelectedNode != null && !((ShellTreeNode)SelectedNode).m_bCheckStateFlag && !((ShellTreeNode)SelectedNode).m_bAddedByNavigation && SelectedNode.Parent != null)
                 {
                     SelectedNode = SelectedNode.Parent;
                     SelectedNode.Expand();
@@ -318,13 +318,13 @@ namespace RenneBex
 
                     ShellTreeNode lNode = p_Node.Nodes[pIndex] as ShellTreeNode;
 
-                    if (lNode.Ⴃ)
+                    if (lNode.m_bCheckStateFlag)
                     {
                         if(p_Recursive)
                             RefreshNode(lNode, p_Recursive, p_FullRefresh);
                         pIndex++;
                     }
-                    else if (lNode.e_)
+                    else if (lNode.m_bAddedByNavigation)
                     {
                         pIndex++;
                     }
@@ -349,15 +349,15 @@ namespace RenneBex
             // Search notifications are only polled on Vista or later; the timer is created once
             // and checks every 3000 ms.
             if (ShellBrowser.IsVistaOrLater == false) return;
-            if (ႤႳ == null)
+            if (m_networkRefreshTimer == null)
             {
-                ႤႳ = new System.Windows.Forms.Timer();
+                m_networkRefreshTimer = new System.Windows.Forms.Timer();
 
-                ႤႳ.Interval = 3000;
-                ႤႳ.Tick += ႰႨ;
+                m_networkRefreshTimer.Interval = 3000;
+                m_networkRefreshTimer.Tick += OnNetworkRefreshTick;
             }
 
-            ႤႳ.Start();
+            m_networkRefreshTimer.Start();
         }
     }
 }

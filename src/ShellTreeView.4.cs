@@ -19,11 +19,11 @@ namespace RenneBex
 		{
 			// The tick count rolls over after the fourth tick: the timer stops and the count
 			// returns to zero for the next start.
-			this.cw.ႨႤ++;
-			if (this.cw.ႨႤ > 3)
+			this.m_settings.NetworkRefreshTickCount++;
+			if (this.m_settings.NetworkRefreshTickCount > 3)
 			{
-				this.ႤႳ.Stop();
-				this.cw.ႨႤ = 0;
+				this.m_networkRefreshTimer.Stop();
+				this.m_settings.NetworkRefreshTickCount = 0;
 			}
 
 			ShellTreeNode nearest = null;
@@ -85,19 +85,19 @@ namespace RenneBex
 		[Description(@"Set the icon size. True for LargeIcons, false for SmallIcons.")]
 		public bool LargeIcons
 		{
-			get { return ႠႤ.Size == SystemImageListSize.LargeIcons; }
+			get { return m_shlImageListHelper.Size == SystemImageListSize.LargeIcons; }
 			set
 			{
 				this.BeginUpdate();
 				if (value)
 				{
-					ႠႤ.Size = SystemImageListSize.LargeIcons;
+					m_shlImageListHelper.Size = SystemImageListSize.LargeIcons;
 					// Indent follows the icon size: 35 for large icons and 19 for small icons.
 					this.Indent = 35;
 				}
 				else
 				{
-					ႠႤ.Size = SystemImageListSize.SmallIcons;
+					m_shlImageListHelper.Size = SystemImageListSize.SmallIcons;
 					this.Indent = 19;
 				}
 				// The system image list is attached only after initialization and only if no image
@@ -106,7 +106,7 @@ namespace RenneBex
 				{
 					if (base.ImageList == null)
 					{
-						ႠႤ.SetSystemImageList(this);
+						m_shlImageListHelper.SetSystemImageList(this);
 					}
 				}
 				this.EndUpdate();
@@ -285,7 +285,7 @@ namespace RenneBex
 						// depth 5 adds nodes at depths 3, 4 and 5.
 						while (((ShellTreeNode)foundNode).AbsoluteItemIdList.Count < p_ItemIdList.Count)
 						{
-							ShellBrowser browser = new ShellBrowser(ႠႰ);
+							ShellBrowser browser = new ShellBrowser(m_shellBrowser);
 							browser.AbsoluteItemIdList = (ItemIdList)p_ItemIdList.GetPart(0, ((ShellTreeNode)foundNode).AbsoluteItemIdList.Count + 1);
 							foundNode = AddShellItem(nearest, browser);
 							// Sorts after every insert so each new node sits in order among its
@@ -299,7 +299,7 @@ namespace RenneBex
 							}
 							if (p_Action == GotoFolderIdListAction.Select)
 							{
-								((ShellTreeNode)foundNode).e_ = true;
+								((ShellTreeNode)foundNode).m_bAddedByNavigation = true;
 							}
 							nearest = foundNode as ShellTreeNode;
 						}
@@ -324,17 +324,17 @@ namespace RenneBex
 
 					case GotoFolderIdListAction.Refresh:
 						// Passes true when the tree is rooted at a file system folder.
-						ႷႠ(foundNode as ShellTreeNode, (String.IsNullOrEmpty(this.RootedAtFileSystemFolder) == false));
+						OnEntireTreeNodesDownloaded(foundNode as ShellTreeNode, (String.IsNullOrEmpty(this.RootedAtFileSystemFolder) == false));
 						break;
 
 					case GotoFolderIdListAction.RefreshParent:
 						if ((foundNode as ShellTreeNode).Parent != null)
 						{
-							ႷႠ(((ShellTreeNode)foundNode).Parent, false);
+							OnEntireTreeNodesDownloaded(((ShellTreeNode)foundNode).Parent, false);
 						}
 						else
 						{
-							(foundNode as ShellTreeNode).Ⴈ();
+							(foundNode as ShellTreeNode).SetText();
 						}
 						break;
 
@@ -345,17 +345,18 @@ namespace RenneBex
 						{
 							this.Ⴓ = 0;
 							nearest = (foundNode as ShellTreeNode).Parent;
-							// The remove runs between Ⴈ and Ⴍ on ႳႥ whenever ႳႥ is set.
-							if (this.ႳႥ != null)
+							// The remove runs between AddRecursiveCall and RemoveRecursiveCall on the
+							// connector whenever it is set.
+							if (this.m_shellControlConnector != null)
 							{
-								this.ႳႥ.Ⴈ();
+								this.m_shellControlConnector.AddRecursiveCall();
 							}
 							// delete item from view
 							((ShellTreeNode)foundNode).Remove();
 
-							if (this.ႳႥ != null)
+							if (this.m_shellControlConnector != null)
 							{
-								this.ႳႥ.Ⴍ();
+								this.m_shellControlConnector.RemoveRecursiveCall();
 							}
 							SelectedNode = nearest;
 						}
@@ -405,11 +406,11 @@ namespace RenneBex
 		/// </summary>
 		internal void OnBeginEdit(object sender, EventArgs e)
 		{
-			// Ⴐ on cw is edited when set; otherwise the selected node is edited, and with neither
+			// The context menu's node is edited when set; otherwise the selected node is edited, and with neither
 			// nothing happens.
-			if (this.cw.Ⴐ != null)
+			if (this.m_settings.ContextMenuNode != null)
 			{
-				this.cw.Ⴐ.BeginEdit();
+				this.m_settings.ContextMenuNode.BeginEdit();
 			}
 			else if (this.SelectedNode != null)
 			{

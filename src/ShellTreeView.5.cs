@@ -46,11 +46,11 @@ namespace RenneBex
             if (p_ShellTreeNode.AbsoluteItemIdList.IsSpecialFolder (ShellFolder.Desktop))
                 return string.Empty;
 
-            using (ShellBrowser displayTree = new ShellBrowser(ႠႰ))
+            using (ShellBrowser displayTree = new ShellBrowser(m_shellBrowser))
             {
-                // cw.Node is set only while the menu is open and is cleared afterwards, so it
+                // m_settings.ContextMenuNode is set only while the menu is open and is cleared afterwards, so it
                 // never points at a node once the menu has closed.
-                cw.Node = p_ShellTreeNode as ShellTreeNode;
+                m_settings.ContextMenuNode = p_ShellTreeNode as ShellTreeNode;
                 // The rename handler is attached only when label editing is enabled, and it is
                 // detached after the menu closes so that handlers do not pile up across calls.
                 if (LabelEdit)
@@ -64,7 +64,7 @@ namespace RenneBex
                 else
                     result = displayTree.ShowContextMenu(PointToScreen(p), ContextMenu);
 
-                cw.Node = null;
+                m_settings.ContextMenuNode = null;
                 displayTree.RenameItemSelected -= OnBeginEdit;
 
                 // After a paste, the clipboard's file-drop list is reported as the source and this
@@ -80,8 +80,8 @@ namespace RenneBex
                 // before this one is marked.
                 if (ShellCommand.IsCut((string)result))
                 {
-                    if (ႥႷ != null) ႥႷ.Cut = false;
-                    ႥႷ = p_ShellTreeNode;
+                    if (m_cutNode != null) m_cutNode.Cut = false;
+                    m_cutNode = p_ShellTreeNode;
                     p_ShellTreeNode.Cut = true;
                     MenuEventDelete(ShellOperation.Cut, p_ShellTreeNode.FullPath, null);
                 }
@@ -113,9 +113,9 @@ namespace RenneBex
             if ((arg as InvokeCommandEventArgs).InvocationProcessed)
                 return true;
 
-            using (ShellBrowser displayTree = new ShellBrowser(ႠႰ))
+            using (ShellBrowser displayTree = new ShellBrowser(m_shellBrowser))
             {
-                ((ShellBrowser)displayTree).ItemIdList = SelectedNode.g_;
+                ((ShellBrowser)displayTree).ItemIdList = SelectedNode.RelativeItemIdList;
                 ((ShellBrowser)displayTree).AbsoluteItemIdList = SelectedNode.AbsoluteItemIdList;
 
                 // The paths are captured before the command runs, because a paste or delete can
@@ -134,8 +134,8 @@ namespace RenneBex
                     // Verbs are matched after lower-casing, so "Cut" and "cut" act the same way.
                     if (obj as string == "cut")
                     {
-                        if (ႥႷ != null) ႥႷ.Cut = false;
-                        ႥႷ = SelectedNode;
+                        if (m_cutNode != null) m_cutNode.Cut = false;
+                        m_cutNode = SelectedNode;
                         SelectedNode.Cut = true;
                         MenuEventDelete(ShellOperation.Cut, SelectedNode.FullPath, null);
                     }
@@ -175,15 +175,15 @@ namespace RenneBex
         private ShellTreeNode FindNodeInNodes(ShellTreeNode a, ItemIdList b, ShellBrowser c)
         {
             if (c == null)
-                c = ႠႰ;
+                c = m_shellBrowser;
 
             foreach (TreeNode node in a.Nodes)
             {
                 ShellTreeNode stn = node as ShellTreeNode;
-                if (stn == null || stn.g_ == null)
+                if (stn == null || stn.RelativeItemIdList == null)
                     continue;
 
-                if (c.Ⴀ(b, stn.g_, 0) == 0)
+                if (c.ComparePidls(b, stn.RelativeItemIdList, 0) == 0)
                     return stn;
             }
             return null;
@@ -197,30 +197,30 @@ namespace RenneBex
         /// <param name="p_NewNode">The p_ new node.</param>
         protected void InformPathChanged(ShellTreeNode p_NewNode)
         {
-            if (ႳႥ == null)
+            if (m_shellControlConnector == null)
                 return;
             if (p_NewNode == null)
                 return;
 
             // The parent-folder item is shown only below the root level. This is updated even
             // before initialization completes.
-            ႳႥ.ShowParentfolderItem = p_NewNode.Level > 0;
+            m_shellControlConnector.ShowParentfolderItem = p_NewNode.Level > 0;
 
             if (!IsInitialized)
                 return;
 
             // When a delay interval is set, the timer is started instead of notifying the browser
             // immediately, which batches rapid selection changes.
-            if (ႠႳ.Interval > 1)
+            if (m_pathChangedTimer.Interval > 1)
             {
-                ႠႳ.Start();
+                m_pathChangedTimer.Start();
                 return;
             }
 
             try
             {
                 if (p_NewNode.IsFolder && p_NewNode.IsEnumerable)
-                    ႳႥ.PathChanged(this, p_NewNode.AbsoluteItemIdList);
+                    m_shellControlConnector.PathChanged(this, p_NewNode.AbsoluteItemIdList);
                 else
                 {
                     ItemIdList iiList = p_NewNode.AbsoluteItemIdList;
@@ -231,15 +231,15 @@ namespace RenneBex
                         iiList = p_NewNode.AbsoluteItemIdList.LinkTarget ?? iiList;
                         if (iiList.IsFolder)
                         {
-                            ႳႥ.PathChanged(this, iiList);
+                            m_shellControlConnector.PathChanged(this, iiList);
                             return;
                         }
                     }
 
                     // For a non-folder item, or a shortcut to a file, the browser shows the
                     // containing folder and the item is reported as the selected file.
-                    ႳႥ.PathChanged(this, iiList.Parent);
-                    ႳႥ.SelectedFileChanged(this, iiList);
+                    m_shellControlConnector.PathChanged(this, iiList.Parent);
+                    m_shellControlConnector.SelectedFileChanged(this, iiList);
                 }
             }
             finally
@@ -270,7 +270,7 @@ namespace RenneBex
                     // again from its display path to reach the real folder.
                     if (truePIdList != null && ShellBrowser.IsWindows10OrLater && truePIdList.Count == 2)
                     {
-                        if (truePIdList.Ⴈ(ShellFolder.QuickAccess))
+                        if (truePIdList.HasFolderId(ShellFolder.QuickAccess))
                             truePIdList = ItemIdList.Parse(truePIdList.DisplayPath);
                     }
 
@@ -291,7 +291,7 @@ namespace RenneBex
                     {
                         if (!((sNode as ShellTreeNode).AbsoluteItemIdList.IsInvalid))
                         {
-                            ႠႰ.AbsoluteItemIdList = (sNode as ShellTreeNode).AbsoluteItemIdList;
+                            m_shellBrowser.AbsoluteItemIdList = (sNode as ShellTreeNode).AbsoluteItemIdList;
                         }
                         // The selected icon is refreshed from the system image list, because it
                         // can differ from the icon shown when the node is not selected.

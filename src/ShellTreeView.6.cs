@@ -37,30 +37,30 @@ namespace RenneBex
             if (!ShellDragDrop)
                 return;
 
-            ႣႷ = (ShellTreeNode) e.Item;
-            ႣႥ = ႣႷ.GetDataObject();
-            if (ႣႥ != null)
+            m_draggedNode = (ShellTreeNode) e.Item;
+            m_dataObject = m_draggedNode.GetDataObject();
+            if (m_dataObject != null)
             {
-                ShellControlHelper.CreateDragHelper(ႣႥ);
-                using (ShellBrowser sh = new ShellBrowser(ႠႰ))
+                ShellControlHelper.CreateDragHelper(m_dataObject);
+                using (ShellBrowser sh = new ShellBrowser(m_shellBrowser))
                 {
-                    sh.AbsoluteItemIdList = ႣႷ.AbsoluteItemIdList;
+                    sh.AbsoluteItemIdList = m_draggedNode.AbsoluteItemIdList;
                     supportedEffects = sh.GetDragEffects();
                 }
 
                 // SHDoDragDrop is used from Vista on; older systems use the WinForms loop. Both
                 // give back the effect that was performed.
                 if (ShellBrowser.IsVistaOrLater)
-                    ShellApi.NativeMethods.SHDoDragDrop(Handle, ႣႥ, null, (int) supportedEffects, out pdwEffect);
+                    ShellApi.NativeMethods.SHDoDragDrop(Handle, m_dataObject, null, (int) supportedEffects, out pdwEffect);
                 else
-                    pdwEffect = (int) DoDragDrop(ႣႥ, supportedEffects);
+                    pdwEffect = (int) DoDragDrop(m_dataObject, supportedEffects);
 
                 // The source folder is refreshed after the drag because a move may have removed
                 // the item from it.
-                if (ႣႷ != null)
+                if (m_draggedNode != null)
                 {
-                    if (ႣႷ.Parent != null)
-                        ႣႷ.Parent.Refresh(false);
+                    if (m_draggedNode.Parent != null)
+                        m_draggedNode.Parent.Refresh(false);
                 }
                 Application.DoEvents();
                 // An effect of zero means nothing was done, so no operation is reported.
@@ -76,7 +76,7 @@ namespace RenneBex
                 if ((pdwEffect & (int) DragDropEffects.Move) != 0)
                     by |= ShellOperation.Move | ShellOperation.Remove;
 
-                DataObject ddo = new DataObject(ႣႥ);
+                DataObject ddo = new DataObject(m_dataObject);
                 MenuEventDelete(by, ddo.GetFileDropList(), null);
             }
         }
@@ -97,32 +97,32 @@ namespace RenneBex
             }
 
             drgevent.Effect = DragDropEffects.None;
-            ႣႥ = drgevent.Data as System.Runtime.InteropServices.ComTypes.IDataObject;
+            m_dataObject = drgevent.Data as System.Runtime.InteropServices.ComTypes.IDataObject;
 
             o = null;
             // The drop-target helper is created only once and kept until DragLeave releases it.
-            if (ႣႣ == null)
+            if (m_dropTargetHelper == null)
             {
                 Type ct;
                 ct = Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true);
                 o = Activator.CreateInstance(ct);
             }
             if (o != null)
-                ႣႣ = o as IDropTargetHelper;
+                m_dropTargetHelper = o as IDropTargetHelper;
 
             System.Drawing.Point pt = new System.Drawing.Point(drgevent.X, drgevent.Y);
-            if (ႣႣ != null)
+            if (m_dropTargetHelper != null)
             {
                 try
                 {
                     // If the helper fails or rejects its arguments, it is dropped for the rest of
                     // this drag and helper calls are skipped.
-                    if (ShellApi.Failed(ႣႣ.DragEnter(Handle, ႣႥ, ref pt, (DragDropEffects) drgevent.AllowedEffect)))
-                        ႣႣ = null;
+                    if (ShellApi.Failed(m_dropTargetHelper.DragEnter(Handle, m_dataObject, ref pt, (DragDropEffects) drgevent.AllowedEffect)))
+                        m_dropTargetHelper = null;
                 }
                 catch (ArgumentException)
                 {
-                    ႣႣ = null;
+                    m_dropTargetHelper = null;
                 }
             }
             base.OnDragEnter(drgevent);
@@ -155,7 +155,7 @@ namespace RenneBex
                 tn = (ShellTreeNode) GetNodeAt(tvp);
                 // Key state is kept so that Drop later gets the modifier keys from the last
                 // DragOver.
-                cw.Ⴜ = drgevent.KeyState;
+                m_settings.DragKeyState = drgevent.KeyState;
                 e = drgevent.AllowedEffect;
 
                 // CopyMode limits the effects offered to the shell target, unless it allows all of
@@ -164,47 +164,47 @@ namespace RenneBex
                 // A change of node under the pointer resets highlight, target and hover time, and
                 // this pass ends with no effect. The next pass over the same node does the
                 // scrolling, expanding and DragOver.
-                if (tn != cw.Ⴄ)
+                if (tn != m_settings.DragOverNode)
                 {
-                    if (cw.Ⴄ != null) cw.Ⴄ.h_ = false;
+                    if (m_settings.DragOverNode != null) m_settings.DragOverNode.m_bSelectedForDnd = false;
 
-                    if (cw.Ⴗ != null)
-                        cw.Ⴗ.DragLeave();
+                    if (m_settings.ShellDropTarget != null)
+                        m_settings.ShellDropTarget.DragLeave();
 
-                    cw.Ⴗ = null;
-                    cw.Ⴄ = tn as ShellTreeNode;
+                    m_settings.ShellDropTarget = null;
+                    m_settings.DragOverNode = tn as ShellTreeNode;
 
-                    if (cw.Ⴄ != null)
+                    if (m_settings.DragOverNode != null)
                     {
                         // Hovering over the node being dragged ends the pass before a shell target
                         // is taken, so an item cannot be dropped onto itself.
-                        if (cw.Ⴄ == ႣႷ)
+                        if (m_settings.DragOverNode == m_draggedNode)
                             return;
 
-                        cw.Ⴄ.h_ = true;
+                        m_settings.DragOverNode.m_bSelectedForDnd = true;
                         // The time the pointer reached this node starts the auto-expand delay
                         // checked below.
-                        ႥႠ = Environment.TickCount;
-                        cw.Ⴗ = cw.Ⴄ.Ⴗ();
+                        m_dragHoverStartTick = Environment.TickCount;
+                        m_settings.ShellDropTarget = m_settings.DragOverNode.GetDropTarget();
                     }
 
                     // The shell target's DragEnter runs only once, when the pointer first reaches
                     // a new node. A failure clears the target so that later passes report no
                     // effect and never call its DragOver.
-                    if (cw.Ⴗ != null)
+                    if (m_settings.ShellDropTarget != null)
                     {
                         //DragOver must never be called after DragEnter returned an error. 
                         if (ShellApi.Failed(
-                            cw.Ⴗ.DragEnter(ႣႥ, drgevent.KeyState, default(POINTL), ref e)))
+                            m_settings.ShellDropTarget.DragEnter(m_dataObject, drgevent.KeyState, default(POINTL), ref e)))
                         {
                             e = DragDropEffects.None;
-                            cw.Ⴗ = null;
+                            m_settings.ShellDropTarget = null;
                         }
                     }
 
-                    if (cw.Ⴄ != null)
+                    if (m_settings.DragOverNode != null)
                     {
-                        dt = cw.Ⴄ as IDropTarget;
+                        dt = m_settings.DragOverNode as IDropTarget;
                         if (dt is IDropTarget)
                             dt.IsDropTarget = false;
                     }
@@ -214,17 +214,17 @@ namespace RenneBex
                 if (AutoScrollDelay > 0)
                     ShellApi.CheckAutoScroll(this, tvp, AutoScrollDelay);
 
-                if (AutoExpandDelay > 0 && cw.Ⴄ != null)
+                if (AutoExpandDelay > 0 && m_settings.DragOverNode != null)
                 {
                     // The node expands once it has been hovered longer than AutoExpandDelay
                     // milliseconds. For example, with a delay of 1000 and an entry time of 5000,
                     // it expands on any pass after 6000.
-                    if (Environment.TickCount > ႥႠ + AutoExpandDelay)
-                        cw.Ⴄ.Expand();
+                    if (Environment.TickCount > m_dragHoverStartTick + AutoExpandDelay)
+                        m_settings.DragOverNode.Expand();
                 }
 
-                if (cw.Ⴗ != null)
-                    cw.Ⴗ.DragOver(drgevent.KeyState, new POINTL(drgevent.X, drgevent.Y), ref e);
+                if (m_settings.ShellDropTarget != null)
+                    m_settings.ShellDropTarget.DragOver(drgevent.KeyState, new POINTL(drgevent.X, drgevent.Y), ref e);
                 else
                     e = DragDropEffects.None;
 
@@ -234,10 +234,10 @@ namespace RenneBex
             {
                 // The helper always gets the final effect, including None, so its drag image stays
                 // in step even when an earlier step returns or throws.
-                if (ႣႣ != null)
+                if (m_dropTargetHelper != null)
                 {
                     System.Drawing.Point sp = new System.Drawing.Point(drgevent.X, drgevent.Y);
-                    ႣႣ.DragOver(ref sp, drgevent.Effect);
+                    m_dropTargetHelper.DragOver(ref sp, drgevent.Effect);
                 }
             }
         }
@@ -259,24 +259,24 @@ namespace RenneBex
 
             if (ShellDragDrop)
             {
-                if (RootNode != null) RootNode.h_ = false;
+                if (RootNode != null) RootNode.m_bSelectedForDnd = false;
 
-                if (cw.Ⴄ != null) cw.Ⴄ.h_ = false;
+                if (m_settings.DragOverNode != null) m_settings.DragOverNode.m_bSelectedForDnd = false;
 
                 // Releasing the helper here makes the next DragEnter create a new one.
-                if (ႣႣ != null)
+                if (m_dropTargetHelper != null)
                 {
-                    ႣႣ.DragLeave();
-                    ႣႣ = null;
+                    m_dropTargetHelper.DragLeave();
+                    m_dropTargetHelper = null;
                 }
             }
 
-            if (cw.Ⴗ != null)
-                cw.Ⴗ.DragLeave();
+            if (m_settings.ShellDropTarget != null)
+                m_settings.ShellDropTarget.DragLeave();
 
-            cw.Ⴗ = null;
-            cw.Ⴜ = 0;
-            cw.Ⴄ = null as ShellTreeNode;
+            m_settings.ShellDropTarget = null;
+            m_settings.DragKeyState = 0;
+            m_settings.DragOverNode = null as ShellTreeNode;
         }
            
         /// <summary>
@@ -307,10 +307,10 @@ namespace RenneBex
                 if (CopyMode != DragDropEffects.All) e &= CopyMode;
                 dropexecuted = false;
 
-                bsda = new BeforeShellDropEventArgs(cw.Ⴄ, items as RenneBex.PathCollection, drgevent.Data);
+                bsda = new BeforeShellDropEventArgs(m_settings.DragOverNode, items as RenneBex.PathCollection, drgevent.Data);
 
                 // Without a shell target for the node, nothing is dropped and no event is raised.
-                if (cw.Ⴗ == null)
+                if (m_settings.ShellDropTarget == null)
                     return;
 
                 OnBeforeShellDrop(bsda as BeforeShellDropEventArgs);
@@ -322,7 +322,7 @@ namespace RenneBex
                 // Drop gets the key state saved during DragOver, because DragDrop's own key state
                 // may differ once the button is released.
                 dropexecuted = ShellApi.Succeeded(
-                    cw.Ⴗ.Drop(drgevent.Data as System.Runtime.InteropServices.ComTypes.IDataObject, cw.Ⴜ,
+                    m_settings.ShellDropTarget.Drop(drgevent.Data as System.Runtime.InteropServices.ComTypes.IDataObject, m_settings.DragKeyState,
                               new POINTL(drgevent.X, drgevent.Y), ref e));
                 if (!dropexecuted)
                     return;
@@ -337,7 +337,7 @@ namespace RenneBex
                         sho |= ShellOperation.Move;
                     else if (e == DragDropEffects.Copy)
                         sho |= ShellOperation.Copy;
-                    OnOperation(sho, items as RenneBex.PathCollection, cw.Ⴄ.FullPath);
+                    OnOperation(sho, items as RenneBex.PathCollection, m_settings.DragOverNode.FullPath);
                 }
                 else
                 {
@@ -345,12 +345,12 @@ namespace RenneBex
                     if (items is RenneBex.PathCollection && (items as RenneBex.PathCollection).Count > 0)
                     {
                         sho |= ShellOperation.Move;
-                        OnOperation(sho, items as RenneBex.PathCollection, cw.Ⴄ.FullPath);
+                        OnOperation(sho, items as RenneBex.PathCollection, m_settings.DragOverNode.FullPath);
                     }
                 }
 
-                if (cw.Ⴄ != null)
-                    cw.Ⴄ.Refresh(false);
+                if (m_settings.DragOverNode != null)
+                    m_settings.DragOverNode.Refresh(false);
             }
             finally
             {

@@ -22,7 +22,7 @@ namespace RenneBex
 		{
 			// While m_getselectivelyattr is set, drawing is skipped entirely, including the base
 			// call.
-			if (this.ႳႣ)
+			if (this.m_suppressDrawNode)
 				return;
 			e.DrawDefault = true;
 			if (e.Node as DummyHasChildrenTreeNode == null) //Skip dummy child used for "+" sign display
@@ -33,9 +33,9 @@ namespace RenneBex
 				if (e.Bounds.Width > 0 && e.Node.ImageIndex == -1)
 				{
 					TreeNode CurrentNode = (TreeNode) e.Node;
-					// Returns before base.OnDrawNode when f_ is set, so such a node gets no icon
+					// Returns before base.OnDrawNode when m_bIsSeparator is set, so such a node gets no icon
 					// lookup on this pass.
-					if (((ShellTreeNode) CurrentNode).f_)
+					if (((ShellTreeNode) CurrentNode).m_bIsSeparator)
 						return;
 					// An item id list that is null or invalid cannot be passed to the browser, so
 					// the node is drawn without details.
@@ -73,9 +73,9 @@ namespace RenneBex
 			{
 				// The id is created lazily from GetHashCode on first read; a negative value means
 				// it has not been assigned yet.
-				if (this.cw.NotificationUniqueID < 0)
-					this.cw.NotificationUniqueID = this.GetHashCode();
-				return this.cw.NotificationUniqueID;
+				if (this.m_settings.NotificationUniqueID < 0)
+					this.m_settings.NotificationUniqueID = this.GetHashCode();
+				return this.m_settings.NotificationUniqueID;
 			}
 		}
 		#endregion
@@ -175,13 +175,13 @@ namespace RenneBex
 			"multiple shell controls linked together with this ShellControlConnector.")]
 		public bool CheckBoxes
 		{
-			get { return cw.CheckBoxes; }
+			get { return m_settings.CheckBoxes; }
 			set
 			{
-				if (cw.CheckBoxes != value)
+				if (m_settings.CheckBoxes != value)
 				{
-					cw.CheckBoxes = value;
-					if (cw.CheckBoxes)
+					m_settings.CheckBoxes = value;
+					if (m_settings.CheckBoxes)
 					{
 						// At run time checkboxes need a ShellControlConnector; without one the
 						// property is reset to false and a warning is shown.
@@ -190,7 +190,7 @@ namespace RenneBex
 						{
 							if (showWarning)
 							{
-								cw.CheckBoxes = false;
+								m_settings.CheckBoxes = false;
 								MessageBox.Show(Resources.FenroBex_Checkbox_Warning + this.GetType().ToString());
 							}
 							// The checkbox image list is still applied even after a warning reset
@@ -291,11 +291,11 @@ namespace RenneBex
 		{
 			get 
 			{
-				return this.cw.UseSystemStyles; 
+				return this.m_settings.UseSystemStyles; 
 			}
 			set 
 			{
-				this.cw.UseSystemStyles = value; 
+				this.m_settings.UseSystemStyles = value; 
 			}
 		}
 		#endregion

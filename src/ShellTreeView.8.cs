@@ -35,11 +35,11 @@ namespace RenneBex
         [Category("ShellBrowser")]
         public int ChangeDelay
         {
-            get { return cw.ChangeDelay; }
+            get { return m_settings.ChangeDelay; }
             set
             {
-                cw.ChangeDelay = value;
-                // Keeps the selection timer in step with the delay held by cw, so a new delay
+                m_settings.ChangeDelay = value;
+                // Keeps the selection timer in step with the delay held by m_settings, so a new delay
                 // takes effect on the next selection change.
                 ChangeTimerInterval = ChangeDelay;
             }
@@ -50,10 +50,11 @@ namespace RenneBex
         /// </summary>
         private int ChangeTimerInterval
         {
-            // The timer never holds an interval of 0, so a delay of 0 is stored as Ⴅ and read back
-            // as 0; a stored value equal to Ⴅ therefore also reads as 0.
-            get { return ႠႳ.Interval == Ⴅ ? 0 : ႠႳ.Interval; }
-            set { ႠႳ.Interval = value == 0 ? Ⴅ : value; }
+            // The timer never holds an interval of 0, so a delay of 0 is stored as
+            // PATH_CHANGED_TIMER_INTERVAL and read back as 0; a stored value equal to it therefore
+            // also reads as 0.
+            get { return m_pathChangedTimer.Interval == PATH_CHANGED_TIMER_INTERVAL ? 0 : m_pathChangedTimer.Interval; }
+            set { m_pathChangedTimer.Interval = value == 0 ? PATH_CHANGED_TIMER_INTERVAL : value; }
         }
 
         /// <summary>
@@ -90,11 +91,11 @@ namespace RenneBex
         {
             get
             {
-                // While initializing, no node may exist yet, so the path queued in cw is reported
+                // While initializing, no node may exist yet, so the path queued in m_settings is reported
                 // instead of the selected node's path.
-                if (IsInitializing && cw.CurrentAbsoluteItemIdList != null)
+                if (IsInitializing && m_settings.CurrentAbsoluteItemIdList != null)
                 {
-                    return cw.CurrentAbsoluteItemIdList.Path;
+                    return m_settings.CurrentAbsoluteItemIdList.Path;
                 }
                 if (SelectedNode == null)
                 {
@@ -138,7 +139,7 @@ namespace RenneBex
                     return;
                 }
 
-                // Before initialization ends the target is only stored in cw and applied later;
+                // Before initialization ends the target is only stored in m_settings and applied later;
                 // afterwards the tree navigates at once.
                 if (IsInitialized)
                 {
@@ -146,7 +147,7 @@ namespace RenneBex
                 }
                 else
                 {
-                    cw.CurrentAbsoluteItemIdList = (ItemIdList) result;
+                    m_settings.CurrentAbsoluteItemIdList = (ItemIdList) result;
                 }
             }
         }
@@ -164,9 +165,9 @@ namespace RenneBex
                 ShellFolder result = ShellFolder.Unknown;
                 // Same rule as SelectedPath: during initialization the queued item list answers
                 // the query.
-                if (IsInitializing && cw.CurrentAbsoluteItemIdList != null)
+                if (IsInitializing && m_settings.CurrentAbsoluteItemIdList != null)
                 {
-                    result = cw.CurrentAbsoluteItemIdList.SpecialFolder;
+                    result = m_settings.CurrentAbsoluteItemIdList.SpecialFolder;
                 }
                 else if (SelectedNode != null)
                 {
@@ -229,7 +230,7 @@ namespace RenneBex
                     }
                     else
                     {
-                        cw.CurrentAbsoluteItemIdList = (ItemIdList) result;
+                        m_settings.CurrentAbsoluteItemIdList = (ItemIdList) result;
                     }
                 }
             }
@@ -244,8 +245,8 @@ namespace RenneBex
         [DefaultValue(true)]
         public bool AutomaticRefresh
         {
-            get { return ႠႥ.Enabled; }
-            set { ႠႥ.Enabled = value; }
+            get { return m_shellChangeNotifier.Enabled; }
+            set { m_shellChangeNotifier.Enabled = value; }
         }
 
         /// <summary>
@@ -258,8 +259,8 @@ namespace RenneBex
         [DefaultValue(1600)]
         public int AutoExpandDelay
         {
-            get { return cw.AutoExpandDelay; }
-            set { cw.AutoExpandDelay = value; }
+            get { return m_settings.AutoExpandDelay; }
+            set { m_settings.AutoExpandDelay = value; }
         }
 
         /// <summary>
@@ -273,8 +274,8 @@ namespace RenneBex
         [DefaultValue(150)]
         public int AutoScrollDelay
         {
-            get { return cw.AutoScrollDelay; }
-            set { cw.AutoScrollDelay = value; }
+            get { return m_settings.AutoScrollDelay; }
+            set { m_settings.AutoScrollDelay = value; }
         }
 
         ///<summary>
@@ -315,8 +316,8 @@ namespace RenneBex
         [DefaultValue(DragDropEffects.All)]
         public DragDropEffects CopyMode
         {
-            get { return ႣႨ; }
-            set { ႣႨ = value; }
+            get { return m_dropEffect; }
+            set { m_dropEffect = value; }
         }
 
         /// <summary>
@@ -328,8 +329,8 @@ namespace RenneBex
         [Description("Gets or sets the System.Windows.Forms.ContextMenuStrip associated with this control")]
         public ContextMenuStrip ContextMenuStrip
         {
-            get { return ႥႨ; }
-            set { ႥႨ = value; }
+            get { return m_contextMenuStrip; }
+            set { m_contextMenuStrip = value; }
         }
 
         /// <summary>
@@ -341,8 +342,8 @@ namespace RenneBex
         [DefaultValue(true)]
         public bool ShellContextMenu
         {
-            get { return cw.ShellContextMenuEnabled; }
-            set { cw.ShellContextMenuEnabled = value; }
+            get { return m_settings.ShellContextMenuEnabled; }
+            set { m_settings.ShellContextMenuEnabled = value; }
         }
 
         /// <summary>
@@ -368,23 +369,23 @@ namespace RenneBex
         [DefaultValue(MultipleRoots.MultipleRoots)]
         public MultipleRoots MultipleRoots
         {
-            get { return ႤႰ; }
+            get { return m_multipleRoots; }
 
             set
             {
                 // Setting the same value again does nothing, which avoids refilling the roots.
-                if (ႤႰ == value)
+                if (m_multipleRoots == value)
                 {
                     return;
                 }
-                ႤႰ = value;
+                m_multipleRoots = value;
 
-                // Multiple roots clear the single-root target, shown as ႠႠ and ႠႣ, and show root
+                // Multiple roots clear the single-root target (m_rootedAt, m_rootedAtFolder) and show root
                 // lines; a single root starts at the desktop with no root lines.
-                if (ႤႰ == MultipleRoots.MultipleRoots)
+                if (m_multipleRoots == MultipleRoots.MultipleRoots)
                 {
-                    ႠႠ = ShellFolder.Unknown;
-                    ႠႣ = string.Empty;
+                    m_rootedAt = ShellFolder.Unknown;
+                    m_rootedAtFolder = string.Empty;
                     ShowRootLines = true;
                 }
                 else
@@ -393,9 +394,9 @@ namespace RenneBex
                     ShowRootLines = false;
                 }
 
-                // Roots are rebuilt only once cw is initialized; earlier changes are picked up
+                // Roots are rebuilt only once m_settings is initialized; earlier changes are picked up
                 // when initialization fills the tree.
-                if (cw.Initialized)
+                if (m_settings.Initialized)
                 {
                     RefreshContents();
                 }
@@ -404,7 +405,7 @@ namespace RenneBex
                 // multiple roots, the drives folder for a single root.
                 if (SelectedNode == null)
                 {
-                    if (ႤႰ == MultipleRoots.MultipleRoots)
+                    if (m_multipleRoots == MultipleRoots.MultipleRoots)
                     {
                         SpecialFolder = ShellFolder.Desktop;
                     }
@@ -432,10 +433,10 @@ namespace RenneBex
             // The accessors are synchronized, so handlers can be added or removed from several
             // threads without losing updates.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { ႤႭ += value; }
+            add { m_addTreeNode += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { ႤႭ -= value; }
+            remove { m_addTreeNode -= value; }
         }
 
         /// <summary>
@@ -446,10 +447,10 @@ namespace RenneBex
         public event EventHandler<UpdateFolderEventArgs> FolderUpdated
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { ႤႷ += value; }
+            add { m_folderUpdated += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { ႤႷ -= value; }
+            remove { m_folderUpdated -= value; }
         }
 
         /// <summary>
@@ -461,10 +462,10 @@ namespace RenneBex
         public event EventHandler<OperationEventArgs> OperationPerformed
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { ႤႼ += value; }
+            add { m_operation += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { ႤႼ -= value; }
+            remove { m_operation -= value; }
         }
 
         /// <summary>
@@ -477,11 +478,11 @@ namespace RenneBex
             "It is possible to permit the execution of the shell command by modifying the BeforeShellCommandEventArgs")]
         public event EventHandler<BeforeShellCommandEventArgs> BeforeShellCommand
         {
-            // This event is forwarded to ႠႰ, so handlers live there and are not stored on this
+            // This event is forwarded to m_shellBrowser, so handlers live there and are not stored on this
             // control.
-            add { ႠႰ.BeforeShellCommand += value; }
+            add { m_shellBrowser.BeforeShellCommand += value; }
 
-            remove { ႠႰ.BeforeShellCommand -= value; }
+            remove { m_shellBrowser.BeforeShellCommand -= value; }
         }
 
         /// <summary>
@@ -494,10 +495,10 @@ namespace RenneBex
         public event EventHandler<InvokeCommandEventArgs> BeforeInvokeCommandOnSelected
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { ႳႰ += value; }
+            add { m_invokeCommand += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { ႳႰ -= value; }
+            remove { m_invokeCommand -= value; }
         }
 
         /// <summary>
@@ -508,12 +509,12 @@ namespace RenneBex
         [Description("This event is fired before a ShellTreeView executes a shell drop.")]
         public event EventHandler<BeforeShellDropEventArgs> BeforeShellDrop
         {
-            // Handlers are kept in cw.BeforeShellDrop, which OnBeforeShellDrop raises.
+            // Handlers are kept in m_settings.BeforeShellDrop, which OnBeforeShellDrop raises.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { cw.BeforeShellDrop = (EventHandler<BeforeShellDropEventArgs>) Delegate.Combine(cw.BeforeShellDrop, value); }
+            add { m_settings.BeforeShellDrop = (EventHandler<BeforeShellDropEventArgs>) Delegate.Combine(m_settings.BeforeShellDrop, value); }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { cw.BeforeShellDrop = (EventHandler<BeforeShellDropEventArgs>) Delegate.Remove(cw.BeforeShellDrop, value); }
+            remove { m_settings.BeforeShellDrop = (EventHandler<BeforeShellDropEventArgs>) Delegate.Remove(m_settings.BeforeShellDrop, value); }
         }
 
         #endregion Events
@@ -529,11 +530,11 @@ namespace RenneBex
         {
             // Returns early when nobody subscribed; the field is read twice, so a handler removed
             // between the check and the call on another thread is not guarded against.
-            if (ႳႰ == null)
+            if (m_invokeCommand == null)
             {
                 return;
             }
-            ႳႰ(this, p_EventArgs);
+            m_invokeCommand(this, p_EventArgs);
         }
 
         /// <summary>
@@ -543,11 +544,11 @@ namespace RenneBex
         /// containing the event data.</param>
         protected void OnBeforeShellDrop(BeforeShellDropEventArgs p_EventArgs)
         {
-            if (cw.BeforeShellDrop == null)
+            if (m_settings.BeforeShellDrop == null)
             {
                 return;
             }
-            cw.BeforeShellDrop(this, p_EventArgs);
+            m_settings.BeforeShellDrop(this, p_EventArgs);
         }
 
         /// <summary>
@@ -590,14 +591,14 @@ namespace RenneBex
                     }
                     else
                     {
-                        // The delegate is created once and cached in ႨႭ, so later checkbox
+                        // The delegate is created once and cached in RefreshCheckStateIterateDelegate, so later checkbox
                         // refreshes reuse it.
-                        if (ႨႭ == null)
+                        if (RefreshCheckStateIterateDelegate == null)
                         {
-                            ႨႭ = RefreshCheckState;
+                            RefreshCheckStateIterateDelegate = RefreshCheckState;
                         }
 
-                        IterateRoots(ႨႭ, null);
+                        IterateRoots(RefreshCheckStateIterateDelegate, null);
                     }
                     break;
             }

@@ -110,8 +110,8 @@ namespace RenneBex {
 
         public void OnFolderUpdated(UpdateFolderEventArgs p_UpdateFolderEventArgs)
         {
-            if (ႤႷ != null)
-                ႤႷ(this, p_UpdateFolderEventArgs);
+            if (m_folderUpdated != null)
+                m_folderUpdated(this, p_UpdateFolderEventArgs);
         }
 
 
@@ -125,8 +125,8 @@ namespace RenneBex {
             if (p_Paths == null || p_Paths.Count == 0)
                 return;
 
-            if (ႤႼ != null)
-                ႤႼ(this, new OperationEventArgs(this, p_Operation, p_Paths, p_Destination));
+            if (m_operation != null)
+                m_operation(this, new OperationEventArgs(this, p_Operation, p_Paths, p_Destination));
 
             // Only operations that include a FileSystem flag report the selected path as changed.
             if ((p_Operation & ShellOperation.FileSystem) > 0)
@@ -216,7 +216,7 @@ namespace RenneBex {
                     // gap. Only clicks that fall within one state image width from that edge
                     // change the check state. Mono draws no node image (the system image list reaches
                     // only a native tree), so there the box lies directly left of the label.
-                    checkBounds.X -= (ShellBrowser.IsMono ? 0 : ႠႤ.ImageWidth) + StateImageList.ImageSize.Width + 2;
+                    checkBounds.X -= (ShellBrowser.IsMono ? 0 : m_shlImageListHelper.ImageWidth) + StateImageList.ImageSize.Width + 2;
 
                     if (e.X >= checkBounds.X)
                         if (e.X < checkBounds.X + StateImageList.ImageSize.Width)
@@ -296,11 +296,11 @@ namespace RenneBex {
             // is reset after it returns, so code reached during that handling can see it set.
             if (m.Msg == 2 || m.Msg == 11)
             {
-                ႳႣ = true;
+                m_suppressDrawNode = true;
 
                 base.WndProc(ref m);
 
-                ႳႣ = false;
+                m_suppressDrawNode = false;
 
                 return;
             }

@@ -270,7 +270,7 @@ namespace RenneBex {
                     // Network nodes are flagged as expanded and the active node is synced before
                     // filling.
                     if (node.AbsoluteItemIdList.IsSpecialFolder(ShellFolder.Network)) {
-                        node.d_ = true; // is expanded.
+                        node.m_bExpanded = true; // is expanded.
                         this.EnableWsearchBriefNotification();
                     }
                     if (node.HasChildren) {
@@ -292,7 +292,7 @@ namespace RenneBex {
         protected override void OnBeforeCollapse(TreeViewCancelEventArgs e) {
             ShellTreeNode node = (ShellTreeNode)e.Node;
             // The node's own Expanded flag is cleared before the base event runs.
-            node.d_ = false; // is collapsed.
+            node.m_bExpanded = false; // is collapsed.
             base.OnBeforeCollapse(e);
         }
 

@@ -28,7 +28,7 @@ namespace RenneBex
 
             CheckIfValid(true);
 
-            if (k_ == null)
+            if (Interface == null)
                 throw new InvalidOperationException("ShellBrowser.InvokeContextMenuCommand: There is no active shell folder for which the command could be executed");
 
             // An empty command is treated as the default verb.
@@ -44,7 +44,7 @@ namespace RenneBex
             {
                 if (ItemIdList == null)
                 {
-                    if (ew.multiObjects.Count <= 0)
+                    if (m_multiObjects.Count <= 0)
                         return result;
                 }
                 else if (MultiObjects.Count == 0)
@@ -228,10 +228,6 @@ namespace RenneBex
             return ShellApi.Succeeded(p.InvokeCommand(ref ci));
         }
 
-        private bool Ⴐ(string Command, int CommandId, IContextMenu p)
-        {
-            return Invoke(Command, CommandId, p);
-        }
 
         #endregion
 
@@ -246,7 +242,7 @@ namespace RenneBex
             {
                 browser.Folder = Folder;
 
-                foreach (string multiObject in ew.multiObjects)
+                foreach (string multiObject in m_multiObjects)
                 {
                     browser.ObjectName = multiObject;
 
@@ -324,46 +320,46 @@ namespace RenneBex
 
                 // A negative value means not yet computed; the result is cached as 0 or 1 for
                 // later reads.
-                if (ew.hasSubFolders < 0)
+                if (_subFoldersState < 0)
                 {
                     if (HasFileExtension(ObjectName, ".ZIP"))
                     {
                         // A zip file counts as having subfolders only when non-file-system items
                         // are shown, since only then can it be browsed.
                         if (FileSystemOnly)
-                            ew.hasSubFolders = 0;
+                            _subFoldersState = 0;
                         else
-                            ew.hasSubFolders = 1;
+                            _subFoldersState = 1;
                     }
                     else if (FileSystemOnly)
                     {
                         // Any one of these attribute bits is enough to mark the item as having
                         // subfolders.
                         if (HasAttributes(SFGAOF.SFGAO_FILESYSANCESTOR | SFGAOF.SFGAO_FILESYSTEM | SFGAOF.SFGAO_HASSUBFOLDER))
-                            ew.hasSubFolders = 1;
+                            _subFoldersState = 1;
                         else
-                            ew.hasSubFolders = 0;
+                            _subFoldersState = 0;
                     }
                     else if (SpecialFolder.Equals(ShellFolder.Controls))
                     {
-                        ew.hasSubFolders = 1;
+                        _subFoldersState = 1;
                     }
                     else if (SpecialFolder.Equals(ShellFolder.Unknown) && string.IsNullOrEmpty(FullPath))
                     {
                         // With no known special folder and no path, the answer depends on whether
                         // the item can be enumerated.
-                        ew.hasSubFolders = IsEnumerable ? 1 : 0;
+                        _subFoldersState = IsEnumerable ? 1 : 0;
                     }
                     else
                     {
                         if (HasAttributes(SFGAOF.SFGAO_HASSUBFOLDER))
-                            ew.hasSubFolders = 1;
+                            _subFoldersState = 1;
                         else
-                            ew.hasSubFolders = 0;
+                            _subFoldersState = 0;
                     }
                 }
 
-                return ew.hasSubFolders > 0;
+                return _subFoldersState > 0;
             }
         }
 

@@ -1197,11 +1197,11 @@ namespace RenneBex
 		/// </summary>
 		public override void FullRefresh()
 		{
-			if (!Enabled || IsInitializing || Ⴈ)
+			if (!Enabled || IsInitializing || m_IsRefreshing)
 				return;
 
             ShellChangeNotifier.Enabled = false;
-			Ⴈ = true;
+			m_IsRefreshing = true;
             Reset();
 
             string[] items;
@@ -1222,7 +1222,7 @@ namespace RenneBex
 		    finally
 		    {
 		        EndUpdate();
-		        Ⴈ = false;
+		        m_IsRefreshing = false;
 		        Invalidate();
 		        // Notifications come back only if AutomaticRefresh is set and not in the designer,
 		        // whatever their state was before.
