@@ -39,7 +39,7 @@ namespace RenneBex
             if (!(ShowContextMenu))
                 return string.Empty;
 
-            IEnumerable result = null;
+            string result = null;
 
             // The Desktop root gets no context menu; the call returns an empty string just as it
             // does when menus are turned off.
@@ -69,16 +69,16 @@ namespace RenneBex
 
                 // After a paste, the clipboard's file-drop list is reported as the source and this
                 // node's path as the destination.
-                if (ShellCommand.IsDelete((string)result))
+                if (ShellCommand.IsDelete(result))
                     MenuEventDelete(ShellOperation.Delete | ShellOperation.Remove, p_ShellTreeNode.FullPath, null);
-                if (ShellCommand.IsPaste((string)result))
+                if (ShellCommand.IsPaste(result))
                     MenuEventDelete(ShellOperation.Paste | ShellOperation.Add, Clipboard.GetFileDropList(), p_ShellTreeNode.FullPath);
-                if (ShellCommand.IsUndelete(result as string))
+                if (ShellCommand.IsUndelete(result))
                     this.FullRefresh();
-                ShellCommand.IsEmptyBitBucket(result as string);
+                ShellCommand.IsEmptyBitBucket(result);
                 // Only one node is marked as cut at a time, so the previous cut node is cleared
                 // before this one is marked.
-                if (ShellCommand.IsCut((string)result))
+                if (ShellCommand.IsCut(result))
                 {
                     if (m_cutNode != null) m_cutNode.Cut = false;
                     m_cutNode = p_ShellTreeNode;
@@ -86,7 +86,7 @@ namespace RenneBex
                     MenuEventDelete(ShellOperation.Cut, p_ShellTreeNode.FullPath, null);
                 }
 
-                return (string)result;
+                return result;
             }
         }
 
@@ -107,10 +107,10 @@ namespace RenneBex
             if (SelectedNode == null)
                 return bln;
 
-            object arg = new InvokeCommandEventArgs(command);
-            OnBeforeInvokeCommandOnSelected(arg as InvokeCommandEventArgs);
+            InvokeCommandEventArgs arg = new InvokeCommandEventArgs(command);
+            OnBeforeInvokeCommandOnSelected(arg);
 
-            if ((arg as InvokeCommandEventArgs).InvocationProcessed)
+            if (arg.InvocationProcessed)
                 return true;
 
             using (ShellBrowser displayTree = new ShellBrowser(m_shellBrowser))
@@ -126,36 +126,35 @@ namespace RenneBex
                 else
                     paths = new PathCollection(SelectedNode.FullPath);
 
-                bln = ((ShellBrowser)displayTree).InvokeContextMenuCommand(command);
+                bln = displayTree.InvokeContextMenuCommand(command);
                 if (command.ToLowerInvariant() != null)
                 {
-                    object obj;
-                    obj = command.ToLowerInvariant();
+                    string obj = command.ToLowerInvariant();
                     // Verbs are matched after lower-casing, so "Cut" and "cut" act the same way.
-                    if (obj as string == "cut")
+                    if (obj == "cut")
                     {
                         if (m_cutNode != null) m_cutNode.Cut = false;
                         m_cutNode = SelectedNode;
                         SelectedNode.Cut = true;
                         MenuEventDelete(ShellOperation.Cut, SelectedNode.FullPath, null);
                     }
-                    else if (obj as string == "delete")
+                    else if (obj == "delete")
                     {
                         // A delete is reported only when the shell reports that the command
                         // succeeded.
                         if (bln)
                             OnOperation(ShellOperation.Delete | ShellOperation.Remove, paths, string.Empty);
                     }
-                    else if (obj as string == "paste")
+                    else if (obj == "paste")
                     {
                         // The folder is refreshed whether or not the paste succeeded, so its
                         // children match what is on disk.
                         if (SelectedNode.IsFolder)
                             SelectedNode.Refresh(false);
                         if (bln)
-                            OnOperation(ShellOperation.Paste | ShellOperation.Add, paths, (displayTree as ShellBrowser).FullPath);
+                            OnOperation(ShellOperation.Paste | ShellOperation.Add, paths, displayTree.FullPath);
                     }
-                    else if ((string)obj == "rename" && LabelEdit)
+                    else if (obj == "rename" && LabelEdit)
                         SelectedNode.BeginEdit();
                 }
             }
@@ -265,7 +264,7 @@ namespace RenneBex
                     && ((sNode.Parent != null && sNode.Parent.AbsoluteItemIdList.IsSpecialFolder(new ShellFolder[] { ShellFolder.QuickAccess, ShellFolder.Links, ShellFolder.Recent }))
                         || sNode.AbsoluteItemIdList.HasAttributes(SFGAOF.SFGAO_LINK)))
                 {
-                    var truePIdList = (sNode as ShellTreeNode).AbsoluteItemIdList.LinkTarget;
+                    var truePIdList = sNode.AbsoluteItemIdList.LinkTarget;
                     // On Windows 10 or later, a two-level target under Quick Access is parsed
                     // again from its display path to reach the real folder.
                     if (truePIdList != null && ShellBrowser.IsWindows10OrLater && truePIdList.Count == 2)
@@ -277,25 +276,25 @@ namespace RenneBex
                     // The redirect is skipped when the target is the node's own id list, which
                     // prevents endless reselection.
                     if (truePIdList != null && !(truePIdList.IsInvalid) 
-                        && truePIdList != (sNode as ShellTreeNode).AbsoluteItemIdList && truePIdList.IsFolder 
-                        && GotoFolderIdList(truePIdList as ItemIdList))
+                        && truePIdList != sNode.AbsoluteItemIdList && truePIdList.IsFolder 
+                        && GotoFolderIdList(truePIdList))
                         return;
                 }
 
-                InformPathChanged(e.Node as ShellTreeNode);
+                InformPathChanged(sNode);
 
                 if (e.Node.Parent != null)
                 {
                     // just navigates to the folder that was selected.
-                    if ((sNode as ShellTreeNode).AbsoluteItemIdList != null)
+                    if (sNode.AbsoluteItemIdList != null)
                     {
-                        if (!((sNode as ShellTreeNode).AbsoluteItemIdList.IsInvalid))
+                        if (!(sNode.AbsoluteItemIdList.IsInvalid))
                         {
-                            m_shellBrowser.AbsoluteItemIdList = (sNode as ShellTreeNode).AbsoluteItemIdList;
+                            m_shellBrowser.AbsoluteItemIdList = sNode.AbsoluteItemIdList;
                         }
                         // The selected icon is refreshed from the system image list, because it
                         // can differ from the icon shown when the node is not selected.
-                        e.Node.SelectedImageIndex = SystemImageListHelper.GetIndexFromItemIdList((sNode as ShellTreeNode).AbsoluteItemIdList, true, SystemImageListSize.SmallIcons);
+                        e.Node.SelectedImageIndex = SystemImageListHelper.GetIndexFromItemIdList(sNode.AbsoluteItemIdList, true, SystemImageListSize.SmallIcons);
                     }
                 }
             }
@@ -317,20 +316,18 @@ namespace RenneBex
         /// <param name="b">The b.</param>
         private void ShowErrorWithConditions(string a, Exception b)
         {
-            object x = Application.OpenForms.Count;
             // The error is shown only when ShowErrorMessages is set. The dialog caption is the
             // first open form's title, or empty when no forms are open.
             if (!ShowErrorMessages)
                 return;
-            object y = (Application.OpenForms.Count > 0) ? Application.OpenForms[0].Text : string.Empty;
-            string c = y as string;
+            string c = (Application.OpenForms.Count > 0) ? Application.OpenForms[0].Text : string.Empty;
             if (b == null)
             {
-                MessageBox.Show(a, c as string, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(a, c, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
             else
-                MessageBox.Show(a + "\r\n" + b.Message, c as string, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(a + "\r\n" + b.Message, c, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
         #endregion //Private Methods
     }
