@@ -69,7 +69,7 @@ namespace RenneBex
                     // construction.
                     throw new ArgumentNullException("value", "SearchOptions cannot be null");
                 }
-                m_SearchOptions = (value as SearchOptions);
+                m_SearchOptions = value;
             }
         }
 
@@ -116,7 +116,7 @@ namespace RenneBex
                 // All items are summed as they are, folders included.
                 foreach( FileListItem l_Item in Items )
                 {
-                    l_Size += (l_Item as FileListItem).FileSize;
+                    l_Size += l_Item.FileSize;
                 }
                 return l_Size;
             }
@@ -179,9 +179,9 @@ namespace RenneBex
             {
                 // Found items are collected in a temporary list first and then added in one
                 // AddRange, so OnItemListChanged fires once per batch instead of once per file.
-                CustomFileListItem l_NewItem = AddPathToTempList(l_Item.Path, null, false, false, (l_FileListItems as List<FileListItem>));
-                (l_NewItem as FileListItem).IsFolder = l_Item.IsFolder;
-                (l_NewItem as FileListItem).FileSize = l_Item.FileSize;
+                FileListItem l_NewItem = AddPathToTempList(l_Item.Path, null, false, false, l_FileListItems);
+                l_NewItem.IsFolder = l_Item.IsFolder;
+                l_NewItem.FileSize = l_Item.FileSize;
             }
             // The returned list holds only the items from this batch, not the whole contents of
             // the list.
@@ -409,17 +409,17 @@ namespace RenneBex
         /// <returns>Returns a link object that represents the newly added file </returns>
         public FileListItem Add(string pPath, bool pChecked)
         {
-            CustomFileListItem l_NewItem = Add(pPath, pChecked, false);
+            FileListItem l_NewItem = Add(pPath, pChecked, false);
             if (ShellControlConnector != null)
             {
                 if (CheckBoxes)
                 {
                     // With checkboxes, the connector is told about the new path through
                     // CheckBoxHit.
-                    CheckBoxHit((l_NewItem as FileListItem).Path);
+                    CheckBoxHit(l_NewItem.Path);
                 }
             }
-            return (l_NewItem as FileListItem);
+            return l_NewItem;
         }
 
         /// <summary>
@@ -659,7 +659,7 @@ namespace RenneBex
 
             // Items are only taken from the searcher's queue when the progress report carries
             // matches; the progress event is raised in either case.
-            if ((l_SearchProgressChangedEventArgs as SearchProgressChangedEventArgs).MatchCount > 0)
+            if (l_SearchProgressChangedEventArgs.MatchCount > 0)
             {
                 // Update the List Control
                 BeginUpdate();
@@ -680,7 +680,7 @@ namespace RenneBex
         /// <param name="b">Arguments</param>
         internal void OnSearchProcessCompleted(object a, System.ComponentModel.RunWorkerCompletedEventArgs b)
         {
-            object l_EventArgs = null;
+            SearchCompletedEventArgs l_EventArgs = null;
             // Now, display the results.
             if (b.Error != null)
             {
@@ -699,7 +699,7 @@ namespace RenneBex
                 m_SearcherThread.DequeueAllFilesAvailableTo(this);
                 l_EventArgs = new SearchCompletedEventArgs();
             }
-            OnSearchCompleted(l_EventArgs as SearchCompletedEventArgs);
+            OnSearchCompleted(l_EventArgs);
         }
 
         /// <summary>
@@ -926,10 +926,10 @@ namespace RenneBex
                         // branch.
                         if (!l_ShellColumnID.IsCustomId())
                         {
-                            ColumnHeader l_ColumnHeader = InternalColumns.AddHeader(l_ShellColumnID);
-                            (l_ColumnHeader as RenneBexColumnHeader).Width = m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].ColumnWidths[(l_ColumnHeader as RenneBexColumnHeader).ShellIndex];
-                            if ((l_ColumnHeader as RenneBexColumnHeader).ShellColumnId == SHCOLUMNID.ShellColumnParentFolder)
-                                (l_ColumnHeader as RenneBexColumnHeader).FixedPosition = true;
+                            RenneBexColumnHeader l_ColumnHeader = InternalColumns.AddHeader(l_ShellColumnID);
+                            l_ColumnHeader.Width = m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].ColumnWidths[l_ColumnHeader.ShellIndex];
+                            if (l_ColumnHeader.ShellColumnId == SHCOLUMNID.ShellColumnParentFolder)
+                                l_ColumnHeader.FixedPosition = true;
                         }
                     }
                 }
@@ -1003,7 +1003,7 @@ namespace RenneBex
                             continue;
                         l_ShellBrowser.AbsoluteItemIdList = (Items[i] as ShellListBaseItem).AbsoluteItemIdList;
                         string l_Valu = string.Empty;
-                        l_Valu = (l_ShellBrowser as ShellBrowser).GetColumnText(p_ColID, false);
+                        l_Valu = l_ShellBrowser.GetColumnText(p_ColID, false);
                         (Items[i] as ShellListBaseItem).InternalInsertTextColumn(p_LocalIndex, l_Valu);
                     }
                 }
