@@ -752,7 +752,7 @@ namespace RenneBex
             var files = m_Settings.DroppedFiles.ToArray();
             m_Settings.DroppedFiles = null;
 
-            ListViewItem renamed = null;
+            ShellListItem renamed = null;
             this.Focus();
             foreach (ShellListItem item in Items)
             {
@@ -762,16 +762,16 @@ namespace RenneBex
                     string fileToCompare = RenneBex.IO.Path.GetFileName(file);
                     if (RenneBex.IO.Path.GetFileName(item.FullPath).Equals(fileToCompare))
                     {
-                        if (!(renamed is ShellListItem))
+                        if (renamed == null)
                             renamed = item;
                         item.Selected = true;
                         break;
                     }
                 }
             }
-            if (renamed is ShellListItem)
+            if (renamed != null)
             {
-                (renamed as ShellListItem).EnsureVisible();
+                renamed.EnsureVisible();
             }
         }
         /// <summary>
@@ -1553,7 +1553,7 @@ namespace RenneBex
                 // The clipboard and the selection are read before the command runs, for the same
                 // reason as in InvokeCommandOnSelected.
                 StringCollection clipboardFiles = Clipboard.GetFileDropList();
-                object selectedFiles = SelectedFiles;
+                PathCollection selectedFiles = SelectedFiles;
                 bool result = folderBrowser.InvokeContextMenuCommand(command);
                 if (result)
                 {
@@ -1561,7 +1561,7 @@ namespace RenneBex
                     if (ShellCommand.IsPaste(command))
                         paths = new PathCollection(clipboardFiles);
                     else if (ShellCommand.IsDelete(command))
-                        paths = (PathCollection)selectedFiles;
+                        paths = selectedFiles;
                     OnOperationForShellCommand(command, paths, folderBrowser.FullPath);
                 }
                 return result;
@@ -1680,8 +1680,8 @@ namespace RenneBex
         {
             UserWorkItemState workItem = (UserWorkItemState)objWorkItem;
             var item = workItem.item;
-            (item as ShellListItem).CompleteDetailsOnly(this, workItem.absoluteItemList, false);
-            (item as ShellListItem).m_SetListItem = null;
+            item.CompleteDetailsOnly(this, workItem.absoluteItemList, false);
+            item.m_SetListItem = null;
         }
         /// <summary>
         /// Enumerates the current folder and creates the ShellListItems.
@@ -1713,14 +1713,14 @@ namespace RenneBex
         {
             // Items without a name are skipped. On the Windows 7 or later Desktop, the Control
             // Panel folder and the "All Control Panel Items" entries are hidden as well.
-            object itemName = m_ShellBrowser.GetShellObjectName();
-            if (string.IsNullOrEmpty(itemName as string))
+            string itemName = m_ShellBrowser.GetShellObjectName();
+            if (string.IsNullOrEmpty(itemName))
                 return null;
             if (RenneBex.ShellBrowser.IsWindows7OrLater && m_ShellBrowser.FolderIdList.IsSpecialFolder(ShellFolder.Desktop))
             {
-                if ((itemName as string).Equals(ResourceUtils.ResourceControlPanel, StringComparison.CurrentCultureIgnoreCase) && this.ShellBrowser.IsFolder)
+                if (itemName.Equals(ResourceUtils.ResourceControlPanel, StringComparison.CurrentCultureIgnoreCase) && this.ShellBrowser.IsFolder)
                     return null;
-                if ((itemName as string).Equals(ResourceUtils.ResourceAllControlPanelElements, StringComparison.CurrentCultureIgnoreCase))
+                if (itemName.Equals(ResourceUtils.ResourceAllControlPanelElements, StringComparison.CurrentCultureIgnoreCase))
                     return null;
             }
             if (!ShouldShowItem(m_ShellBrowser))
@@ -1777,11 +1777,11 @@ namespace RenneBex
                 if (shColumn.IsCustomId())
                     continue;
 
-                ColumnHeader header = InternalColumns.AddHeader(shColumn);
-                if ((header as RenneBexColumnHeader).ShellIndex < 0)
+                RenneBexColumnHeader header = InternalColumns.AddHeader(shColumn);
+                if (header.ShellIndex < 0)
                     return false;
-                ((RenneBexColumnHeader)header).Width =
-                    m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].ColumnWidths[(header as RenneBexColumnHeader).ShellIndex];
+                header.Width =
+                    m_SpecialFolderViewCache[this.ShellBrowser.FolderIdList].ColumnWidths[header.ShellIndex];
             }
             return true;
         }
