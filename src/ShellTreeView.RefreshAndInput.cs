@@ -64,7 +64,7 @@ namespace RenneBex {
         // Refreshes the selected node in a tree view
         public void SmartRefresh()
         {
-            TreeNode top = SelectedNode;
+            ShellTreeNode top = SelectedNode;
 
             BeginUpdate();
 
@@ -77,9 +77,9 @@ namespace RenneBex {
                 {
                     // The parent of the selection is refreshed rather than the node itself, so
                     // siblings of the selected node are refreshed too.
-                    if ((top as ShellTreeNode).Parent != null)
-                        top = (top as ShellTreeNode).Parent;
-                    RefreshNode(top as ShellTreeNode, true, false);
+                    if (top.Parent != null)
+                        top = top.Parent;
+                    RefreshNode(top, true, false);
                 }
 
                 if (!AutomaticRefresh || CheckBoxes)
@@ -87,21 +87,21 @@ namespace RenneBex {
                     foreach (ShellTreeNode node in this.Nodes)
                     {
                         if (node.Cut)
-                            RefreshNode(node as ShellTreeNode, false, false);
+                            RefreshNode(node, false, false);
                     }
 
                     // After the refresh, check states are recomputed upward from the parent of the
                     // refreshed node so that ancestors match their children.
-                    if (top is ShellTreeNode)
+                    if (top != null)
                     {
-                        if ((top as ShellTreeNode).Parent != null)
-                            (top as ShellTreeNode).Parent.RefreshCheckState(ShellTreeNode.RefreshDirection.ASCEND);
+                        if (top.Parent != null)
+                            top.Parent.RefreshCheckState(ShellTreeNode.RefreshDirection.ASCEND);
                     }
                 }
             }
             finally
             {
-                if (!String.IsNullOrEmpty(path as String))
+                if (!String.IsNullOrEmpty(path))
                     SelectedPath = path;
                 EndUpdate();
             }
@@ -166,7 +166,7 @@ namespace RenneBex {
             if (clickedNode == null)
                 return;
 
-            if ((clickedNode as ShellTreeNode) != SelectedNode)
+            if (clickedNode != SelectedNode)
                 return;
 
             invokeCommand();
@@ -220,7 +220,7 @@ namespace RenneBex {
 
                     if (e.X >= checkBounds.X)
                         if (e.X < checkBounds.X + StateImageList.ImageSize.Width)
-                            (selected as ShellTreeNode).InvertCheckState();
+                            selected.InvertCheckState();
 
                 }
             }
