@@ -37,7 +37,7 @@ namespace RenneBex {
 				// Draw and measure messages are left out of default handling because the shell
 				// menu has already handled them; every other message still reaches the base
 				// handler, even when forwarding throws.
-				if (message.Msg != 0x002B /*ShellApi.WM.DRAWITEM*/ && message.Msg != 0x002C /*ShellApi.WM.MEASUREITEM*/) {
+				if (message.Msg != (int)ShellApi.WM.DRAWITEM && message.Msg != (int)ShellApi.WM.MEASUREITEM) {
 					base.WndProc(ref message);
 				}
 			}
