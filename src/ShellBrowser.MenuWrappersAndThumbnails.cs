@@ -72,11 +72,11 @@ namespace RenneBex
 		{
 			// The out bitmap is not used here. The result is copied into a new Bitmap that the
 			// caller owns.
-			object SIN = new ShellThumbnail(p_Size, true, this.AbsoluteItemIdList).GetThumbnailBitmap(out Bitmap pBitmapSource);
+			Image thumbnail = new ShellThumbnail(p_Size, true, this.AbsoluteItemIdList).GetThumbnailBitmap(out Bitmap pBitmapSource);
 
 			// When no thumbnail can be made, null is returned rather than an exception.
-			if (SIN != null)
-				return new Bitmap(SIN as Image);
+			if (thumbnail != null)
+				return new Bitmap(thumbnail);
 
 			return null;
 		} //GetThumbnailBitmap
@@ -185,12 +185,12 @@ namespace RenneBex
 
 		internal string ShowShellContextMenu(System.Drawing.Point pt, System.Windows.Forms.Menu aMenu, IContextMenu icm, CMF dwFlags)
 		{
-			object Test02 = String.Empty;
+			string verb = String.Empty;
 			string name = default;
 			
 			if (icm == null) throw new ArgumentNullException("icm");
 			
-			Test02 = String.Empty;
+			verb = String.Empty;
 			
 			bool v = true;
 			// Critical-error dialogs are suppressed while the shell handlers run, for example on a
@@ -252,7 +252,7 @@ namespace RenneBex
 							// treated as a shell verb.
 							if (pSPCM.TriggerUserMenuItem(pSPCM, iRetID, this.ShowShellContextMenuOnTop))
 							{
-								Test02 = String.Empty;
+								verb = String.Empty;
 							}
 							else
 							{														
@@ -262,31 +262,31 @@ namespace RenneBex
 								// 5 asks for verb offset 4.
 								icm.GetCommandString(iRetID - 1, GCS.GCS_VERBW, 0, mname, 260);
 
-								Test02 = mname.ToString();
+								verb = mname.ToString();
 
 								// If a BeforeShellCommand handler declines, the method returns an
 								// empty string and does not raise ContextMenuItemSelected.
-								if (this.OnBeforeShellCommand((string)Test02))
+								if (this.OnBeforeShellCommand(verb))
 								{
-									if (this.OnContextMenuItemSelected(Test02 as string))
+									if (this.OnContextMenuItemSelected(verb))
 									{
 										// In read-only mode, delete, cut and paste are suppressed;
 										// other verbs run normally.
 										if (this.ReadOnly) 
 										{							
-											if (ShellCommand.IsDelete((string)Test02))
+											if (ShellCommand.IsDelete(verb))
 												v = false;
-											else if (ShellCommand.IsCut(Test02 as string))
+											else if (ShellCommand.IsCut(verb))
 												v = false;
 											else
-												v = !ShellCommand.IsPaste((string)Test02);
+												v = !ShellCommand.IsPaste(verb);
 										} //endif
 							
 										if (v)
 										{
 											// Rename is not run through the shell; the
 											// RenameItemSelected event is raised instead.
-											if (ShellCommand.IsRename((string)Test02))
+											if (ShellCommand.IsRename(verb))
 											{							
 												this.OnRenameItemSelected();																		
 											}
@@ -294,29 +294,29 @@ namespace RenneBex
 											{
 												// If the command fails, an empty string is returned.
 												if (!this.Invoke(String.Empty, iRetID, icm))
-													Test02 = String.Empty;
+													verb = String.Empty;
 
 												// A delete is reported only when the item is gone
 												// afterwards. Cancelling the delete in the shell's
 												// confirmation leaves the item, so an empty string
 												// is returned.
-												if (ShellCommand.IsDelete((string)Test02) && PathCollection.FileOrFolderExists(name))
-													Test02 = String.Empty;
+												if (ShellCommand.IsDelete(verb) && PathCollection.FileOrFolderExists(name))
+													verb = String.Empty;
 											} //endelse
 										} //endif
 									} //endif
 								}
 								else
 								{
-									Test02 = String.Empty;
-									return Test02 as string;
+									verb = String.Empty;
+									return verb;
 								}
 							} //endelse
 						} //endif
 						else
 						{
 							// It happens when user dismisse the context menu anywhere
-							Test02 = string.Empty;
+							verb = string.Empty;
 					    }
 					} //using ShellPartContextMenu
 				}
@@ -327,7 +327,7 @@ namespace RenneBex
 					ResetFPU();
 				} //endtry					
 			} //using ChangeErrorMode.
-			return Test02 as String;
+			return verb;
 		}
 
 		#region Internal ToolStripMenuItemWrapper class
@@ -380,9 +380,9 @@ namespace RenneBex
 					this.Text = this.mToolStripMenuItem.Text;
 					
 					// Drop-down items are wrapped recursively, keeping the submenu shape.
-					foreach(var tsItem in  this.mToolStripMenuItem.DropDownItems)
+					foreach(ToolStripItem tsItem in  this.mToolStripMenuItem.DropDownItems)
 					{
-						this.MenuItems.Add(new ToolStripMenuItemWrapper(tsItem as ToolStripItem));
+						this.MenuItems.Add(new ToolStripMenuItemWrapper(tsItem));
 					} //foreach
 				} //endif
 			}
@@ -415,9 +415,9 @@ namespace RenneBex
 			public ContextMenuStripWrapper(ContextMenuStrip pContextMenuStrip)
 			{
 				this.m_ContextMenuStrip = pContextMenuStrip;
-				foreach(var tsItem in pContextMenuStrip.Items)
+				foreach(ToolStripItem tsItem in pContextMenuStrip.Items)
 				{
-					var item = new ToolStripMenuItemWrapper(tsItem as ToolStripItem);
+					var item = new ToolStripMenuItemWrapper(tsItem);
 					this.MenuItems.Add(item);
 				}
 				this.RightToLeft = this.m_ContextMenuStrip.RightToLeft;
