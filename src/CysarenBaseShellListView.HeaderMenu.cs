@@ -142,9 +142,9 @@ namespace RenneBex
 				width = width + this.Columns[i].Width;
 			// Custom columns and columns without an Int32 tag are always stretched; a shell column
 			// is stretched only while a column exists for its shell index.
-			if (this.IsCustomColumn(index) || !(column.Tag is Int32) || (column.Tag is Int32 && this.IsColumnVisible((int)((ColumnHeader)column as ColumnHeader).Tag)))
+			if (this.IsCustomColumn(index) || !(column.Tag is Int32) || (column.Tag is Int32 && this.IsColumnVisible((int)column.Tag)))
 			{
-				(column as ColumnHeader).Width = Math.Max(80, ((ColumnHeader)column).Width + (this.ClientSize.Width - width));
+				column.Width = Math.Max(80, column.Width + (this.ClientSize.Width - width));
 			}
 		}
 
@@ -318,13 +318,13 @@ namespace RenneBex
 		/// </summary>
 		protected void OnHeaderContextMenuClick(Object sender, EventArgs args)
 		{
-			ToolStripMenuItem columnMenuItem = sender as HeaderMenuItem;
+			HeaderMenuItem columnMenuItem = sender as HeaderMenuItem;
 
 			if (columnMenuItem == null)
 				return;
 
 			BeforeShellColumnChangedCancelArgs newArgs = new BeforeShellColumnChangedCancelArgs(
-				(columnMenuItem as HeaderMenuItem).ShColumnID, (columnMenuItem as HeaderMenuItem).Checked);
+				columnMenuItem.ShColumnID, columnMenuItem.Checked);
 
 			OnBeforeShellColumnChanged(newArgs);
 
@@ -332,13 +332,13 @@ namespace RenneBex
 			// to flip the check back to keep the menu matching the columns.
 			if (newArgs.Cancel)
 			{
-				(columnMenuItem as HeaderMenuItem).Checked = !((HeaderMenuItem)columnMenuItem).Checked;
+				columnMenuItem.Checked = !columnMenuItem.Checked;
 				return;
 			}
 
 			// Visibility is taken from the item's new check state, which CheckOnClick set before
 			// this handler ran.
-			SetColumnVisibility((columnMenuItem as HeaderMenuItem).ShColumnID, (columnMenuItem as HeaderMenuItem).Checked);
+			SetColumnVisibility(columnMenuItem.ShColumnID, columnMenuItem.Checked);
 		}
 		#endregion
 

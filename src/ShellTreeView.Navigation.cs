@@ -251,7 +251,7 @@ namespace RenneBex
 				}
 
 				// find the node for the itemidlist or the nearest parent node
-				object foundNode = FindNode(p_ItemIdList, (p_Action == GotoFolderIdListAction.Select || p_Action == GotoFolderIdListAction.Edit), ref nearest);
+				ShellTreeNode foundNode = FindNode(p_ItemIdList, (p_Action == GotoFolderIdListAction.Select || p_Action == GotoFolderIdListAction.Edit), ref nearest);
 
 				// couldn't find exact node
 				if (foundNode == null)
@@ -283,30 +283,30 @@ namespace RenneBex
 						// Walks one level deeper per pass, adding the child whose idlist is the
 						// first Count+1 parts of the target; e.g. nearest at depth 2 and target at
 						// depth 5 adds nodes at depths 3, 4 and 5.
-						while (((ShellTreeNode)foundNode).AbsoluteItemIdList.Count < p_ItemIdList.Count)
+						while (foundNode.AbsoluteItemIdList.Count < p_ItemIdList.Count)
 						{
 							ShellBrowser browser = new ShellBrowser(m_shellBrowser);
-							browser.AbsoluteItemIdList = (ItemIdList)p_ItemIdList.GetPart(0, ((ShellTreeNode)foundNode).AbsoluteItemIdList.Count + 1);
+							browser.AbsoluteItemIdList = (ItemIdList)p_ItemIdList.GetPart(0, foundNode.AbsoluteItemIdList.Count + 1);
 							foundNode = AddShellItem(nearest, browser);
 							// Sorts after every insert so each new node sits in order among its
 							// siblings.
 							nearest.Sort();
 							// If a level cannot be added, the loop ends and the later type check
 							// returns false.
-							if (!(foundNode is ShellTreeNode))
+							if (foundNode == null)
 							{
 								break;
 							}
 							if (p_Action == GotoFolderIdListAction.Select)
 							{
-								((ShellTreeNode)foundNode).m_bAddedByNavigation = true;
+								foundNode.m_bAddedByNavigation = true;
 							}
-							nearest = foundNode as ShellTreeNode;
+							nearest = foundNode;
 						}
 					}
 				}
 
-				if (!(foundNode is ShellTreeNode))
+				if (foundNode == null)
 				{
 					return false;
 				}
@@ -315,7 +315,7 @@ namespace RenneBex
 				{
 					case GotoFolderIdListAction.Select:
 						this.Ⴓ = 0;
-						SelectedNode = foundNode as ShellTreeNode;
+						SelectedNode = foundNode;
 						if (this.IsInitialized && this.Visible && this.SelectedNode != null)
 						{
 							this.SelectedNode.EnsureVisible();
@@ -324,27 +324,27 @@ namespace RenneBex
 
 					case GotoFolderIdListAction.Refresh:
 						// Passes true when the tree is rooted at a file system folder.
-						OnEntireTreeNodesDownloaded(foundNode as ShellTreeNode, (String.IsNullOrEmpty(this.RootedAtFileSystemFolder) == false));
+						OnEntireTreeNodesDownloaded(foundNode, (String.IsNullOrEmpty(this.RootedAtFileSystemFolder) == false));
 						break;
 
 					case GotoFolderIdListAction.RefreshParent:
-						if ((foundNode as ShellTreeNode).Parent != null)
+						if (foundNode.Parent != null)
 						{
-							OnEntireTreeNodesDownloaded(((ShellTreeNode)foundNode).Parent, false);
+							OnEntireTreeNodesDownloaded(foundNode.Parent, false);
 						}
 						else
 						{
-							(foundNode as ShellTreeNode).SetText();
+							foundNode.SetText();
 						}
 						break;
 
 					case GotoFolderIdListAction.Delete:
 						// Removing the selected node moves the selection to its parent, which may
 						// be null for a top level node.
-						if (((ShellTreeNode)foundNode).IsSelected)
+						if (foundNode.IsSelected)
 						{
 							this.Ⴓ = 0;
-							nearest = (foundNode as ShellTreeNode).Parent;
+							nearest = foundNode.Parent;
 							// The remove runs between AddRecursiveCall and RemoveRecursiveCall on the
 							// connector whenever it is set.
 							if (this.m_shellControlConnector != null)
@@ -352,7 +352,7 @@ namespace RenneBex
 								this.m_shellControlConnector.AddRecursiveCall();
 							}
 							// delete item from view
-							((ShellTreeNode)foundNode).Remove();
+							foundNode.Remove();
 
 							if (this.m_shellControlConnector != null)
 							{
@@ -362,7 +362,7 @@ namespace RenneBex
 						}
 						else
 						{
-							(foundNode as ShellTreeNode).Remove();
+							foundNode.Remove();
 						}
 						break;
 
