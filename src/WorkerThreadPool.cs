@@ -224,14 +224,13 @@ namespace RenneBex
             if (Terminated) return;
             #endregion Preconditions
 
-            Int32 threadsToTerminate;
             lock (m_ThreadListLock)
             {
                 // Idle threads are retired only while the total exceeds MinWorkerThreads.
                 // CheckIdleTime re-checks this per thread and decrements m_ThreadCount for each
                 // thread it stops, so the re-check sees the current count.
                 if (this.m_ThreadCount <= MinWorkerThreads) return;
-                threadsToTerminate = this.m_IdleThreads.RemoveItems(this.CheckIdleTime, null);
+                this.m_IdleThreads.RemoveItems(this.CheckIdleTime, null);
             }
         }
 
