@@ -460,7 +460,7 @@ namespace ValteNor
 
         /// <summary>
         /// Returns one value per requested type for a single file. When the file is not an invoice,
-        /// myInvoice stays null and the metadata call throws.
+        /// every value stays null.
         /// </summary>
         public string[] getInvoiceInfoFromFile(string lsFile, string[] infoTypes)
         {
@@ -477,9 +477,9 @@ namespace ValteNor
             {
                 myInvoice = (IMInvoice)Doc;
                 myInvoice.Load();
+                // this fills this array
+                MetaInfo = getMetadataFromInvoice(myInvoice, infoTypes);
             }                
-            // this fills this array
-            MetaInfo = getMetadataFromInvoice(myInvoice, infoTypes);
        
             return MetaInfo;
         }
@@ -487,7 +487,7 @@ namespace ValteNor
         /// <summary>
         /// Maps each lowercase key to the node name used in the XML and saves after every value.
         /// laMetavalues must be at least as long as laMetatypes. An unknown key returns false, but
-        /// the values already saved stay written.
+        /// the values already saved stay written. A file that is not an invoice returns false.
         /// </summary>
         public Boolean modifyMetadata_XML(string lsFile,string[] laMetatypes,string[] laMetavalues)
         {
@@ -506,6 +506,10 @@ namespace ValteNor
             {
                 myInvoice = (IMInvoice)Doc;
                 myInvoice.Load();
+            }
+            else
+            {
+                return false;
             }
             // go trough all the different metadata that needs processing, the array should have the same lenght as the laMetavaluea
             for (int a = 0; a < laMetatypes.Count(); a++)
@@ -670,8 +674,8 @@ namespace ValteNor
         }
 
         /// <summary>
-        /// Returns one "rate:amount" string per VAT base, for example "21:100". Throws if the file
-        /// is not an invoice, because myInvoice is then null.
+        /// Returns one "rate:amount" string per VAT base, for example "21:100". A file that is not an
+        /// invoice gives an empty array.
         /// </summary>
         public string[] getBasesFromFile(string lsFile)
         {
@@ -690,11 +694,11 @@ namespace ValteNor
              {
                  myInvoice = (IMInvoice)Doc;
                  myInvoice.Load();
+                 // get the list with the bases it will have the same size as the amount of different vat% in the invoice
+                 // most of the time there will be 1, sometimes there will be 2, 3 can occur but is very rare
+                 // this gives the bases on the bottom of the invoice, which will determine the correct vat%
+                 alBases = myInvoice.Bases;
              }
-             // get the list with the bases it will have the same size as the amount of different vat% in the invoice
-             // most of the time there will be 1, sometimes there will be 2, 3 can occur but is very rare
-             // this gives the bases on the bottom of the invoice, which will determine the correct vat%
-             alBases = myInvoice.Bases;
              // The array has one entry per base.
              string[] MetaInfo = new string[alBases.Count];
              
@@ -731,9 +735,9 @@ namespace ValteNor
             {
                 myInvoice = (IMInvoice)Doc;
                 myInvoice.Load();
+                // get the list with some of the vat codes
+                vatCodeNrs = myInvoice.VATNumbers;
             }
-            // get the list with some of the vat codes
-            vatCodeNrs = myInvoice.VATNumbers;
             string[] MetaInfo = new string[vatCodeNrs.Count];
 
             
@@ -761,8 +765,8 @@ namespace ValteNor
 
 
         /// <summary>
-        /// Returns one entry per bank account. Accounts without a value stay null. Throws if the
-        /// file is not an invoice.
+        /// Returns one entry per bank account. Accounts without a value stay null. A file that is
+        /// not an invoice gives an empty array.
         /// </summary>
         public string[] getBankAccountFromFile(string lsfile)
         {
@@ -779,10 +783,9 @@ namespace ValteNor
             {
                 myInvoice = (IMInvoice)Doc;
                 myInvoice.Load();
+                // load the bank accounts
+                bankAcct = myInvoice.BankAccounts;
             }
-
-            // load the bank accounts
-            bankAcct = myInvoice.BankAccounts;
             string[] MetaInfo = new string[bankAcct.Count];
             
                 for (int x = 0; x < bankAcct.Count; x++)

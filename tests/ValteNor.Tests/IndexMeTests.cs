@@ -133,7 +133,7 @@ namespace ValteNor.Tests
             Directory.CreateDirectory(Path.Combine(folder, "invoices"));
             string first = MakeFile("invoices/1.xml", "<Invoice Document=\"1.pdf\" />");
             MakeFile("invoices/2.xml", "<Invoice><Number>F-2</Number><AmountTTC>50</AmountTTC></Invoice>");
-            MakeFile("invoices/3.xml", "<Other />");
+            string other = MakeFile("invoices/3.xml", "<Other />");
             string[] keys = { "number", "date", "currency", "amountttc", "vcscode", "discount" };
 
             Assert.True(indexMe.modifyMetadata_XML(first, keys, new[] { "F-1", "2024-03-01", "EUR", "121.50", "+++090/9337/55493+++", "5" }));
@@ -143,6 +143,9 @@ namespace ValteNor.Tests
             Assert.Equal(new[] { "CreditNote" }, indexMe.getInvoiceInfoFromFile(first, new[] { "type" }));
             Assert.Equal(new[] { "F-1", new DateTime(2024, 3, 1).ToString(), "EUR", "121.50", "+++090/9337/55493+++", "5" }, indexMe.getInvoiceInfoFromFile(first, keys));
             Assert.Equal(new[] { "F-1", "121.50", "F-2", "50" }, indexMe.getInvoiceInfoFromFolder(Path.Combine(folder, "invoices"), new[] { "number", "amountttc" }));
+            // a document that is no invoice gives no values and takes none
+            Assert.Equal(new string[] { null, null }, indexMe.getInvoiceInfoFromFile(other, new[] { "path", "number" }));
+            Assert.False(indexMe.modifyMetadata_XML(other, new[] { "number" }, new[] { "F-3" }));
         }
 
         [Fact]
@@ -155,6 +158,11 @@ namespace ValteNor.Tests
             Assert.Equal(new[] { "21:100", "6:50.00" }, indexMe.getBasesFromFile(file));
             Assert.Equal(new[] { "BE1", null, "BE2" }, indexMe.getVATnumbersFromFile(file));
             Assert.Equal(new[] { "BE71096123456769", null }, indexMe.getBankAccountFromFile(file));
+
+            string other = MakeFile("other.xml", "<Other />");
+            Assert.Empty(indexMe.getBasesFromFile(other));
+            Assert.Empty(indexMe.getVATnumbersFromFile(other));
+            Assert.Empty(indexMe.getBankAccountFromFile(other));
         }
     }
 }
