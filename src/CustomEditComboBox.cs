@@ -197,12 +197,11 @@ namespace RenneBex
 
       if (this.UseSystemFont)
       {
-        this.Font = SystemFonts.IconTitleFont;
+        this.SetFont(SystemFonts.IconTitleFont);
       }
 
-      // Assigning the current value back to the property does not run ApplyAutoCompletion, because
-      // the setter returns when the value is unchanged.
-      this.ShellAutoCompletionMode = this.autoCompletionMode;
+      // Re-applies the stored mode now that a window handle exists.
+      this.ApplyAutoCompletion();
     }
 
     /// <summary> Adjust the text box to the right size. </summary>

@@ -110,13 +110,13 @@ namespace RenneBex
             {
                 return null;
             }
-            // Dots must be escaped before "*" becomes ".*", or the dot added by that step would be
-            // escaped too.
-            string expression = value.Replace(".", @"\.");
+            // Every regex metacharacter is escaped first, so "(", "[" or "+" in a name match
+            // themselves; then the escaped wildcards "*" and "?" become ".*" and ".".
+            string expression = Regex.Escape(value);
 
-            expression = expression.Replace("*", ".*");
+            expression = expression.Replace(@"\*", ".*");
 
-            expression = expression.Replace('?', '.');
+            expression = expression.Replace(@"\?", ".");
             if (expression.Contains(";"))
             {
                 // Each ";"-separated pattern becomes one alternative, and the whole group is
@@ -325,9 +325,7 @@ namespace RenneBex
             object viewObject;
             if (!ShellApi.Succeeded(this.Interface.CreateViewObject(GetWindowHandle(false), ref riid, out viewObject)))
             {
-                // Clearing Interface makes later calls fail at the first null check.
-                this.Interface = null;
-                
+                // The folder stays bound; only its details are unavailable.
                 _shellDetailsUnavailable = true;
                 return false;
             }
@@ -381,7 +379,7 @@ namespace RenneBex
                 return false;
             }
             SHCOLSTATE pdwState = SHCOLSTATE.SHCOLSTATE_DEFAULT;
-            return ShellApi.Succeeded(IShellFolder2.GetDefaultColumnState(index, out pdwState));
+            return IShellFolder2 != null && ShellApi.Succeeded(IShellFolder2.GetDefaultColumnState(index, out pdwState));
         }
 
        

@@ -52,10 +52,6 @@ namespace RenneBex
         [PreserveSig]
         int SetNameOf(IntPtr hwnd, IntPtr pidl, [In, MarshalAs(UnmanagedType.LPWStr)] string pszName, SHGNO uFlags,
             out IntPtr ppidlOut);
-
-        [PreserveSig]
-        int GetDetailsOf(IntPtr pidl, int iColumn, out ShellDetails sd);
-
 	}
 
     /// <summary>

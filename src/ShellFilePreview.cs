@@ -564,10 +564,10 @@ namespace RenneBex
 		{
 			if(PathCollection.SamePath(e.Path1, this.Path))
 			{
-				// For a rename the item is rebuilt from Path1 before refreshing.
+				// For a rename the item is rebuilt from the new path, Path2, before refreshing.
 				if((e.Event & ChangeNotification.FILE_RENAMED) > 0)
 				{
-					thrd.itemIdList = new ItemIdList(e.Path1);
+					thrd.itemIdList = new ItemIdList(e.Path2);
 				}
 				FullRefresh();
 			}

@@ -881,7 +881,9 @@ namespace RenneBex
 
 		protected void InvokeSetOverlayIndex(int imageIndex)
 		{
-			WorkerThreadPool.Instance.InvokeAsynchronous(ListView, new SetImageIndexDelegate(SetOverlayIndex), new object[]{imageIndex});
+			// As for the cut state, no marshalling needed means the index is set right here.
+			if(WorkerThreadPool.Instance.InvokeAsynchronous(ListView, new SetImageIndexDelegate(SetOverlayIndex), new object[]{imageIndex}) == WorkerThreadPool.InvokeReturn.NoInvokeRequired)
+				SetOverlayIndex(imageIndex);
 		}
 
 		protected void InvokeSetCut(bool cut)

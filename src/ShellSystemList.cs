@@ -1561,9 +1561,8 @@ namespace RenneBex
 				{
 					// After the refresh, FolderViewFill selects this path by name.
 					m_ItemWhichEditModeShouldBeStarted = newDir;
+					m_EditAfterFill = true;
 				}
-
-				m_EditAfterFill = true;
 
 				SmartRefresh();
 			}

@@ -229,11 +229,13 @@ namespace RenneBex
 
 
         /// <summary>
-        /// The connector reference is dropped without deregistering, so a connector that outlives
-        /// this control may still hold it.
+        /// The control deregisters from its connector, so a connector that outlives it no longer
+        /// forwards selection changes to it.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (m_ShellControlConnector != null)
+                m_ShellControlConnector.DeregisterShellControl(this);
             m_ShellControlConnector = null;
 
             if (disposing)
@@ -369,8 +371,8 @@ namespace RenneBex
         /// <summary>Frees all references and updates the display - here the ThumbnailImage display.</summary>
         public void FullRefresh()
         {
-            // The image is detached but not disposed; ClearImage is what releases bitmaps.
-            m_pictureBox.Image = null;
+            // ClearImage releases the shown image and its source before the new one is asked for.
+            ClearImage();
 
             if (IsInitialized)
                 GetThumbnailImage();
@@ -479,8 +481,10 @@ namespace RenneBex
                 }
             }
 
-            // The source bitmap is kept so ClearImage can dispose it together with the shown image
-            // when the next path or size replaces it.
+            // The previous picture and its source are released, and the new source is kept so
+            // ClearImage can dispose it together with the shown image when the next path or size
+            // replaces it.
+            ClearImage();
             m_CurrentBitmap = pBitmapSource;
             // A null image means nothing was produced; the previous picture is cleared instead of
             // leaving a stale thumbnail, and the event below still fires.

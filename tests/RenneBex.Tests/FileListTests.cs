@@ -111,6 +111,10 @@ namespace RenneBex.Tests
             Assert.Equal(new[] { "a.txt", "sub/b.txt" }, Search());
             Assert.False(new SearchOptions(options).FilterMatches("big.txt"));
             options.FilterIgnoreCase = true;
+            // brackets, parentheses and plus in a filter are the characters themselves
+            options.Filter = "c(1)+[2]*.txt";
+            Assert.True(options.FilterMatches("c(1)+[2] copy.txt"));
+            Assert.False(options.FilterMatches("c12.txt"));
 
             options.Filter = "*";
             options.RecursiveSearch = false;

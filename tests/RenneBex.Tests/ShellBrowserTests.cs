@@ -140,6 +140,9 @@ namespace RenneBex.Tests
             Assert.True(width > 0);
             browser.GetColumnInfo(4, out width);
             Assert.Equal(0, width);
+            Assert.True(browser.IsColumnAvailable(1));
+            // a browser on no folder has no columns
+            Assert.False(new ShellBrowser().IsColumnAvailable(1));
         }
     }
 }

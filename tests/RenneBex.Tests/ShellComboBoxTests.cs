@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -67,6 +68,30 @@ namespace RenneBex.Tests
             {
                 form.Dispose();
             }
+        }
+
+        private class DesignerSite : ISite
+        {
+            public IComponent Component { get; set; }
+            public IContainer Container => null;
+            public bool DesignMode => true;
+            public string Name { get; set; }
+            public object GetService(Type serviceType) => null;
+        }
+
+        private class DesignedCombo : ShellComboBox
+        {
+            public void NewHandle() => RecreateHandle();
+        }
+
+        [Fact]
+        public void InTheDesigner_ANewHandle_KeepsTheSystemFont()
+        {
+            var combo = new DesignedCombo();
+            combo.Site = new DesignerSite { Component = combo };
+            combo.NewHandle();
+            Assert.True(combo.UseSystemFont);
+            combo.Dispose();
         }
     }
 }

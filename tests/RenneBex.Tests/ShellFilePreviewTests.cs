@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -21,6 +22,10 @@ namespace RenneBex.Tests
         private readonly Form form = new Form();
         private readonly ShellFilePreview preview = new ShellFilePreview { Dock = DockStyle.Fill };
         private readonly List<string> events = new List<string>();
+
+        // Mono's File.Move links and unlinks; a rename is one rename(2), as a user's mv
+        [DllImport("libc")]
+        private static extern int rename(string oldPath, string newPath);
 
         public ShellFilePreviewTests()
         {
@@ -81,6 +86,9 @@ namespace RenneBex.Tests
                 // the thumbnail is the default: no registered handler is found
                 Assert.Equal(new[] { "LoadPreview " + name + " True ", "AfterPreviewLoaded" }, events);
             }
+            // the shown file renamed: the preview goes with it
+            Assert.Equal(0, rename(In("b.jpg"), In("e.jpg")));
+            Assert.True(TestFolder.Pump(() => preview.Path == In("e.jpg")), preview.Path);
         }
 
         [Fact]

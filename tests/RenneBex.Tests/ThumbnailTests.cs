@@ -67,18 +67,33 @@ namespace RenneBex.Tests
                 Assert.Equal(image.ClientSize, image.Image.Size);
                 Assert.Equal(Color.Red.ToArgb(), ((Bitmap)image.Image).GetPixel(5, 5).ToArgb());
 
-                // a provider that makes nothing, and no icons asked for: the picture is cleared, the event still comes
+                // a new size brings a new picture, and the one it replaces is released
+                Image first = image.Image;
+                form.Width += 40;
+                Assert.True(TestFolder.Pump(() => image.Image != null && image.Image != first && loaded > 1));
+                Assert.Throws<ArgumentException>(() => first.Width);
+
+                // a provider that makes nothing, and no icons asked for: the picture is cleared and released, the event still comes
+                Image second = image.Image;
                 ShellBrowser.SetThumbnailProvider((path, size) => null);
                 image.IconsAsThumnbnails = false;
+                loaded = 0;
                 image.FullRefresh();
                 end = DateTime.Now.AddSeconds(20);
-                while (loaded == 1 && DateTime.Now < end)
+                while (loaded == 0 && DateTime.Now < end)
                 {
                     Application.DoEvents();
                     Thread.Sleep(5);
                 }
-                Assert.Equal(2, loaded);
+                Assert.Equal(1, loaded);
                 Assert.Null(image.Image);
+                Assert.Throws<ArgumentException>(() => second.Width);
+
+                // disposed, the control leaves its connector, which no longer hands it a selection
+                var connector = new ShellControlConnector();
+                var gone = new ThumbnailImage { ShellControlConnector = connector };
+                gone.Dispose();
+                connector.SelectedFileChanged(null, new ItemIdList(file));
             }
             finally
             {
