@@ -51,16 +51,11 @@ namespace RenneBex
             }
             set
             {
-                MethodInvoker del = null;
-                // Null or empty clears the picture and resets the browser folder; the Invoke
-                // branch is needed when set from a worker thread.
+                // Null or empty clears and releases the picture and resets the browser folder;
+                // ClearImage marshals itself when set from a worker thread.
                 if (string.IsNullOrEmpty(value))
                 {
-                    if (InvokeRequired
-                    && IsHandleCreated)
-                        this.Invoke(del = delegate() { m_pictureBox.Image = null; });
-                    else
-                        m_pictureBox.Image = null;
+                    ClearImage();
 
                     m_ShellBrowser.Folder = string.Empty;
                     return;
@@ -486,8 +481,8 @@ namespace RenneBex
             // replaces it.
             ClearImage();
             m_CurrentBitmap = pBitmapSource;
-            // A null image means nothing was produced; the previous picture is cleared instead of
-            // leaving a stale thumbnail, and the event below still fires.
+            // A null image means nothing was produced; its source is released at once, and the
+            // event below still fires.
             if (pImage == null)
                 ClearImage();
 
